@@ -1,0 +1,18 @@
+using System.Windows.Media.Imaging;
+
+namespace Flow.Designer.Lib.Service
+{
+    public enum LayoutRenderQuality
+    {
+        High,
+        Medium
+    }
+
+    /// <summary>
+    /// displayHeight is the height the image will be shown at.
+    /// </summary>
+    public interface ILoadImageService
+    {
+        BitmapImage LoadImage(string path, int displayHeight);    
+    }
+}

@@ -1,0 +1,100 @@
+using System;
+using System.Linq;
+using System.Xml.XPath;
+using Flow.Lib.Web;
+using Flow.Lib.Persister;
+using System.IO;
+using System.Management;
+using Amazon.S3;
+using Amazon.S3.Model;
+using Amazon;
+using Amazon.S3.Transfer;
+
+namespace Flow.Lib.FlowError
+{
+    public class FlowErrorPost
+    {
+        private PostSubmitter PostSubmitter { get; set; }
+
+        public FlowErrorPost() : this(new PostSubmitter()) { }
+        public FlowErrorPost(PostSubmitter postsubmitter)
+        {
+            PostSubmitter = postsubmitter;
+        }
+
+        public string Post(FlowErrorStore src)
+        {
+
+            
+            WebServiceFlowErrorMessage ErrorMess = new WebServiceFlowErrorMessage();
+            ErrorMess.FlowErrorStore = src;
+
+
+            PostSubmitter.Url = "https://service.example/activationservice/flowError";
+            PostSubmitter.Type = PostSubmitter.PostTypeEnum.Post;
+            PostSubmitter.PostItems.Add("WebServiceFlowErrorMessage", ObjectSerializer.ToXmlString(new WebServiceFlowErrorMessage() { FlowErrorStore = src }));
+            string result = PostSubmitter.Post();
+            if (result == null)
+            {
+                return null;
+            }
+            else
+            {
+                return result;
+            }
+        }
+
+        /// <summary>
+        /// The upload only happens when the service reply contains "--" and the file exists. All
+        /// failures are silently ignored.
+        /// </summary>
+        public void SendFile(string returnMsg, string filePath, string errorID, string accessKey, string secretAccessKey, string bucketName)
+        {
+            try
+            {
+                if (!returnMsg.Contains("--"))
+                {
+                    return;
+                }
+
+                if (!File.Exists(filePath))
+                {
+                    return;
+                }
+
+                string extension = (filePath.Split('.').Last());
+                // errorID must be at least 4 characters long. The substring exceptions this would
+                // throw are swallowed by the catch.
+                string dir1 = errorID.Substring(0, 2);
+                string dir2 = errorID.Substring(2, 2);
+                string path = "Errors/" + dir1 + "/" + dir2;
+                string objKey = errorID + "." + extension.ToLower();
+
+                string path2 = bucketName + "/" + path;
+
+                TransferUtilityConfig config = new TransferUtilityConfig();
+                config.DefaultTimeout = new TimeSpan?(TimeSpan.FromMinutes(300.0));
+                var endpoint = RegionEndpoint.USEast1;
+                TransferUtility transferUtil = new TransferUtility(accessKey, secretAccessKey, endpoint, config);
+
+                TransferUtilityUploadRequest request = new TransferUtilityUploadRequest();
+                request.FilePath = filePath;
+                // The key prefix is folded into the bucket name, so the computed objKey is not
+                // used and the object is stored under the file's own name.
+                request.BucketName = path2;
+                transferUtil.Upload(request);
+            }
+            catch (Exception err)
+            {
+
+            }
+        }
+    }
+
+    public class WebServiceFlowErrorMessage
+    {
+        public FlowErrorStore FlowErrorStore { get; set; }
+        public string ErrorMsg { get; set; }
+        public WebServiceFlowErrorMessage() { }
+    }
+}

@@ -1,0 +1,15 @@
+using System.IO.Pipes;
+using BC.Tools.IO.Pipes;
+
+namespace Flow.GreenScreen.NamedPipes
+{
+    /// <summary>
+    /// Holds no state; it has only a default constructor.
+    /// </summary>
+    class NamedPipeEx
+    {
+
+
+        public NamedPipeEx(){}
+    }
+}
