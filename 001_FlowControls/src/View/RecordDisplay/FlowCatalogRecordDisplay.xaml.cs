@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using Flow.Controls.Controller;
 using Flow.Lib.Helpers;
 using Flow.Schema.LinqModel.DataContext;
 

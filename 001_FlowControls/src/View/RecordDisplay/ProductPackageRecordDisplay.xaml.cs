@@ -7,7 +7,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
-using Flow.Controls.Controller;
 using Flow.Controls.View.Dialogs;
 using Flow.Lib.Helpers;
 using Flow.Schema.LinqModel.DataContext;

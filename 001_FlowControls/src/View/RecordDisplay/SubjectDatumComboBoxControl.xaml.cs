@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Flow.Lib.Log;
 using Flow.Schema.LinqModel.DataContext;
 
 namespace Flow.Controls.View.RecordDisplay {

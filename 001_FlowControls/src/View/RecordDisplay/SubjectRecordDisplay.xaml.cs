@@ -1,6 +1,3 @@
-using Flow.Controls.Controls.DisplayLogic;
-using Flow.Controls.Preferences.Control;
-using Flow.Controls.View.Helpers;
 using Flow.Controls.View.ImageDisplay;
 using Flow.Lib;
 using Flow.Lib.Helpers;
@@ -16,7 +13,6 @@ using MessageBox = System.Windows.MessageBox;
 using NLog;
 using System.Data.Linq;
 using System.Windows.Threading;
-using Flow.Schema.ViewWriter.PackageProcessing;
 using System.Collections.ObjectModel;
 
 namespace Flow.Controls.View.RecordDisplay

@@ -5,7 +5,6 @@ using System.Windows.Media;
 
 using Flow.Lib.Helpers;
 using Flow.Schema.LinqModel.DataContext;
-using VHSSettings = Flow.Lib.VersionedHierarchialSettings;
 
 namespace Flow.Controls.View.RecordDisplay
 {

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 
 using Flow.Schema.LinqModel.DataContext;
-using VHSSettings = Flow.Lib.VersionedHierarchialSettings;
 
 namespace Flow.Controls.View.RecordDisplay
 {

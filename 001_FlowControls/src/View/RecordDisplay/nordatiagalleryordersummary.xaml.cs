@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 
 using Flow.Schema.LinqModel.DataContext;
-using VHSSettings = Flow.Lib.VersionedHierarchialSettings;
 using Flow.Lib.Helpers;
 using Flow.Controls;
 
