@@ -6,7 +6,6 @@
 using System;
 using System.IO;
 using System.Windows;
-using System.Windows.Media;
 using System.Windows.Media.Effects;
 
 namespace ShaderEffectLibrary
