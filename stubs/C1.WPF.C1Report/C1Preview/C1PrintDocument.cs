@@ -67,7 +67,7 @@ namespace C1.C1Preview
 			{
 				HtmlWriter.Write(this, fileName);
 			}
-			else if (extension == ".xls" || extension == ".xml")
+			else if (extension == ".xls")
 			{
 				XlsWriter.Write(this, fileName);
 			}
