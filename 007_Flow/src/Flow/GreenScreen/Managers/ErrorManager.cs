@@ -1,5 +1,4 @@
 using System;
-using PL.ColorLib;
 using System.Windows;
 using RenteLin.Logging;
 

@@ -4,7 +4,6 @@ using Flow.GreenScreen.Managers.Panels;
 using Flow.GreenScreen.Managers.Tools;
 using Flow.GreenScreen.NamedPipes;
 using Flow.GreenScreen.Panels;
-using Flow.GreenScreen.Settings;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -1,7 +1,4 @@
 using Flow.GreenScreen.Data;
-using PL.Settings.Data;
-using PL.Settings.Data.XmlAdapter;
-using PL.Utils.Managers;
 
 namespace Flow.GreenScreen.Managers
 {

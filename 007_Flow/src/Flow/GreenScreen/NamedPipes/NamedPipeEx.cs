@@ -1,5 +1,4 @@
 using System.IO.Pipes;
-using BC.Tools.IO.Pipes;
 
 namespace Flow.GreenScreen.NamedPipes
 {

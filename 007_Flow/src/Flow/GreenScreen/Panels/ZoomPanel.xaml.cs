@@ -1,4 +1,3 @@
-using PL.ColorLib;
 using System;
 using System.Windows;
 using System.Windows.Media;
