@@ -158,6 +158,9 @@ namespace Flow.GreenScreen.Managers.Panels
         void Apply()
         {
             double cx = _canvasImageDisplay.Width / 2, cy = _canvasImageDisplay.Height / 2;
+            // no image has been laid out yet
+            if (double.IsNaN(cx) || double.IsNaN(cy))
+                return;
             _rotate.Angle = _rotation;
             _rotate.CenterX = cx;
             _rotate.CenterY = cy;
