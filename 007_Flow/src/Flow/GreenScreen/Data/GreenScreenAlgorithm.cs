@@ -28,13 +28,15 @@ namespace Flow.GreenScreen.Data
         }
 
         /// <summary>
-        /// The source bitmap is left as it is. Steps: key colour, painted areas, alpha curve, edge
-        /// softening.
+        /// The source bitmap is left as it is. Steps: key colour, painted areas, alpha curve, spill,
+        /// edge softening.
         /// </summary>
         public static Bitmap CreateDropoutImage(Bitmap image, SelectionConfiguration config, ProgressChangedEventHandler progress)
         {
             Bitmap result = new Bitmap(image.Width, image.Height, PixelFormat.Format32bppArgb);
-            result.SetResolution(image.HorizontalResolution, image.VerticalResolution);
+            // An image may carry no resolution (0 dpi), which cannot be set.
+            if (image.HorizontalResolution > 0 && image.VerticalResolution > 0)
+                result.SetResolution(image.HorizontalResolution, image.VerticalResolution);
             using (Graphics g = Graphics.FromImage(result))
             {
                 g.DrawImage(image, new Rectangle(0, 0, image.Width, image.Height));
@@ -58,6 +60,7 @@ namespace Flow.GreenScreen.Data
                 for (int i = 3; i < pixels.Length; i += 4)
                     pixels[i] = table[pixels[i]];
             }
+            Despill(pixels, config);
             Report(progress, 70);
 
             Marshal.Copy(pixels, 0, data.Scan0, pixels.Length);
@@ -82,10 +85,8 @@ namespace Flow.GreenScreen.Data
         }
 
         /// <summary>
-        /// Alpha from the pixel's distance to the key colour in the Cb/Cr plane, so shadows and
-        /// highlights on the backdrop key like the backdrop itself. The key's strongest channel is
-        /// pulled down to the other two in the share that is removed (spill), so edges lose the
-        /// backdrop's tint while opaque pixels keep their colour.
+        /// Alpha from the pixel's distance to the key colour in the Cb/Cr plane (brightness left
+        /// out), so lighter and darker parts of the backdrop key like the backdrop itself.
         /// </summary>
         static void KeyColour(byte[] pixels, int stride, int width, int height, SelectionConfiguration config)
         {
@@ -93,11 +94,10 @@ namespace Flow.GreenScreen.Data
             double keyCr = Cr(config.KeyRed, config.KeyGreen, config.KeyBlue);
             double strength = Math.Max(0, Math.Min(1, config.BackgroundStrength));
             double tolerance = config.Tolerance;
-            // Memory order of a 32bpp ARGB pixel is blue, green, red, alpha.
-            int dominant = config.KeyGreen >= config.KeyRed && config.KeyGreen >= config.KeyBlue ? 1 : (config.KeyBlue >= config.KeyRed ? 0 : 2);
 
             for (int y = 0; y < height; y++)
             {
+                // Memory order of a 32bpp ARGB pixel is blue, green, red, alpha.
                 for (int i = y * stride, end = i + width * 4; i < end; i += 4)
                 {
                     int b = pixels[i], g = pixels[i + 1], r = pixels[i + 2];
@@ -106,13 +106,28 @@ namespace Flow.GreenScreen.Data
                     double distance = Math.Sqrt(dCb * dCb + dCr * dCr);
                     double keep = distance <= tolerance ? 0 : (distance >= tolerance + TransitionWidth ? 1 : (distance - tolerance) / TransitionWidth);
                     keep = 1 - (1 - keep) * strength;
-
-                    int c = pixels[i + dominant];
-                    int limit = Math.Max(pixels[i + (dominant + 1) % 3], pixels[i + (dominant + 2) % 3]);
-                    if (c > limit)
-                        pixels[i + dominant] = (byte)(limit + (c - limit) * keep);
                     pixels[i + 3] = (byte)Math.Round(pixels[i + 3] * keep);
                 }
+            }
+        }
+
+        /// <summary>
+        /// Spill: in a pixel that is partly transparent, the key's strongest channel is pulled down
+        /// towards the other two in the share that is transparent, so edges lose the backdrop's
+        /// tint. Opaque pixels, kept areas among them, keep their colour.
+        /// </summary>
+        static void Despill(byte[] pixels, SelectionConfiguration config)
+        {
+            int dominant = config.KeyGreen >= config.KeyRed && config.KeyGreen >= config.KeyBlue ? 1 : (config.KeyBlue >= config.KeyRed ? 0 : 2);
+            for (int i = 0; i < pixels.Length; i += 4)
+            {
+                int alpha = pixels[i + 3];
+                if (alpha == 255)
+                    continue;
+                int c = pixels[i + dominant];
+                int limit = Math.Max(pixels[i + (dominant + 1) % 3], pixels[i + (dominant + 2) % 3]);
+                if (c > limit)
+                    pixels[i + dominant] = (byte)(limit + (c - limit) * alpha / 255);
             }
         }
 

@@ -28,7 +28,9 @@ namespace Flow.GreenScreen.Renderer
             using (Bitmap fitted = FitBackground(background, dropout.Width, dropout.Height))
             {
                 Bitmap result = new Bitmap(dropout.Width, dropout.Height, PixelFormat.Format24bppRgb);
-                result.SetResolution(originalImage.HorizontalResolution, originalImage.VerticalResolution);
+                // An image may carry no resolution (0 dpi), which cannot be set.
+                if (originalImage.HorizontalResolution > 0 && originalImage.VerticalResolution > 0)
+                    result.SetResolution(originalImage.HorizontalResolution, originalImage.VerticalResolution);
                 Rectangle frame = new Rectangle(0, 0, dropout.Width, dropout.Height);
                 using (Graphics g = Graphics.FromImage(result))
                 {
