@@ -24,16 +24,24 @@ namespace System.Data.SqlServerCe
             return null;
         }
 
+        /// <summary>The database file; "|DataDirectory|" stands for the AppDomain's DataDirectory.</summary>
         internal static string DataSource(string connectionString)
         {
-            return Get(Parse(connectionString), "Data Source", "DataSource") ?? "";
+            string path = Get(Parse(connectionString), "Data Source", "DataSource") ?? "";
+            const string token = "|DataDirectory|";
+            if (path.StartsWith(token, StringComparison.OrdinalIgnoreCase))
+            {
+                string dir = AppDomain.CurrentDomain.GetData("DataDirectory") as string ?? AppDomain.CurrentDomain.BaseDirectory;
+                path = System.IO.Path.Combine(dir, path.Substring(token.Length).TrimStart('\\', '/'));
+            }
+            return path;
         }
 
         internal static string ToSqlite(string connectionString, bool create)
         {
             var ce = Parse(connectionString);
             var lite = new DbConnectionStringBuilder();
-            lite["Data Source"] = Get(ce, "Data Source", "DataSource") ?? "";
+            lite["Data Source"] = DataSource(connectionString);
             lite["Version"] = "3";
             lite["FailIfMissing"] = create ? "False" : "True";
             // SQL CE waits for locks held by other connections; so does SQLite with a busy timeout (seconds).
