@@ -23,7 +23,7 @@
 //   SELECT [DISTINCT] TOP (n) / TOP n ...    -> SELECT [DISTINCT] ... LIMIT n (per sub-select)
 //   @@IDENTITY -> last_insert_rowid();  CONVERT(type, x[, style]) and CAST(x AS type) -> CAST to
 //   SQLite's INTEGER/REAL/TEXT, or x itself for datetime/uniqueidentifier; (MAX) lengths dropped;
-//   N'text' -> 'text'; LEN(x) -> length(rtrim(x)); ISNULL -> ifnull; SUBSTRING -> substr;
+//   N'text' -> 'text'; LEN(x) -> length(rtrim(x)); ISNULL -> ifnull; SUBSTRING/LEFT/RIGHT -> substr;
 //   CHARINDEX(a, b[, s]) -> instr (case-insensitive); DATALENGTH(x) (text counts 2 bytes a
 //   character); GETDATE() -> local now; GETUTCDATE();
 //   NEWID() -> randomblob(16); DATEPART(part, x); DATEADD(part, n, x);
@@ -598,6 +598,15 @@ namespace System.Data.SqlServerCe
                     return "ifnull(" + RewriteExpr(argToks) + ")";
                 case "SUBSTRING":
                     return "substr(" + RewriteExpr(argToks) + ")";
+                case "LEFT":
+                case "RIGHT":
+                {
+                    var args = SplitTop(argToks, ",").Select(RewriteExpr).ToList();
+                    if (args.Count != 2) return null;
+                    return name == "LEFT"
+                        ? "substr(" + args[0] + ", 1, " + args[1] + ")"
+                        : "(CASE WHEN (" + args[1] + ") > 0 THEN substr(" + args[0] + ", -(" + args[1] + ")) ELSE '' END)";
+                }
                 case "GETDATE":
                     return DateText("'now', 'localtime'");
                 case "GETUTCDATE":
