@@ -97,4 +97,30 @@ namespace Flow.Lib.FlowError
         public string ErrorMsg { get; set; }
         public WebServiceFlowErrorMessage() { }
     }
+
+    /// <summary>
+    /// An error report as sent to support: where it happened (computer, version, edition,
+    /// project, studio) and what (the user's description, the stack trace).
+    /// </summary>
+    public class FlowErrorStore
+    {
+        public string ErrorID { get; set; }
+        public DateTime ErrorDate { get; set; }
+        public string ComputerId { get; set; }
+        public string ActivationKey { get; set; }
+        public string FlowVersion { get; set; }
+        public string FlowEdition { get; set; }
+        public string Memory { get; set; }
+        public string FlowUpTime { get; set; }
+        public string SessionID { get; set; }
+        public string SupportURL { get; set; }
+        public string ProjectName { get; set; }
+        public string Studio { get; set; }
+        public string Contact { get; set; }
+        public string Email { get; set; }
+        public string Phone { get; set; }
+        public string UserMessage { get; set; }
+        public string StackTrace { get; set; }
+        public FlowErrorStore() { }
+    }
 }
