@@ -1,4 +1,5 @@
 using System;
+using StructureMap;
 
 namespace Flow.Lib
 {
@@ -75,8 +76,9 @@ namespace Flow.Lib
         {
             if (!show)
                 return;
-            if (NotificationProgress != null)
-                NotificationProgress.ShowNotification(this);
+            if (NotificationProgress == null)
+                NotificationProgress = ObjectFactory.GetInstance<IShowsNotificationProgress>();
+            NotificationProgress.ShowNotification(this);
         }
 
         /// <summary>

@@ -73,9 +73,8 @@ namespace Flow.Lib.FlowError
                 string path2 = bucketName + "/" + path;
 
                 TransferUtilityConfig config = new TransferUtilityConfig();
-                config.DefaultTimeout = new TimeSpan?(TimeSpan.FromMinutes(300.0));
                 var endpoint = RegionEndpoint.USEast1;
-                TransferUtility transferUtil = new TransferUtility(accessKey, secretAccessKey, endpoint, config);
+                TransferUtility transferUtil = new TransferUtility(new AmazonS3Client(accessKey, secretAccessKey, new AmazonS3Config { RegionEndpoint = endpoint, Timeout = TimeSpan.FromMinutes(300.0) }), config);
 
                 TransferUtilityUploadRequest request = new TransferUtilityUploadRequest();
                 request.FilePath = filePath;

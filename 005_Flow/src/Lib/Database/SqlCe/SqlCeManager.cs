@@ -46,7 +46,7 @@ namespace Flow.Lib.Database.SqlCe
             {
                 String attemptCSTR = "";
                 List<String> checkPws = new List<String>();
-                checkPws.AddRange(dbpw.Split(",,"));
+                checkPws.AddRange(dbpw.Split(new[] { ",," }, StringSplitOptions.None));
                 checkPws.Add("");// check blank incase pw is not commited yet.
 
                 foreach (String pw in checkPws)
