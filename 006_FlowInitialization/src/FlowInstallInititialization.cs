@@ -58,14 +58,14 @@ namespace Flow.Initialization
             string exename = "AccessDatabaseEngine_x64.exe";
             // This strips the file name from the assembly path. For example, "C:\App\Flow.dll"
             // becomes "C:\App".
-            int number = exeloc.LastIndexOf('\\');
+            int number = exeloc.LastIndexOf(System.IO.Path.DirectorySeparatorChar);
             exeloc = exeloc.Substring(0, number);
             System.Diagnostics.Process prc = new System.Diagnostics.Process();
             // Any failure to start the package is swallowed, so the installation itself still
             // proceeds.
             try
             {
-                prc.StartInfo.FileName = exeloc + "\\" + exename;
+                prc.StartInfo.FileName = exeloc + System.IO.Path.DirectorySeparatorChar + exename;
                 prc.StartInfo.Arguments = "/quiet";
                 prc.Start();
                 prc.EnableRaisingEvents = true;
@@ -80,8 +80,8 @@ namespace Flow.Initialization
         {
             string exeloc = Assembly.GetExecutingAssembly().Location;
             string exename = "AccessDatabaseEngine.exe";
-            int number = exeloc.LastIndexOf('\\');
-            string loc = exeloc.Substring(0, number) + "\\" + exename;
+            int number = exeloc.LastIndexOf(System.IO.Path.DirectorySeparatorChar);
+            string loc = exeloc.Substring(0, number) + System.IO.Path.DirectorySeparatorChar + exename;
             // The installer file is deleted only if it is present. A failed delete is ignored and
             // the file is left behind.
             if (System.IO.File.Exists(loc))
@@ -108,6 +108,7 @@ namespace Flow.Initialization
         private void InitializeComponent()
         {
             components = new System.ComponentModel.Container();
+            this.AfterInstall += new InstallEventHandler(this.Installer1_AfterInstall);
         }
     }
 }
