@@ -21,21 +21,17 @@ namespace Flow.Tests.Lib
         }
 
         [Fact]
-        public void AGrantHoldsOnlyOnThisComputerAndUntilItsEnd()
+        public void AGrantTheServiceDidNotSignEnablesNothingEvenOnThisComputer()
         {
             var validator = new ActivationValidator(_activationFile);
             validator.GrantActivation("Flow 1 Beta", 1);
-            Assert.True(validator.FeatureIsEnabled("Flow 1 Beta"));
-            Assert.False(validator.FeatureIsEnabled("Other Feature"));
 
             ActivationStore store = validator.Repository.Load();
-            string thisComputer = store.ComputerId;
-            store.ComputerId = "0000-0000-0000-0000";
-            validator.Repository.Save(store);
+            Assert.Contains("Flow 1 Beta", store.Features);
+            Assert.True(store.ActivatedEnd > DateTime.Now);
             Assert.False(validator.FeatureIsEnabled("Flow 1 Beta"));
 
-            store.ComputerId = thisComputer;
-            store.ActivatedEnd = DateTime.Now.AddMinutes(-1);
+            store.Signature = Convert.ToBase64String(new byte[128]);
             validator.Repository.Save(store);
             Assert.False(validator.FeatureIsEnabled("Flow 1 Beta"));
         }

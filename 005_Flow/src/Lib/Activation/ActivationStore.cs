@@ -27,6 +27,11 @@ namespace Flow.Lib.Activation
         public List<string> Features { get; set; }
         public DateTime ActivatedEnd { get; set; }
 
+        /// <summary>
+        /// The activation service's signature over the grant (see ActivationValidator).
+        /// </summary>
+        public string Signature { get; set; }
+
         public string CustomerId { get; set; }
         public string CustomerName { get; set; }
         public string CustomerEmail { get; set; }

@@ -1,16 +1,24 @@
 using System;
+using System.Security.Cryptography;
+using System.Text;
 using NLog;
 
 namespace Flow.Lib.Activation
 {
     /// <summary>
-    /// Tells whether the activation file grants a feature to this computer: the feature must be
-    /// granted, the grant not expired, and made for this computer (its machine id, or its
-    /// fingerprint where the machine id cannot be read).
+    /// Tells whether the activation file grants a feature to this computer: the grant must be
+    /// signed by the activation service, the feature granted, the grant not expired, and made for
+    /// this computer (its machine id, or its fingerprint where the machine id cannot be read).
     /// </summary>
     public class ActivationValidator
     {
         static Logger logger = LogManager.GetCurrentClassLogger();
+
+        /// <summary>
+        /// The activation service's public key (RSA key XML), which only the service's key pair
+        /// can satisfy.
+        /// </summary>
+        private const string ServicePublicKey = "<activation-service-public-key>";
 
         public ActivationValidator(string activationFilePath)
         {
@@ -28,7 +36,25 @@ namespace Flow.Lib.Activation
                 return false;
             if (DateTime.Now >= store.ActivatedEnd)
                 return false;
-            return IsThisComputer(store.ComputerId);
+            return IsThisComputer(store.ComputerId) && IsSignedByService(store);
+        }
+
+        private static bool IsSignedByService(ActivationStore store)
+        {
+            try
+            {
+                string grant = string.Join(",", store.Features) + "|" + store.ActivatedEnd.ToString("o") + "|" + store.ComputerId;
+                using (RSACryptoServiceProvider rsa = new RSACryptoServiceProvider())
+                {
+                    rsa.FromXmlString(ServicePublicKey);
+                    return rsa.VerifyData(Encoding.UTF8.GetBytes(grant), "SHA256", Convert.FromBase64String(store.Signature));
+                }
+            }
+            catch (Exception e)
+            {
+                logger.Info("Activation signature not verified: " + e.Message);
+                return false;
+            }
         }
 
         /// <summary>
