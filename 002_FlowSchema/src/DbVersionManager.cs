@@ -97,7 +97,7 @@ namespace Flow.Schema
 							try
 							{
 								// Apply them all to the local FlowMaster instance.
-								string[] updates = missingVersion.ChangeSet.Split("--");
+								string[] updates = missingVersion.ChangeSet.Split(new[] { "--" }, StringSplitOptions.None);
 								foreach (string sql in updates)
 								{
 									try
@@ -171,7 +171,7 @@ namespace Flow.Schema
 					{
 						try
 						{
-							string[] commands = version.ChangeSet.Split("--");
+							string[] commands = version.ChangeSet.Split(new[] { "--" }, StringSplitOptions.None);
 							sqlCeManager.ExecuteCommandBatch(new Collection<string>(commands));
 							version.DbVersionInstallDate = DateTime.Now;
 						}

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using System.IO;
+using Flow.Lib.Helpers;
 using Flow.Schema.LinqModel.DataContext;
 
 namespace Flow.Schema

@@ -1,4 +1,3 @@
-using Flow.Lib.Helpers.TypeEx;
 using Flow.Schema.LinqModel.DataContext;
 using NLog;
 
@@ -13,7 +12,13 @@ namespace Flow.Schema
     {
         Automap,
         AutoMapMatchedOnly,
-        ManualAssign
+        ManualAssign,
+
+        // The names the import panel and the column pairs use for the same three strategies.
+        AutoAssignOrClone = Automap,
+        AutomapAll = Automap,
+        AutomapMatches = AutoMapMatchedOnly,
+        AssignManually = ManualAssign
     }
 
 }

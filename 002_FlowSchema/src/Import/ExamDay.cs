@@ -582,6 +582,11 @@ namespace Flow.Schema.Import
         MsAccess,
         MsAccess2007,
         MsExcel,
-        DelimitedText
+        DelimitedText,
+
+        // The names the import panel uses for the same source types.
+        FlatFile = DelimitedText,
+        MsAccessFile = MsAccess,
+        MsExcelFile = MsExcel
     }
 }

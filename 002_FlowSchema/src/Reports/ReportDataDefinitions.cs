@@ -10,7 +10,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
-using System.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
 using System.Text;
 using System.Windows;
 
@@ -348,7 +348,7 @@ namespace Flow.Schema.Reports
                     {
                         // The width is the longest single line of a multi-line value. For example,
                         // "12 - 8x10\n2 - Wallets" counts as 11, not as the whole string.
-                        foreach (string rowValue in row[column].ToString().Split("\n"))
+                        foreach (string rowValue in row[column].ToString().Split('\n'))
                         {
                             if (rowValue.Length > maxLength)
                                 maxLength = rowValue.Length;
@@ -453,7 +453,7 @@ namespace Flow.Schema.Reports
             if (orderFilter.Contains("New Orders"))
                 orderFilterID = null;
             if (orderFilter.Contains(" - "))
-                orderFilterID = orderFilter.Split(" - ")[0];
+                orderFilterID = orderFilter.Split(new[] { " - " }, StringSplitOptions.None)[0];
 
             // Package text is prefixed with the quantity, e.g. "(2) Basic". Price is unit price
             // times quantity, e.g. 2 x 15.00 = 30.00. "Current Filter" limits rows to subjects in
@@ -488,7 +488,7 @@ namespace Flow.Schema.Reports
             if (orderFilter == "New Orders")
                 orderFilterID = null;
             if (orderFilter.Contains(" - "))
-                orderFilterID = orderFilter.Split(" - ")[0];
+                orderFilterID = orderFilter.Split(new[] { " - " }, StringSplitOptions.None)[0];
 
             // Under a null filter, a package qualifies either with no order history at all or with
             // no LabOrderID.
@@ -612,7 +612,7 @@ namespace Flow.Schema.Reports
             if (orderFilter.Contains("New Orders"))
                 orderFilterID = null;
             if (orderFilter.Contains(" - "))
-                orderFilterID = orderFilter.Split(" - ")[0];
+                orderFilterID = orderFilter.Split(new[] { " - " }, StringSplitOptions.None)[0];
 
             // The same filter rules as the summary report apply: "(qty) " prefix, price times
             // quantity, and the LabOrderID match.

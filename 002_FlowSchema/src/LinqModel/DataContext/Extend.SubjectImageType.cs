@@ -1,4 +1,3 @@
-using Flow.Lib.Log;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

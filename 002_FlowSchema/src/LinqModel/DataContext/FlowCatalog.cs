@@ -9,7 +9,6 @@ namespace Flow.Schema.LinqModel.DataContext
     using System.Windows.Controls;
     using System.Xml;
     using Flow.Lib;
-    using Flow.Schema.LinqModel.ClientModel;
 
     [Table]
     public class FlowCatalog : INotifyPropertyChanging, INotifyPropertyChanged

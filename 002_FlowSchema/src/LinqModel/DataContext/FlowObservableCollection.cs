@@ -18,6 +18,8 @@ namespace Flow.Schema.LinqModel.DataContext
         int AbsolutePosition { get; }
         int RecordCount { get; }
 
+        bool IsFiltered { get; }
+
         void MoveCurrentToFirst();
         void MoveCurrentToPrevious();
         void MoveCurrentToNext();

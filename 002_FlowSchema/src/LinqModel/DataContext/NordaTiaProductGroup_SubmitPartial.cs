@@ -1,9 +1,6 @@
 using Flow.Lib;
-using Flow.Lib.Controls.UIHelpers;
 using Flow.Lib.Helpers;
 using Flow.Lib.Helpers.NordaTia;
-using Flow.Lib.NordaTiaShopRocket;
-using Flow.Lib.Models.Cart;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -487,7 +484,7 @@ namespace Flow.Schema.LinqModel.DataContext
                                     if (match.Groups[1].Value == CustomerID)
                                     {
                                         validproduct = true;
-                                        laborder = laborder.Split("[")[0];
+                                        laborder = laborder.Split('[')[0];
                                     }
                                 }
                             }

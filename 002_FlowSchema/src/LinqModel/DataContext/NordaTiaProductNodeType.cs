@@ -11,6 +11,18 @@ namespace Flow.Schema.LinqModel.DataContext
 
         Text = 2,
 
-        Hidden = 3
+        Hidden = 3,
+
+        /// <summary>
+        /// A node whose type the catalog did not name.
+        /// </summary>
+        Unknown = None,
+
+        /// <summary>
+        /// PUD catalogs: a node that stands for a whole product, and one for a component of it.
+        /// </summary>
+        Product = 4,
+
+        COMPONENT = 5
     }
 }

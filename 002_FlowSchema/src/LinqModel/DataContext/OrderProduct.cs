@@ -564,7 +564,7 @@ namespace Flow.Schema.LinqModel.DataContext
                 orderProductNode.NordaTiaProductNodePk = productNode.PrimaryKey;
                 orderProductNode.NordaTiaProductNodeType = productNode.Type;
                 orderProductNode.NordaTiaProductNodeResourceURL = productNode.ResourceURL;
-                if (productNode.Type == NordaTiaProductNodeType.Image)
+                if (productNode.Type == (int)NordaTiaProductNodeType.Image)
                 {
                     orderProductNode.SubjectImage = linkImage;
                 }

@@ -47,7 +47,7 @@ namespace Flow.Schema.LinqModel.DataContext
         {
             get
             {
-                return NordaTiaOptionPk.ZeroPad(8);
+                return NordaTiaOptionPk.GetValueOrDefault().ZeroPad(8);
             }
         }
 

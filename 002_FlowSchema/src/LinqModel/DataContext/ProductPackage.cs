@@ -1,7 +1,5 @@
 using Flow.Lib;
 using Flow.Lib.Helpers;
-using Flow.Schema.Controls.Catalog;
-using Flow.Schema.LinqModel.SqlCe;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -78,6 +78,12 @@ namespace Flow.Schema.LinqModel.DataContext
         #endregion
 
         /// <summary>
+        /// Data type codes of date and whole number fields, to compare with SubjectFieldDataType.
+        /// </summary>
+        public const int TYPE_Date = FieldDataType.FIELD_DATA_TYPE_DATETIME;
+        public const int TYPE_Int = FieldDataType.FIELD_DATA_TYPE_INTEGER;
+
+        /// <summary>
         /// The database generates the value and reads it back on insert, so it is 0 on a new,
         /// unsaved field.
         /// </summary>

@@ -1,8 +1,4 @@
 using Flow.Schema.LinqModel.DataContext ;
-using Flow.Schema.LinqModel.DataQuery ;
-using Flow.Schema.NetTiers ;
-using nTier = Flow.Schema.NetTiers ;
-using Flow.Schema.WinForms ;
 using System;
 using System.ComponentModel ;
 using System.Data ;
@@ -55,6 +51,15 @@ namespace Flow.Schema.LinqModel.DataContext
 
 		public EventTrigger()
 		{
+		}
+
+		/// <summary>
+		/// EventTriggerIDs of the triggers that capture code asks for by name.
+		/// </summary>
+		public enum Tag
+		{
+			HotfolderImageLoaded = 9,
+			FileNamePatternDetected = 10
 		}
 
 		#region SchemaDefinition
@@ -275,7 +280,6 @@ namespace Flow.Schema.LinqModel.DataContext
 
 namespace Flow.Schema.LinqModel.DataContext {
     using System.Data.Linq;
-    using nTier = Flow.Schema.NetTiers;
     using System.Data.Linq.Mapping;
     using System.ComponentModel;
     using System;

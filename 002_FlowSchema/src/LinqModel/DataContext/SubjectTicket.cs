@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Data;
 using System.Data.Linq;
-using Flow.Schema.LinqModel.XmlData;
 using System.Data.Linq.Mapping;
 
 namespace Flow.Schema.LinqModel.DataContext

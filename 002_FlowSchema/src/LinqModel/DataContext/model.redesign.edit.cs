@@ -803,7 +803,7 @@ namespace Flow.Schema.LinqModel.DataContext
                         if (match.Groups[1].Value == CustomerID)
                         {
                             responsibleCustomer = true;
-                            value = value.Split("[")[0];
+                            value = value.Split('[')[0];
                         }
                     }
                 }
@@ -971,7 +971,7 @@ namespace Flow.Schema.LinqModel.DataContext
                             if (match.Groups[1].Value == CustomerID)
                             {
                                 responsibleCustomer = true;
-                                value = value.Split("[")[0];
+                                value = value.Split('[')[0];
                             }
                         }
                     }
@@ -1034,7 +1034,7 @@ namespace Flow.Schema.LinqModel.DataContext
                                 if (match.Groups[1].Value == CustomerID)
                                 {
                                     responsibleCustomer = true;
-                                    value = value.Split("[")[0];
+                                    value = value.Split('[')[0];
                                 }
                             }
                         }

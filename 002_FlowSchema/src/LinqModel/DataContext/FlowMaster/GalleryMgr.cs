@@ -131,23 +131,6 @@ namespace Flow.Schema.LinqModel.DataContext.FlowMaster
 namespace Flow.Schema.LinqModel.DataContext
 {
 
-    public interface INavigable
-    {
-        int CurrentPosition { get; }
-        int CurrentOrdinalPosition { get; }
-        int RecordCount { get; }
-
-        bool IsFiltered { get; }
-
-        void MoveCurrentToFirst();
-        void MoveCurrentToPrevious();
-        void MoveCurrentToNext();
-        void MoveCurrentToLast();
-        void MoveCurrentToPosition(int position);
-        void MoveCurrentTo(object item);
-    }
-
-
     public enum SubjectSearchResult
     {
         HasResults,
