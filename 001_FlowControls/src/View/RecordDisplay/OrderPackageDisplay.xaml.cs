@@ -196,7 +196,7 @@ namespace Flow.Controls.View.RecordDisplay
             // order, but only when the project shows green screen. The first package itself never
             // copies anything, because its own DefaultBackgound is the null being tested. This
             // path saves and reprices at load time.
-            if ((op.DefaultBackgound == null && op.SubjectOrder.Subject.FlowProjectDataContext.FlowProject.ShowGreenScreen && op.SubjectOrder.OrderPackages != null && op.SubjectOrder.OrderPackages.Count > 0 && op.SubjectOrder.OrderPackages[0].DefaultBackgound != null))
+            if ((op.DefaultBackgound == null && op.SubjectOrder.Subject.FlowProjectDataContext.FlowProject.IsGreenScreen == true && op.SubjectOrder.OrderPackages != null && op.SubjectOrder.OrderPackages.Count > 0 && op.SubjectOrder.OrderPackages[0].DefaultBackgound != null))
             {
                 SetOrderPackageBackground(op, op.SubjectOrder.OrderPackages[0].DefaultBackgound.FullPath);
             }
