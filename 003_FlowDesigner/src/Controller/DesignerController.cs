@@ -17,6 +17,7 @@ using Flow.Schema.LinqModel.DataContext;
 using Flow.Designer.Lib.ProjectRepository;
 using Flow.Designer.Model.Designer;
 using System.Xml.Linq;
+using Subject = Flow.Schema.LinqModel.DataContext.Subject;
 
 namespace Flow.Designer.Controller
 {
@@ -213,6 +214,8 @@ namespace Flow.Designer.Controller
             parent.Content = Surface;
             FlowMasterDataContext = fdt;
             FlowProject = fp;
+            var projectPreview = LayoutSubjectsPreviewService as Flow.Designer.Lib.Service.LayoutSubjectsPreviewService;
+            if (projectPreview != null) projectPreview.FlowProject = fp;
             // Built outside the try below, so a failure here is not caught by the SEHException
             // handler.
             var imageTypes = ImageTypes.Build(FlowMasterDataContext, FlowProject);
@@ -528,7 +531,7 @@ namespace Flow.Designer.Controller
         public void PrintSetup()
         {
             var printSettings = StructureMap.ObjectFactory.GetInstance<PrintSettingsRepository>();
-            var printSettingsWindow = new Flow.Designer.View.Dialogs.ImagePrintSetup(FlowMasterDataContext).WrapInWindow();
+            var printSettingsWindow = Flow.Helpers.UIUtil.WrapInWindow(new Flow.Designer.View.Dialogs.ImagePrintSetup(FlowMasterDataContext));
             printSettingsWindow.Title = "Print Settings";
             printSettingsWindow.ShowDialog();
         }

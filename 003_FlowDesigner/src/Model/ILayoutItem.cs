@@ -4,7 +4,6 @@ using System.Windows;
 using Flow.Designer.Lib.Service;
 using Flow.Designer.Model.Project;
 using Flow.Designer.Model.Settings;
-using Flow.Schema.LinqModel.DataContext;
 
 namespace Flow.Designer.Model
 {

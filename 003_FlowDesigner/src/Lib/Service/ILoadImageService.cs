@@ -5,7 +5,10 @@ namespace Flow.Designer.Lib.Service
     public enum LayoutRenderQuality
     {
         High,
-        Medium
+        Medium,
+        Normal,
+        Fast,
+        drawingVisual
     }
 
     /// <summary>

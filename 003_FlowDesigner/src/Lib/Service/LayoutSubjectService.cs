@@ -4,11 +4,6 @@ using Flow.Designer.Model.Project;
 
 namespace Flow.Designer.Lib.Service
 {
-    public interface ILayoutSubjectService
-    {
-        Subject GetSubject();
-    }
-
     public class LayoutSubjectService : ILayoutSubjectService
     {
         public event EventHandler SubjectChanged;

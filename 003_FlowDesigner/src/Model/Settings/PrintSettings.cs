@@ -7,7 +7,7 @@ namespace Flow.Designer.Model.Settings
         /// </summary>
         public enum PrintDestiations : int
         {
-            WindowsPrinter = 0,
+            Printer = 0,
             Image = 1
         }
 

@@ -63,7 +63,7 @@ namespace Flow.Designer.Model.Settings
             var ps = new PrintSettings();
             int dest = fmdc.PreferenceManager.Layout.Designer.PrintDestination;
             // Any value other than 0 or 1 leaves the default, which is Image.
-            if (dest == 0) ps.PrintDestination = PrintSettings.PrintDestiations.WindowsPrinter;
+            if (dest == 0) ps.PrintDestination = PrintSettings.PrintDestiations.Printer;
             else if (dest == 1) ps.PrintDestination = PrintSettings.PrintDestiations.Image;
             ps.ImageFormat = fmdc.PreferenceManager.Layout.Designer.ImageFormat;
             ps.ImageOutputFolderPath = fmdc.PreferenceManager.Layout.Designer.ImageOutputFolderPath;

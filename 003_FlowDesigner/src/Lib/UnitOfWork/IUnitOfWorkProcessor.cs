@@ -1,0 +1,10 @@
+namespace Flow.Lib.UnitOfWork
+{
+    /// <summary>
+    /// Runs a submitted batch of work.
+    /// </summary>
+    public interface IUnitOfWorkProcessor
+    {
+        void SubmitBatch(UnitOfWorkBatch batch);
+    }
+}
