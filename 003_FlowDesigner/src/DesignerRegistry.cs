@@ -1,6 +1,7 @@
 using Flow.Designer.Lib.Service;
 using Flow.Designer.Lib.SurfaceUi;
 using Flow.Designer.Model.Settings;
+using Flow.Lib.UnitOfWork;
 using StructureMap.Attributes;
 using StructureMap.Configuration.DSL;
 
@@ -32,6 +33,14 @@ namespace Flow.Designer
 
             ForRequestedType<LayoutRenderService>()
                 .TheDefaultIsConcreteType<LayoutRenderService>();
+
+            // One preview service holds the project and the preview record the designer draws with.
+            ForRequestedType<ILayoutSubjectsPreviewService>()
+                .TheDefaultIsConcreteType<LayoutSubjectsPreviewService>()
+                .CacheBy(InstanceScope.Singleton);
+
+            ForRequestedType<IUnitOfWorkProcessor>()
+                .TheDefaultIsConcreteType<UnitOfWorkProcessor>();
         }
     }
 }

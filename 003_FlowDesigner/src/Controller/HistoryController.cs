@@ -26,6 +26,9 @@ namespace Flow.Designer.Controller
             TakeSnapshot();
             WatchedLayout = this.Model.Layout;
             WatchedLayout.LayoutItemPropertyChaged += new EventHandler(WatchedLayout_LayoutItemPropertyChaged);
+            // The surface swaps in a new layout object when it rebuilds without raising a layout
+            // change, so history follows it here.
+            this.Model.Model.LayoutRebindNeeded += (s, e) => { Model.Layout = Model.SelectableLayout.Layout; Model_LayoutChanged(s, null); };
         }
 
         void WatchedLayout_LayoutItemPropertyChaged(object sender, EventArgs e)
@@ -72,12 +75,12 @@ namespace Flow.Designer.Controller
         }
         /// <summary>
         /// Snapshots are off while the restored layout is assigned, so LayoutChanged doesn't push
-        /// it back onto the stack.
+        /// it back onto the stack. A copy is assigned, so later edits don't change the snapshot.
         /// </summary>
         public void LoadTop()
         {
             _snapshotsEnabled = false;
-            Model.Layout = History.Top;
+            Model.Layout = (Layout)History.Top.Clone();
             _snapshotsEnabled = true;
         }
         public void Redo()

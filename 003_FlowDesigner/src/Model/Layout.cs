@@ -202,21 +202,26 @@ namespace Flow.Designer.Model
         /// </summary>
         protected void SetContext(ILayoutItem item)
         {
+            // The ordered image goes first: a new subject makes an image item reload, and the
+            // image control may then pick an ordered image of its own.
+            var element = item as AbstractLayoutElement;
+            if (element != null) element.OrderedSubjectImage = OrderedSubjectImage;
             item.Layout = this;
             item.Subject = Subject;
             item.DesignerDynamicFields = DesignerDynamicFields;
             item.ImageTypes = ImageTypes;
-            var element = item as AbstractLayoutElement;
-            if (element != null) element.OrderedSubjectImage = OrderedSubjectImage;
             var group = item as LayoutGroup;
             if (group != null)
                 foreach (var child in group.Children) SetContext(child);
         }
 
-        protected void SetContextOnItems()
+        /// <summary>
+        /// Runs the action on every item, the items inside groups included.
+        /// </summary>
+        protected void ForEachItem(Action<ILayoutItem> action)
         {
             if (LayoutItems == null) return;
-            foreach (var item in LayoutItems) SetContext(item);
+            foreach (var item in AllItems(LayoutItems)) action(item);
         }
 
         void LayoutItem_PropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -247,7 +252,7 @@ namespace Flow.Designer.Model
             set
             {
                 _subject = value;
-                SetContextOnItems();
+                ForEachItem(i => i.Subject = value);
                 OnPropertyChanged("Subject");
             }
         }
@@ -260,7 +265,7 @@ namespace Flow.Designer.Model
             set
             {
                 _designerDynamicFields = value;
-                SetContextOnItems();
+                ForEachItem(i => i.DesignerDynamicFields = value);
                 OnPropertyChanged("DesignerDynamicFields");
             }
         }
@@ -273,7 +278,7 @@ namespace Flow.Designer.Model
             set
             {
                 _imageTypes = value;
-                SetContextOnItems();
+                ForEachItem(i => i.ImageTypes = value);
                 OnPropertyChanged("ImageTypes");
             }
         }
@@ -290,7 +295,7 @@ namespace Flow.Designer.Model
             set
             {
                 _orderedSubjectImage = value;
-                SetContextOnItems();
+                ForEachItem(i => { var element = i as AbstractLayoutElement; if (element != null) element.OrderedSubjectImage = value; });
                 OnPropertyChanged("OrderedSubjectImage");
             }
         }
@@ -424,7 +429,7 @@ namespace Flow.Designer.Model
             clone.CropT = CropT;
             clone.CropW = CropW;
             clone.CropH = CropH;
-            clone.SetContextOnItems();
+            foreach (var item in clone.LayoutItems) clone.SetContext(item);
             return clone;
         }
 

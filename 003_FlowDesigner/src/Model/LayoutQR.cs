@@ -2,12 +2,10 @@ using System;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Xml.Serialization;
-using ColorPicker.Models;
 using Flow.Designer.Lib.Service;
 using Flow.Designer.View.Controls;
 using Flow.Lib;
 using Flow.Lib.Helpers;
-using Flow.Lib.Helpers.Image;
 using Flow.Lib.Persister;
 using NLog;
 using System.IO;
@@ -355,7 +353,7 @@ namespace Flow.Designer.Model
 
 		public override ILayoutItem Copy()
 		{
-			var l = ObjectSerializer.FromXmlString<LayoutImage>(ObjectSerializer.ToXmlString(this));
+			var l = ObjectSerializer.FromXmlString<LayoutQR>(ObjectSerializer.ToXmlString(this));
 			l.Parent = this.Parent;
 			l.Subject = this.Subject;
 			return l;

@@ -4,14 +4,9 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Flow.Designer.Model;
 using Flow.Designer.Model.Designer;
-using Flow.Designer.Lib.Filter;
 using Microsoft.Win32;
-using Flow.Schema.Linq;
 using Flow.Lib.Helpers;
 using Flow.Designer.Lib;
-using ThoughtWorks.QRCode.Codec.Data;
-using ThoughtWorks.QRCode.Codec.Extension;
-using WPF.Filter.Effects;
 
 namespace Flow.Designer.View
 {

@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.IO;
 using Flow.Designer.Model;
 using StructureMap;
-using Flow.Designer.Lib.Event;
 using Flow.Lib.Exceptions;
 using System.Windows;
 using Flow.Designer.Lib.ProjectInterop;

@@ -1,9 +1,7 @@
 using Flow.Designer.Controller;
 using Flow.Designer.Lib.Service;
-using Flow.Designer.Lib.Service.Localization;
 using Flow.Designer.Model.Project;
 using Flow.Designer.Model.Settings;
-using Flow.Lib.Log;
 using System;
 using System.ComponentModel;
 using System.Windows;

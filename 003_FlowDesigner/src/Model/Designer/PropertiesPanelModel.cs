@@ -1,6 +1,5 @@
 using Flow.Designer.Controller;
 using Flow.Designer.Lib.Service;
-using Flow.Designer.Lib.Service.Localization;
 using Flow.Designer.Model.Settings;
 using Flow.Lib;
 

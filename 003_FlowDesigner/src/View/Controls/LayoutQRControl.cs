@@ -8,7 +8,6 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Controls;
 using m = Flow.Designer.Model;
-using Flow.Designer.Lib.Model;
 using NLog;
 using System.IO;
 using System.Drawing;
