@@ -704,7 +704,7 @@ namespace Flow.Designer.Model
                     if (UseOrderedImage)
                     {
                         // consider new order Greenscreen
-                        string OrderGS = subjectImage.GetOrderedBackground(includeSaveOnEdit: false);
+                        string OrderGS = subjectImage.GetOrderedBackground(false);
                         if (this.Layout.GreenScreenBackground != null)
                         {
                             OrderGS = this.Layout.GreenScreenBackground;
