@@ -16,7 +16,7 @@ namespace Flow.Designer.Model
     /// </summary>
     public class AbstractLayoutElement : SuspendableNotifyPropertyChanged, ILayoutItem
     {
-        protected Rect _location = new Rect(50, 50, 50, 50);
+        protected Rect _location = new Rect();
         [XmlIgnore]
         public Rect Location
         {
