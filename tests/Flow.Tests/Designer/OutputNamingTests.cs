@@ -1,0 +1,36 @@
+using System;
+using System.IO;
+using Flow.Designer.Lib.Service;
+using Flow.Designer.Model.Project;
+using Xunit;
+
+namespace Flow.Tests.Designer
+{
+    /// <summary>
+    /// Printing a layout to an image file names the file from the settings' prefix and running
+    /// number; an image item set to a subject image picks it by its image type label.
+    /// </summary>
+    public class OutputNamingTests
+    {
+        [Fact]
+        public void ImageFilesArePrefixAndZeroPaddedNumber()
+        {
+            var service = new LayoutSaveImageService();
+
+            Assert.Equal(Path.Combine("out", "Layout0007.jpg"), service.BuildOutputFilename("out", "Layout", 7, 4, ".jpg"));
+            Assert.Equal(Path.Combine("out", "Layout12345.jpg"), service.BuildOutputFilename("out", "Layout", 12345, 4, ".jpg"));
+        }
+
+        [Fact]
+        public void ImageTypeLabelsMapToTheIdsTheImageItemsLookUp()
+        {
+            var types = ImageTypes.Build(null, null);
+
+            Assert.Equal(1, types.GetFieldValue("Proof 1"));
+            Assert.Equal(120, types.GetFieldValue("Proof 120"));
+            Assert.Equal(9999999, types.GetFieldValue("Primary Image"));
+            Assert.Equal(8888888, types.GetFieldValue("Group Photo"));
+            Assert.Throws<ArgumentException>(() => types.GetFieldValue("Proof 121"));
+        }
+    }
+}
