@@ -390,17 +390,8 @@ namespace Flow.Designer.Model
                 _backgroundColor = BackgroundColor,
                 _catalogProductKey = CatalogProductKey,
                 _itemName = ItemName,
-                Dpi = Dpi,
-                _subject = Subject,
-                _designerDynamicFields = DesignerDynamicFields,
-                _imageTypes = ImageTypes,
-                _orderedSubjectImage = OrderedSubjectImage,
-                GreenScreenBackground = GreenScreenBackground,
-                CropL = CropL,
-                CropT = CropT,
-                CropW = CropW,
-                CropH = CropH,
             };
+            CopyContextTo(copy);
             foreach (var item in LayoutItems) Detach(item);
             copy.LayoutItems = new ObservableCollection<ILayoutItem>(LayoutItems);
             return copy;
@@ -419,18 +410,26 @@ namespace Flow.Designer.Model
                 using (var reader = new StringReader(writer.ToString()))
                     clone = (Layout)serializer.Deserialize(reader);
             }
-            clone.Dpi = Dpi;
-            clone._subject = Subject;
-            clone._designerDynamicFields = DesignerDynamicFields;
-            clone._imageTypes = ImageTypes;
-            clone._orderedSubjectImage = OrderedSubjectImage;
-            clone.GreenScreenBackground = GreenScreenBackground;
-            clone.CropL = CropL;
-            clone.CropT = CropT;
-            clone.CropW = CropW;
-            clone.CropH = CropH;
+            CopyContextTo(clone);
             foreach (var item in clone.LayoutItems) clone.SetContext(item);
             return clone;
+        }
+
+        /// <summary>
+        /// Gives another layout this layout's drawing context, without handing it to its items.
+        /// </summary>
+        private void CopyContextTo(Layout other)
+        {
+            other.Dpi = Dpi;
+            other._subject = Subject;
+            other._designerDynamicFields = DesignerDynamicFields;
+            other._imageTypes = ImageTypes;
+            other._orderedSubjectImage = OrderedSubjectImage;
+            other.GreenScreenBackground = GreenScreenBackground;
+            other.CropL = CropL;
+            other.CropT = CropT;
+            other.CropW = CropW;
+            other.CropH = CropH;
         }
 
         /// <summary>
