@@ -12,7 +12,6 @@ using System.Windows.Forms;
 using ICSharpCode.SharpZipLib.Zip;
 using NLog;
 using Flow.Controller.Project;
-using Flow.Controller.X12;
 using Flow.Lib;
 using Flow.Lib.Activation;
 using Flow.Lib.AsyncWorker;

@@ -2,7 +2,6 @@ using Flow.Lib;
 using Flow.Lib.Helpers;
 
 using Flow.Schema.LinqModel.DataContext;
-using Flow.Controller.Processes;
 using Flow.View.Preferences;
 
 namespace Flow.Controller.Preferences

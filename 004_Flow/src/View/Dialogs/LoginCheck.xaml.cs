@@ -4,8 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 
 using Flow.Lib;
-using Flow.Controls.Dialog;
-using Flow.Schema.Linq;
 using Flow.Schema.LinqModel.DataContext;
 
 namespace Flow.View.Dialogs

@@ -13,7 +13,6 @@ using Flow.View.Project.ProjectTemplate.Base;
 using Flow.Controls;
 using Flow.View.Dialogs;
 using Label = System.Windows.Controls.Label;
-using Flow.View.Controls;
 
 namespace Flow.View.Preferences
 {

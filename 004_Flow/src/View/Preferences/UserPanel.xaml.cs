@@ -2,23 +2,16 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using NLog;
-using Flow.Lib.ExtendedProperties;
 using Flow.Controller;
 using Flow.Schema.LinqModel.DataContext;
-using Flow.Controller.RecordPopulator;
-using Flow.Lib.ExtendedProperties.StronglyTypedKeys;
 using Flow.Lib.Persister;
-using Flow.Schema.LinqModel.DataModel;
 using Flow.View.Project.ProjectTemplate.Base;
 using Flow.Lib.Helpers;
 using Flow.Lib;
 using Flow.Controls.View.RecordDisplay;
-using Flow.Controller.Rest.Api;
 using System.Reflection;
 using Flow.View.Dialogs;
-using Flow.View.Options;
 using Flow.Schema.LinqModel;
-using Flow.Lib.Log;
 using Flow.Controller.Preferences;
 
 namespace Flow.View.Preferences

@@ -1,17 +1,13 @@
 namespace Flow.View.Preferences
 {
-    using Flow.Controller.FlowWeb;
-    using Flow.Controller.Preferences;
-    using Flow.Controller.ReportGenerator;
-    using Flow.Lib;
-    using Flow.Lib.Cryptography;
-    using Flow.Lib.Helpers;
+        using Flow.Controller.Preferences;
+        using Flow.Lib;
+        using Flow.Lib.Helpers;
     using Flow.Lib.Preferences;
     using Flow.Schema.LinqModel.DataContext;
     using Flow.View.Dialogs;
     using Flow.View.Project.ProjectTemplate.Base;
-    using Flow.View.Share;
-    using Microsoft.Win32;
+        using Microsoft.Win32;
     using NLog;
     using System;
     using System.ComponentModel;
