@@ -1558,8 +1558,15 @@ namespace Flow.Controller
         public string FlowSessionID { get; set; }
         public int ErrorCount { get; set; }
 
+        /// <summary>
+        /// Brings the master database at path p and the project template up to date with the
+        /// installed copies, then clears what the install left for that.
+        /// </summary>
         internal void UpdateDatabase(string p)
         {
+            Flow.Schema.DbVersionManager.CopyNewInstallFlowMaster(p);
+            Flow.Schema.DbVersionManager.SynchFlowMaster(ProjectController.FlowMasterDataContext, p);
+            Flow.Schema.DbVersionManager.ClearDbInstallDirectory();
         }
     }
 

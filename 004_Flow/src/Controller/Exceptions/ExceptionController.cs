@@ -274,7 +274,7 @@ namespace Flow.Controller.Exceptions
         {
             var pu =
                 new ProjectUploader((e.Argument as ProjectEmailer).ProjectController.FlowController, (e.Argument as ProjectEmailer).ProjectController.FlowMasterDataContext,
-                                    (e.Argument as ProjectEmailer).ProjectController.CurrentFlowProject, false, true);
+                                    (e.Argument as ProjectEmailer).ProjectController.CurrentFlowProject, false, true, null, null);
 
             var args = new ExceptionWorkerArguements(e.Argument as Emailer);
             pu.ProgressInfo = (e.Argument as ProjectEmailer).ProgressInfo;

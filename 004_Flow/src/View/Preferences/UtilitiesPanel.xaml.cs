@@ -741,7 +741,7 @@ namespace Flow.View.Preferences
             // is tried last. The first one that opens the database is kept in connectionString. If
             // none open, connectionString is left holding the last attempt, and the Open below
             // throws.
-            passwordList.AddRange(passwords.Split(",,"));
+            passwordList.AddRange(passwords.Split(new[] { ",," }, StringSplitOptions.None));
             passwordList.Add("");
             foreach (string p in passwordList)
             {
