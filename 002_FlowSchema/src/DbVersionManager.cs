@@ -20,6 +20,7 @@ namespace Flow.Schema
 		/// </summary>
 		private static bool FlowMasterRequiresVersionSynchCheck(FlowMasterDataContext localFlowMaster, string pathToFlowMaster)
 		{
+			DatabaseInstaller.EnsureInstallDatabases();
 			if (File.Exists(FlowContext.FlowMasterInstallFilePath))
 			{
 				if (localFlowMaster.DatabaseExists())
@@ -128,6 +129,7 @@ namespace Flow.Schema
 		/// </summary>
 		private static void InstallDbFiles(string pathToFlowMaster)
 		{
+			DatabaseInstaller.EnsureInstallDatabases();
 			File.Copy(FlowContext.FlowProjectTemplateInstallFilePath, FlowContext.FlowProjectTemplateFilePath, true);
 
 			File.Copy(FlowContext.FlowMasterInstallFilePath, pathToFlowMaster, true);
