@@ -44,7 +44,6 @@ namespace Flow.Controller.Project
     using Microsoft.Win32;
     using Image = System.Drawing.Image;
     using System.Collections.ObjectModel;
-    using Flow.Model;
 
     /// <summary>
     /// Central controller for the project lifecycle: creating, loading, importing, merging,
@@ -376,12 +375,12 @@ namespace Flow.Controller.Project
                     NordaTiaCatalog cat = CurrentFlowProject.FlowCatalog.NordaTiaCatalog;
 
                     _sydevexCatalog = new SydevexCatalogContent();
-                    _sydevexCatalog.content = new Catalog();
+                    _sydevexCatalog.content = new Flow.Model.Sydevex.Catalog.Catalog();
                     _sydevexCatalog.content.Name = cat.Label;
                     _sydevexCatalog.content.Filters = new List<Filter>();
                     _sydevexCatalog.content.OrderOptions = new List<OptionGroup>();
                     _sydevexCatalog.content.ImageOptions = new List<OptionGroup>();
-                    _sydevexCatalog.content.Products = new List<Product>();
+                    _sydevexCatalog.content.Products = new List<Flow.Model.Sydevex.Catalog.Product>();
                     // Every generated catalog is marked schema version 1 and has empty filter and
                     // option lists.
                     _sydevexCatalog.content.SchemaVersion = 1;
@@ -389,7 +388,7 @@ namespace Flow.Controller.Project
                     foreach (NordaTiaProduct prod in cat.NordaTiaProducts)
                     {
                         // The second constructor argument is passed as "0" for every product.
-                        Product product = new Product(prod.Map, "0");
+                        Flow.Model.Sydevex.Catalog.Product product = new Flow.Model.Sydevex.Catalog.Product(prod.Map, "0");
                         product.Description = prod.Label;
                         product.Map = prod.Map;
                         product.SKU = prod.SKU;
@@ -413,17 +412,17 @@ namespace Flow.Controller.Project
                     NordaTiaCatalog cat = CurrentFlowProject.FlowCatalog.NordaTiaCatalog;
 
                     _sydevexCatalog = new SydevexCatalogContent();
-                    _sydevexCatalog.content = new Catalog();
+                    _sydevexCatalog.content = new Flow.Model.Sydevex.Catalog.Catalog();
                     _sydevexCatalog.content.Name = cat.Label;
                     _sydevexCatalog.content.Filters = new List<Filter>();
                     _sydevexCatalog.content.OrderOptions = new List<OptionGroup>();
                     _sydevexCatalog.content.ImageOptions = new List<OptionGroup>();
-                    _sydevexCatalog.content.Products = new List<Product>();
+                    _sydevexCatalog.content.Products = new List<Flow.Model.Sydevex.Catalog.Product>();
                     _sydevexCatalog.content.SchemaVersion = 1;
 
                     foreach (NordaTiaProduct prod in cat.NordaTiaProducts)
                     {
-                        Product product = new Product(prod.PrimaryKey.ToString(), "0");
+                        Flow.Model.Sydevex.Catalog.Product product = new Flow.Model.Sydevex.Catalog.Product(prod.PrimaryKey.ToString(), "0");
                         product.Description = prod.Label;
                         product.Map = prod.PrimaryKey.ToString();
                         product.SKU = prod.SKU;
@@ -1000,6 +999,10 @@ namespace Flow.Controller.Project
                 // holds for writing fails here.
                 using (var file = new FileStream(filename, FileMode.Open))
                 {
+                    // The SQL Server Compact stand-in keeps its databases as SQLite files, which are always the current format.
+                    var header = new byte[15];
+                    if (file.Read(header, 0, 15) == 15 && System.Text.Encoding.ASCII.GetString(header) == "SQLite format 3")
+                        return SQLCEVersion.SQLCE40;
                     file.Seek(16, SeekOrigin.Begin);
                     using (var reader = new BinaryReader(file))
                     {
@@ -1722,7 +1725,7 @@ namespace Flow.Controller.Project
                 // The password preference can hold several candidates separated by ",,". An empty
                 // password is tried last. The first one that opens the file stays in the
                 // connection string. If none opens, the empty-password string is the one left.
-                passes.AddRange(password.Split(",,"));
+                passes.AddRange(password.Split(new[] { ",," }, StringSplitOptions.None));
                 passes.Add(""); //1.0 and 1.1 scenario
 
                 foreach (string pass in passes)
@@ -1846,7 +1849,7 @@ namespace Flow.Controller.Project
                 string secureConnectionString = "";
 
                 List<string> passes = new List<string>();
-                passes.AddRange(password.Split(",,"));
+                passes.AddRange(password.Split(new[] { ",," }, StringSplitOptions.None));
                 passes.Add(""); //1.0 and 1.1 scenario
 
                 // Same password search as above, now for the root project's own database.
@@ -2419,7 +2422,7 @@ namespace Flow.Controller.Project
                 string secureConnectionString = "";
 
                 List<string> passes = new List<string>();
-                passes.AddRange(password.Split(",,"));
+                passes.AddRange(password.Split(new[] { ",," }, StringSplitOptions.None));
                 passes.Add(""); //1.0 and 1.1 scenario
 
                 foreach(string pass in passes)
@@ -2702,7 +2705,7 @@ namespace Flow.Controller.Project
                 string secureConnectionString = "";
 
                 List<string> passes = new List<string>();
-                passes.AddRange(password.Split(",,"));
+                passes.AddRange(password.Split(new[] { ",," }, StringSplitOptions.None));
                 passes.Add(""); //1.0 and 1.1 scenario
 
                 foreach (string pass in passes)
@@ -3313,7 +3316,7 @@ namespace Flow.Controller.Project
                                 // has an order option with its guid.
                                 foreach (FlowCatalogOption fco in this.CurrentFlowProject.FlowCatalog.FlowCatalogOrderOptionList)
                                 {
-                                    if (this.CurrentFlowProject.FlowProjectDataContext.OrderOrderOptions.Count(ooo => { return ooo.FlowCatalogOptionGuid == fco.FlowCatalogOptionGuid; }) > 0)
+                                    if (this.CurrentFlowProject.FlowProjectDataContext.OrderOrderOptions.Count(ooo => ooo.FlowCatalogOptionGuid == fco.FlowCatalogOptionGuid) > 0)
                                     {
                                         fco.UseOption = true;
                                     }
@@ -3601,7 +3604,7 @@ namespace Flow.Controller.Project
                         else
                         {
                             // Reading SubjectData is what loads it. The value is not used.
-                            SubjectData sd = subject.SubjectData;
+                            var sd = subject.SubjectData;
                         }
                     }));
                 }
@@ -3968,6 +3971,11 @@ namespace Flow.Controller.Project
 
         public bool IsUploading { get; set; }
 
+        /// <summary>
+        /// Number of subjects left by the last filter applied in the filter panel.
+        /// </summary>
+        public int FilterRecordCount { get; set; }
+
         internal void UpdateAllProjectsSearchResults()
         {
             NotifyPropertyChanged("AllProjectsSearchResults");
@@ -4315,10 +4323,10 @@ namespace Flow.Controller.Project
                     if (!this.CurrentFlowProject.FlowProjectDataContext.SubjectImages.Any(si => si.ImageFileName.ToLower() == filename.ToLower()))
                     {
                         //orhpaned imgage!!!
-                        string[] filenameParts = filename.Split("_");
+                        string[] filenameParts = filename.Split('_');
                         if (filenameParts.Count() < 2)
                         {
-                            filenameParts = filename.Split("-");
+                            filenameParts = filename.Split('-');
                         }
                         if (filenameParts.Count() > 1)
                         {

@@ -190,7 +190,7 @@ namespace Flow.Controller.Project
                         // in order, then an empty password for an unencrypted database. The first
                         // one that opens the file is kept in connectionString for the updates
                         // below.
-                        passwordsToTest.AddRange(password.Split(",,"));
+                        passwordsToTest.AddRange(password.Split(new[] { ",," }, StringSplitOptions.None));
                         passwordsToTest.Add("");
                         foreach (string encryptPassword in passwordsToTest)
                         {
@@ -353,7 +353,7 @@ namespace Flow.Controller.Project
                     {
                         // Only the first ",," separated password protects the archive, so
                         // validation and import must try that entry among the candidates.
-                        string zipPassword = _flowMasterDataContext.PreferenceManager.Application.FlowEncryptPassword.Split(",,")[0];
+                        string zipPassword = _flowMasterDataContext.PreferenceManager.Application.FlowEncryptPassword.Split(new[] { ",," }, StringSplitOptions.None)[0];
                         fastZip.Password = zipPassword;
                         fastZip.UseZip64 = UseZip64.On;
                     }
@@ -590,7 +590,7 @@ namespace Flow.Controller.Project
                     // The first password that lets the entries be listed is kept on zfs for the
                     // reads below.
                     List<string> passwordsToTest = new List<string> { "" };
-                    passwordsToTest.AddRange(password.Split(",,"));
+                    passwordsToTest.AddRange(password.Split(new[] { ",," }, StringSplitOptions.None));
                     foreach (string encryptPassword in passwordsToTest)
                     {
                         try
@@ -659,7 +659,7 @@ namespace Flow.Controller.Project
                                 string connectionString = "";
 
                                 List<string> sdfPasswordsToTest = new List<string>();
-                                sdfPasswordsToTest.AddRange(sdfPassword.Split(",,"));
+                                sdfPasswordsToTest.AddRange(sdfPassword.Split(new[] { ",," }, StringSplitOptions.None));
                                 sdfPasswordsToTest.Add("");
                                 foreach (string encryptPassword in sdfPasswordsToTest)
                                 {

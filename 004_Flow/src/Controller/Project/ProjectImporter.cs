@@ -8,7 +8,6 @@ using ICSharpCode.SharpZipLib.Zip;
 using ICSharpCode.SharpZipLib.Core;
 using StructureMap;
 using System.ComponentModel;
-using Flow.Schema.Linq;
 using System.Data.SqlServerCe;
 using System.Windows;
 using NLog;
@@ -157,7 +156,7 @@ namespace Flow.Controller.Project
                 // aren't encrypted. The loop stops at the first password that extracts without an
                 // exception. If every attempt fails, the error is swallowed and TempPath may not
                 // exist.
-                encryptPasswordList.AddRange(encryptPassword0.Split(",,"));
+                encryptPasswordList.AddRange(encryptPassword0.Split(new[] { ",," }, StringSplitOptions.None));
                 encryptPasswordList.Add("");
                 foreach (var encryptPassword in encryptPasswordList)
                 {

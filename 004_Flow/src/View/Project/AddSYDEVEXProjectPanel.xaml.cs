@@ -101,7 +101,7 @@ namespace Flow.View.Project
             }
 
             var jobInfo = FlowController.PLICAPIController.GetProject((cmbProjectList.SelectedItem as SYDEVEXProject).id);
-            ProjectTemplate projTemplate = null;
+            Flow.Schema.LinqModel.DataContext.ProjectTemplate projTemplate = null;
 
             if (jobInfo.project_template_id != null)
             {
@@ -118,7 +118,7 @@ namespace Flow.View.Project
                 // characters become the short description.
                 var dataFields = FlowController.PLICAPIController.GetProjectTemplateDataFields(jobInfo.project_template_id);
 
-                projTemplate = new ProjectTemplate(FlowMasterDataContext);
+                projTemplate = new Flow.Schema.LinqModel.DataContext.ProjectTemplate(FlowMasterDataContext);
                 projTemplate.ProjectTemplateDesc = jobInfo.project_template_id.ToString();
                 projTemplate.ImageFormatTypeID = 1;
                 projTemplate.ImageFormatSeparatorChar = "-";

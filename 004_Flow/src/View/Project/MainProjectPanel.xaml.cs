@@ -9,11 +9,7 @@ using System.Windows.Controls;
 
 using Flow.Controller.WorkFlow;
 using Flow.Lib;
-using Flow.Lib.About;
-using Flow.Lib.Exchange;
 using Flow.Lib.Helpers;
-using Flow.Lib.Log;
-using Flow.Schema.Constants;
 using Flow.View.Dialogs;
 using Flow.Lib.Net;
 using Flow.Lib.Persister;
@@ -23,8 +19,6 @@ using Flow.UI.Controller.Order;
 using DataContext = Flow.Schema.LinqModel.DataContext;
 using Flow.Controller;
 using Flow.Schema.LinqModel.DataContext;
-using Flow.Lib.Controller.Extract.Transform.MetaData;
-using Flow.Lib.Helpers.Graphics;
 
 namespace Flow.View.Project {
     /// <summary>Interaction logic for MainProjectPanel.xaml</summary>
@@ -351,7 +345,7 @@ namespace Flow.View.Project {
             editProjectTemplatePanel.uxEventTriggersPanel.DataContext = this.ProjectController.CurrentProjectTemplate;
             editProjectTemplatePanel.uxImageOptionsPanel.UpdateDefaults();
         }
-        public void ShowEditProjectTemplatePanel(ProjectTemplate projectTemplate) {
+        public void ShowEditProjectTemplatePanel(DataContext.ProjectTemplate projectTemplate) {
             // The template is stored on the controller before the panel is shown, so the panel can
             // read it when it appears.
             this.ProjectController.CurrentProjectTemplate = projectTemplate;

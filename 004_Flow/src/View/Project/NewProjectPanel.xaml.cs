@@ -168,7 +168,7 @@ namespace Flow.View.Project
         }
       }
 
-      ProjectTemplate projectTemplate = cmbProjectTemplate.SelectedItem as ProjectTemplate;
+      Flow.Schema.LinqModel.DataContext.ProjectTemplate projectTemplate = cmbProjectTemplate.SelectedItem as Flow.Schema.LinqModel.DataContext.ProjectTemplate;
 
       // Flags are stored as one ';'-joined string, e.g. ["Class", "Staff"] gives "Class;Staff". If
       // none are selected, GroupImageFlags keeps its earlier value.
@@ -719,9 +719,9 @@ namespace Flow.View.Project
       var token = loginResponse.access_token;
       var url = loginResponse.instance_url;
 
-      var jobInfo = salesForceController.GetJobInfo_GARRONOR(txtSalesForceJobNumber.Text, url, token);
+      var jobInfo = salesForceController.GetJobInfo_LTPD(txtSalesForceJobNumber.Text, url, token);
       // The second lookup only fills gaps. If it returns null, the first result stands in for it.
-      var jobInfoMELREVEX = salesForceController.GetJobInfo_MELREVEX(txtSalesForceJobNumber.Text, url, token);
+      var jobInfoMELREVEX = salesForceController.GetJobInfo_LTUC(txtSalesForceJobNumber.Text, url, token);
 
       if (jobInfo == null)
       {

@@ -1,7 +1,6 @@
 using Amazon.S3.Model;
 using Flow.Controller.Project;
 using Flow.Controller.Reports;
-using Flow.Controller.Utility;
 using Flow.Controls;
 using Flow.Controls.View.Dialogs;
 using Flow.Lib;
@@ -13,7 +12,6 @@ using Flow.Lib.Preferences;
 using Flow.Schema;
 using Flow.Schema.LinqModel.DataContext;
 using Flow.Schema.Reports;
-using Flow.View.Base;
 using Flow.View.Dialogs;
 using Flow.View.Project.Base;
 using NLog;
@@ -37,7 +35,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Input;
 using System.Windows.Threading;
-using Flow.Lib.Logging;
 using System.Threading.Tasks;
 using Amazon.SQS.Model;
 using Amazon.S3;
@@ -3084,9 +3081,9 @@ namespace Flow.View.Project
                         {
                             //Ticket code did not match any subject
                             //Lets check to see if we can find a similar name or something
-                            string rFName = Custom1.Trim().Split(" ")[0].ToLower();
-                            string rLName = Custom2.Trim().Split(" ")[0].ToLower();
-                            sub = CurrentFlowProject.SubjectList.FirstOrDefault(s => s.SubjectData["First Name"].Value.ToString().Trim().Split(" ")[0].ToLower() == rFName && s.SubjectData["Last Name"].Value.ToString().Trim().Split(" ")[0].ToLower() == rLName);
+                            string rFName = Custom1.Trim().Split(' ')[0].ToLower();
+                            string rLName = Custom2.Trim().Split(' ')[0].ToLower();
+                            sub = CurrentFlowProject.SubjectList.FirstOrDefault(s => s.SubjectData["First Name"].Value.ToString().Trim().Split(' ')[0].ToLower() == rFName && s.SubjectData["Last Name"].Value.ToString().Trim().Split(' ')[0].ToLower() == rLName);
                         }
 
                         // A duplicate error text is added only once, so repeated line items for
@@ -3165,16 +3162,16 @@ namespace Flow.View.Project
                         // pair, separated by ";".
                         if (!String.IsNullOrEmpty(POptions) && POptions.Length > 1 && POptions.Contains(":"))
                         {
-                            opts.AddRange(POptions.Split(";").ToList());
+                            opts.AddRange(POptions.Split(';').ToList());
                         }
 
                         if (!String.IsNullOrEmpty(IOptions) && IOptions.Length > 1 && IOptions.Contains(":"))
                         {
-                            opts.AddRange(IOptions.Split(";").ToList());
+                            opts.AddRange(IOptions.Split(';').ToList());
                         }
                         if (!String.IsNullOrEmpty(OptionsOptions) && OptionsOptions.Length > 1 && OptionsOptions.Contains(":"))
                         {
-                            opts.AddRange(OptionsOptions.Split(";").ToList());
+                            opts.AddRange(OptionsOptions.Split(';').ToList());
                         }
 
                         if (FlowMasterDataContext.PreferenceManager.Application.OptionMappingList != null)
@@ -3184,8 +3181,8 @@ namespace Flow.View.Project
                                 // Each option is "Name:Value". An entry without a colon makes
                                 // Split(":")[1] throw, and so does the empty string left after a
                                 // trailing ";".
-                                string optionName = option.Split(":")[0].Trim();
-                                string optionValue = option.Split(":")[1].Trim();
+                                string optionName = option.Split(':')[0].Trim();
+                                string optionValue = option.Split(':')[1].Trim();
 
                                 // Option names are matched case-insensitively against the saved
                                 // mappings. A match can write a subject field, add a mapped

@@ -11,25 +11,16 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using System.Windows.Controls;
 using Flow.View.Dialogs;
-using C1.WPF.C1Preview;
 using Flow.Lib.Helpers;
 using Flow.Lib;
-using Flow.View.Designer;
 using Flow.Controller.Project;
 using Flow.Controller.Capture;
 using Flow.Controller;
-using Flow.Controller.Utility;
-using Flow.Lib.Utility;
 using Flow.Lib.Web;
-using Flow.View.Utility;
-using Flow.View.WizardStepPanels;
-using Xceed.Wpf.Toolkit;
 using System.Data;
-using Flow.Lib.Log;
 using Flow.View.Project.Base;
 using Flow.Schema.LinqModel;
 using Flow.Lib.Exceptions;
-using Flow.Lib.Models;
 using NetServ.Net.Json;
 
 namespace Flow.View.Project

@@ -5,7 +5,6 @@ using Flow.Controls.View.RecordDisplay;
 using Flow.Lib.Helpers;
 using Flow.Schema.LinqModel.DataContext;
 using Flow.View.Dialogs;
-using Flow.View.Events;
 using Flow.View.Project.Base;
 
 #endregion

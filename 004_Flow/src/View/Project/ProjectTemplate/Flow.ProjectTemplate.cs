@@ -1,11 +1,7 @@
-using C1.WPF.C1Report;
-using Flow.Controls.Prompts;
 using Flow.Lib;
 using Flow.Lib.Helpers;
-using Flow.Schema.Debug;
 using Flow.Schema.LinqModel.DataContext;
 using Flow.Schema.Utility;
-using Flow.Schema.Utility.JSON;
 using Flow.View.Project.ProjectTemplate.Base;
 using System;
 using System.Collections.Concurrent;

@@ -4,8 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Flow.Controls.Extension;
 using Flow.GreenScreen;
-using Flow.Lib.Converters;
-using Flow.Lib.Converters.ImageMetadata;
 using Flow.Lib.Helpers;
 using Flow.Schema;
 using Flow.Schema.LinqModel.DataContext;

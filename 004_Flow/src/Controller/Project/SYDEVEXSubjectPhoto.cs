@@ -1,0 +1,10 @@
+namespace Flow.Controller.Project
+{
+    /// <summary>
+    /// A photo listed on a SYDEVEX subject.
+    /// </summary>
+    public class SYDEVEXSubjectPhoto
+    {
+        public string id { get; set; }
+    }
+}
