@@ -147,6 +147,14 @@ namespace Flow.Lib
         }
 
         /// <summary>
+        /// Lets go of the display once the work is over (after Complete).
+        /// </summary>
+        public void Dispose()
+        {
+            NotificationProgress = null;
+        }
+
+        /// <summary>
         /// A short notice that is done as soon as it shows, e.g. "Project Saved".
         /// </summary>
         public static void QuickStatus(string title, string message)
