@@ -11,8 +11,6 @@ using System.Threading;
 using Flow.Lib.AsyncWorker;
 using NLog;
 using Flow.Lib;
-using Flow.Lib.Classes;
-using Flow.Controller.Templates;
 using Flow.Lib.Helpers;
 using System.Drawing;
 

@@ -10,17 +10,11 @@ using System.Windows.Media;
 using System.Xml;
 using System.Xml.Linq;
 using System.Xml.Serialization;
-using Flow.Lib.Encryption;
 using Flow.Lib.Helpers;
-using Flow.Lib.Project;
-using Flow.Lib.ProjectAssembler.Common;
-using Flow.Lib.ProjectAssembler.Items;
 using Flow.Schema.LinqModel.DataContext;
 using NetServ.Net.Json;
-using Flow.Lib.Controllers;
 using System.Security.Cryptography;
 using System.Windows.Threading;
-using Flow.Lib.Log;
 using ExifLib;
 
 namespace Flow.Controller.OnlineOrdering
@@ -277,7 +271,7 @@ namespace Flow.Controller.OnlineOrdering
                     string guid = Guid.NewGuid().ToString();
                     if (sdata.ContainsKey("Student ID") && String.IsNullOrEmpty(sdata["Student ID"].ToString()))
                     {
-                        sdata["Student ID"] = sub.TicketCode;
+                        sdata["Student ID"] = new JsonString(sub.TicketCode);
                     }
 
                     if (!sdata.ContainsKey("Student ID"))

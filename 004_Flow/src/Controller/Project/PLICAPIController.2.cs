@@ -19,8 +19,6 @@ using System.Web.Script.Serialization;
 using System.ComponentModel;
 using Flow.View.Dialogs;
 using System.Web;
-using MediaData = Flow.Schema.LinqModel.DataContext.MediaData;
-using Point = System.Windows.Media.Point;
 using System.Threading;
 using Size = System.Drawing.Size;
 using Format = System.Drawing.Imaging.PixelFormat;
@@ -191,7 +189,7 @@ namespace Flow.Controller.Project
               if (fp.FlowMasterDataContext.PreferenceManager.Application.DefaultJpegCompression > 50)
                 jpegQ = fp.FlowMasterDataContext.PreferenceManager.Application.DefaultJpegCompression;
               img = si.RenderTempImage(tempPath, isSlotImage, true, imageToUpload.BackgroundPath, imageToUpload.uploadPng,
-                jpegQ, 300);
+                jpegQ, 300, false);
             }
             logger.Info("creating SYDEVEX image upload for " + img);
 

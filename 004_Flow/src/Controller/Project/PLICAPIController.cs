@@ -17,8 +17,6 @@ using System.Web.Script.Serialization;
 using NLog;
 using Flow.View.Dialogs;
 using System.Web;
-using MediaData = Flow.Schema.LinqModel.DataContext.MediaData;
-using Point = System.Windows.Media.Point;
 using Size = System.Drawing.Size;
 using Format = System.Drawing.Imaging.PixelFormat;
 using System.Windows.Controls;

@@ -21,11 +21,9 @@ using Flow.Lib.ImageUtils;
 using Flow.Schema.Reports;
 using Microsoft.VisualBasic.FileIO;            
 using Microsoft.Win32;
-using Flow.Lib.WebServices;
 using System.Web;
 using Flow.Lib.Helpers;
 using StructureMap;
-using Flow.Lib.Log;
 using System.Net.Http;
 using Flow.Lib.Web;
 

@@ -6,5 +6,6 @@ namespace Flow.Controller.Project
     public class SYDEVEXSubjectPhoto
     {
         public string id { get; set; }
+        public string photographer_external_id { get; set; }
     }
 }

@@ -21,13 +21,12 @@ using Flow.Schema.Reports;
 using CS = Flow.Controller.Reports.CustomReports;
 using DR = Flow.Schema.Reports.ReportDataDefinitions;
 using System.Printing;
-using C1.Silverlight.Viewer;
-using C1.WPF.C1Preview;
 using Rebex.Net;
 using Flow.Controller.Catalog;
 using Flow.View.Project;
 
 using Flow.Designer.Model.Project;
+using Subject = Flow.Schema.LinqModel.DataContext.Subject;
 using Flow.Designer.Lib.Service;
 using Flow.Designer.Model.Settings;
 using Flow.Designer.Model;
@@ -1053,7 +1052,7 @@ namespace Flow.Controller.Project
                                     SubjectFieldList.Add(_flowController.ProjectController.CurrentFlowProject.ProjectSubjectFieldList.First(sfl => sfl.SubjectFieldDisplayName == SortField2));
                                 }
 
-                                fv.SubjectFieldList = SubjectFieldList;
+                                fv.SubjectFieldList = SubjectFieldList.ToList();
 
                                 fv.ShippingOrganization = tempShipOrg;
                                 DR.GetReportData(fv, CurrentOrderPackages, _flowController.ProjectController.CurrentFlowProject);

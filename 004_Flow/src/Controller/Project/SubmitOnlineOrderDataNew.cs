@@ -96,7 +96,7 @@ namespace Flow.Controller.Project
             var NordaTiaEventCounterStart = _flowMasterDataContext.PreferenceManager.Upload.OnlineOrder.NordaTiaEventCounter;
 
             // All publisher, publish and catalog endpoints derive from this base.
-            var uriBase = "https://api.nordatia.com";
+            var uriBase = _flowMasterDataContext.PreferenceManager.Upload.OnlineOrder.NordaTiaBaseURL;
 
             var publisherApiUri = uriBase + "/publisher/rest/customer/" + NordaTiaUser;
 
@@ -322,7 +322,7 @@ namespace Flow.Controller.Project
                         {
                             var subFromG = (JsonObject) subject;
 
-                            var realCode = subFromG["code"] as JsonString,
+                            IJsonType realCode = subFromG["code"] as JsonString,
                                 realId = subFromG["id"] as JsonNumber;
 
                             // Server subject codes paired with server ids let GenerateGalleryJson
@@ -800,10 +800,10 @@ namespace Flow.Controller.Project
                                                                     doCrop,
                                                                     isGreenScreen,
                                                                     _flowProject.DefaultGreenScreenBackground,
-                                                                    highRes: true,
-                                                                    jpgCompression: imageCompression,
-                                                                    renderDPI: 300,
-                                                                    showErrorDialog: false);
+                                                                    false,
+                                                                    imageCompression,
+                                                                    300,
+                                                                    false);
                                     NotificationInfo.Update(currentCount.ToString() + " out of " + newImageCount.ToString() +
                                         " Creating Image Object: " + safeFileName);
                                     // The rendered file stays open through this Bitmap until it is

@@ -1,7 +1,5 @@
 using Flow.Controller;
 using Flow.Controller.Project;
-using Flow.Controller.Project.Helper;
-using Flow.Controller.Tables;
 using Flow.Lib.Helpers;
 using Flow.Schema.LinqModel.DataContext;
 using ICSharpCode.SharpZipLib.Zip;

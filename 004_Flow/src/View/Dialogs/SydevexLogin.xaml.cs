@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using Flow.Controller;
+using Flow.Controller.Catalog;
 using Flow.Controller.Project;
 using Flow.Lib.Activation;
 using Flow.Lib.PropertySetter;

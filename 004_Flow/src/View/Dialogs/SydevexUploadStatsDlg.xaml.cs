@@ -1,12 +1,9 @@
-using C1.WPF.C1Report.Preview;
 using Flow.Controller;
 using Flow.Controller.Project;
 using Flow.Lib;
 using Flow.Lib.Database;
 using Flow.Lib.Helpers;
-using Flow.Lib.Log;
 using Flow.Schema.LinqModel.DataContext;
-using Flow.View.Designers;
 using Microsoft.Win32;
 using NLog;
 using System;
@@ -277,16 +274,6 @@ namespace Flow.View.Dialogs
             // SYDEVEX API Integration Check
             string baseURL = ProjectController.FlowController.ProjectController.CustomSettings.SydevexApiRoot;
             string token = ProjectController.FlowMasterDataContext.PreferenceManager.Application.SydevexToken;
-
-            // Any root containing "test" goes to the test host. Every other value goes to the live
-            // host, so the configured root only chooses between those two.
-            if (baseURL.Contains("test"))
-            {
-                baseURL = "https://test.plicelements.com";
-            } else
-            {
-                baseURL = "https://plicelements.com";
-            }
 
             // Part 1 - Flag the project in SYDEVEX as Photography is done.
             string API_URL = baseURL + "/api/v1/photography-done";

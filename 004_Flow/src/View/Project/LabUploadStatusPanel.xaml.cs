@@ -11,7 +11,6 @@ namespace Flow.View.Project
     using Flow.Schema.LinqModel.DataContext;
     using Flow.Controller;
     using Flow.View.Project.Base;
-    using Flow.Schema.Linq;
 
     /// <summary>
     /// Project panel for displaying the Lab upload status information.
