@@ -520,11 +520,12 @@ CREATE TABLE [control_User] (
 );
 
 CREATE TABLE [control_FlowCatalog] (
-    [NordaTiaCatalogPk] UniqueIdentifier NOT NULL,
+    [FlowCatalogGuid] UniqueIdentifier NOT NULL,
+    [NordaTiaCatalogPk] Int NOT NULL,
     [FlowCatalogDesc] NVarChar(128) NOT NULL,
     [FlowCatalogCode] NVarChar(16),
     [TaxRate] Decimal(9,2) NOT NULL,
-    CONSTRAINT [PK_control_FlowCatalog] PRIMARY KEY ([NordaTiaCatalogPk])
+    CONSTRAINT [PK_control_FlowCatalog] PRIMARY KEY ([FlowCatalogGuid])
 );
 
 CREATE TABLE [control_FlowCatalogOption] (
