@@ -271,9 +271,10 @@ namespace Flow.Schema.LinqModel.DataContext
 					rootImage = incomingImage.Clone();
 					rootImage.FlowProjectGuid = this.FlowProjectGuid;
 					rootImage.SubjectID = root.SubjectID;
+					// Queued before the primary flag is set: setting it saves the context.
+					context.SubjectImages.InsertOnSubmit(rootImage);
 					rootImage.Subject = root;
 					rootImage.IsPrimary = incomingImage.IsPrimary;
-					context.SubjectImages.InsertOnSubmit(rootImage);
 					context.SubmitChanges();
 
 					foreach (SubjectImageType incomingType in incomingImage.SubjectImageTypes.Where(t => t.ProjectImageType != null))

@@ -919,6 +919,7 @@ namespace Flow.Schema.LinqModel.DataContext
         {
             _flowProjectDataContext = flowProjectDataContext;
             _subjectDataRow = _flowProjectDataContext.SubjectDataTable.Rows.Find(SubjectID);
+            _subjectData = null;
             // When the project flags it, loading the subject also fills in a missing ticket code
             // and refreshes the package summary, then saves the data.
             if (this.FlowProjectDataContext.NeedPackageSummaryAndTicketCodeUpdated == true)
