@@ -55,7 +55,8 @@ namespace Flow.Schema.Reports
 
             ExportFormatList = new List<KeyValuePair<string, string>>(new KeyValuePair<string, string>[] {
                         new KeyValuePair<string, string>("Excel", "Excel Workbook (*.xls)|*.xls"),
-                        new KeyValuePair<string, string>("PDF", "Adobe PDF (*.pdf)|*.pdf")
+                        new KeyValuePair<string, string>("PDF", "Adobe PDF (*.pdf)|*.pdf"),
+                        new KeyValuePair<string, string>("HTML", "Web Page (*.htm)|*.htm")
                     });
         }
 
@@ -115,7 +116,7 @@ namespace Flow.Schema.Reports
             }
         }
 
-        public static void ExportReport(string defaultFileName, C1PrintDocument document, KeyValuePair<string, string> exportFormat, string reportFileName, bool showOptions)
+        public static void ExportReport(string defaultFileName, C1PrintDocument document, KeyValuePair<string, string> exportFormat, string reportFileName = null, bool showOptions = false)
         {
             // Folder reports carry the "> " list prefix, which must not end up in the file name.
             if (defaultFileName.StartsWith("> "))
@@ -164,7 +165,7 @@ namespace Flow.Schema.Reports
                 }
             }
         }
-        public static void ExportCSVReport(string defaultFileName, Object DataSource, KeyValuePair<string, string> exportFormat, string reportFileName, bool showOptions)
+        public static void ExportCSVReport(string defaultFileName, Object DataSource, KeyValuePair<string, string> exportFormat, string reportFileName = null, bool showOptions = false)
         {
             if (defaultFileName.StartsWith("> "))
                 defaultFileName = defaultFileName.Substring(2);

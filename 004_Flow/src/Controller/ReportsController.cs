@@ -72,6 +72,7 @@ namespace Flow.Controller
             ReportsDockPanel.ConfirmSaveReportViewButton.Click += new System.Windows.RoutedEventHandler(ConfirmSaveReportViewButton_Click);
             ReportsDockPanel.CancelSaveReportViewButton.Click += new System.Windows.RoutedEventHandler(CancelSaveReportViewButton_Click);
             ReportsDockPanel.ReportPreviewButton.Click += new System.Windows.RoutedEventHandler(ReportPreviewButton_Click);
+            ReportsDockPanel.ReportExportButton.Click += new System.Windows.RoutedEventHandler(ReportExportButton_Click);
 
             ReportsDockPanel.ReportViewComboBox.SelectedIndex = 0;
 

@@ -1,9 +1,7 @@
 using System;
 using System.Net.Http;
 
-using Flow.Model.Json;
 using Flow.Model.Sydevex;
-using Flow.Model.Transmission;
 
 using NLog;
 

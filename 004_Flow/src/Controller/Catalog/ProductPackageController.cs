@@ -1,6 +1,5 @@
 using Flow.Controls.View.RecordDisplay;
 using Flow.Lib;
-using Flow.Lib.Diagnostics;
 using Flow.Lib.Helpers;
 using Flow.Schema.LinqModel.DataContext;
 using System.Linq;

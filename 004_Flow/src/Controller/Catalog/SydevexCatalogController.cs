@@ -13,9 +13,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Web.Script.Serialization;
 using System.Windows.Threading;
-using Flow.Lib.Utilities;
 using Flow.Lib.Helpers;
-using Flow.Lib.Helpers.DPInk;
 
 namespace Flow.Controller.Catalog
 {
@@ -784,7 +782,7 @@ namespace Flow.Controller.Catalog
                         thispn.Y = n.Y;
                         thispn.PrimaryKey = n.ID;
                         thispn.ResourceURL = n.ID.ToString();
-                        thispn.Type = (int)NordaTiaProductNode.ProductNodeType.Image;
+                        thispn.Type = (int)NordaTiaProductNodeType.Image;
                         thispn.NordaTiaProduct = thisp;
                         thispn.NordaTiaProductID = thisp.NordaTiaProductID;
                         dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>

@@ -597,7 +597,7 @@ namespace Flow.Controller.Reports
             }
             else if (orderID.ToLower().Contains(" - "))
             {
-                labOrderID = orderID.Split(" - ")[0];
+                labOrderID = orderID.Split(new[] { " - " }, StringSplitOptions.None)[0];
             }
             else if (orderID.ToLower().Contains("all"))
             {
@@ -1253,7 +1253,7 @@ namespace Flow.Controller.Reports
                 dtable.Columns.Add("FlowProjectName");
                 dtable.Columns.Add("DateCreated");
 
-                foreach (Group psf in flowProject.GroupList)
+                foreach (var psf in flowProject.GroupList)
                 {
                     DataRow row = dtable.NewRow();
                     row["Class"] = psf.Attribute1;

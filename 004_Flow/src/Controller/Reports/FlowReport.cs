@@ -1441,7 +1441,7 @@ namespace Flow.Controller.Reports
                 groupSortEnum = SortEnum.Ascending;
             }
 
-            Group group = this.Groups.Add("G" + field.ColumnName, field.ColumnName, groupSortEnum);
+            C1.C1Report.Group group = this.Groups.Add("G" + field.ColumnName, field.ColumnName, groupSortEnum);
 
             Field groupField;
 

@@ -83,7 +83,7 @@ namespace Flow.View.Catalog
 
 		private void ProductPackageRecordDisplay_EditItemInvoked(object sender, Flow.Lib.Helpers.EventArgs<ProductPackage> e)
 		{
-			
+			this.EditProductPackageInvoked(sender, e);
 		}
 
 		private void ProductPackageRecordDisplay_DeleteItemInvoked(object sender, Flow.Lib.Helpers.EventArgs<ProductPackage> e)
