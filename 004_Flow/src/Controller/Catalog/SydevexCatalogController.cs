@@ -157,6 +157,14 @@ namespace Flow.Controller.Catalog
         {
             // GetCatalog returns null on any WebException. In that case nothing is written and no
             // dialog is shown.
+            // The catalog is asked for with a token got from the catalog login in the preferences.
+            if (AccessToken == null)
+            {
+                var catalogRequest = _flowCatalogController.FlowController.ProjectController.FlowMasterDataContext.PreferenceManager.Upload.CatalogRequest;
+                string auth = Authenticate(catalogRequest.GetCatalogUsername, catalogRequest.GetCatalogPassword, _catURL);
+                if (!String.IsNullOrEmpty(auth))
+                    AccessToken = new JavaScriptSerializer().Deserialize<AuthenticateResults>(auth).access_token;
+            }
             string currToken = GetCatalog(_catURL, AccessToken);
             if (currToken == null)
                 return;
