@@ -13,9 +13,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Web.Script.Serialization;
 using System.Windows.Threading;
-using Flow.Lib.Utilities;
 using Flow.Lib.Helpers;
-using Flow.Lib.Helpers.DPInk;
 
 namespace Flow.Controller.Catalog
 {
@@ -159,6 +157,14 @@ namespace Flow.Controller.Catalog
         {
             // GetCatalog returns null on any WebException. In that case nothing is written and no
             // dialog is shown.
+            // The catalog is asked for with a token got from the catalog login in the preferences.
+            if (AccessToken == null)
+            {
+                var catalogRequest = _flowCatalogController.FlowController.ProjectController.FlowMasterDataContext.PreferenceManager.Upload.CatalogRequest;
+                string auth = Authenticate(catalogRequest.GetCatalogUsername, catalogRequest.GetCatalogPassword, _catURL);
+                if (!String.IsNullOrEmpty(auth))
+                    AccessToken = new JavaScriptSerializer().Deserialize<AuthenticateResults>(auth).access_token;
+            }
             string currToken = GetCatalog(_catURL, AccessToken);
             if (currToken == null)
                 return;
@@ -784,7 +790,7 @@ namespace Flow.Controller.Catalog
                         thispn.Y = n.Y;
                         thispn.PrimaryKey = n.ID;
                         thispn.ResourceURL = n.ID.ToString();
-                        thispn.Type = (int)NordaTiaProductNode.ProductNodeType.Image;
+                        thispn.Type = (int)NordaTiaProductNodeType.Image;
                         thispn.NordaTiaProduct = thisp;
                         thispn.NordaTiaProductID = thisp.NordaTiaProductID;
                         dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
