@@ -113,9 +113,16 @@ namespace System.Data.SqlServerCe
             return _types[ordinal];
         }
 
+        /// <summary>
+        /// SQLite's schema, with each column typed as SQL CE types it (LINQ to SQL buffers an open
+        /// reader into a DataTable of these types when a second query runs).
+        /// </summary>
         public override DataTable GetSchemaTable()
         {
-            return _inner.GetSchemaTable();
+            DataTable schema = _inner.GetSchemaTable();
+            foreach (DataRow row in schema.Rows)
+                row["DataType"] = GetFieldType((int)row["ColumnOrdinal"]);
+            return schema;
         }
 
         public override IEnumerator GetEnumerator()

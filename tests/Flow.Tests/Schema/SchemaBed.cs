@@ -40,19 +40,7 @@ namespace Flow.Tests.Schema
 				{
 					TestFolders.Use();
 					DbVersionManager.CopyNewInstallFlowMaster(MasterPath);
-					// FieldDataType's conversions read the data types through a context opened on
-					// PathToFlowMaster that wires up the project templates; that reads a template's
-					// event triggers while another reader is open, which the SQL Server Compact
-					// stand-in cannot buffer yet (its GetSchemaTable reports SQLite's column types).
-					// A copy without templates serves the data types meanwhile.
-					string typesPath = Path.Combine(TestFolders.NewFolder(), "FlowMaster.sdf");
-					File.Copy(MasterPath, typesPath);
-					using (SqlCeConnection types = new SqlCeConnection("Data Source=" + typesPath))
-					{
-						types.Open();
-						new SqlCeCommand("DELETE FROM ProjectTemplate", types).ExecuteNonQuery();
-					}
-					AppDomain.CurrentDomain.SetData("PathToFlowMaster", typesPath);
+					AppDomain.CurrentDomain.SetData("PathToFlowMaster", MasterPath);
 					master = new FlowMasterDataContext(new SqlCeConnection("Data Source=" + MasterPath + ";Max Database Size=1024;"));
 					Organization school = new Organization { OrganizationGuid = Guid.NewGuid(), OrganizationTypeID = 1, OrganizationName = "Lincoln Elementary", DateCreated = DateTime.Now };
 					master.Organizations.InsertOnSubmit(school);
