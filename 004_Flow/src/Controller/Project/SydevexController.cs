@@ -433,6 +433,9 @@ namespace Flow.Controller.Project
       request.Method = method;
       request.UserAgent = "Flow/" + FlowContext.GetFlowVersion();
       request.Accept = accept;
+      // The sign-in check runs while Flow starts, so an unreachable service must not hold it up
+      // for long.
+      request.Timeout = 15000;
       if (!string.IsNullOrEmpty(accessToken))
         request.Headers.Add("Authorization: Bearer " + accessToken);
       if (payload != null)
