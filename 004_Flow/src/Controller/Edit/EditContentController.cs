@@ -11,15 +11,12 @@ using Flow.Controller;
 using Flow.Controls.View.RecordDisplay;
 using Flow.Schema.LinqModel.DataContext;
 using Flow.Lib.Helpers;
-using Flow.Lib.Printer;
 using Flow.Schema.LinqModel;
-using Flow.UI.Interfaces;
 using Flow.View.Dialogs;
 using Flow.View.Edit;
 using Microsoft.WindowsAPICodePack.Dialogs;
 using NLog;
 using Xceed.Wpf.DataGrid;
-using Image = Flow.Lib.Image;
 using MessageBox = Flow.View.Dialogs.FlowMessageBox;
 using System.Diagnostics;
 

@@ -4,7 +4,6 @@ using Flow.Controller.Project;
 using Flow.Controller;
 using Flow.Schema.LinqModel.DataContext;
 using Flow.Lib.Helpers;
-using Flow.Lib.Printer;
 using Flow.Schema.LinqModel;
 using Flow.View.Dialogs;
 using JalriDex.Util;

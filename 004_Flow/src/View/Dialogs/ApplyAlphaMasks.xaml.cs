@@ -1,7 +1,6 @@
 using Flow.Controller.Project;
 using Flow.Lib;
 using Flow.Lib.Helpers;
-using Flow.Lib.Persistence;
 using Flow.Schema.LinqModel.DataContext;
 using NLog;
 using System;

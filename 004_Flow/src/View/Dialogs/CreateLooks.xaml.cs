@@ -14,11 +14,9 @@ using Flow.Controller.Project;
 using Flow.Designer.Lib.Service;
 using Flow.Designer.Model;
 using Flow.Lib;
-using Flow.Lib.GreenScreenService;
 using Flow.Lib.Helpers;
 using Flow.Lib.Persister;
 using Flow.Schema.LinqModel.DataContext;
-using Flow.Service;
 using NLog;
 
 namespace Flow.View.Dialogs

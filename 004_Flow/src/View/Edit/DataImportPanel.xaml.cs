@@ -27,8 +27,8 @@ namespace Flow.View.Edit
     public partial class DataImportPanel : ProjectPanelBase, IComponentConnector, IStyleConnector
     {
         private DataTable _sourceDataTable;
-        private DataGridCollectionView? _view;
-        private FlowImportDataSource? _dataSource;
+        private DataGridCollectionView _view;
+        private FlowImportDataSource _dataSource;
         private bool _dataLoaded;
 
         private static Logger logger  = LogManager.GetCurrentClassLogger();
@@ -82,7 +82,7 @@ namespace Flow.View.Edit
         /// A project switch drops all mappings, so no column stays mapped to a field from the
         /// previous project.
         /// </summary>
-        private void ProjectController_PropertyChanged(object? sender, PropertyChangedEventArgs e)
+        private void ProjectController_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             // Clear out user selections if the current project controller changes
             // Fixes VC-168 - A column can still be mapped to a field in a project after that field is deleted.
@@ -150,7 +150,7 @@ Please close the other program and try to import it again.") { CancelButtonVisib
                 Reset(selectedPath);
                 // The image directory defaults to the folder of the chosen source file. Browsing
                 // can replace it.
-                txtImageDir.Text = new FileInfo(selectedPath).Directory!.FullName;
+                txtImageDir.Text = new FileInfo(selectedPath).Directory.FullName;
                 
                 PreviewData();
                 
@@ -179,7 +179,7 @@ Please close the other program and try to import it again.") { CancelButtonVisib
                 // source and clears the mappings, so a preview always starts from an unread file.
                 // This needs a data source from an earlier Reset, which only happens after a file
                 // is chosen.
-                if (!_dataSource!.IsMsAccessSource && !_dataSource.IsMsExcelSource)
+                if (!_dataSource.IsMsAccessSource && !_dataSource.IsMsExcelSource)
                 {
                     // not auto detected, must be a flat file
                     Reset(txtSourceDataFileName.Text);
@@ -267,9 +267,9 @@ Please close the other program and try to import it again.") { CancelButtonVisib
             lsvColumnMappings.SelectedItem = e.Data;       //Allows you to right click without missing the column VC-790
         }
 
-        private void uxColumnProperties_SubjectFieldSelected(object sender, EventArgs<ISubjectField?> e)
+        private void uxColumnProperties_SubjectFieldSelected(object sender, EventArgs<ISubjectField> e)
         {
-            var mapping = ((sender as UserControl)!.DataContext as ImportColumnPair<ProjectSubjectField>)!;
+            var mapping = ((sender as UserControl).DataContext as ImportColumnPair<ProjectSubjectField>);
             ImportColumnMappings.AssignDestinationField(mapping, e.Data);
             logger.Info("Column mapping selected in Data Import: source='{0}' destination='{1}'", mapping.SourceField.SubjectFieldDisplayName, mapping.DestinationField.SubjectFieldDisplayName);
         }
@@ -356,17 +356,17 @@ Please close the other program and try to import it again.") { CancelButtonVisib
             {
                 // The criterion is resolved back to its mapping by destination display name
                 // through the collection indexer.
-                if (ImportColumnMappings.Any(m => m.DestinationFieldDisplayName == (cmbFirstCriteria.SelectedValue as ImportColumnPair<ProjectSubjectField>)!.DestinationFieldDisplayName))
+                if (ImportColumnMappings.Any(m => m.DestinationFieldDisplayName == (cmbFirstCriteria.SelectedValue as ImportColumnPair<ProjectSubjectField>).DestinationFieldDisplayName))
                 {
-                    ImportColumnMappings.KeyFields.Add(ImportColumnMappings[(cmbFirstCriteria.SelectedValue as ImportColumnPair<ProjectSubjectField>)!.DestinationFieldDisplayName]);
+                    ImportColumnMappings.KeyFields.Add(ImportColumnMappings[(cmbFirstCriteria.SelectedValue as ImportColumnPair<ProjectSubjectField>).DestinationFieldDisplayName]);
                 }
             }
             //Add second criteria
             if (cmbSecondCriteria.SelectedValue != null)
             {
-                if (chkSecondCriteria.IsChecked == true && ImportColumnMappings.Any(m => m.DestinationFieldDisplayName == (cmbSecondCriteria.SelectedValue as ImportColumnPair<ProjectSubjectField>)!.DestinationFieldDisplayName))
+                if (chkSecondCriteria.IsChecked == true && ImportColumnMappings.Any(m => m.DestinationFieldDisplayName == (cmbSecondCriteria.SelectedValue as ImportColumnPair<ProjectSubjectField>).DestinationFieldDisplayName))
                 {
-                    ImportColumnMappings.KeyFields.Add(ImportColumnMappings[(cmbSecondCriteria.SelectedValue as ImportColumnPair<ProjectSubjectField>)!.DestinationFieldDisplayName]);
+                    ImportColumnMappings.KeyFields.Add(ImportColumnMappings[(cmbSecondCriteria.SelectedValue as ImportColumnPair<ProjectSubjectField>).DestinationFieldDisplayName]);
                 }
             }
             //Add third criteria
@@ -374,9 +374,9 @@ Please close the other program and try to import it again.") { CancelButtonVisib
             {
                 // The third criterion counts only while its checkbox is enabled, which the XAML
                 // ties to the second criterion being checked.
-                if (chkThirdCriteria.IsChecked == true && chkThirdCriteria.IsEnabled == true && ImportColumnMappings.Any(m => m.DestinationFieldDisplayName == (cmbThirdCriteria.SelectedValue as ImportColumnPair<ProjectSubjectField>)!.DestinationFieldDisplayName))
+                if (chkThirdCriteria.IsChecked == true && chkThirdCriteria.IsEnabled == true && ImportColumnMappings.Any(m => m.DestinationFieldDisplayName == (cmbThirdCriteria.SelectedValue as ImportColumnPair<ProjectSubjectField>).DestinationFieldDisplayName))
                 {
-                    ImportColumnMappings.KeyFields.Add(ImportColumnMappings[(cmbThirdCriteria.SelectedValue as ImportColumnPair<ProjectSubjectField>)!.DestinationFieldDisplayName]);
+                    ImportColumnMappings.KeyFields.Add(ImportColumnMappings[(cmbThirdCriteria.SelectedValue as ImportColumnPair<ProjectSubjectField>).DestinationFieldDisplayName]);
                 }
             }
 
@@ -387,7 +387,7 @@ Please close the other program and try to import it again.") { CancelButtonVisib
             //if this preference is selected then update the visible fields to be the ones selected in the import tool.
             if (ProjectController.CustomSettings.UpdateVisiblefieldsFromMappedDataImport != null && ProjectController.CustomSettings.UpdateVisiblefieldsFromMappedDataImport == true)
             {
-                foreach(var psf in FlowController.ProjectController!.CurrentFlowProject!.FlowProjectDataContext.ProjectSubjectFields){
+                foreach(var psf in FlowController.ProjectController.CurrentFlowProject.FlowProjectDataContext.ProjectSubjectFields){
 
                     // A field stays visible if some mapping targets it, or if it is Ticket Code.
                     // All others are hidden in Capture and Edit.
@@ -427,13 +427,13 @@ Please close the other program and try to import it again.") { CancelButtonVisib
 
             String mappedField = "";
             
-            if ((ImportColumnPair<Schema.LinqModel.DataContext.ProjectSubjectField>?)cmbPackageField.SelectedValue != null) {
+            if ((ImportColumnPair<Schema.LinqModel.DataContext.ProjectSubjectField>)cmbPackageField.SelectedValue != null) {
                 mappedField = ((ImportColumnPair<Schema.LinqModel.DataContext.ProjectSubjectField>)cmbPackageField.SelectedValue).SourceField.SubjectFieldDisplayName;
             }
 
             String mappedFieldValue = "";
             // Test package values separated by ; with map and count separated by -
-            foreach (DataRow row in dataTable.Rows!)
+            foreach (DataRow row in dataTable.Rows)
             {
                 mappedFieldValue = "";
                 // With no package column chosen, mappedField stays empty and no row is checked.
@@ -443,15 +443,15 @@ Please close the other program and try to import it again.") { CancelButtonVisib
                 }
 
                 if (!string.IsNullOrEmpty(mappedFieldValue)){
-                    foreach (var packageString in mappedFieldValue.Split(";").ToList()){
+                    foreach (var packageString in mappedFieldValue.Split(';').ToList()){
                         if (packageString.Length > 0 && packageString.Contains("-")){
-                            var codes = packageString.Split("-");
+                            var codes = packageString.Split('-');
 
                             var map = codes[0];
                             var count = codes[1];
 
                             if(map.Contains(",")){
-                                var codes2 = map.Split(",");
+                                var codes2 = map.Split(',');
                                 map = codes2[0];
                             }
 
@@ -474,14 +474,14 @@ Please close the other program and try to import it again.") { CancelButtonVisib
         public bool TestForRequiredFieldsMapped(DataTable dataTable, out String fieldName)
         {
             fieldName = "";
-            foreach (ProjectSubjectField sField in ProjectController.CurrentFlowProject!.ProjectSubjectFieldList!)
+            foreach (ProjectSubjectField sField in ProjectController.CurrentFlowProject.ProjectSubjectFieldList)
             {
                 if (sField.SubjectFieldDisplayName != "SubjectID" && sField.SubjectFieldDisplayName != "Package Summary" && sField.SubjectFieldDisplayName != "Ticket Code" && sField.IsRequiredField)
                 {
                     //The field is required, so check to see if it is mapped
                     bool isMappedField = false;
 
-                    foreach (var csmMap in ImportColumnMappings!)
+                    foreach (var csmMap in ImportColumnMappings)
                     {
                         if (csmMap.DestinationFieldDisplayName == sField.SubjectFieldDisplayName)
                         {
@@ -502,13 +502,13 @@ Please close the other program and try to import it again.") { CancelButtonVisib
         {
             fieldName = "";
             //Go through the project columns to see if the are required fields
-            foreach (ProjectSubjectField sField in ProjectController.CurrentFlowProject!.ProjectSubjectFieldList!)
+            foreach (ProjectSubjectField sField in ProjectController.CurrentFlowProject.ProjectSubjectFieldList)
             {
                 if (sField.SubjectFieldDisplayName != "SubjectID" && sField.SubjectFieldDisplayName != "Package Summary" && sField.SubjectFieldDisplayName != "Ticket Code" && sField.IsRequiredField)
                 {
                     //The field is required
                     //Get the mapped source data column to check for null values
-                    foreach (DataRow csmMap in dataTable.Rows!)
+                    foreach (DataRow csmMap in dataTable.Rows)
                     {
                         // The indexer finds the mapping by destination name, which the
                         // required-mapped check guarantees exists.
@@ -531,14 +531,14 @@ Please close the other program and try to import it again.") { CancelButtonVisib
             fieldValue = "";
 
             //Go through the project columns to see if the are standard(int, date) fields
-            foreach (ProjectSubjectField sField in ProjectController.CurrentFlowProject!.ProjectSubjectFieldList!)
+            foreach (ProjectSubjectField sField in ProjectController.CurrentFlowProject.ProjectSubjectFieldList)
             {
                 if (sField.SubjectFieldDisplayName != "SubjectID" && sField.SubjectFieldDisplayName != "Package Summary" && sField.SubjectFieldDisplayName != "Ticket Code")
                 {
                     if (sField.SubjectFieldDataType == Schema.LinqModel.DataContext.ProjectSubjectField.TYPE_Date)
                     {
                         //Date type field, so check if values are valid date.
-                        foreach (DataRow csmMap in dataTable.Rows!)
+                        foreach (DataRow csmMap in dataTable.Rows)
                         {
                             if (ImportColumnMappings.Any(icm => icm.DestinationFieldDisplayName == sField.SubjectFieldDisplayName))
                             {
@@ -557,7 +557,7 @@ Please close the other program and try to import it again.") { CancelButtonVisib
                     if (sField.SubjectFieldDataType == ProjectSubjectField.TYPE_Int)
                     {
                         //int type field, so check if values are valid int.
-                        foreach (DataRow csmMap in dataTable.Rows!)
+                        foreach (DataRow csmMap in dataTable.Rows)
                         {
                             if (ImportColumnMappings.Any(icm => icm.DestinationFieldDisplayName == sField.SubjectFieldDisplayName))
                             {
@@ -611,15 +611,15 @@ Please close the other program and try to import it again.") { CancelButtonVisib
             selectedPackageField = "";
             selectedPackageImageField = "";
 
-            if ((ImportColumnPair<ProjectSubjectField>?)cmbImageField.SelectedValue != null) {
+            if ((ImportColumnPair<ProjectSubjectField>)cmbImageField.SelectedValue != null) {
                 selectedImageField = ((ImportColumnPair<ProjectSubjectField>)cmbImageField.SelectedValue).SourceField.SubjectFieldDisplayName;
             }
 
-            if ((ImportColumnPair<ProjectSubjectField>?)cmbPackageField.SelectedValue != null) {
+            if ((ImportColumnPair<ProjectSubjectField>)cmbPackageField.SelectedValue != null) {
                 selectedPackageField = ((ImportColumnPair<ProjectSubjectField>)cmbPackageField.SelectedValue).SourceField.SubjectFieldDisplayName;
             }
 
-            if ((ImportColumnPair<ProjectSubjectField>?)cmbPackageImageField.SelectedValue != null) {
+            if ((ImportColumnPair<ProjectSubjectField>)cmbPackageImageField.SelectedValue != null) {
                 selectedPackageImageField = ((ImportColumnPair<ProjectSubjectField>)cmbPackageImageField.SelectedValue).SourceField.SubjectFieldDisplayName;
             }
 
@@ -645,7 +645,7 @@ Please close the other program and try to import it again.") { CancelButtonVisib
             
         }
 
-        private void BeginDataImportThread(object? sender, DoWorkEventArgs e)
+        private void BeginDataImportThread(object sender, DoWorkEventArgs e)
         {
             var param = (ImportThreadParameters)e.Argument;
 
@@ -686,7 +686,7 @@ Please close the other program and try to import it again.") { CancelButtonVisib
         }
         
 
-        private void ImportDataWorker_RunWorkerCompleted(object? sender, RunWorkerCompletedEventArgs e)
+        private void ImportDataWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             if (ErrorImporting)
             {
@@ -719,7 +719,7 @@ Please close the other program and try to import it again.") { CancelButtonVisib
             // On first click, set all the appropriate fields to true
             foreach (var column in importColumnPairs)
             {
-                if (!column.DestinationField!.IsRequiredField)
+                if (!column.DestinationField.IsRequiredField)
                 {
                     isRequired = true;
                     break;
@@ -728,7 +728,7 @@ Please close the other program and try to import it again.") { CancelButtonVisib
 
             // Set all to the value, deselect on subsequent clicks
             foreach (var column in importColumnPairs)
-                column.DestinationField!.IsRequiredField = isRequired;
+                column.DestinationField.IsRequiredField = isRequired;
 
         }
 
@@ -738,7 +738,7 @@ Please close the other program and try to import it again.") { CancelButtonVisib
         /// </summary>
         private void IsScanKey_Check(object sender, RoutedEventArgs e)
         {
-            CheckBox? checkBox = e.OriginalSource as CheckBox;
+            CheckBox checkBox = e.OriginalSource as CheckBox;
             if (checkBox != null)
             {
                 var parameter = checkBox.Tag as ProjectSubjectField;
@@ -747,9 +747,9 @@ Please close the other program and try to import it again.") { CancelButtonVisib
                 {
                     foreach (var column in ImportColumnMappings.Where(m => m.DestinationField != null && !m.DestinationFieldIsName))
                     {
-                        if (parameter.ProjectSubjectFieldDesc != column.DestinationField!.ProjectSubjectFieldDesc)
+                        if (parameter.ProjectSubjectFieldDesc != column.DestinationField.ProjectSubjectFieldDesc)
                         {
-                            column.DestinationField!.IsScanKeyField = false;
+                            column.DestinationField.IsScanKeyField = false;
                         }
                     }
                 }
@@ -769,7 +769,7 @@ Please close the other program and try to import it again.") { CancelButtonVisib
             // On first click, set all the appropriate fields to true
             foreach (var column in importColumnPairs)
             {
-                if (!column.DestinationField!.IsProminentField)
+                if (!column.DestinationField.IsProminentField)
                 {
                     isProminent = true;
                     break;
@@ -778,7 +778,7 @@ Please close the other program and try to import it again.") { CancelButtonVisib
 
             // Set all to the value, deselect on subsequent clicks
             foreach (var column in importColumnPairs)
-                column.DestinationField!.IsProminentField = isProminent;
+                column.DestinationField.IsProminentField = isProminent;
         }
 
         /// <summary>
@@ -793,7 +793,7 @@ Please close the other program and try to import it again.") { CancelButtonVisib
             // On first click, set all the appropriate fields to true
             foreach (var column in importColumnPairs)
             {
-                if (!column.DestinationField!.IsSearchableField)
+                if (!column.DestinationField.IsSearchableField)
                 {
                     searchable = true;
                     break;
@@ -802,7 +802,7 @@ Please close the other program and try to import it again.") { CancelButtonVisib
 
             // Set all to the value, deselect on subsequent clicks
             foreach (var column in importColumnPairs)
-                column.DestinationField!.IsSearchableField = searchable;
+                column.DestinationField.IsSearchableField = searchable;
         }
 
         private void DelimiterRadioButton_Checked(object sender, RoutedEventArgs e)
@@ -851,9 +851,9 @@ Please close the other program and try to import it again.") { CancelButtonVisib
 
         private void btnDeleteMapping_Click(object sender, RoutedEventArgs e)
         {
-            var mapping = (sender as Button)!.DataContext as ImportColumnPair<ProjectSubjectField>;
-            ImportColumnMappings.AssignDestinationField(mapping!, null);
-            logger.Info("Clicked to delete mapping in Data Import: source='{0}' destination='{1}'", mapping!.SourceField, mapping.DestinationField);
+            var mapping = (sender as Button).DataContext as ImportColumnPair<ProjectSubjectField>;
+            ImportColumnMappings.AssignDestinationField(mapping, null);
+            logger.Info("Clicked to delete mapping in Data Import: source='{0}' destination='{1}'", mapping.SourceField, mapping.DestinationField);
         }
 
         /// <summary>

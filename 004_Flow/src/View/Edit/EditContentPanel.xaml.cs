@@ -12,7 +12,6 @@ using Flow.Schema.LinqModel.DataContext;
 using Flow.View.Edit;
 using Flow.View.Project.Base;
 using Flow.View.Reports;
-using ConfigSettings = Flow.Lib.Settings;
 using FlowContentController = Flow.Controller.Edit.EditContentController;
 using NLog;
 using Flow.View.Dialogs;

@@ -161,7 +161,7 @@ namespace Flow.View.Edit
                 return;
             // The subject's green-screen cache is cleared before the settings change so old
             // composites are not reused.
-            subjImage.Subject.ClearGSCache();
+            subjImage.Subject.ClearGSCache(null);
             subjImage.GreenScreenSettings = xml ?? "";
             subjImage.GreenScreenBackground = bg;  //null or empty when no settings 
             subjImage.DateModified = DateTime.Now;

@@ -21,7 +21,6 @@ using StructureMap;
 using NLog;
 
 
-using Microsoft.WindowsAPICodePack.Shell;
 using Flow.Lib.Helpers;
 
 using Microsoft.VisualBasic.FileIO;

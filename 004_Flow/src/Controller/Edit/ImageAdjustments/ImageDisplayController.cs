@@ -2,7 +2,6 @@ using Flow.View.Edit.ImageAdjustments;
 using System.Windows;
 using System.Windows.Controls;
 using Flow.Lib;
-using Microsoft.WindowsAPICodePack.Shell;
 using Flow.Lib.Helpers;
 using Flow.Schema.LinqModel.DataContext;
 

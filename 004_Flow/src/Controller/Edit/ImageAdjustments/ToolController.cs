@@ -1,7 +1,6 @@
 using Flow.View.Edit.ImageAdjustments;
 using Flow.Schema.LinqModel.DataContext;
 using System.Windows.Media.Effects;
-using Microsoft.WindowsAPICodePack.Shell;
 using System.Windows;
 
 namespace Flow.Controller.Edit.ImageAdjustments

@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace Flow.View.Edit
+{
+    /// <summary>
+    /// The panel OrganizationEditController is handed; it holds nothing of its own yet.
+    /// </summary>
+    public partial class OrganizationEditPanel : UserControl
+    {
+        public OrganizationEditPanel()
+        {
+            InitializeComponent();
+        }
+    }
+}
