@@ -188,13 +188,13 @@ Please close the other program and try to import it again.") { CancelButtonVisib
                 if (_dataSource == null)
                     return;
 
-                // Each source type takes different options. Flat files take the selected table,
+                // Each source type takes different options. Flat files take the header flag,
                 // Access takes the table and the header flag, and Excel takes only the header
                 // flag.
                 switch (_dataSource.SourceType)
                 {
                     case FlowImportDataSourceType.FlatFile:
-                        _dataSource.SourceTable = cmbSourceTables.SelectedValue as string;
+                        _dataSource.HasColumnHeaders = chkHasColumnHeaders.IsChecked.Value;
                         break;
                     case FlowImportDataSourceType.MsAccessFile:
                         _dataSource.SourceTable = cmbSourceTables.SelectedValue as string;
