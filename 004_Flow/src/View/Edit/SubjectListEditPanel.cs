@@ -42,6 +42,28 @@ namespace Flow.View.Edit
             : base() {
             this.InitializeComponent();
             this.SubjectListDataGrid.Loaded += new RoutedEventHandler(SubjectListDataGrid_Loaded);
+            this.DataContextChanged += (s, e) => BuildColumns();
+        }
+
+        /// <summary>
+        /// One column per name in the subject list's DataGridItemProperties (the project's fields),
+        /// each showing and editing that field of the subject; the column's field name is the
+        /// field's display name, which is how the columns are looked up.
+        /// </summary>
+        private void BuildColumns() {
+            FlowProject project = this.DataContext as FlowProject;
+            if ( project == null || project.SubjectList == null ) { return; }
+
+            this.SubjectListDataGrid.AutoGenerateColumns = false;
+            var gridColumns = ((System.Windows.Controls.DataGrid)this.SubjectListDataGrid).Columns;
+            gridColumns.Clear();
+            foreach ( string name in project.SubjectList.DataGridItemProperties ) {
+                gridColumns.Add( new DataGridTextColumn {
+                    Header = name,
+                    SortMemberPath = name,
+                    Binding = new System.Windows.Data.Binding( "SubjectData[" + name + "].Value" )
+                } );
+            }
         }
 
         /// <summary>
@@ -102,6 +124,12 @@ namespace Flow.View.Edit
         }
 
         void SubjectListDataGrid_Loaded( object sender, RoutedEventArgs e ) {
+            // Columns cleared while the grid was away (EditController.ClearDataGridColumns) are
+            // built again.
+            if ( this.SubjectListDataGrid.Columns.Count == 0 ) {
+                BuildColumns();
+            }
+
             //Make the columns that are always readonly
 
             if ( this.SubjectListDataGrid.Columns["SubjectID"] != null ) {
