@@ -1,0 +1,97 @@
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Linq;
+using Flow.Schema;
+using Flow.Schema.Import;
+using Flow.Schema.LinqModel.DataContext;
+using Flow.Tests.Lib;
+using Flow.Tests.Schema;
+using NPOI.HSSF.UserModel;
+using NPOI.SS.UserModel;
+using Xunit;
+
+namespace Flow.Tests.Edit
+{
+	/// <summary>
+	/// Job 55: a subject data file imported into a project as the data import panel drives it:
+	/// the file read through FlowImportDataSource, its columns mapped onto the project's fields,
+	/// then FlowProject.ImportData.
+	/// </summary>
+	[Collection("Schema")]
+	public class DataImportTests
+	{
+		public DataImportTests()
+		{
+			WpfStandIns.Register();
+		}
+
+		static Dictionary<string, Subject> ImportFile(string projectName, string file)
+		{
+			FlowProject project = SchemaBed.NewProject(projectName);
+			DataTable table = new FlowImportDataSource(file) { HasColumnHeaders = true }.Fill(new DataTable());
+			ImportColumnPairCollection<ProjectSubjectField> mappings = new ImportColumnPairCollection<ProjectSubjectField>(
+				table, project.FlowProjectDataContext.ProjectSubjectFields.ToList(), ImportColumnStrategies.AutomapAll);
+
+			List<string> issues = project.ImportData(mappings, table, null, null, Path.GetDirectoryName(file), "", false, "", null, "");
+
+			Assert.True(issues.Count == 0, string.Join("\n", issues));
+			return SchemaBed.Reload(project).SubjectList.ToDictionary(s => s.SubjectData["Student ID"].Value.ToString());
+		}
+
+		[Fact]
+		public void CsvRowsBecomeSubjects()
+		{
+			string file = Path.Combine(TestFolders.NewFolder(), "roster.csv");
+			File.WriteAllText(file,
+				"Last Name,First Name,Student ID,Grade\r\n" +
+				"\"Smith, Jr.\",Anna,007,5\r\n" +
+				"Jones,Ben,012,3\r\n" +
+				",,,\r\n");
+
+			Dictionary<string, Subject> subjects = ImportFile("Csv Import", file);
+
+			// Quoted commas stay in the value, a blank line is no subject, and zero-padded ids
+			// keep their zeros.
+			Assert.Equal(new[] { "007", "012" }, subjects.Keys.OrderBy(k => k).ToArray());
+			Assert.Equal("Smith, Jr.", subjects["007"].SubjectData["Last Name"].Value.ToString());
+			Assert.Equal("3", subjects["012"].SubjectData["Grade"].Value.ToString());
+		}
+
+		[Fact]
+		public void XlsRowsOfTheFirstSheetBecomeSubjects()
+		{
+			string file = Path.Combine(TestFolders.NewFolder(), "roster.xls");
+			HSSFWorkbook workbook = new HSSFWorkbook();
+			ISheet sheet = workbook.CreateSheet("Roster");
+			object[][] rows =
+			{
+				new object[] { "Last Name", "First Name", "Student ID", "Grade" },
+				new object[] { "Smith", "Anna", 1001d, 5d },
+				new object[] { "Jones", "Ben", 1002d, 3d },
+			};
+			for (int r = 0; r < rows.Length; r++)
+			{
+				IRow row = sheet.CreateRow(r);
+				for (int c = 0; c < rows[r].Length; c++)
+				{
+					if (rows[r][c] is string)
+						row.CreateCell(c).SetCellValue((string)rows[r][c]);
+					else
+						row.CreateCell(c).SetCellValue((double)rows[r][c]);
+				}
+			}
+			workbook.CreateSheet("Notes").CreateRow(0).CreateCell(0).SetCellValue("not imported");
+			using (FileStream stream = File.Create(file))
+			{
+				workbook.Write(stream);
+			}
+
+			Dictionary<string, Subject> subjects = ImportFile("Xls Import", file);
+
+			Assert.Equal(new[] { "1001", "1002" }, subjects.Keys.OrderBy(k => k).ToArray());
+			Assert.Equal("Anna", subjects["1001"].SubjectData["First Name"].Value.ToString());
+			Assert.Equal("3", subjects["1002"].SubjectData["Grade"].Value.ToString());
+		}
+	}
+}
