@@ -7,6 +7,7 @@ using Flow.Controller.Exceptions;
 using Flow.Designer;
 using Flow.Lib;
 using Flow.Lib.Exceptions;
+using Flow.Schema;
 using Flow.View;
 using Flow.View.Dialogs;
 using NLog;
@@ -40,6 +41,8 @@ namespace Flow
             ObjectFactory.Inject<ConfigRepository>(configRepository);
             ObjectFactory.Inject<IShowsNotificationProgress>(applicationPanel);
 
+            // The installed databases must exist before the controller seeds the master from them.
+            DbVersionManager.CopyNewInstallFlowMaster(Path.Combine(FlowContext.FlowConfigDirPath, "FlowMaster.sdf"));
             flowController = new FlowController(configRepository);
             ObjectFactory.Inject<FlowController>(flowController);
             flowController.UpdateDatabase(flowController.FlowMasterFile);

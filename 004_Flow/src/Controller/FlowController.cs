@@ -1564,7 +1564,6 @@ namespace Flow.Controller
         /// </summary>
         internal void UpdateDatabase(string p)
         {
-            Flow.Schema.DbVersionManager.CopyNewInstallFlowMaster(p);
             Flow.Schema.DbVersionManager.SynchFlowMaster(ProjectController.FlowMasterDataContext, p);
             Flow.Schema.DbVersionManager.ClearDbInstallDirectory();
         }
