@@ -5,6 +5,7 @@ using Flow.View.Dialogs;
 using Flow.Controls.ProgressNotificationControl;
 using Flow.Schema;
 using Flow.Schema.LinqModel.DataContext;
+using Flow.View.Capture;
 using Flow.View.Catalog;
 using Flow.View.Edit;
 using Flow.View.Edit.ImageAdjustments;
