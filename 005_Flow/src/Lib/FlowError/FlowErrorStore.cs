@@ -73,9 +73,8 @@ namespace Flow.Lib.FlowError
                 string path2 = bucketName + "/" + path;
 
                 TransferUtilityConfig config = new TransferUtilityConfig();
-                config.DefaultTimeout = new TimeSpan?(TimeSpan.FromMinutes(300.0));
                 var endpoint = RegionEndpoint.USEast1;
-                TransferUtility transferUtil = new TransferUtility(accessKey, secretAccessKey, endpoint, config);
+                TransferUtility transferUtil = new TransferUtility(new AmazonS3Client(accessKey, secretAccessKey, new AmazonS3Config { RegionEndpoint = endpoint, Timeout = TimeSpan.FromMinutes(300.0) }), config);
 
                 TransferUtilityUploadRequest request = new TransferUtilityUploadRequest();
                 request.FilePath = filePath;
@@ -96,5 +95,31 @@ namespace Flow.Lib.FlowError
         public FlowErrorStore FlowErrorStore { get; set; }
         public string ErrorMsg { get; set; }
         public WebServiceFlowErrorMessage() { }
+    }
+
+    /// <summary>
+    /// An error report as sent to support: where it happened (computer, version, edition,
+    /// project, studio) and what (the user's description, the stack trace).
+    /// </summary>
+    public class FlowErrorStore
+    {
+        public string ErrorID { get; set; }
+        public DateTime ErrorDate { get; set; }
+        public string ComputerId { get; set; }
+        public string ActivationKey { get; set; }
+        public string FlowVersion { get; set; }
+        public string FlowEdition { get; set; }
+        public string Memory { get; set; }
+        public string FlowUpTime { get; set; }
+        public string SessionID { get; set; }
+        public string SupportURL { get; set; }
+        public string ProjectName { get; set; }
+        public string Studio { get; set; }
+        public string Contact { get; set; }
+        public string Email { get; set; }
+        public string Phone { get; set; }
+        public string UserMessage { get; set; }
+        public string StackTrace { get; set; }
+        public FlowErrorStore() { }
     }
 }
