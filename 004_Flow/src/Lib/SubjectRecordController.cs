@@ -11,7 +11,6 @@ using Flow.Controller.Project;
 using Flow.View.Capture;
 using Flow.View.Dialogs;
 using NLog;
-using Flow.View.Controls;
 using Flow.Controls.View.ImageDisplay;
 using System.IO;
 using Flow.Lib.Helpers;

@@ -1,12 +1,9 @@
-using Flow.Controller.Hotfolder;
 using Flow.Lib;
 using Flow.Lib.Helpers;
 using Flow.Lib.Persister;
-using Flow.Schema.Linq;
 using Flow.Schema.LinqModel.DataContext;
 using Flow.Service;
 using Flow.View.Capture;
-using Flow.View.Commands;
 using Flow.View.Dialogs;
 using Flow.Model;
 

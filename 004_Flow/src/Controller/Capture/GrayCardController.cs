@@ -1,6 +1,5 @@
 using NLog;
 using Flow.Controller.Project;
-using Flow.Controller.Settings;
 using Flow.Lib.Helpers;
 using Flow.Lib.Persister;
 using Flow.Schema.LinqModel.DataContext;

@@ -2,7 +2,6 @@ using Flow.Controller;
 using Flow.Controller.Catalog;
 using Flow.Controller.Capture;
 using Flow.Lib;
-using Flow.Lib.Helper;
 using Flow.Model;
 using Flow.Schema.LinqModel.DataContext;
 using Flow.View.Dialogs;
@@ -13,10 +12,8 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using C1.WPF.C1Report;
 using Key = System.Windows.Input.Key;
 using MessageBox = System.Windows.MessageBox;
-using Flow.Lib.Log;
 using System.IO;
 
 namespace Flow.View.Capture {

@@ -2,7 +2,6 @@ using Flow.Lib;
 using Flow.Lib.Preferences;
 using Flow.Schema.LinqModel.DataContext;
 using Flow.View.Dialogs;
-using Flow.View.Hotfolder;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -17,7 +16,6 @@ using System.Windows.Media.Imaging;
 using Flow.Controller;
 using Flow.Lib.Helpers;
 using Flow.Model;
-using Flow.Schema.Utilities;
 
 namespace Flow.View.Capture
 {

@@ -14,10 +14,8 @@ using Flow.Controller;
 using System.Windows.Controls.Primitives;
 using Flow.Designer.Lib.SurfaceUi;
 using Flow.Lib;
-using Flow.Lib.DragDrop;
 using Flow.Lib.Helpers;
 using Flow.View.Capture;
-using Flow.Schema.LinqModel.Shared;
 using StructureMap;
 using Flow.Schema.LinqModel;
 

@@ -1,6 +1,5 @@
 using Flow.Lib;
 using Flow.Lib.Helpers;
-using Flow.Lib.Log;
 using Flow.Schema.LinqModel.DataContext;
 using System;
 using System.ComponentModel;
@@ -8,7 +7,6 @@ using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using Flow.View.Modals;
 using Flow.Lib.Preferences;
 using Flow.Controller;
 using Flow.Schema;

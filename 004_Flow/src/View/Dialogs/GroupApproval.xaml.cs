@@ -5,16 +5,12 @@ using System;
 using System.Linq;
 using Flow.Controller;
 using Flow.Schema.LinqModel.DataContext;
-using Flow.View.CustomData;
 using Flow.Lib;
 using System.Collections.Generic;
 using System.ComponentModel;
 using Flow.Lib.Helpers;
 using System.Windows.Documents;
-using Flow.GreenScreen.Engine;
-using GreenScreen.iOS;
 using Flow.Controls.View.OrderForm;
-using Flow.Controls.Helpers;
 using System.Dynamic;
 
 namespace Flow.View.Dialogs

@@ -1,10 +1,8 @@
 using Flow.Controller;
 using Flow.Controller.Project;
 using Flow.Controls;
-using Flow.Controls.ImageEditor.UserControls;
 using Flow.Lib;
 using Flow.Lib.Helpers;
-using Flow.Lib.Log;
 using Flow.Schema.LinqModel;
 using Flow.Schema.LinqModel.DataContext;
 using Microsoft.VisualBasic.FileIO;
@@ -17,7 +15,6 @@ using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Interop;
-using Flow.Controls.Wpf;
 using System.Windows.Input;
 using System.Xml;
 using System.Globalization;
