@@ -388,7 +388,7 @@ namespace Flow.Lib
 						// the file name without its extension. If the separator appears only in a
 						// folder name, the "last part" is the whole name, which is still tried
 						// when its length is 8 or 11.
-						string pattern = Path.GetFileNameWithoutExtension(fileName).Split(" ").LastOrDefault();
+						string pattern = Path.GetFileNameWithoutExtension(fileName).Split(' ').LastOrDefault();
 						// if we have a match then goto that ticket
 						if (pattern.Length == 8 || pattern.Length == 11) {
 							found = FlowController.ProjectController.GotoTicketID(pattern);
@@ -400,7 +400,7 @@ namespace Flow.Lib
 					// look for an 8 or 11 character string after the last dash
 					if (fileName.Contains("-"))
 					{
-						string pattern = Path.GetFileNameWithoutExtension(fileName).Split("-").LastOrDefault();
+						string pattern = Path.GetFileNameWithoutExtension(fileName).Split('-').LastOrDefault();
 						// if we have a match then goto that ticket
 						if (pattern.Length == 8 || pattern.Length == 11)
 						{
@@ -413,7 +413,7 @@ namespace Flow.Lib
 					// look for an 8 or 11 character string after the last underscore
 					if (fileName.Contains("_"))
 					{
-						string pattern = Path.GetFileNameWithoutExtension(fileName).Split("_").LastOrDefault();
+						string pattern = Path.GetFileNameWithoutExtension(fileName).Split('_').LastOrDefault();
 						// if we have a match then goto that ticket
 						if (pattern.Length == 8 || pattern.Length == 11)
 						{

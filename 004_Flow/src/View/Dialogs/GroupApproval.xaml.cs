@@ -87,7 +87,7 @@ namespace Flow.View.Dialogs
             Title = FlowController.ProjectController.FlowMasterDataContext.PreferenceManager.Application.ApproveGroupsDescription;
             // The header shows only the last space-separated word of the description. For example,
             // "Approve Class Groups" gives "Groups".
-            lblGroupsHeader.Content = FlowController.ProjectController.FlowMasterDataContext.PreferenceManager.Application.ApproveGroupsDescription.Split(" ").LastOrDefault();
+            lblGroupsHeader.Content = FlowController.ProjectController.FlowMasterDataContext.PreferenceManager.Application.ApproveGroupsDescription.Split(' ').LastOrDefault();
 
         }
 

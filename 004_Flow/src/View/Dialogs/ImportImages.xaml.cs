@@ -100,7 +100,7 @@ namespace Flow.View.Dialogs
                         // comma field; an empty file or a line with fewer than three fields throws
                         // here.
                         var data = File.ReadAllLines(file)[0];
-                        var pdata = data.Split(",")[2];
+                        var pdata = data.Split(',')[2];
                         var validDate = DateTime.TryParse(pdata, out DateTime foundDate);
                         if (validDate)
                         {
@@ -162,7 +162,7 @@ namespace Flow.View.Dialogs
                         string barcodeValue;
                         string time;
                         string date;
-                        string[] parts = line.Split(",");
+                        string[] parts = line.Split(',');
                         barcodeValue = parts[0].Trim().Replace("*", "");
                         time = parts[1].Trim();
                         date = parts[2].Trim();
@@ -215,7 +215,7 @@ namespace Flow.View.Dialogs
                 var lastNst = "";
                 foreach (var line in scanLines)
                 {
-                    var thisLineParts = line.Split(",");
+                    var thisLineParts = line.Split(',');
                     var barcodeValue = thisLineParts[0];
                     var time = thisLineParts[1];
                     var date = thisLineParts[2];
@@ -357,7 +357,7 @@ namespace Flow.View.Dialogs
                 // The combo text is whatever follows the last '.' of the barcode field, so a
                 // ".nst.12345678" scan shows as "12345678".
                 var lastPart = line.Split(',')[0].Split('.').Last();
-                var thisLineParts = line.Split(",");
+                var thisLineParts = line.Split(',');
                 var time = thisLineParts[1];
                 var date = thisLineParts[2];
                 var parsedTime = DateTime.ParseExact(date + " " + time, "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
@@ -421,7 +421,7 @@ namespace Flow.View.Dialogs
                     foreach (var file in files.Where(f => f.ToLower().EndsWith(".txt")))
                     {
                         var data = File.ReadAllLines(file)[0];
-                        var pdata = data.Split(",")[2];
+                        var pdata = data.Split(',')[2];
                         var validDate = DateTime.TryParse(pdata, out DateTime foundDate);
                         if (validDate)
                         {
@@ -454,7 +454,7 @@ namespace Flow.View.Dialogs
                     string date;
                     foreach (var line in scanLines)
                     {
-                        string[] parts = line.Split(",");
+                        string[] parts = line.Split(',');
                         barcodeValue = parts[0].Trim();
                         time = parts[1].Trim();
                         date = parts[2].Trim();
@@ -490,7 +490,7 @@ namespace Flow.View.Dialogs
                     var lastNst = "";
                     foreach (var line in scanLines)
                     {
-                        var thisLineParts = line.Split(",");
+                        var thisLineParts = line.Split(',');
                         barcodeValue = thisLineParts[0];
                         time = thisLineParts[1];
                         date = thisLineParts[2];
