@@ -1,12 +1,12 @@
 namespace Flow.Model.Settings
 {
-    /// <summary>
-    /// The working folders of this machine, kept by ConfigRepository as ApplicationConfig.xml in
-    /// the config folder: where projects are worked on and which folder the camera drops into.
-    /// </summary>
-    public class ApplicationConfig
-    {
-        public string ProjectsWorkspace { get; set; }
-        public string HotfolderDirectory { get; set; }
-    }
+	/// <summary>
+	/// The machine's folders, kept by ConfigRepository as ApplicationConfig.xml in the config folder.
+	/// </summary>
+	public class ApplicationConfig
+	{
+		public string HotfolderDirectory { get; set; }
+
+		public string ProjectsWorkspace { get; set; }
+	}
 }
