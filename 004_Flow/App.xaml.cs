@@ -96,6 +96,8 @@ namespace Flow
             {
                 if (flowController.AutoSYDEVEXSync != null)
                     flowController.AutoSYDEVEXSync.Stop();
+                if (flowController.AutoLTSync != null)
+                    flowController.AutoLTSync.Stop();
                 if (flowController.FlowServerCrawler != null)
                     flowController.FlowServerCrawler.Stop();
             }
