@@ -26,6 +26,8 @@ namespace System.Windows.Media.Imaging {
 using System; using System.Collections; using System.Collections.Generic; using System.Collections.ObjectModel;
 using System.Collections.Specialized; using System.ComponentModel; using System.Linq;
 [assembly: System.Reflection.AssemblyVersion(""4.0.0.0"")]
+namespace System.Windows { public class Window { public bool? ShowDialog() { return null; } } }
+namespace System.Windows.Controls { public class TextBlock { } public class Button { } }
 namespace System.Windows.Data {
   public class PropertyGroupDescription : GroupDescription { public PropertyGroupDescription(string p) { }
     public override object GroupNameFromItem(object item, int level, System.Globalization.CultureInfo culture) { return null; } }
