@@ -13,6 +13,7 @@ using Flow.Lib.Helpers;
 using Flow.Schema.LinqModel.DataContext;
 using Flow.ViewModel.Capture;
 using Flow.View;
+using Flow.View.Capture;
 using NLog;
 using System.Windows.Controls;
 using System.ComponentModel;

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Flow.Lib.Helpers;
 using Flow.Schema.LinqModel.DataContext;
-using Flow.Controls.View.PaginationUI;
 using Flow.Controls.View.RecordDisplay;
 using NLog;
 

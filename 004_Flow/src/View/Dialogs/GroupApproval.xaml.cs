@@ -4,6 +4,7 @@ using System.Windows;
 using System;
 using System.Linq;
 using Flow.Controller;
+using Flow.View.Capture;
 using Flow.Schema.LinqModel.DataContext;
 using Flow.Lib;
 using System.Collections.Generic;
