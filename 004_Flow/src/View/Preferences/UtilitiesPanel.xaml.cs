@@ -1,17 +1,13 @@
 namespace Flow.View.Preferences
 {
-    using Flow.Controller.FlowWeb;
-    using Flow.Controller.Preferences;
-    using Flow.Controller.ReportGenerator;
-    using Flow.Lib;
-    using Flow.Lib.Cryptography;
-    using Flow.Lib.Helpers;
+        using Flow.Controller.Preferences;
+        using Flow.Lib;
+        using Flow.Lib.Helpers;
     using Flow.Lib.Preferences;
     using Flow.Schema.LinqModel.DataContext;
     using Flow.View.Dialogs;
     using Flow.View.Project.ProjectTemplate.Base;
-    using Flow.View.Share;
-    using Microsoft.Win32;
+        using Microsoft.Win32;
     using NLog;
     using System;
     using System.ComponentModel;
@@ -745,7 +741,7 @@ namespace Flow.View.Preferences
             // is tried last. The first one that opens the database is kept in connectionString. If
             // none open, connectionString is left holding the last attempt, and the Open below
             // throws.
-            passwordList.AddRange(passwords.Split(",,"));
+            passwordList.AddRange(passwords.Split(new[] { ",," }, StringSplitOptions.None));
             passwordList.Add("");
             foreach (string p in passwordList)
             {
