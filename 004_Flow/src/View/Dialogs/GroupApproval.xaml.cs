@@ -4,6 +4,7 @@ using System.Windows;
 using System;
 using System.Linq;
 using Flow.Controller;
+using Flow.View.Capture;
 using Flow.Schema.LinqModel.DataContext;
 using Flow.Lib;
 using System.Collections.Generic;
@@ -87,7 +88,7 @@ namespace Flow.View.Dialogs
             Title = FlowController.ProjectController.FlowMasterDataContext.PreferenceManager.Application.ApproveGroupsDescription;
             // The header shows only the last space-separated word of the description. For example,
             // "Approve Class Groups" gives "Groups".
-            lblGroupsHeader.Content = FlowController.ProjectController.FlowMasterDataContext.PreferenceManager.Application.ApproveGroupsDescription.Split(" ").LastOrDefault();
+            lblGroupsHeader.Content = FlowController.ProjectController.FlowMasterDataContext.PreferenceManager.Application.ApproveGroupsDescription.Split(' ').LastOrDefault();
 
         }
 
