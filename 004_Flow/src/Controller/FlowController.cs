@@ -1380,7 +1380,7 @@ namespace Flow.Controller
                 // one group image add one entry, not three.
                 var groupImages = subjectImagesList.Where(i => i.IsGroupImage).GroupBy(i => i.GroupImageGuid).Select(g => g.First());
                 var adjustImagesList = new FlowObservableCollection<SubjectImage>(singleImages.Concat(groupImages));
-                ProjectController.CurrentFlowProject.MainDispatcher.Invoke(DispatcherPriority.Normal, new Action(() => (_imageAdjustments.ImageListContoller.ProjectImageList = adjustImagesList)));
+                ProjectController.CurrentFlowProject.MainDispatcher.Invoke(DispatcherPriority.Normal, new Action(() => _imageAdjustments.ImageListContoller.ProjectImageList = adjustImagesList));
                 try
                 {
                     // The saved position can point past the end if the view changed while the
