@@ -19,7 +19,7 @@ namespace Flow.Tests.Schema
 namespace System.Windows.Media { public class ImageSource { } }
 namespace System.Windows.Media.Imaging {
   public class BitmapSource : System.Windows.Media.ImageSource { public int PixelWidth { get; set; } public int PixelHeight { get; set; } }
-  public class BitmapImage : BitmapSource { public void BeginInit() {} public void EndInit() {} public System.Uri UriSource { get; set; } }
+  public class BitmapImage : BitmapSource { public void BeginInit() {} public void EndInit() {} public System.Uri UriSource { get; set; } public System.IO.Stream StreamSource { get; set; } }
 }
 namespace System.Windows.Resources { public class AssemblyAssociatedContentFileAttribute : System.Attribute { public AssemblyAssociatedContentFileAttribute(string path) { } } }";
 
