@@ -33,7 +33,7 @@ namespace Flow.Controller.WorkFlow
 
         protected override void OnSetFlowController()
         {
-            lstGalleries.SetBinding(ItemsControl.ItemsSourceProperty, new Binding("LiveFlowProjectGalleries") { Source = FlowMasterDataContext, IsAsync = true });
+            lstGalleries.SetBinding(ItemsControl.ItemsSourceProperty, new Binding("LiveFlowProjectGalleries") { Source = FlowMasterDataContext });
             ShowProjectGallery();
         }
 
