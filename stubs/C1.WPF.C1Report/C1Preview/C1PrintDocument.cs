@@ -1,18 +1,14 @@
-// Stand-in for ComponentOne Preview: C1.C1Preview.C1PrintDocument, a document of render objects
-// (text fields, tables, lines) in its Body. It is shown and printed as a WPF flow document laid out
-// on its pages (FixedDocumentSequence, PrintDialog), and Export writes it by the file's extension:
-// .htm/.html as HTML, .xls as an Excel 2003 XML workbook (SpreadsheetML, which Excel opens with a
-// notice about the extension), anything else (.pdf) as a plain-text PDF in Courier. The exports
-// keep the text, tables and page breaks, not the fonts, colours or exact positions.
+// Stand-in for ComponentOne Preview: C1.C1Preview.C1PrintDocument, a document of render objects in
+// its Body with its page settings. The stand-in has no renderer: the preview shows an empty
+// document, printing prints nothing, and Export writes a plain-text file saying it stands in.
 using System.IO;
+using System.Windows.Documents;
 
 namespace C1.C1Preview
 {
 	public class C1PrintDocument
 	{
-		// XPS package behind the last FixedDocumentSequence, kept alive with it (typed object so
-		// that the class loads without the WPF assemblies).
-		private object _xps;
+		internal const string StandInText = "This file stands in for a report: the program runs without its report engine, so the report is not rendered.";
 
 		public C1PrintDocument()
 		{
@@ -24,57 +20,34 @@ namespace C1.C1Preview
 
 		public PageLayout PageLayout { get; private set; }
 
-		/// <summary>The document's data schema; the stand-in has no data binding, so this is null.</summary>
 		public object DataSchema
 		{
 			get { return null; }
 		}
 
-		/// <summary>The document laid out on pages, for a WPF DocumentViewer.</summary>
-		public System.Windows.Documents.FixedDocumentSequence FixedDocumentSequence
+		public FixedDocumentSequence FixedDocumentSequence
 		{
-			get
-			{
-				object xps;
-				System.Windows.Documents.FixedDocumentSequence sequence = FlowDocumentWriter.ToFixedDocumentSequence(this, out xps);
-				_xps = xps;
-				return sequence;
-			}
+			get { return new FixedDocumentSequence(); }
 		}
 
-		/// <summary>Starts building the document: the body is emptied.</summary>
 		public void StartDoc()
 		{
 			Body.Children.Clear();
 		}
 
-		/// <summary>Ends building the document.</summary>
 		public void EndDoc()
 		{
 		}
 
-		/// <summary>Shows the print dialog and prints the document; false when cancelled.</summary>
+		/// <summary>Prints nothing; false, as when the print dialog is cancelled.</summary>
 		public bool PrintDialog()
 		{
-			return FlowDocumentWriter.Print(this);
+			return false;
 		}
 
-		/// <summary>Writes the document to the file, in the format its extension names (PDF otherwise).</summary>
 		public void Export(string fileName)
 		{
-			string extension = Path.GetExtension(fileName).ToLowerInvariant();
-			if (extension == ".htm" || extension == ".html")
-			{
-				HtmlWriter.Write(this, fileName);
-			}
-			else if (extension == ".xls")
-			{
-				XlsWriter.Write(this, fileName);
-			}
-			else
-			{
-				PdfWriter.Write(this, fileName);
-			}
+			File.WriteAllText(fileName, StandInText);
 		}
 	}
 }

@@ -1,5 +1,4 @@
-// Stand-in for ComponentOne Preview: a style's grid lines (Style.GridLines); All sets every line
-// of a table.
+// Stand-in for ComponentOne Preview: a style's grid lines (Style.GridLines).
 namespace C1.C1Preview
 {
 	public class GridLinesDef

@@ -1,27 +1,27 @@
-// Stand-in for ComponentOne Preview: C1.C1Preview.LineDef, a line's width, colour and dash style
-// (used for table grid lines; a zero width draws no line).
+// Stand-in for ComponentOne Preview: C1.C1Preview.LineDef, a line's width, colour and dash style.
 using System.Drawing.Drawing2D;
+using Color = System.Windows.Media.Color;
 
 namespace C1.C1Preview
 {
 	public class LineDef
 	{
-		public LineDef(Unit width, System.Windows.Media.Color color)
+		public LineDef(Unit width, Color color)
 			: this(width, color, DashStyle.Solid)
 		{
 		}
 
-		public LineDef(Unit width, System.Windows.Media.Color color, DashStyle dashStyle)
+		public LineDef(Unit width, Color color, DashStyle dashStyle)
 		{
 			Width = width;
-			Argb = (uint)((color.A << 24) | (color.R << 16) | (color.G << 8) | color.B);
+			Color = color;
 			DashStyle = dashStyle;
 		}
 
-		internal Unit Width { get; private set; }
+		public Unit Width { get; private set; }
 
-		internal uint Argb { get; private set; }
+		public Color Color { get; private set; }
 
-		internal DashStyle DashStyle { get; private set; }
+		public DashStyle DashStyle { get; private set; }
 	}
 }

@@ -1,5 +1,4 @@
-// Stand-in for ComponentOne Preview: a style's padding (Style.Padding). All sets the four sides;
-// Top and Right set one side.
+// Stand-in for ComponentOne Preview: a style's padding (Style.Padding).
 namespace C1.C1Preview
 {
 	public class PaddingDef
@@ -8,33 +7,10 @@ namespace C1.C1Preview
 		{
 		}
 
-		public Unit All
-		{
-			set
-			{
-				LeftValue = value;
-				TopValue = value;
-				RightValue = value;
-				BottomValue = value;
-			}
-		}
+		public Unit All { get; set; }
 
-		public Unit Top
-		{
-			set { TopValue = value; }
-		}
+		public Unit Top { get; set; }
 
-		public Unit Right
-		{
-			set { RightValue = value; }
-		}
-
-		internal Unit? LeftValue { get; private set; }
-
-		internal Unit? TopValue { get; private set; }
-
-		internal Unit? RightValue { get; private set; }
-
-		internal Unit? BottomValue { get; private set; }
+		public Unit Right { get; set; }
 	}
 }

@@ -1,14 +1,16 @@
 // Stand-in for ComponentOne Preview: C1.C1Preview.RenderArea, a container of render objects (the
 // document body, a table cell's area).
+using System.Collections.Generic;
+
 namespace C1.C1Preview
 {
 	public class RenderArea : RenderObject
 	{
 		internal RenderArea()
 		{
-			Children = new RenderObjectCollection();
+			Children = new List<RenderObject>();
 		}
 
-		public RenderObjectCollection Children { get; private set; }
+		public List<RenderObject> Children { get; private set; }
 	}
 }

@@ -4,5 +4,7 @@ namespace C1.C1Preview
 	public class RenderField : RenderObject
 	{
 		public string Text { get; set; }
+
+		public Unit Height { get; set; }
 	}
 }

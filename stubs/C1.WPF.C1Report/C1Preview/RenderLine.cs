@@ -1,4 +1,4 @@
-// Stand-in for ComponentOne Preview: C1.C1Preview.RenderLine, a horizontal rule across the page.
+// Stand-in for ComponentOne Preview: C1.C1Preview.RenderLine, a horizontal rule.
 namespace C1.C1Preview
 {
 	public class RenderLine : RenderObject

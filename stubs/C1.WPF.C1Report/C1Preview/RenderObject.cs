@@ -1,5 +1,5 @@
-// Stand-in for ComponentOne Preview: C1.C1Preview.RenderObject, the base of everything placed in a
-// document body.
+// Stand-in for ComponentOne Preview: C1.C1Preview.RenderObject, the base of what is placed in a
+// document body or a table cell's area.
 namespace C1.C1Preview
 {
 	public abstract class RenderObject
@@ -7,17 +7,8 @@ namespace C1.C1Preview
 		protected RenderObject()
 		{
 			Style = new Style();
-			Width = Unit.Auto;
-			Height = Unit.Auto;
 		}
 
 		public Style Style { get; private set; }
-
-		public Unit Width { get; set; }
-
-		public Unit Height { get; set; }
-
-		/// <summary>Starts a new page before this object.</summary>
-		internal bool BreakBefore { get; set; }
 	}
 }

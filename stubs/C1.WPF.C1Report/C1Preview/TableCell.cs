@@ -4,13 +4,11 @@ namespace C1.C1Preview
 {
 	public class TableCell
 	{
-		private RenderArea _area;
-
 		internal TableCell()
 		{
 			Style = new Style();
+			Area = new RenderArea();
 			SpanRows = 1;
-			SpanCols = 1;
 		}
 
 		public string Text { get; set; }
@@ -19,16 +17,6 @@ namespace C1.C1Preview
 
 		public Style Style { get; private set; }
 
-		public RenderArea Area
-		{
-			get { return _area ?? (_area = new RenderArea()); }
-		}
-
-		internal int SpanCols { get; set; }
-
-		internal bool HasArea
-		{
-			get { return _area != null && _area.Children.Count > 0; }
-		}
+		public RenderArea Area { get; private set; }
 	}
 }

@@ -6,7 +6,7 @@ namespace C1.C1Preview
 {
 	public class TableCells
 	{
-		private readonly Dictionary<long, TableCell> _cells = new Dictionary<long, TableCell>();
+		private readonly Dictionary<KeyValuePair<int, int>, TableCell> _cells = new Dictionary<KeyValuePair<int, int>, TableCell>();
 
 		internal TableCells()
 		{
@@ -16,31 +16,15 @@ namespace C1.C1Preview
 		{
 			get
 			{
-				TableCell cell = Find(row, col);
-				if (cell == null)
+				KeyValuePair<int, int> key = new KeyValuePair<int, int>(row, col);
+				TableCell cell;
+				if (!_cells.TryGetValue(key, out cell))
 				{
 					cell = new TableCell();
-					_cells.Add(Key(row, col), cell);
-					RowCount = System.Math.Max(RowCount, row + 1);
-					ColCount = System.Math.Max(ColCount, col + 1);
+					_cells.Add(key, cell);
 				}
 				return cell;
 			}
-		}
-
-		internal int RowCount { get; private set; }
-
-		internal int ColCount { get; private set; }
-
-		internal TableCell Find(int row, int col)
-		{
-			TableCell cell;
-			return _cells.TryGetValue(Key(row, col), out cell) ? cell : null;
-		}
-
-		private static long Key(int row, int col)
-		{
-			return ((long)row << 32) | (uint)col;
 		}
 	}
 }

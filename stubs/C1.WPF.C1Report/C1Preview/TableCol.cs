@@ -1,5 +1,4 @@
-// Stand-in for ComponentOne Preview: C1.C1Preview.TableCol, a column of a RenderTable (its style
-// and, when set, its width).
+// Stand-in for ComponentOne Preview: C1.C1Preview.TableCol, a column of a RenderTable (its style).
 namespace C1.C1Preview
 {
 	public class TableCol
@@ -7,11 +6,8 @@ namespace C1.C1Preview
 		internal TableCol()
 		{
 			Style = new Style();
-			Width = Unit.Auto;
 		}
 
 		public Style Style { get; private set; }
-
-		internal Unit Width { get; set; }
 	}
 }

@@ -5,7 +5,7 @@ namespace C1.C1Preview
 {
 	public class TableCols
 	{
-		private readonly List<TableCol> _cols = new List<TableCol>();
+		private readonly Dictionary<int, TableCol> _cols = new Dictionary<int, TableCol>();
 
 		internal TableCols()
 		{
@@ -15,17 +15,14 @@ namespace C1.C1Preview
 		{
 			get
 			{
-				while (_cols.Count <= index)
+				TableCol col;
+				if (!_cols.TryGetValue(index, out col))
 				{
-					_cols.Add(new TableCol());
+					col = new TableCol();
+					_cols.Add(index, col);
 				}
-				return _cols[index];
+				return col;
 			}
-		}
-
-		internal int Count
-		{
-			get { return _cols.Count; }
 		}
 	}
 }

@@ -5,7 +5,7 @@ namespace C1.C1Preview
 {
 	public class TableRows
 	{
-		private readonly List<TableRow> _rows = new List<TableRow>();
+		private readonly Dictionary<int, TableRow> _rows = new Dictionary<int, TableRow>();
 
 		internal TableRows()
 		{
@@ -15,17 +15,14 @@ namespace C1.C1Preview
 		{
 			get
 			{
-				while (_rows.Count <= index)
+				TableRow row;
+				if (!_rows.TryGetValue(index, out row))
 				{
-					_rows.Add(new TableRow());
+					row = new TableRow();
+					_rows.Add(index, row);
 				}
-				return _rows[index];
+				return row;
 			}
-		}
-
-		internal int Count
-		{
-			get { return _rows.Count; }
 		}
 	}
 }

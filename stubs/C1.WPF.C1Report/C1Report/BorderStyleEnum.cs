@@ -1,5 +1,4 @@
-// Stand-in for ComponentOne Reports: C1.C1Report.BorderStyleEnum. A Solid border on an empty field
-// draws it as a line.
+// Stand-in for ComponentOne Reports: C1.C1Report.BorderStyleEnum.
 namespace C1.C1Report
 {
 	public enum BorderStyleEnum

@@ -1,26 +1,35 @@
-// Stand-in for ComponentOne Reports: C1.C1Report.C1Report, a banded report (sections of fields,
-// groups, a data source) that Load reads from a report definition file and the program builds in
-// code. C1Document renders it (see ReportRenderer) into its print document, whose page settings
-// stay with the report.
+// Stand-in for ComponentOne Reports: C1.C1Report.C1Report, a report definition (sections of fields,
+// groups, layout, font, data source) that the program builds in code or loads from a definition
+// file. The stand-in has no report engine: nothing is rendered, so C1Document is a print document
+// with the report's page settings and an empty body, and StartPage and EndPage never occur.
+using System.Linq;
+using System.Xml.Linq;
 using C1.C1Preview;
 
 namespace C1.C1Report
 {
 	public class C1Report
 	{
-		private readonly C1PrintDocument _document = new C1PrintDocument();
-
 		public C1Report()
 		{
 			DataSource = new DataSource();
 			Layout = new Layout();
-			Font = new ReportFont { Name = "Arial", Size = 9 };
+			Font = new ReportFont();
+			C1Document = new C1PrintDocument();
 			Clear();
 		}
 
-		public event ReportEventHandler StartPage;
+		public event ReportEventHandler StartPage
+		{
+			add { }
+			remove { }
+		}
 
-		public event ReportEventHandler EndPage;
+		public event ReportEventHandler EndPage
+		{
+			add { }
+			remove { }
+		}
 
 		public string ReportName { get; set; }
 
@@ -36,43 +45,28 @@ namespace C1.C1Report
 
 		public GroupCollection Groups { get; private set; }
 
-		/// <summary>The report rendered with its current definition and data.</summary>
-		public C1PrintDocument C1Document
-		{
-			get
-			{
-				ReportRenderer.Render(this, _document);
-				return _document;
-			}
-		}
+		public C1PrintDocument C1Document { get; private set; }
 
-		/// <summary>Removes all sections' fields and all groups (layout, font and data source stay).</summary>
+		/// <summary>Removes all sections' fields and all groups.</summary>
 		public void Clear()
 		{
 			Sections = new SectionCollection();
 			Groups = new GroupCollection();
 		}
 
-		/// <summary>Reads the named report from a report definition (XML) file.</summary>
+		/// <summary>
+		/// Takes the named report of a definition file (XML, Reports/Report elements): its name and its
+		/// data source's connection string and record source, which the program reads back to feed
+		/// the report. Its sections and fields are not read.
+		/// </summary>
 		public void Load(string fileName, string reportName)
 		{
-			ReportDefinitionReader.Load(this, fileName, reportName);
-		}
-
-		internal void RaiseStartPage()
-		{
-			if (StartPage != null)
-			{
-				StartPage(this, new ReportEventArgs());
-			}
-		}
-
-		internal void RaiseEndPage()
-		{
-			if (EndPage != null)
-			{
-				EndPage(this, new ReportEventArgs());
-			}
+			Clear();
+			ReportName = reportName;
+			XElement report = XDocument.Load(fileName).Descendants("Report").FirstOrDefault(r => (string)r.Element("Name") == reportName);
+			XElement source = report == null ? null : report.Element("DataSource");
+			DataSource.ConnectionString = source == null ? null : (string)source.Element("ConnectionString");
+			DataSource.RecordSource = source == null ? null : (string)source.Element("RecordSource");
 		}
 	}
 }

@@ -1,5 +1,4 @@
-// Stand-in for ComponentOne Reports: C1.C1Report.DataProvider. The data always comes from the
-// Recordset set on the data source.
+// Stand-in for ComponentOne Reports: C1.C1Report.DataProvider.
 namespace C1.C1Report
 {
 	public enum DataProvider

@@ -1,6 +1,5 @@
-// Stand-in for ComponentOne Reports: C1.C1Report.DataSource. The report's rows are the Recordset
-// (a DataTable or DataView); ConnectionString and RecordSource are kept but no database is queried,
-// so a report without a Recordset prints its detail section once, without data.
+// Stand-in for ComponentOne Reports: C1.C1Report.DataSource, where a report's rows come from (a
+// Recordset, or a connection string and record source). Nothing is queried.
 namespace C1.C1Report
 {
 	public class DataSource

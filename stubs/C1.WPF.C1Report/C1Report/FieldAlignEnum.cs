@@ -1,5 +1,4 @@
-// Stand-in for ComponentOne Reports: C1.C1Report.FieldAlignEnum. Only the horizontal part is used
-// by the stand-in's output.
+// Stand-in for ComponentOne Reports: C1.C1Report.FieldAlignEnum.
 namespace C1.C1Report
 {
 	public enum FieldAlignEnum

@@ -1,5 +1,4 @@
 // Stand-in for ComponentOne Reports: C1.C1Report.FieldCollection, the fields of a section.
-// Positions and sizes are in twips.
 using System.Collections.Generic;
 
 namespace C1.C1Report
@@ -14,14 +13,9 @@ namespace C1.C1Report
 
 		public Field Add(string name, string text, double left, double top, double width, double height)
 		{
-			Field field = new Field(name, text, left, top, width, height);
+			Field field = new Field(left, width, height);
 			_fields.Add(field);
 			return field;
-		}
-
-		internal IList<Field> Items
-		{
-			get { return _fields; }
 		}
 	}
 }

@@ -1,5 +1,4 @@
-// Stand-in for ComponentOne Reports: C1.C1Report.GroupCollection, the report's groups from the
-// outermost in.
+// Stand-in for ComponentOne Reports: C1.C1Report.GroupCollection, the report's groups in order.
 using System.Collections.Generic;
 
 namespace C1.C1Report
@@ -24,7 +23,7 @@ namespace C1.C1Report
 
 		public Group Add(string name, string groupBy, SortEnum sort)
 		{
-			Group group = new Group(name, groupBy, sort);
+			Group group = new Group();
 			_groups.Add(group);
 			return group;
 		}

@@ -1,5 +1,4 @@
-// Stand-in for ComponentOne Reports: C1.C1Report.Layout, the report's page layout in twips
-// (1440 to the inch). Orientation and the left and top margins set the document's pages.
+// Stand-in for ComponentOne Reports: C1.C1Report.Layout, the report's page layout in twips.
 namespace C1.C1Report
 {
 	public class Layout

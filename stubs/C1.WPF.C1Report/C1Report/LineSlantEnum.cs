@@ -1,5 +1,4 @@
-// Stand-in for ComponentOne Reports: C1.C1Report.LineSlantEnum. A slanted empty field draws it as
-// a line.
+// Stand-in for ComponentOne Reports: C1.C1Report.LineSlantEnum.
 namespace C1.C1Report
 {
 	public enum LineSlantEnum

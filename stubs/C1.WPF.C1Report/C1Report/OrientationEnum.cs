@@ -3,7 +3,6 @@ namespace C1.C1Report
 {
 	public enum OrientationEnum
 	{
-		Portrait,
-		Landscape
+		Portrait
 	}
 }

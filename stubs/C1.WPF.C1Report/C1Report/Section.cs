@@ -1,13 +1,12 @@
-// Stand-in for ComponentOne Reports: C1.C1Report.Section, a band of fields printed once (report
-// and page header and footer), per group (group header and footer) or per row (detail).
+// Stand-in for ComponentOne Reports: C1.C1Report.Section, a band of fields (report, page and group
+// header and footer, detail) with its settings.
 namespace C1.C1Report
 {
 	public class Section
 	{
-		internal Section(bool visible)
+		internal Section()
 		{
 			Fields = new FieldCollection();
-			Visible = visible;
 		}
 
 		public FieldCollection Fields { get; private set; }

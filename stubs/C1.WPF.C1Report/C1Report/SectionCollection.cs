@@ -1,5 +1,4 @@
 // Stand-in for ComponentOne Reports: C1.C1Report.SectionCollection, the report's sections by type.
-// A new report shows only its detail section; the others print once made Visible.
 using System.Collections.Generic;
 
 namespace C1.C1Report
@@ -10,15 +9,20 @@ namespace C1.C1Report
 
 		internal SectionCollection()
 		{
-			foreach (SectionTypeEnum type in new[] { SectionTypeEnum.Detail, SectionTypeEnum.Header, SectionTypeEnum.Footer, SectionTypeEnum.PageHeader, SectionTypeEnum.PageFooter })
-			{
-				_sections.Add(type, new Section(type == SectionTypeEnum.Detail));
-			}
 		}
 
 		public Section this[SectionTypeEnum type]
 		{
-			get { return _sections[type]; }
+			get
+			{
+				Section section;
+				if (!_sections.TryGetValue(type, out section))
+				{
+					section = new Section();
+					_sections.Add(type, section);
+				}
+				return section;
+			}
 		}
 	}
 }

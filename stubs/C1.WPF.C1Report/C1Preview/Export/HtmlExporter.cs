@@ -1,5 +1,7 @@
-// Stand-in for ComponentOne Preview: C1.C1Preview.Export.HtmlExporter. Writes the document (a
-// C1PrintDocument, or a C1Report's document) as one HTML page; see C1PrintDocument.
+// Stand-in for ComponentOne Preview: C1.C1Preview.Export.HtmlExporter. Export writes a plain-text
+// file saying it stands in (see C1PrintDocument).
+using System.IO;
+
 namespace C1.C1Preview.Export
 {
 	public class HtmlExporter
@@ -8,7 +10,7 @@ namespace C1.C1Preview.Export
 
 		public void Export(string fileName)
 		{
-			HtmlWriter.Write(ExportedDocument.Of(Document), fileName);
+			File.WriteAllText(fileName, C1PrintDocument.StandInText);
 		}
 	}
 }
