@@ -10,8 +10,8 @@ namespace Flow.Tests.Catalog
 {
     /// <summary>
     /// Duplicating a studio catalog (job 68) and its XML backup read back by the drop folder
-    /// install (jobs 69, 74). The master data context holds WPF types that Mono cannot load, so
-    /// the catalog is built in memory, as the rows the context would hand out.
+    /// install (jobs 69, 74). The catalog is built in memory, as the rows the master data context
+    /// would hand out.
     /// </summary>
     public class CatalogCopyAndBackupTests
     {
