@@ -1,0 +1,46 @@
+using System;
+using System.Data;
+using System.Linq;
+using Flow.Schema.LinqModel.DataContext;
+using Flow.Schema.Reports;
+using Flow.Tests.Catalog;
+using Flow.Tests.Schema;
+using Xunit;
+
+namespace Flow.Tests.Reports
+{
+	/// <summary>
+	/// The data a report prints, built from a project (job 79).
+	/// </summary>
+	[Collection("Schema")]
+	public class ReportDataTests
+	{
+		public ReportDataTests()
+		{
+			WpfStandIns.Register();
+		}
+
+		[Fact]
+		public void OrdersSummaryHasALineAPackageSortedBySubject()
+		{
+			FlowMasterDataContext fmdc = SchemaBed.Master;
+			FlowCatalog catalog = CatalogBed.NewCatalog(fmdc, "Report Catalog", 0m, CatalogBed.LabCatalog(fmdc));
+			ProductPackage b = CatalogBed.NewPackage(catalog, "Package B", "B", 12.5m, false);
+			ProductPackage c = CatalogBed.NewPackage(catalog, "Package C", "C", 8m, false);
+			FlowProject project = SchemaBed.NewProject("Report Day");
+			project.FlowCatalog = catalog;
+			SchemaBed.AddSubject(project, "Jones", "Ben", "200").AddOrderPackage(b, false);
+			SchemaBed.AddSubject(project, "Adams", "Cara", "300").AddOrderPackage(c, false);
+			SchemaBed.AddSubject(project, "Clark", "Dan", "400");
+
+			FlowReportView view = new FlowReportView("Subject Orders Summary", project);
+			ReportDataDefinitions.GetReportData(view, null, project);
+
+			DataTable data = view.DataSource;
+			Assert.Equal("Subject Name", data.Columns[0].Caption);
+			Assert.Equal("Sum(Price)", data.Columns["Price"].ExtendedProperties["CalculationExpression"]);
+			Assert.Equal(new[] { "Adams, Cara|(1) Package C|8.00", "Jones, Ben|(1) Package B|12.50" },
+				data.DefaultView.Cast<DataRowView>().Select(r => r["SubjectName"] + "|" + r["Package"] + "|" + Convert.ToDecimal(r["Price"]).ToString("0.00")));
+		}
+	}
+}
