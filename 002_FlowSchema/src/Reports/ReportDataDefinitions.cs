@@ -421,7 +421,7 @@ namespace Flow.Schema.Reports
             DataTable dt = null;
             // This path reads ApplicablePackages directly and needs it to be non-null. Price here
             // is the package price without the quantity.
-            IQueryable results = ApplicablePackages.Select(p => new { Name = p.SubjectOrder.Subject.FormalFullName, Subject = p.SubjectOrder.Subject, Package = p.ProductPackageDesc, Price = p.ProductPackage == null ? 0 : p.ProductPackage.Price, History = p.OrderHistories, OrderPackage = p, IQOrderID = p.IQOrderID, WebOrderID = p.WebOrderID, Notes = p.Notes }).AsQueryable();
+            IQueryable results = ApplicablePackages.Select(p => new { SubjectName = p.SubjectOrder.Subject.FormalFullName, s = p.SubjectOrder.Subject, ProductPackageDesc = p.ProductPackageDesc, Price = p.ProductPackage == null ? 0 : p.ProductPackage.Price, History = p.OrderHistories, OrderPackage = p, IQOrderID = p.IQOrderID, WebOrderID = p.WebOrderID, Notes = p.Notes }).AsQueryable();
             results = results.Select(subjectFields, new string[] { "ProductPackageDesc", "Price", "IQOrderID", "WebOrderID", "Notes" });
 
             if (results.Count() > 0)
@@ -459,7 +459,7 @@ namespace Flow.Schema.Reports
             // Package text is prefixed with the quantity, e.g. "(2) Basic". Price is unit price
             // times quantity, e.g. 2 x 15.00 = 30.00. "Current Filter" limits rows to subjects in
             // the list's current view.
-            IQueryable results = flowProject.SubjectList.SelectMany(s => s.SubjectOrder.OrderPackageList.Select(p => new { Name = s.FormalFullName, Subject = s, Package = "(" + p.Qty.ToString() + ") " + p.ProductPackageDesc, Price = p.ProductPackage == null ? 0 : p.ProductPackage.Price * (decimal) p.Qty, History = p.OrderHistories, OrderPackage = p, IQOrderID = p.IQOrderID, WebOrderID = p.WebOrderID, Notes = p.Notes })).Where(obj => !obj.OrderPackage.SubjectOrder.IsMarkedForDeletion && (!(orderFilter.Contains("Current Filter") == true) || (orderFilter.Contains("Current Filter") == true && flowProject.SubjectList.View.Contains(obj.OrderPackage.SubjectOrder.Subject))) && ((orderFilterID == null && string.IsNullOrEmpty(obj.OrderPackage.LabOrderID.ToString())) || obj.OrderPackage.LabOrderID.ToString() == orderFilterID || (orderFilterID == null && !obj.OrderPackage.LabOrderID.HasValue) || orderFilterID == "ALL")).AsQueryable();
+            IQueryable results = flowProject.SubjectList.SelectMany(s => s.SubjectOrder.OrderPackageList.Select(p => new { SubjectName = s.FormalFullName, s, ProductPackageDesc = "(" + p.Qty.ToString() + ") " + p.ProductPackageDesc, Price = p.ProductPackage == null ? 0 : p.ProductPackage.Price * (decimal) p.Qty, History = p.OrderHistories, OrderPackage = p, IQOrderID = p.IQOrderID, WebOrderID = p.WebOrderID, Notes = p.Notes })).Where(obj => !obj.OrderPackage.SubjectOrder.IsMarkedForDeletion && (!(orderFilter.Contains("Current Filter") == true) || (orderFilter.Contains("Current Filter") == true && flowProject.SubjectList.View.Contains(obj.OrderPackage.SubjectOrder.Subject))) && ((orderFilterID == null && string.IsNullOrEmpty(obj.OrderPackage.LabOrderID.ToString())) || obj.OrderPackage.LabOrderID.ToString() == orderFilterID || (orderFilterID == null && !obj.OrderPackage.LabOrderID.HasValue) || orderFilterID == "ALL")).AsQueryable();
             results = results.Select(subjectFields, new string[] { "ProductPackageDesc", "Price", "IQOrderID", "WebOrderID", "Notes" });
 
             if (results.Count() > 0)
@@ -493,7 +493,7 @@ namespace Flow.Schema.Reports
 
             // Under a null filter, a package qualifies either with no order history at all or with
             // no LabOrderID.
-            IQueryable results = flowProject.SubjectList.SelectMany(s => s.SubjectOrder.OrderPackageList.Select(p => new { Name = s.FormalFullName, Subject = s, Package = p.ProductPackageDesc, Price = p.ProductPackage == null ? 0 : p.ProductPackage.Price, OHistory = p.OrderHistories, OrderPackage = p })).Where(obj => !obj.OrderPackage.SubjectOrder.IsMarkedForDeletion && ((orderFilterID == null && obj.OHistory.Count() == 0) || obj.OHistory.Where(oh => oh.OrderID == orderFilterID).Count() > 0 || (orderFilterID == null && !obj.OrderPackage.LabOrderID.HasValue) || orderFilterID == "ALL")).AsQueryable();
+            IQueryable results = flowProject.SubjectList.SelectMany(s => s.SubjectOrder.OrderPackageList.Select(p => new { SubjectName = s.FormalFullName, s, ProductPackageDesc = p.ProductPackageDesc, Price = p.ProductPackage == null ? 0 : p.ProductPackage.Price, OHistory = p.OrderHistories, OrderPackage = p })).Where(obj => !obj.OrderPackage.SubjectOrder.IsMarkedForDeletion && ((orderFilterID == null && obj.OHistory.Count() == 0) || obj.OHistory.Where(oh => oh.OrderID == orderFilterID).Count() > 0 || (orderFilterID == null && !obj.OrderPackage.LabOrderID.HasValue) || orderFilterID == "ALL")).AsQueryable();
             results = results.Select(subjectFields, new string[] { "ProductPackageDesc", "Price" });
 
             if (results.Count() > 0)
@@ -617,7 +617,7 @@ namespace Flow.Schema.Reports
 
             // The same filter rules as the summary report apply: "(qty) " prefix, price times
             // quantity, and the LabOrderID match.
-            IQueryable results = ApplicableSubjects.SelectMany(s => s.SubjectOrder.OrderPackages.Select(p => new { Name = s.FormalFullName, Subject = s, Package = "(" + p.Qty.ToString() + ") " + p.ProductPackageDesc, Price = p.ProductPackage == null ? 0 : p.ProductPackage.Price * (decimal)p.Qty, History = p.OrderHistories, Product = getProductList(p.OrderProductList), SubjectID = s.SubjectID, TicketID = s.TicketCode, OrderPackage = p, ShipName = shipName, ShipAddress = shipAddress, ShipCityState = shipCityState, IQID = p.IQOrderID, WebID = p.WebOrderID })).Where(obj => !obj.OrderPackage.SubjectOrder.IsMarkedForDeletion && (!(orderFilter.Contains("Current Filter") == true) || (orderFilter.Contains("Current Filter") == true && flowProject.SubjectList.View.Contains(obj.OrderPackage.SubjectOrder.Subject))) && ((orderFilterID == null && string.IsNullOrEmpty(obj.OrderPackage.LabOrderID.ToString())) || obj.OrderPackage.LabOrderID.ToString() == orderFilterID || (orderFilterID == null && !obj.OrderPackage.LabOrderID.HasValue) || orderFilterID == "ALL")).AsQueryable();
+            IQueryable results = ApplicableSubjects.SelectMany(s => s.SubjectOrder.OrderPackages.Select(p => new { SubjectName = s.FormalFullName, s, ProductPackageDesc = "(" + p.Qty.ToString() + ") " + p.ProductPackageDesc, Price = p.ProductPackage == null ? 0 : p.ProductPackage.Price * (decimal)p.Qty, History = p.OrderHistories, Product = getProductList(p.OrderProductList), SubjectID = s.SubjectID, TicketID = s.TicketCode, OrderPackage = p, ShipName = shipName, ShipAddress = shipAddress, ShipCityState = shipCityState, IQID = p.IQOrderID, WebID = p.WebOrderID })).Where(obj => !obj.OrderPackage.SubjectOrder.IsMarkedForDeletion && (!(orderFilter.Contains("Current Filter") == true) || (orderFilter.Contains("Current Filter") == true && flowProject.SubjectList.View.Contains(obj.OrderPackage.SubjectOrder.Subject))) && ((orderFilterID == null && string.IsNullOrEmpty(obj.OrderPackage.LabOrderID.ToString())) || obj.OrderPackage.LabOrderID.ToString() == orderFilterID || (orderFilterID == null && !obj.OrderPackage.LabOrderID.HasValue) || orderFilterID == "ALL")).AsQueryable();
             results = results.Select(subjectFields, new string[] { "ProductPackageDesc", "Product", "Price", "SubjectID", "TicketID", "ShipName", "ShipAddress", "ShipCityState", "IQID", "WebID" });
             if (results != null && results.Count() > 0)
             {
@@ -677,7 +677,7 @@ namespace Flow.Schema.Reports
         {
             // One row is produced per image, so a subject with three images appears three times.
             // Subjects with no images produce no row.
-            IQueryable results = flowProject.SubjectList.SelectMany(s => s.ImageListNoGroups, (s, i) => new { Name = s.FormalFullName, ID = s.TicketCode, Subject = s, Image = i.ImageFileName }).AsQueryable();
+            IQueryable results = flowProject.SubjectList.SelectMany(s => s.ImageListNoGroups, (s, i) => new { SubjectName = s.FormalFullName, TicketID = s.TicketCode, s, ImageFileName = i.ImageFileName }).AsQueryable();
             results = results.Select(subjectFields, new string[] { "TicketID", "ImageFileName" });
 
             // No row check is needed here, because RenameColumns returns an empty table untouched.
@@ -687,7 +687,7 @@ namespace Flow.Schema.Reports
         {
             // DefaultIfEmpty yields one null image for subjects with none. Keeping only null
             // images leaves the subjects without any image.
-            IQueryable results = flowProject.SubjectList.SelectMany(s => s.ImageListNoGroups.DefaultIfEmpty(), (s, i) => new { Name = s.FormalFullName, ID = s.TicketCode, Subject = s, i }).Where(q => q.i == null).AsQueryable();
+            IQueryable results = flowProject.SubjectList.SelectMany(s => s.ImageListNoGroups.DefaultIfEmpty(), (s, i) => new { SubjectName = s.FormalFullName, TicketID = s.TicketCode, s, i }).Where(q => q.i == null).AsQueryable();
             results = results.Select(subjectFields, new string[] { "TicketID" });
 
             return results.ToDataTable().RenameColumns(subjectFields, new KeyValuePair<string, string>("TicketID", "Ticket ID"));
@@ -702,7 +702,7 @@ namespace Flow.Schema.Reports
                 if (s.Exclude == false)
                     applicableSubjects.Add(s);
             }
-            IQueryable results = applicableSubjects.Select(s => new { Name = s.FormalFullName, ID = s.TicketCode, Subject = s }).AsQueryable();
+            IQueryable results = applicableSubjects.Select(s => new { SubjectName = s.FormalFullName, TicketID = s.TicketCode, s }).AsQueryable();
             results = results.Select(subjectFields, new string[] { "TicketID" });
 
             return results.ToDataTable().RenameColumns(subjectFields, new KeyValuePair<string, string>("TicketID", "Ticket ID"));

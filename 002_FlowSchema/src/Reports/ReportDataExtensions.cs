@@ -18,7 +18,7 @@ namespace Flow.Schema.Reports
 		public static DataTable ToDataTable(this IQueryable source)
 		{
 			DataTable table = new DataTable();
-			PropertyInfo[] properties = source.ElementType.GetProperties(BindingFlags.Public | BindingFlags.Instance);
+			PropertyInfo[] properties = source.ElementType.GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(p => p.GetIndexParameters().Length == 0).ToArray();
 			foreach (PropertyInfo property in properties)
 			{
 				table.Columns.Add(property.Name, Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType);

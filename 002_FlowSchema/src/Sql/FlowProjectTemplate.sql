@@ -341,7 +341,7 @@ CREATE TABLE [OrderImageOption] (
 );
 
 CREATE TABLE [OrderSubjectOrderOption] (
-    [OrderSubjectOrderOption1] Int NOT NULL IDENTITY (1,1) PRIMARY KEY,
+    [OrderSubjectOrderOption] Int NOT NULL IDENTITY (1,1) PRIMARY KEY,
     [SubjectOrderID] Int,
     [FlowCatalogOptionGuid] UniqueIdentifier,
     [ResourceURL] NVarChar(256),
