@@ -15,15 +15,18 @@ namespace Flow.Tests.Capture
         public void RunningWatcherSeesAnImageTheCameraWritesIntoTheHotFolder()
         {
             string hotFolder = TestFolders.NewFolder();
+            File.WriteAllBytes(Path.Combine(hotFolder, "IMG_0000.JPG"), new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 });
             var watcher = new HotFolderWatcher(new BackgroundWorker()) { HotfolderDirectory = hotFolder };
             var added = new List<string>();
+            var seeded = new ManualResetEventSlim();
             var seen = new ManualResetEventSlim();
+            watcher.SeedHotfolder += (s, e) => seeded.Set();
             watcher.ImageFilesAdded += (s, e) => { added.AddRange(e.Data); seen.Set(); };
 
             watcher.Start();
             try
             {
-                Thread.Sleep(1500);
+                Assert.True(seeded.Wait(5000));
                 string shot = Path.Combine(hotFolder, "IMG_0001.JPG");
                 File.WriteAllBytes(shot, new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 });
 
