@@ -9,16 +9,9 @@ using Flow.Lib;
 using Flow.Lib.Activation;
 using Flow.Lib.Exceptions;
 using Flow.Lib.Helpers;
-using Flow.Lib.Log;
 using Flow.Lib.Persister;
-using Flow.Lib.Updates;
-using Flow.Model.Generic;
 using Flow.Model.Settings;
 using Flow.Schema.LinqModel.DataContext;
-using Flow.Schema.LinqModel.DataContext.Control;
-using Flow.Schema.LinqModel.Lib;
-using Flow.Schema.Queues.FlowServerQueue;
-using Flow.Schema.Queues.LabOrderQueue;
 using Flow.View;
 using Flow.View.Capture;
 using Flow.View.Catalog;
@@ -27,10 +20,7 @@ using Flow.View.Edit;
 using Flow.View.Edit.ImageAdjustments;
 using Flow.View.Preferences;
 using Flow.View.Project;
-using Flow.View.Project.CreateProject;
-using Flow.View.Project.ExportProject;
 using Flow.View.Reports;
-using Flow.View.SetBuilder;
 using NLog;
 using System;
 using System.Collections.Generic;
@@ -54,8 +44,6 @@ using System.Windows.Threading;
 using System.Xml;
 using System.Xml.Serialization;
 using System.Dynamic;
-using Flow.Controls.Helpers;
-using Flow.Controller.Edit.OrderItemView;
 using Flow.Controls.View.Dialogs;
 
 namespace Flow.Controller
@@ -1570,8 +1558,14 @@ namespace Flow.Controller
         public string FlowSessionID { get; set; }
         public int ErrorCount { get; set; }
 
+        /// <summary>
+        /// Brings the master database at path p and the project template up to date with the
+        /// installed copies, then clears what the install left for that.
+        /// </summary>
         internal void UpdateDatabase(string p)
         {
+            Flow.Schema.DbVersionManager.SynchFlowMaster(ProjectController.FlowMasterDataContext, p);
+            Flow.Schema.DbVersionManager.ClearDbInstallDirectory();
         }
     }
 

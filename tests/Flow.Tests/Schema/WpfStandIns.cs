@@ -20,12 +20,15 @@ namespace System.Windows.Media { public class ImageSource { } }
 namespace System.Windows.Media.Imaging {
   public class BitmapSource : System.Windows.Media.ImageSource { public int PixelWidth { get; set; } public int PixelHeight { get; set; } }
   public class BitmapImage : BitmapSource { public void BeginInit() {} public void EndInit() {} public System.Uri UriSource { get; set; } }
-}";
+}
+namespace System.Windows.Resources { public class AssemblyAssociatedContentFileAttribute : System.Attribute { public AssemblyAssociatedContentFileAttribute(string path) { } } }";
 
 		const string Framework = @"
 using System; using System.Collections; using System.Collections.Generic; using System.Collections.ObjectModel;
 using System.Collections.Specialized; using System.ComponentModel; using System.Linq;
 [assembly: System.Reflection.AssemblyVersion(""4.0.0.0"")]
+namespace System.Windows { public class Window { public bool? ShowDialog() { return null; } } }
+namespace System.Windows.Controls { public class TextBlock { } public class Button { } }
 namespace System.Windows.Data {
   public class PropertyGroupDescription : GroupDescription { public PropertyGroupDescription(string p) { }
     public override object GroupNameFromItem(object item, int level, System.Globalization.CultureInfo culture) { return null; } }

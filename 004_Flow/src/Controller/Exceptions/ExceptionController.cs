@@ -12,7 +12,6 @@ using System.Windows.Forms;
 using ICSharpCode.SharpZipLib.Zip;
 using NLog;
 using Flow.Controller.Project;
-using Flow.Controller.X12;
 using Flow.Lib;
 using Flow.Lib.Activation;
 using Flow.Lib.AsyncWorker;
@@ -275,7 +274,7 @@ namespace Flow.Controller.Exceptions
         {
             var pu =
                 new ProjectUploader((e.Argument as ProjectEmailer).ProjectController.FlowController, (e.Argument as ProjectEmailer).ProjectController.FlowMasterDataContext,
-                                    (e.Argument as ProjectEmailer).ProjectController.CurrentFlowProject, false, true);
+                                    (e.Argument as ProjectEmailer).ProjectController.CurrentFlowProject, false, true, null, null);
 
             var args = new ExceptionWorkerArguements(e.Argument as Emailer);
             pu.ProgressInfo = (e.Argument as ProjectEmailer).ProgressInfo;

@@ -4,17 +4,14 @@ using System.Windows;
 using System;
 using System.Linq;
 using Flow.Controller;
+using Flow.View.Capture;
 using Flow.Schema.LinqModel.DataContext;
-using Flow.View.CustomData;
 using Flow.Lib;
 using System.Collections.Generic;
 using System.ComponentModel;
 using Flow.Lib.Helpers;
 using System.Windows.Documents;
-using Flow.GreenScreen.Engine;
-using GreenScreen.iOS;
 using Flow.Controls.View.OrderForm;
-using Flow.Controls.Helpers;
 using System.Dynamic;
 
 namespace Flow.View.Dialogs
@@ -91,7 +88,7 @@ namespace Flow.View.Dialogs
             Title = FlowController.ProjectController.FlowMasterDataContext.PreferenceManager.Application.ApproveGroupsDescription;
             // The header shows only the last space-separated word of the description. For example,
             // "Approve Class Groups" gives "Groups".
-            lblGroupsHeader.Content = FlowController.ProjectController.FlowMasterDataContext.PreferenceManager.Application.ApproveGroupsDescription.Split(" ").LastOrDefault();
+            lblGroupsHeader.Content = FlowController.ProjectController.FlowMasterDataContext.PreferenceManager.Application.ApproveGroupsDescription.Split(' ').LastOrDefault();
 
         }
 
