@@ -136,7 +136,7 @@ namespace Flow.Schema
 					new object[] { "Capture" },
 					new object[] { "Export" });
 
-				// The IDs (1 to 14, in this order) are the ones the program asks for.
+				// The IDs (1 to 15, in this order) are the ones the program asks for.
 				object[][] eventTriggers =
 				{
 					new object[] { 1, "Go to Data Import after creating" },
@@ -152,7 +152,8 @@ namespace Flow.Schema
 					new object[] { 2, "One image per subject" },
 					new object[] { 3, "Check every subject is in a group" },
 					new object[] { 2, "Hide the layout preview for group photos" },
-					new object[] { 3, "Check subjects with several images" }
+					new object[] { 3, "Check subjects with several images" },
+					new object[] { 2, "Edit a subject created by a ticket scan" }
 				};
 				Insert(connection, "EventTrigger", "EventTriggerTypeID, EventTriggerDesc, Active",
 					eventTriggers.Select(t => new object[] { t[0], t[1], false }).ToArray());

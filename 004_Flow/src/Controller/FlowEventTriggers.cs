@@ -17,10 +17,7 @@ namespace Flow.Controller
             /// <summary>"Show order entry after a search", after a scanned subject ID.</summary>
             public const int OnSearchSubjectId = 7;
 
-            /// <summary>
-            /// A subject that a scanned ticket created opens in edit mode. No trigger row of the
-            /// shipped databases has this ID, so it stays off until one is added.
-            /// </summary>
+            /// <summary>"Edit a subject created by a ticket scan": the new subject opens in edit mode.</summary>
             public const int OnNewSubject = 15;
         }
     }
