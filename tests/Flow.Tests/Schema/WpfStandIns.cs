@@ -20,8 +20,7 @@ namespace System.Windows.Media { public class ImageSource { } }
 namespace System.Windows.Media.Imaging {
   public class BitmapSource : System.Windows.Media.ImageSource { public int PixelWidth { get; set; } public int PixelHeight { get; set; } }
   public class BitmapImage : BitmapSource { public void BeginInit() {} public void EndInit() {} public System.Uri UriSource { get; set; } public System.IO.Stream StreamSource { get; set; } }
-}
-namespace System.Windows.Resources { public class AssemblyAssociatedContentFileAttribute : System.Attribute { public AssemblyAssociatedContentFileAttribute(string path) { } } }";
+}";
 
 		const string Framework = @"
 using System; using System.Collections; using System.Collections.Generic; using System.Collections.ObjectModel;
