@@ -780,8 +780,9 @@ namespace Flow.Designer.View
         }
 
         /// <summary>
-        /// This button calls MoveSelectedToBack, and uxSendToBack calls MoveSelectedToFront; the
-        /// handler names and the action each performs are swapped.
+        /// This button calls MoveSelectedToBack, and uxSendToBack calls MoveSelectedToFront: the
+        /// canvas draws LayoutItems in order, so the items moved to the end of the list are drawn
+        /// on top and those moved to its start underneath.
         /// </summary>
         private void uxSentToFront_Click(object sender, RoutedEventArgs e)
         {

@@ -106,10 +106,6 @@ namespace Flow.Controller
 
             flowController.OpenOrderEntryInvoked += ProjectController_OpenOrderEntryInvoked;
 
-            // Main does not set FlowController, so the subject watcher is attached only if it was
-            // assigned earlier. The PropertyChanged hooks above give the rebind path.
-            initSubjectChangeWatcher();
-
             // Everything after this line relies on the panel. Handlers wired earlier must not fire
             // until it is set.
             CaptureDockPanel = pnl;

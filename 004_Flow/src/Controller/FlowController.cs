@@ -587,6 +587,10 @@ namespace Flow.Controller
             ApplicationPanel = pnl;
             // We need to pass our self to the application panel so new dock panels added can have a reference to their parent for logging
             ApplicationPanel.FlowController = this;
+            ApplicationPanel.chkAutoSYDEVEX.SetBinding(CheckBox.IsCheckedProperty, new System.Windows.Data.Binding("AutoSYDEVEXIsOn") { Source = ProjectController, Mode = System.Windows.Data.BindingMode.TwoWay });
+            ApplicationPanel.lblAutoSYDEVEXStatus.SetBinding(Label.ContentProperty, new System.Windows.Data.Binding("AutoSYDEVEXStatus") { Source = ProjectController });
+            ApplicationPanel.chkAutoLT.SetBinding(CheckBox.IsCheckedProperty, new System.Windows.Data.Binding("AutoLTIsOn") { Source = ProjectController, Mode = System.Windows.Data.BindingMode.TwoWay });
+            ApplicationPanel.lblAutoLTStatus.SetBinding(Label.ContentProperty, new System.Windows.Data.Binding("AutoLTStatus") { Source = ProjectController });
 
             // When activation fails or is cancelled, the application shuts down and the window
             // closes before any controllers or background work start.
@@ -1247,6 +1251,7 @@ namespace Flow.Controller
             if (this.CaptureController.FlowController == null)
             {
                 this.CaptureController.FlowController = this;
+                this.CaptureController.initSubjectChangeWatcher();
             }
             
 

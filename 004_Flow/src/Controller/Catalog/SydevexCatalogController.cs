@@ -917,18 +917,16 @@ namespace Flow.Controller.Catalog
         }
 
         /// <summary>
-        /// Requests an OAuth token with the password grant. Hosts containing "test.sydevex.io" use the
-        /// test endpoint. It tries up to 20 times, 500 ms apart, and returns the raw response body,
-        /// or "" if every attempt failed.
+        /// Requests an OAuth token with the password grant at the SYDEVEX address of the custom
+        /// settings (SydevexApiRoot). It tries up to 20 times, 500 ms apart, and returns the raw
+        /// response body, or "" if every attempt failed.
         /// </summary>
         public string Authenticate(string username, string password, string catUrl)
         {
             // Expect100Continue is set globally on ServicePointManager. This affects every later
             // request in the process.
             ServicePointManager.Expect100Continue = true;
-            string authURL = "https://sydevex.io/oauth/token?client_id=YOUR_SYDEVEX_CLIENT_ID";
-            if (catUrl.Contains("test.sydevex.io"))
-                authURL = "https://test.sydevex.io/oauth/token?client_id=YOUR_SYDEVEX_CLIENT_ID";
+            string authURL = _flowCatalogController.FlowController.ProjectController.CustomSettings.SydevexApiRoot + "/oauth/token?client_id=YOUR_SYDEVEX_CLIENT_ID";
 
             int attempt = 0;
             String labToken = "";

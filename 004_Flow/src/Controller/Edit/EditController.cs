@@ -68,19 +68,17 @@ namespace Flow.Controller.Edit
         }
 
         private void OrderEntryPanel_CloseOrderEntryRequested(object sender, RoutedEventArgs e) {
-            EditDockPanel.EditContentPanel.EditContentTabControl.SelectedIndex = 1; //Switch to the subject list tab
+            EditDockPanel.EditContentPanel.EditContentTabControl.SelectedIndex = 0; //Switch to the subject list tab
             logger.Info("Closed Order Entry");
         }
 
         private void CheckPermissions(EditDockPanel edp)
         {
-            // Both branches set the grid read-only, so the subject list grid is read-only whatever
-            // the permissions are.
             if (FlowController.ProjectController.FlowMasterDataContext.PreferenceManager.Permissions.CanModifySubjectData
                 && FlowController.ProjectController.FlowMasterDataContext.PreferenceManager.Permissions.CanAddSubjects
                 && FlowController.ProjectController.FlowMasterDataContext.PreferenceManager.Permissions.CanDeleteSubjects)
             {
-                edp.EditContentPanel.SubjectListEditPanel.SubjectListDataGrid.ReadOnly = true;
+                edp.EditContentPanel.SubjectListEditPanel.SubjectListDataGrid.ReadOnly = false;
             }
             else
             {

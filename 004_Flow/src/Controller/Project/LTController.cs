@@ -39,7 +39,7 @@ namespace Flow.Controller.Project
 
             // apo and eventid are inserted without URL encoding, so reserved characters in them
             // change the query.
-            HttpWebRequest eventrequest = (HttpWebRequest)WebRequest.Create("https://events-api.example/V1/apoinfo?apoTag=" + apo + "&eventRefId=" + eventid +"&requiredFields=teacher,grade&fileName=downloadedByExternalSystem&docStyle=FLOW");
+            HttpWebRequest eventrequest = (HttpWebRequest)WebRequest.Create(Flow.Properties.Settings.Default.LTEventsUrl + "?apoTag=" + apo + "&eventRefId=" + eventid +"&requiredFields=teacher,grade&fileName=downloadedByExternalSystem&docStyle=FLOW");
             eventrequest.AllowAutoRedirect = true;
             eventrequest.Method = "GET";
             eventrequest.Headers["X-LTCallingUser"] = "FLOW";

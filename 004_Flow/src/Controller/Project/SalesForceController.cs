@@ -32,10 +32,10 @@ namespace Flow.Controller.Project
             // subjects service.
             if (sfURL.Contains("qa") || sfURL.Contains("test"))
             {
-                sfURL = "https://qa-api-ms.pictures.example:443/mysql-sys-api-qa/api/getSubjects?jobNumber=" + Uri.EscapeDataString(jobNumber ?? string.Empty);
+                sfURL = Flow.Properties.Settings.Default.LTSubjectsQaUrl + "?jobNumber=" + Uri.EscapeDataString(jobNumber ?? string.Empty);
             }
             else
-                sfURL = "https://api-ms.pictures.example:443/picture-day-subjects-exp-api-prod/api/subjects?jobNumber=" + Uri.EscapeDataString(jobNumber ?? string.Empty);
+                sfURL = Flow.Properties.Settings.Default.LTSubjectsUrl + "?jobNumber=" + Uri.EscapeDataString(jobNumber ?? string.Empty);
 
             HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(sfURL);
 

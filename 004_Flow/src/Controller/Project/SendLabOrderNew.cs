@@ -707,7 +707,7 @@ namespace Flow.Controller.Project
             {
                 try
                 {
-                    string webOrderIDstring = new Lib.Web.PostSubmitter { Url = "https://orders.example/activationservice/orderseq", Type = Lib.Web.PostSubmitter.PostTypeEnum.Get }.Post();
+                    string webOrderIDstring = new Lib.Web.PostSubmitter { Url = Flow.Properties.Settings.Default.OrderNumberServiceUrl, Type = Lib.Web.PostSubmitter.PostTypeEnum.Get }.Post();
                     if (webOrderIDstring != null)
                     {
                         orderID = webOrderIDstring;

@@ -422,7 +422,7 @@ namespace Flow.View.Dialogs
                     stream.Close();
                 }
 
-                string requestUrlNewLT = "https://qa-aidevent.labservice.example/V1/presign?uploadType=BatchComplete&eventID=" + eventData.JobNumber +
+                string requestUrlNewLT = Flow.Properties.Settings.Default.LTPresignUrl + "?uploadType=BatchComplete&eventID=" + eventData.JobNumber +
                     "&computerSerial=" + photographerShortStr + "&mediaId=" + mediaIdentifier + "&uploadFileName=PDS_DATA.zip" +
                     "&md5=" + System.Web.HttpUtility.UrlEncode(md5Hash) +
                     "&contentType=application%2Fzip";

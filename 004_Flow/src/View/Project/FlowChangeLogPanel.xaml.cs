@@ -47,7 +47,7 @@ namespace Flow.View.Project
 				if (browser != null)
 				{
 					await browser.EnsureCoreWebView2Async(environment);
-					string defaultSource = @"https://vendor.example/support/flow-changelog/";
+					string defaultSource = Flow.Properties.Settings.Default.ChangeLogUrl;
 					browser.Source = new Uri(defaultSource);
 				}
 
@@ -70,7 +70,7 @@ namespace Flow.View.Project
 					InitWebviewAsync();
 				}
 
-				string defaultSource = @"https://vendor.example/support/flow-changelog/";
+				string defaultSource = Flow.Properties.Settings.Default.ChangeLogUrl;
 				// Reassigning the source on every show returns the panel to the change log page,
 				// dropping any page the user navigated to.
 				browser.Source = new Uri(defaultSource); ;

@@ -41,7 +41,7 @@ namespace Flow.View.Project
         {
             if (browser.Source == null || browser.Source != null && string.IsNullOrEmpty(browser.Source.ToString()))
             {
-                browser.Source = new Uri("https://support.example/en/collections/2477860-flow");
+                browser.Source = new Uri(Flow.Properties.Settings.Default.SupportPageUrl);
             }
         }
 
@@ -54,7 +54,7 @@ namespace Flow.View.Project
 
         private void btnHome_Click(object sender, RoutedEventArgs e)
         {
-            browser.Source = new Uri("https://support.example/en/collections/2477860-flow");
+            browser.Source = new Uri(Flow.Properties.Settings.Default.SupportPageUrl);
         }
 
         private void _this_Loaded(object sender, RoutedEventArgs e)
@@ -83,7 +83,7 @@ namespace Flow.View.Project
 
                     string url;
 
-                    url = "https://support.example/en/collections/2477860-flow";
+                    url = Flow.Properties.Settings.Default.SupportPageUrl;
                     browser.Source = new Uri(url);
                 }
             }
@@ -99,11 +99,11 @@ namespace Flow.View.Project
             // in place.
             if (IsVisible)
             {
-                string pingServer = "http://www.google.com";
+                string pingServer = null;
                 var flowController = DataContext as FlowController;
                 try
                 {
-                    // Any failure reading the preference keeps the default ping address.
+                    // Any failure reading the preference leaves no address to ping.
                     pingServer = flowController.ProjectController.FlowMasterDataContext.PreferenceManager.Application
                         .PingTestURL;
                 }

@@ -446,9 +446,9 @@ namespace Flow.View.Project {
             //
             // check for updates
             //
-            String url = "http://www.google.com";
+            String url = null;
             // Reading the ping URL walks the whole preference chain, so a missing link throws
-            // here; the catch keeps the fallback URL so the connection check can still run.
+            // here; the catch leaves no URL to ping, and the general check alone decides.
             try {
                 url = FlowController.ProjectController.FlowMasterDataContext.PreferenceManager.Application.PingTestURL;
             } catch (Exception xxx) {
