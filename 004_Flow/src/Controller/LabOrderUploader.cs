@@ -38,11 +38,6 @@ namespace Flow.Controller
             bWorker = FlowBackgroundWorkerManager.RunWorker(UploaderEngine, UploaderEngine_Stopped);
         }
 
-        public void Stop()
-        {
-            keepRunning = false;
-        }
-
         private void UploaderEngine(object sender, DoWorkEventArgs e)
         {
             Thread.Sleep(5000);

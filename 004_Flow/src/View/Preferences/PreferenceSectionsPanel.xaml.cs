@@ -14,7 +14,6 @@ namespace Flow.View.Preferences
         private static Logger logger = LogManager.GetCurrentClassLogger();
 
         private FlowController _flowController;
-        private bool listsBound;
 
         public PreferenceSectionsPanel()
         {
@@ -46,12 +45,8 @@ namespace Flow.View.Preferences
                 UtilitiesPanel.FlowController = value;
 
                 DataContext = value.ProjectController.FlowMasterDataContext;
-                if (!listsBound)
-                {
-                    OrganizationPanel.InitButtonStrip();
-                    UserPanel.InitButtonStrip();
-                    listsBound = true;
-                }
+                OrganizationPanel.InitButtonStrip();
+                UserPanel.InitButtonStrip();
             }
         }
 
