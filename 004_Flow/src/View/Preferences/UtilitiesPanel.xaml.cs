@@ -1,13 +1,13 @@
 namespace Flow.View.Preferences
 {
-        using Flow.Controller.Preferences;
-        using Flow.Lib;
-        using Flow.Lib.Helpers;
+    using Flow.Controller.Preferences;
+    using Flow.Lib;
+    using Flow.Lib.Helpers;
     using Flow.Lib.Preferences;
     using Flow.Schema.LinqModel.DataContext;
     using Flow.View.Dialogs;
     using Flow.View.Project.ProjectTemplate.Base;
-        using Microsoft.Win32;
+    using Microsoft.Win32;
     using NLog;
     using System;
     using System.ComponentModel;
