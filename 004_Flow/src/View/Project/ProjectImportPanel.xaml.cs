@@ -745,7 +745,7 @@ namespace Flow.View.Project
             if (rdoExportServer.IsChecked == true)
             {
                 //check for internet connection first.
-                string urlAddress = "http://www.google.com";
+                string urlAddress = null;
                 try
                 {
                     urlAddress = this.FlowController.ProjectController.FlowMasterDataContext.PreferenceManager.Application.PingTestURL;
