@@ -40,6 +40,17 @@ namespace Flow.Tests.Schema
 		}
 
 		[Fact]
+		public void NewSubjectKeepsItsTicketCodeAcrossReload()
+		{
+			FlowProject project = SchemaBed.NewProject("Ticket Day");
+			Subject smith = SchemaBed.AddSubject(project, "Smith", "Anna", "100");
+
+			Subject subject = SchemaBed.Reload(project).SubjectList.Single();
+			Assert.Equal(8, smith.TicketCode.Length);
+			Assert.Equal(smith.TicketCode, subject.TicketCode);
+		}
+
+		[Fact]
 		public void AssignedImagesAreNamedByTheProjectFormat()
 		{
 			FlowProject project = SchemaBed.NewProject("Fall 2024");
