@@ -1564,6 +1564,18 @@ namespace Flow.Schema.LinqModel.DataContext
 				_filteredFlowProjectList = value;
 			}
 		}
+
+		/// <summary>
+		/// The group image flags in use: those of all projects (each keeps its own in
+		/// GroupImageFlags), for picking a project's flags.
+		/// </summary>
+		public List<string> GroupImageFlagList
+		{
+			get
+			{
+				return FlowProjectList.SelectMany(p => p.SelectedGroupImageFlagsNoBlank).Distinct().OrderBy(f => f).ToList();
+			}
+		}
         #endregion
 
 		#region OrderForm
