@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Linq;
 using System.Xml.XPath;
 using Flow.Lib.Web;
@@ -30,7 +31,7 @@ namespace Flow.Lib.FlowError
             ErrorMess.FlowErrorStore = src;
 
 
-            PostSubmitter.Url = "https://service.example/activationservice/flowError";
+            PostSubmitter.Url = ConfigurationManager.AppSettings["FlowErrorServiceUrl"] ?? "https://service.example/activationservice/flowError";
             PostSubmitter.Type = PostSubmitter.PostTypeEnum.Post;
             PostSubmitter.PostItems.Add("WebServiceFlowErrorMessage", ObjectSerializer.ToXmlString(new WebServiceFlowErrorMessage() { FlowErrorStore = src }));
             string result = PostSubmitter.Post();

@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using Flow.Lib.Web;
 using Flow.Lib.Persister;
 
@@ -23,7 +24,7 @@ namespace Flow.Lib.FlowOrder
             WebServiceFlowOrderMessage ErrorMess = new WebServiceFlowOrderMessage();
             ErrorMess.FlowOrderStore = src;
             
-            PostSubmitter.Url = "https://service.example/activationservice/floworder";
+            PostSubmitter.Url = ConfigurationManager.AppSettings["FlowOrderServiceUrl"] ?? "https://service.example/activationservice/floworder";
             PostSubmitter.Type = PostSubmitter.PostTypeEnum.Post;
             // The items are added to a PostSubmitter that may be shared, so calling Post twice on
             // one instance adds the same key again.

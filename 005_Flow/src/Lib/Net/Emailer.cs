@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.IO;
 using System.Linq;
 using Flow.Lib.Exceptions;
@@ -132,7 +133,7 @@ namespace Flow.Lib.Net
             }
 
 
-            var httpWebRequest = (HttpWebRequest)WebRequest.Create("https://mail-relay.example/api/v1/send-email");
+            var httpWebRequest = (HttpWebRequest)WebRequest.Create(ConfigurationManager.AppSettings["MailRelayUrl"] ?? "https://mail-relay.example/api/v1/send-email");
 
 
             // Joins the remaining addresses with commas and strips spaces; an empty To list gives
@@ -311,13 +312,14 @@ namespace Flow.Lib.Net
         }
 
         /// <summary>
-        /// Counts any successful open of the page as being online; every exception means offline.
+        /// Counts any successful open of the page (the InternetCheckUrl setting) as being online;
+        /// every exception, a missing setting included, means offline.
         /// </summary>
         public static bool CheckForInternetConnection() {
             try
             {
                 using (var client = new WebClient())
-                using (var stream = client.OpenRead("http://www.google.com"))
+                using (var stream = client.OpenRead(ConfigurationManager.AppSettings["InternetCheckUrl"]))
                 {
                     return true;
                 }
