@@ -1,5 +1,5 @@
-// Stand-in for StructureMap 2.x's ConfigurationExpression (the argument of ObjectFactory.Initialize
-// and Configure): a registry of its own that can also take in other registries.
+// Stand-in for StructureMap 2.x's ConfigurationExpression (the argument of ObjectFactory.Initialize):
+// a registry of its own that can also take in other registries.
 namespace StructureMap
 {
     public class ConfigurationExpression : Configuration.DSL.Registry
@@ -10,12 +10,7 @@ namespace StructureMap
 
         public void AddRegistry<T>() where T : Configuration.DSL.Registry, new()
         {
-            AddRegistry(new T());
-        }
-
-        public void AddRegistry(Configuration.DSL.Registry registry)
-        {
-            Include(registry);
+            Include(new T());
         }
     }
 }

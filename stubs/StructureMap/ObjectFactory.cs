@@ -1,6 +1,6 @@
 // Stand-in for StructureMap 2.x's ObjectFactory: the static entry point of one process-wide
-// container. The program's start-up registers through Initialize/Configure (adding registries such
-// as Flow.Designer.DesignerRegistry) and Inject; the rest of the program calls GetInstance.
+// container. The program's start-up registers through Initialize (adding registries such as
+// Flow.Designer.DesignerRegistry) and Inject; the rest of the program calls GetInstance.
 using System;
 
 namespace StructureMap
@@ -15,12 +15,6 @@ namespace StructureMap
             var container = new Container();
             container.Configure(action);
             _container = container;
-        }
-
-        /// <summary>Adds registrations to the container as it is.</summary>
-        public static void Configure(Action<ConfigurationExpression> action)
-        {
-            _container.Configure(action);
         }
 
         /// <summary>Makes this existing object the instance handed out for T (a singleton).</summary>

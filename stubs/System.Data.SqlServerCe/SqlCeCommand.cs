@@ -18,22 +18,10 @@ namespace System.Data.SqlServerCe
         {
         }
 
-        public SqlCeCommand(string commandText)
-        {
-            CommandText = commandText;
-        }
-
         public SqlCeCommand(string commandText, SqlCeConnection connection)
         {
             CommandText = commandText;
             Connection = connection;
-        }
-
-        public SqlCeCommand(string commandText, SqlCeConnection connection, SqlCeTransaction transaction)
-        {
-            CommandText = commandText;
-            Connection = connection;
-            Transaction = transaction;
         }
 
         public override string CommandText
@@ -72,12 +60,6 @@ namespace System.Data.SqlServerCe
             get { return _parameters; }
         }
 
-        public new SqlCeTransaction Transaction
-        {
-            get { return _transaction; }
-            set { _transaction = value; }
-        }
-
         protected override DbTransaction DbTransaction
         {
             get { return _transaction; }
@@ -92,14 +74,9 @@ namespace System.Data.SqlServerCe
         {
         }
 
-        public new SqlCeParameter CreateParameter()
-        {
-            return new SqlCeParameter();
-        }
-
         protected override DbParameter CreateDbParameter()
         {
-            return CreateParameter();
+            return new SqlCeParameter();
         }
 
         public override int ExecuteNonQuery()

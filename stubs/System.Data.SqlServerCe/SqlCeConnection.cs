@@ -99,16 +99,6 @@ namespace System.Data.SqlServerCe
             throw new NotSupportedException("SQL Server Compact does not support ChangeDatabase.");
         }
 
-        public new SqlCeTransaction BeginTransaction()
-        {
-            return (SqlCeTransaction)BeginDbTransaction(IsolationLevel.Unspecified);
-        }
-
-        public new SqlCeTransaction BeginTransaction(IsolationLevel isolationLevel)
-        {
-            return (SqlCeTransaction)BeginDbTransaction(isolationLevel);
-        }
-
         protected override DbTransaction BeginDbTransaction(IsolationLevel isolationLevel)
         {
             if (State != ConnectionState.Open)

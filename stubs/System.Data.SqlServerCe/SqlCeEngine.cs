@@ -1,6 +1,6 @@
 // Stand-in for System.Data.SqlServerCe.SqlCeEngine (SQL Server Compact 4): the maintenance calls work
 // on the SQLite file named by the connection string. CreateDatabase makes an empty database file,
-// Verify runs SQLite's integrity check, Repair/Compact/Shrink rebuild the file (VACUUM), Upgrade has
+// Verify runs SQLite's integrity check, Repair rebuilds the file (VACUUM), Upgrade has
 // nothing to convert (the file is already in the current format) and only checks the file opens.
 using System.IO;
 using Mono.Data.Sqlite;
@@ -9,16 +9,12 @@ namespace System.Data.SqlServerCe
 {
     public sealed class SqlCeEngine : IDisposable
     {
-        public SqlCeEngine()
-        {
-        }
-
         public SqlCeEngine(string connectionString)
         {
             LocalConnectionString = connectionString;
         }
 
-        public string LocalConnectionString { get; set; }
+        public string LocalConnectionString { get; private set; }
 
         private string Path
         {
@@ -91,40 +87,6 @@ namespace System.Data.SqlServerCe
             {
                 if (File.Exists(rebuilt))
                     File.Delete(rebuilt);
-            }
-        }
-
-        public void Compact(string connectionString)
-        {
-            if (string.IsNullOrEmpty(connectionString))
-            {
-                Shrink();
-                return;
-            }
-            string dest = SqlCeConnectionString.DataSource(connectionString);
-            if (File.Exists(dest))
-                throw new SqlCeException("The database file already exists. Database : " + dest);
-            try
-            {
-                using (var cn = Open(LocalConnectionString))
-                    VacuumInto(cn, dest);
-            }
-            catch (SqliteException e)
-            {
-                throw SqlCeException.From(e);
-            }
-        }
-
-        public void Shrink()
-        {
-            try
-            {
-                using (var cn = Open(LocalConnectionString))
-                    Execute(cn, "VACUUM");
-            }
-            catch (SqliteException e)
-            {
-                throw SqlCeException.From(e);
             }
         }
 
