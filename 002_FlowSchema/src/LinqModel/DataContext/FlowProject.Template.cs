@@ -43,21 +43,9 @@ namespace Flow.Schema.LinqModel.DataContext
 					{
 						continue;
 					}
-					// Set in the order of ProjectSubjectField's constructor, whose flag handlers
-					// depend on it.
-					ProjectSubjectField field = new ProjectSubjectField();
-					field.ProjectSubjectFieldDisplayName = templateField.ProjectTemplateSubjectFieldDisplayName;
-					field.FieldDataTypeID = templateField.FieldDataTypeID;
-					field.FieldDataSize = templateField.FieldDataSize;
-					field.IsSystemField = templateField.IsSystemField;
-					field.IsKeyField = templateField.IsKeyField;
-					field.IsRequiredField = templateField.IsRequiredField;
-					field.IsScanKeyField = templateField.IsScanKeyField;
-					field.IsProminentField = templateField.IsProminentField;
-					field.IsSearchableField = templateField.IsSearchableField;
-					field.IsShownInEdit = templateField.IsShownInEdit;
-					field.IsReadOnly = templateField.IsReadOnly;
-					context.ProjectSubjectFields.InsertOnSubmit(field);
+					context.ProjectSubjectFields.InsertOnSubmit(new ProjectSubjectField(templateField.ProjectTemplateSubjectFieldDisplayName, templateField.SubjectFieldDataType, templateField.FieldDataSize,
+						templateField.IsSystemField, templateField.IsKeyField, templateField.IsRequiredField, templateField.IsScanKeyField, templateField.IsProminentField,
+						templateField.IsSearchableField, templateField.IsShownInEdit, templateField.IsReadOnly));
 				}
 
 				foreach (ProjectTemplateImageType templateImageType in projectTemplate.ProjectTemplateImageTypes)
