@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -22,18 +23,42 @@ namespace Flow.Tests.Controllers
 	/// </summary>
 	public static class ControllerBed
 	{
+		public class NotificationRecorder : IShowsNotificationProgress
+		{
+			public readonly List<string> Messages = new List<string>();
+
+			public void ShowNotification(NotificationProgressInfo info)
+			{
+				Messages.Add(info.Message);
+			}
+
+			public void UpdateNotification(NotificationProgressInfo info)
+			{
+				Messages.Add(info.Message);
+			}
+		}
+
+		/// <summary>
+		/// What the program showed in its notification area since the last Start.
+		/// </summary>
+		public static NotificationRecorder Notifications { get; private set; }
+
 		public static FlowController Start()
 		{
 			WpfStandIns.Register();
 			// The program's background workers (BackgroundWorker) report to the context they start
 			// on; xunit's would wait for workers that run as long as the program.
 			SynchronizationContext.SetSynchronizationContext(null);
+			WpfStandIns.AnswerDialogs(null);
 			FlowMasterDataContext unused = SchemaBed.Master;
 			ConfigRepository configRepository = new ConfigRepository();
 			ApplicationPanel applicationPanel = new ApplicationPanel();
 			ObjectFactory.Initialize(x => x.AddRegistry<DesignerRegistry>());
 			ObjectFactory.Inject<ConfigRepository>(configRepository);
-			ObjectFactory.Inject<IShowsNotificationProgress>(applicationPanel);
+			// The panel shows notifications through Dispatcher.Invoke(Action), an overload Mono's
+			// WindowsBase lacks; a recorder takes its place.
+			Notifications = new NotificationRecorder();
+			ObjectFactory.Inject<IShowsNotificationProgress>(Notifications);
 			DbVersionManager.CopyNewInstallFlowMaster(Path.Combine(FlowContext.FlowConfigDirPath, "FlowMaster.sdf"));
 			FlowController flowController = new FlowController(configRepository);
 			ObjectFactory.Inject<FlowController>(flowController);
