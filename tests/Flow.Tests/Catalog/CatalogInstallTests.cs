@@ -16,8 +16,8 @@ namespace Flow.Tests.Catalog
 {
 	/// <summary>
 	/// Catalogs coming into the master database through the controllers: studio catalogs dropped
-	/// into the FlowCatalogs folder (job 74) and the digital products every lab catalog gets after
-	/// a catalog download (job 72).
+	/// into the FlowCatalogs folder (job 74); after a catalog download (job 72) the digital
+	/// products every lab catalog gets, and the studio packages that use retired products.
 	/// </summary>
 	[Collection("Schema")]
 	public class CatalogInstallTests
@@ -106,6 +106,24 @@ namespace Flow.Tests.Catalog
 			Assert.Equal(3, digital.NordaTiaProducts.Count);
 			Assert.Null(download.RetiredOn);
 			Assert.Equal(new[] { "Pose 1" }, download.NordaTiaProductNodes.Select(n => n.ResourceURL));
+		}
+
+		[Fact]
+		public void PackagesHoldingARetiredProductAreListedOnceItsDateHasPassed()
+		{
+			FlowController fc = ControllerBed.Start();
+			FlowMasterDataContext fmdc = fc.ProjectController.FlowMasterDataContext;
+			NordaTiaCatalog lab = CatalogBed.LabCatalog(fmdc, "8x10", "5x7", "Wallets");
+			FlowCatalog catalog = CatalogBed.NewCatalog(fmdc, "Retiring", 0m, lab);
+			NordaTiaProduct[] products = lab.NordaTiaProducts.OrderBy(p => p.Label).ToArray();
+			CatalogBed.NewPackage(catalog, "Package A", "A", 20m, false, products[0], products[1]);
+			CatalogBed.NewPackage(catalog, "Package B", "B", 10m, false, products[2]);
+			products.Single(p => p.Label == "5x7").RetiredOn = DateTime.Now.AddDays(-1);
+			products.Single(p => p.Label == "Wallets").RetiredOn = DateTime.Now.AddDays(30);
+			fmdc.SubmitChanges();
+
+			Assert.Equal(new[] { "Retiring || Package A || 5x7" }, fc.FindRetiredProducts(catalog));
+			Assert.Contains("Retiring || Package A || 5x7", fc.FindRetiredProducts());
 		}
 	}
 }
