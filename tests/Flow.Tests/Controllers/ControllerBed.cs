@@ -50,7 +50,8 @@ namespace Flow.Tests.Controllers
 			// on; xunit's would wait for workers that run as long as the program.
 			SynchronizationContext.SetSynchronizationContext(null);
 			WpfStandIns.AnswerDialogs(null);
-			FlowMasterDataContext unused = SchemaBed.Master;
+			// The test run's master database, installed as a first start installs it.
+			FlowMasterDataContext master = SchemaBed.Master;
 			ConfigRepository configRepository = new ConfigRepository();
 			ApplicationPanel applicationPanel = new ApplicationPanel();
 			ObjectFactory.Initialize(x => x.AddRegistry<DesignerRegistry>());
