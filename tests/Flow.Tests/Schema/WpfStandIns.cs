@@ -50,8 +50,8 @@ using System; using System.Collections; using System.Collections.Generic; using 
 using System.Collections.Specialized; using System.ComponentModel; using System.Linq;
 [assembly: System.Reflection.AssemblyVersion(""4.0.0.0"")]
 namespace System.Windows { public class Window : System.Windows.Controls.ContentControl { public static Func<object, bool?> Answer; public bool? ShowDialog() { return Answer == null ? null : Answer(this); } public void Close() { } public static Window GetWindow(DependencyObject dependencyObject) { while (dependencyObject != null && !(dependencyObject is Window)) dependencyObject = (dependencyObject as FrameworkElement)?.Parent; return (Window)dependencyObject; } public string Title { get; set; } public System.Windows.SizeToContent SizeToContent { get; set; } public System.Windows.Window Owner { get; set; } public System.Windows.WindowStartupLocation WindowStartupLocation { get; set; } } }
-namespace System.Windows.Controls { public class ContentControl : Control { object content; public object Content { get { return content; } set { content = value; if (value is FrameworkElement) ((FrameworkElement)value).Parent = this; } } } }
-namespace System.Windows { public class FrameworkElement : UIElement { public DependencyObject Parent { get; internal set; } public event System.Windows.DependencyPropertyChangedEventHandler DataContextChanged; public object DataContext { get; set; } } }
+namespace System.Windows.Controls { public class ContentControl : Control { object content; public object Content { get { return content; } set { content = value; if (value is FrameworkElement) ((FrameworkElement)value).Parent = this; } } public static readonly System.Windows.DependencyProperty ContentProperty; } }
+namespace System.Windows { public class FrameworkElement : UIElement { public DependencyObject Parent { get; internal set; } public event System.Windows.DependencyPropertyChangedEventHandler DataContextChanged; public object DataContext { get; set; } public System.Windows.Data.BindingExpressionBase SetBinding(System.Windows.DependencyProperty dp, System.Windows.Data.BindingBase binding) { return default(System.Windows.Data.BindingExpressionBase); } } }
 namespace System.Windows.Controls { public class Control : FrameworkElement { } }
 namespace System.Windows {
   public class Application {
@@ -126,7 +126,7 @@ namespace System.Windows.Controls { public class Border : System.Windows.Control
 namespace System.Windows.Controls { public class TextBlock : System.Windows.FrameworkElement { public string Text { get; set; } } }
 namespace System.Windows.Controls { public class StackPanel : System.Windows.Controls.Panel { } }
 namespace System.Windows.Controls { public class Label : System.Windows.Controls.ContentControl { } }
-namespace System.Windows.Controls.Primitives { public class ToggleButton : System.Windows.Controls.Primitives.ButtonBase { public System.Nullable<bool> IsChecked { get; set; } } }
+namespace System.Windows.Controls.Primitives { public class ToggleButton : System.Windows.Controls.Primitives.ButtonBase { public System.Nullable<bool> IsChecked { get; set; } public static readonly System.Windows.DependencyProperty IsCheckedProperty; } }
 namespace System.Windows.Controls { public class CheckBox : System.Windows.Controls.Primitives.ToggleButton { } }
 namespace System.Windows.Controls { public class ItemsControl : System.Windows.Controls.Control { } }
 namespace System.Windows.Controls.Primitives { public abstract class Selector : System.Windows.Controls.ItemsControl { } }
@@ -148,6 +148,10 @@ namespace System.Windows { public class Style : System.Windows.Threading.Dispatc
 namespace System.Windows { public sealed class MessageBox { public static System.Windows.MessageBoxResult Show(string messageBoxText) { return default(System.Windows.MessageBoxResult); } } }
 namespace System.Windows { public enum MessageBoxResult { None=0, OK=1, Cancel=2, Yes=6, No=7 } }
 namespace System.Windows { public enum WindowStartupLocation { Manual=0, CenterScreen=1, CenterOwner=2 } }
+namespace System.Windows.Data { public abstract class BindingBase { } }
+namespace System.Windows.Data { public class Binding : System.Windows.Data.BindingBase { public Binding(string path) { } public object Source { get; set; } public System.Windows.Data.BindingMode Mode { get; set; } } }
+namespace System.Windows.Data { public enum BindingMode { TwoWay=0, OneWay=1, OneTime=2, OneWayToSource=3, Default=4 } }
+namespace System.Windows.Data { public abstract class BindingExpressionBase { } }
 ";
 
 		static readonly Dictionary<string, Assembly> assemblies = new Dictionary<string, Assembly>();
