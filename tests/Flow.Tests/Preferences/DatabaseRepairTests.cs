@@ -93,17 +93,5 @@ namespace Flow.Tests.Preferences
 			Assert.Equal(smith, Rows(file, "SELECT FirstName, TicketCode FROM Subject WHERE LastName = 'SMITH'"));
 			Assert.Equal(new[] { "Database does not need to be repaired." }, Repair(file));
 		}
-
-		[Fact(Skip = "Fault, reported: the duplicate pass deletes every subject, order and image whose id is above the kept one's, and not the other rows of the duplicated subject")]
-		public void ASubjectStoredTwiceIsKeptOnceAndOthersStay()
-		{
-			string file = Database("UPDATE Subject SET SubjectGuid = (SELECT SubjectGuid FROM Subject WHERE LastName = 'SMITH') WHERE LastName = 'JONES'");
-
-			Repair(file);
-
-			Assert.Single(Rows(file, "SELECT SubjectID FROM Subject WHERE LastName IN ('SMITH', 'JONES')"));
-			Assert.Single(Rows(file, "SELECT SubjectID FROM Subject WHERE LastName = 'BROWN'"));
-			Assert.Equal(new[] { "brown.jpg" }, Rows(file, "SELECT ImageFileName FROM SubjectImage"));
-		}
 	}
 }

@@ -177,7 +177,7 @@ namespace Flow.Tests.Project
 		/// The BluePrint manager (job 21) quick-loads every project from the project home, where
 		/// no project need be open.
 		/// </summary>
-		[Fact(Skip = "Fault, reported: QuickLoad sets the separator of CurrentFlowProject, not of the project it loads (NullReferenceException with none open)")]
+		[Fact]
 		public void QuickLoadNeedsNoOpenProject()
 		{
 			FlowController fc = ControllerBed.Start();
@@ -196,7 +196,7 @@ namespace Flow.Tests.Project
 		/// Each save replaces this session's earlier drop in the share's incoming folder; another
 		/// session's drop waits there for the server.
 		/// </summary>
-		[Fact(Skip = "Fault, reported: UpdateNetworkParent looks for <session>.sdf at the end of the drop names, which end in _<machine>.sdf, so no earlier drop is removed")]
+		[Fact]
 		public void ASecondSaveReplacesTheSessionsEarlierDrop()
 		{
 			FlowController fc = ControllerBed.Start();

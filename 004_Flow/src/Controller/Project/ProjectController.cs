@@ -2265,7 +2265,7 @@ namespace Flow.Controller.Project
 
             // GetFiles already returns full paths, so Path.Combine returns the file path
             // unchanged.
-            foreach (string file in Directory.GetFiles(incomingDir).Where(s => { return s.EndsWith("_" + FlowController.FlowSessionID + ".sdf"); }))
+            foreach (string file in Directory.GetFiles(incomingDir).Where(s => { return Path.GetFileName(s).Contains("_" + FlowController.FlowSessionID + "_"); }))
             {
                 File.Delete(Path.Combine(incomingDir, file));
             }
@@ -2516,10 +2516,9 @@ namespace Flow.Controller.Project
 
             flowProject = flowProject.Connect(this._flowMasterDataContext);
 
-            // Reads the current project, not the one just connected.
-            if (this.CurrentFlowProject.ImageFormatSeparatorChar == null)
+            if (flowProject.ImageFormatSeparatorChar == null)
             {
-                this.CurrentFlowProject.ImageFormatSeparatorChar = "- ";
+                flowProject.ImageFormatSeparatorChar = "- ";
             }
 
             return flowProject;

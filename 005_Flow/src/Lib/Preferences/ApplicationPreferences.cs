@@ -20,6 +20,7 @@ namespace Flow.Lib.Preferences
             ProjectArchiveDirectory = Path.Combine(FlowContext.FlowAppDataDirPath, "Archive");
             LabOrderQueueDirectory = Path.Combine(FlowContext.FlowAppDataDirPath, "LabOrderQueue");
 
+            FlowEncryptPassword = "";
             IsNotFlowMaster = true;
             CreateThumbnails = true;
             ProcessImagesInBackground = true;
