@@ -5,10 +5,15 @@
 // them loads. Only the types those classes' fields and signatures name and the members the tests'
 // paths call: the collection view filters and moves its current item like WPF's; the XAML loader
 // makes a view's named elements; a dialog's ShowDialog returns what the test answers for the user
-// (AnswerDialogs); the application's Shutdown raises Exit. Compiled at first use and handed to the
-// runtime when it looks the assemblies up. Mono's own WindowsBase stays in use: its
-// Dispatcher.Invoke never returns and its DependencyObject has no hash code, so code on those
-// paths cannot run here.
+// (AnswerDialogs); the application's Shutdown raises Exit; colours, fonts and effects hold what a
+// layout item saves. Compiled at first use and handed to the runtime when it looks the assemblies
+// up. Mono's own WindowsBase stays in use, so code on these paths cannot run here: its
+// Dispatcher.Invoke(priority, method) queues the call and then runs a frame on the calling thread
+// that nothing ends (with the dispatcher's thread in Dispatcher.Run the call is made there, but the
+// caller still never returns), its other Invoke overloads and DispatcherOperation.Wait throw
+// NotImplementedException, and Invoke(Action) is missing; Freezable.Freeze throws
+// NotImplementedException; DependencyObject.GetHashCode throws (effects here are therefore plain
+// classes, as the layout's XML writer hashes every object it writes).
 using System;
 using System.CodeDom.Compiler;
 using System.Collections.Generic;
@@ -39,8 +44,19 @@ namespace System.Windows.Input { public class InputEventArgs : System.Windows.Ro
 namespace System.Windows.Input { public class KeyboardEventArgs : System.Windows.Input.InputEventArgs { } }
 namespace System.Windows.Input { public class KeyEventArgs : System.Windows.Input.KeyboardEventArgs { } }
 namespace System.Windows.Media { public abstract class Brush : System.Windows.Media.Animation.Animatable { } }
-namespace System.Windows.Media.Effects { public abstract class Effect : System.Windows.Media.Animation.Animatable { } }
+namespace System.Windows.Media.Effects { public abstract class Effect { } }
 namespace System.Windows.Input { public class InputScope { } }
+namespace System.Windows.Media { public struct Color { public byte A { get; set; } public byte R { get; set; } public byte G { get; set; } public byte B { get; set; }
+  public static Color FromArgb(byte a, byte r, byte g, byte b) { return new Color { A = a, R = r, G = g, B = b }; } public static Color FromRgb(byte r, byte g, byte b) { return FromArgb(255, r, g, b); }
+  public static bool operator ==(Color x, Color y) { return x.Equals(y); } public static bool operator !=(Color x, Color y) { return !x.Equals(y); }
+  public override bool Equals(object o) { return o is Color && ((Color)o).ToString() == ToString(); } public override int GetHashCode() { return ToString().GetHashCode(); }
+  public override string ToString() { return string.Format(""#{0:X2}{1:X2}{2:X2}{3:X2}"", A, R, G, B); } } }
+namespace System.Windows.Media { public sealed class Colors { public static Color Black { get { return Color.FromRgb(0, 0, 0); } } public static Color White { get { return Color.FromRgb(255, 255, 255); } } } }
+namespace System.Windows.Media { public class FontFamily { public FontFamily(string familyName) { Source = familyName; } public string Source { get; private set; } } }
+namespace System.Windows { public enum TextAlignment { Left=0, Right=1, Center=2, Justify=3 } }
+namespace System.Windows.Media.Effects { public sealed class DropShadowEffect : Effect { public System.Windows.Media.Color Color { get; set; } public double Direction { get; set; } public double ShadowDepth { get; set; } public double BlurRadius { get; set; } public double Opacity { get; set; } } }
+namespace System.Windows.Media.Effects { public sealed class BlurEffect : Effect { public KernelType KernelType { get; set; } public double Radius { get; set; } } }
+namespace System.Windows.Media.Effects { public enum KernelType { Gaussian=0, Box=1 } }
 namespace System.Windows { public enum Visibility { Visible=0, Hidden=1, Collapsed=2 } }
 namespace System.Windows { public enum SizeToContent { Manual=0, Width=1, Height=2, WidthAndHeight=3 } }
 ";
@@ -121,6 +137,7 @@ namespace System.Windows.Controls { public class Button : System.Windows.Control
 namespace System.Windows.Controls { public class Image : System.Windows.FrameworkElement { } }
 namespace System.Windows.Controls { public abstract class Panel : System.Windows.FrameworkElement { } }
 namespace System.Windows.Controls { public class DockPanel : System.Windows.Controls.Panel { } }
+namespace System.Windows.Controls { public class Canvas : System.Windows.Controls.Panel { } }
 namespace System.Windows.Controls { public class Decorator : System.Windows.FrameworkElement { } }
 namespace System.Windows.Controls { public class Border : System.Windows.Controls.Decorator { } }
 namespace System.Windows.Controls { public class TextBlock : System.Windows.FrameworkElement { public string Text { get; set; } } }
