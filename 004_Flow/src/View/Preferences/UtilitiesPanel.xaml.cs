@@ -733,7 +733,7 @@ namespace Flow.View.Preferences
             List<KeyValuePair<string, string>> duplicateAssigned = new List<KeyValuePair<string, string>>();
             string dbPath = FlowController.ProjectController.CurrentFlowProject.LocalDBPath;
 
-            string passwords = FlowMasterDataContext.PreferenceManager.Application.FlowEncryptPassword;
+            string passwords = FlowController.ProjectController.FlowMasterDataContext.PreferenceManager.Application.FlowEncryptPassword;
 
             String connectionString = "";
             List<String> passwordList = new List<string>();
