@@ -31,11 +31,11 @@ namespace Flow.View.Project
 
         protected static DependencyProperty SelectedImportFilePathProperty =
            DependencyProperty.Register("SelectedImportFilePath", typeof(string),
-           typeof(ProjectImportPanel));
+           typeof(BluePrintManagerPanel));
 
         protected static DependencyProperty ImportButtonEnabledProperty =
            DependencyProperty.Register("ImportButtonEnabled", typeof(bool),
-           typeof(ProjectImportPanel));
+           typeof(BluePrintManagerPanel));
 
 
         #region Constructors

@@ -27,6 +27,7 @@ namespace Flow.View.Project
             uxOrganizationPanel.ProjectController = FlowController.ProjectController;
             uxImageOptionsPanel.ProjectController = FlowController.ProjectController;
             uxEventTriggersPanel.ProjectController = FlowController.ProjectController;
+            uxBarcodeSettingsPanel.ProjectController = FlowController.ProjectController;
             // The data context is taken once here and does not follow later changes to the current
             // template.
             uxEventTriggersPanel.DataContext = FlowController.ProjectController.CurrentProjectTemplate;

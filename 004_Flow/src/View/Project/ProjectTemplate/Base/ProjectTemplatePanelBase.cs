@@ -29,7 +29,7 @@ namespace Flow.View.Project.ProjectTemplate.Base
 			}
 		}
 		
-		internal FlowMasterDataContext FlowMasterDataContext { get; private set; }
+		public FlowMasterDataContext FlowMasterDataContext { get; private set; }
 
 		public Flow.Schema.LinqModel.DataContext.ProjectTemplate CurrentProjectTemplate
 		{
