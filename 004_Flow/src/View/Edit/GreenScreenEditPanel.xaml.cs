@@ -207,15 +207,19 @@ namespace Flow.View.Edit
             if (e == null)
             {
                 SetImageFiles(new string[0]);
+                SubjectImageList.ItemsSource = null;
                 return;
             }
 
-            string[] selImages = e.ImageList
+            // The list box shows the same filtered images in the same order, so that its index is
+            // a position in the green-screen panel's images.
+            SubjectImage[] gsImages = e.ImageList
                 .Where(si => !si.IsSuppressed && !si.IsPng && si.IsGreenscreen)
                 .OrderBy(si => si.SubjectImageID)
-                .Select(si => si.ImagePathFullRes)
                 .ToArray();
+            string[] selImages = gsImages.Select(si => si.ImagePathFullRes).ToArray();
             SetImageFiles(selImages);
+            SubjectImageList.ItemsSource = gsImages;
             // With no images, no selection is pushed, and any earlier pending index is kept.
             if (selImages.Count() > 0)
                 SetSelectedIndex(0);
