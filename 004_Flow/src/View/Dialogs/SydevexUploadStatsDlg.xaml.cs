@@ -338,7 +338,7 @@ namespace Flow.View.Dialogs
             // fields with the same name produce repeated keys.
             foreach (OrderFormFieldLocal orderFormField in ProjectController.CurrentFlowProject.FlowProjectDataContext.OrderFormFieldLocalList)
             {
-                postData += "&" + HttpUtility.UrlEncode("projectJSON[" + orderFormField.FieldName + "]") + "=" + HttpUtility.UrlEncode(orderFormField.FieldValue);
+                postData += "&" + HttpUtility.UrlEncode("projectJSON[" + orderFormField.FieldName + "]") + "=" + HttpUtility.UrlEncode(orderFormField.SelectedValue);
             }
 
             // new groups
