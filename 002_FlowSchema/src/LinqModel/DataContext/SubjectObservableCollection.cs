@@ -74,6 +74,14 @@ namespace Flow.Schema.LinqModel.DataContext
 		/// </summary>
 		public List<string> DataGridItemProperties { get; private set; }
 
+		/// <summary>
+		/// The project of these subjects; the navigator's search field list reads its fields.
+		/// </summary>
+		public FlowProject FlowProject
+		{
+			get { return _flowProjectDataContext.FlowProject; }
+		}
+
 		public bool IsSorted
 		{
 			get { return View.SortDescriptions.Count > 0; }
