@@ -16,6 +16,7 @@ namespace Flow.Schema.LinqModel.DataContext
 	{
 		private FlowObservableCollection<Group> _groupList;
 		private FlowObservableCollection<ProjectImageType> _projectImageTypeList;
+		private FlowObservableCollection<ProjectEventTrigger> _projectEventTriggerList;
 		private List<Subject> _subjectsNoGroup;
 		private List<string> _selectedGroupImageFlags;
 		private bool? _hasMissingImages;
@@ -28,6 +29,7 @@ namespace Flow.Schema.LinqModel.DataContext
 		{
 			_groupList = null;
 			_projectImageTypeList = null;
+			_projectEventTriggerList = null;
 			_subjectsNoGroup = null;
 			_hasMissingImages = null;
 			_hasIncompleteProducts = null;
@@ -288,6 +290,28 @@ namespace Flow.Schema.LinqModel.DataContext
 					_projectImageTypeList = new FlowObservableCollection<ProjectImageType>(this.FlowProjectDataContext.ProjectImageTypes);
 				}
 				return _projectImageTypeList;
+			}
+		}
+
+		/// <summary>
+		/// The project's event triggers, each given its trigger and trigger type from the master
+		/// database so the event triggers panel can show their descriptions.
+		/// </summary>
+		public FlowObservableCollection<ProjectEventTrigger> ProjectEventTriggerList
+		{
+			get
+			{
+				if (_projectEventTriggerList == null && this.FlowProjectDataContext != null && this.FlowMasterDataContext != null)
+				{
+					_projectEventTriggerList = new FlowObservableCollection<ProjectEventTrigger>(this.FlowProjectDataContext.ProjectEventTriggers);
+					foreach (ProjectEventTrigger trigger in _projectEventTriggerList)
+					{
+						trigger.SetParent(
+							this.FlowMasterDataContext.EventTriggerTypes.FirstOrDefault(t => t.EventTriggerTypeID == trigger.EventTriggerTypeID),
+							this.FlowMasterDataContext.EventTriggers.FirstOrDefault(t => t.EventTriggerID == trigger.EventTriggerID));
+					}
+				}
+				return _projectEventTriggerList;
 			}
 		}
 
