@@ -33,6 +33,7 @@ namespace Flow.Schema.LinqModel.DataContext
 			_subjectsNoGroup = null;
 			_hasMissingImages = null;
 			_hasIncompleteProducts = null;
+			_reportViews = null;
 		}
 
 		#region Subjects
@@ -216,13 +217,14 @@ namespace Flow.Schema.LinqModel.DataContext
 		}
 
 		/// <summary>
-		/// The subjects in no group.
+		/// The subjects in no group, read anew each time (removing a subject from a group does not
+		/// call UpdateSubjectsNoGroup).
 		/// </summary>
 		public List<Subject> SubjectsNoGroup
 		{
 			get
 			{
-				if (_subjectsNoGroup == null && this.FlowProjectDataContext != null)
+				if (this.FlowProjectDataContext != null)
 				{
 					HashSet<Guid?> grouped = new HashSet<Guid?>(this.FlowProjectDataContext.GroupSubjects.Select(gs => (Guid?)gs.SubjectGuid));
 					IEnumerable<Subject> subjects = (IEnumerable<Subject>)this.SubjectList ?? this.FlowProjectDataContext.Subjects;
@@ -338,13 +340,13 @@ namespace Flow.Schema.LinqModel.DataContext
 		}
 
 		/// <summary>
-		/// True when an unsent order has a product whose image space has no image yet.
+		/// True when an unsent order has a product whose image space has no image yet; read anew
+		/// each time, as the spaces fill when images are assigned.
 		/// </summary>
 		public bool HasIncompleteProducts
 		{
 			get
 			{
-				if (_hasIncompleteProducts == null)
 				{
 					_hasIncompleteProducts = this.FlowProjectDataContext != null
 						&& this.FlowProjectDataContext.OrderProductNodes.ToList().Any(n => n.NordaTiaProductNodeType == (int)NordaTiaProductNodeType.Image

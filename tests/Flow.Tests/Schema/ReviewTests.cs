@@ -1,0 +1,88 @@
+using System;
+using System.Linq;
+using Flow.Schema.LinqModel.DataContext;
+using Flow.Schema.Reports;
+using Flow.Tests.Catalog;
+using Xunit;
+
+namespace Flow.Tests.Schema
+{
+	/// <summary>
+	/// FlowProject's lists read again after the changes their callers make between two reads.
+	/// </summary>
+	[Collection("Schema")]
+	public class ReviewTests
+	{
+		public ReviewTests()
+		{
+			WpfStandIns.Register();
+		}
+
+		/// <summary>
+		/// Capture's group panel: removing a subject from its group (RemoveSub_Click, then
+		/// UpdateNoGroupList) lists it among the subjects in no group; export's missing-group check
+		/// reads the same list.
+		/// </summary>
+		[Fact]
+		public void SubjectRemovedFromItsGroupIsListedInNoGroup()
+		{
+			FlowProject project = SchemaBed.NewProject("Group Check");
+			Subject smith = SchemaBed.AddSubject(project, "Smith", "Anna", "100");
+			Group group = new Group { GroupDesc = "Ruiz", GroupGuid = Guid.NewGuid(), FlowProjectDataContext = project.FlowProjectDataContext };
+			project.FlowProjectDataContext.Groups.InsertOnSubmit(group);
+			project.FlowProjectDataContext.SubmitChanges();
+			group.AssignSubject(smith);
+			Assert.Empty(project.SubjectsNoGroup);
+
+			group.RemoveSubject(smith);
+
+			Assert.Equal(new[] { smith }, project.SubjectsNoGroup.ToArray());
+		}
+
+		/// <summary>
+		/// Submitting an order with an empty image space sends the user to capture; once the
+		/// subject's image is assigned (it fills the space) the order may go.
+		/// </summary>
+		[Fact]
+		public void OrderIsCompleteOnceTheSubjectHasAnImage()
+		{
+			FlowMasterDataContext fmdc = SchemaBed.Master;
+			NordaTiaCatalog lab = CatalogBed.LabCatalog(fmdc, "5x7");
+			NordaTiaProduct print = lab.NordaTiaProducts.Single();
+			new NordaTiaProductNode { PrimaryKey = print.PrimaryKey * 10, Label = "Photo", Type = (int)NordaTiaProductNodeType.Image, NordaTiaProduct = print };
+			fmdc.SubmitChanges();
+			FlowCatalog catalog = CatalogBed.NewCatalog(fmdc, "Node Catalog", 0m, lab);
+			ProductPackage package = CatalogBed.NewPackage(catalog, "Package B", "B", 12m, false, print);
+			FlowProject project = SchemaBed.NewProject("Incomplete Order");
+			project.FlowCatalog = catalog;
+			fmdc.SubmitChanges();
+			Subject smith = SchemaBed.AddSubject(project, "Smith", "Anna", "100");
+			smith.AddOrderPackage(package, false);
+			project.FlowProjectDataContext.SubmitChanges();
+			Assert.True(project.HasIncompleteProducts);
+
+			smith.AssignImage("DSC_0001.JPG", "tester");
+
+			Assert.False(project.HasIncompleteProducts);
+		}
+
+		/// <summary>
+		/// A project opened again in the same session (ProjectController.Load connects the same
+		/// project object) saves changes to its report views.
+		/// </summary>
+		[Fact]
+		public void ReportViewChangesAreSavedAfterTheProjectIsOpenedAgain()
+		{
+			FlowProject project = SchemaBed.NewProject("Report Views");
+			project.SaveReportView(new FlowReportView("Subject Barcodes", project));
+			Assert.Single(project.ReportViews);
+
+			project.Disconnect();
+			SchemaBed.Load(project, SchemaBed.Master);
+			project.ReportViews.Single().ReportTitle = "Barcodes, Room 12";
+			project.SaveReportViews();
+
+			Assert.Equal("Barcodes, Room 12", SchemaBed.Reload(project).ReportViews.Single().ReportTitle);
+		}
+	}
+}
