@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Flow.Controller;
 using Flow.Schema.LinqModel.DataContext;
 using Flow.Schema.Reports;
 using Flow.Tests.Catalog;
@@ -64,6 +65,34 @@ namespace Flow.Tests.Schema
 			smith.AssignImage("DSC_0001.JPG", "tester");
 
 			Assert.False(project.HasIncompleteProducts);
+		}
+
+		/// <summary>
+		/// The export panel's "Submit order" hands SubmitOrder no folder: the order is queued for
+		/// the lab as a ready lab order, and its package is marked as sent.
+		/// </summary>
+		[Fact]
+		public void SubmittedOrderIsQueuedForTheLab()
+		{
+			FlowMasterDataContext fmdc = SchemaBed.Master;
+			NordaTiaCatalog lab = CatalogBed.LabCatalog(fmdc, "8x10");
+			FlowCatalog catalog = CatalogBed.NewCatalog(fmdc, "Submit Catalog", 0m, lab);
+			ProductPackage package = CatalogBed.NewPackage(catalog, "Package C", "C", 20m, false, lab.NordaTiaProducts.ToArray());
+			FlowProject project = SchemaBed.NewProject("Submit Day");
+			project.FlowCatalog = catalog;
+			fmdc.SubmitChanges();
+			Subject smith = SchemaBed.AddSubject(project, "Smith", "Anna", "100");
+			OrderPackage ordered = smith.AddOrderPackage(package, false);
+			project.FlowProjectDataContext.SubmitChanges();
+			project.FlowProjectDataContext.InitOrderFilter();
+
+			string message = null;
+			Assert.True(project.SubmitOrder(false, null, null, null, "New Orders", null, null, null, null, null, false, false, ref message), message);
+
+			LabOrderQueue queue = new LabOrderQueue(fmdc, null);
+			UploadJob job = queue.PendingJobs().Single(j => j.LabOrderId == ordered.LabOrderID.ToString());
+			Assert.True(job.IsLabOrder);
+			Assert.True(queue.IsReady(job));
 		}
 
 		/// <summary>

@@ -289,7 +289,8 @@ namespace Flow.Schema.LinqModel.DataContext
 		#region Lab order file
 
 		/// <summary>
-		/// Writes an order file for the lab into saveOrderExportPath: the subjects' records and
+		/// Writes an order file for the lab into saveOrderExportPath (or, when it is null, queues it
+		/// in the lab order queue as order_&lt;id&gt;): the subjects' records and
 		/// their orders as XML, with the images the orders use copied alongside. Only packages not
 		/// sent yet are taken, unless the order filter names a sent order ("id - date") or all
 		/// orders; afterwards the taken packages are marked as sent. Returns false with a message
@@ -314,9 +315,15 @@ namespace Flow.Schema.LinqModel.DataContext
 				}
 
 				int orderID = (labOrderID == null) ? (int)(DateTime.Now.Ticks % 100000000) : Convert.ToInt32(labOrderID);
+				// Without a folder (Submit rather than Save) the order goes into the lab order queue.
+				bool queue = (saveOrderExportPath == null);
+				if (queue)
+				{
+					saveOrderExportPath = Path.Combine(this.FlowMasterDataContext.PreferenceManager.Application.LabOrderQueueDirectory, "order_" + orderID);
+				}
 				XElement records = new XElement("records");
 				XElement orders = new XElement("orders");
-				string imageDir = Path.Combine(saveOrderExportPath, "images");
+				string imageDir = queue ? saveOrderExportPath : Path.Combine(saveOrderExportPath, "images"); // the queue sends a folder's own files
 				Directory.CreateDirectory(imageDir);
 
 				if (progressInfo != null)
@@ -351,6 +358,13 @@ namespace Flow.Schema.LinqModel.DataContext
 						records,
 						orders));
 				orderDocument.Save(Path.Combine(saveOrderExportPath, this.FileSafeProjectName + "_" + orderID + ".xml"));
+				if (queue)
+				{
+					this.FlowMasterDataContext.OrderUploadHistories.InsertOnSubmit(new OrderUploadHistory { LabOrderId = orderID.ToString(), CreateDate = DateTime.Now, ProjectName = this.FlowProjectName,
+						ProjectGuid = this.FlowProjectGuid.ToString(), ComputerName = Environment.MachineName, IsImageMatchExport = false, SubjectCount = orderSubjects.Count, PackageCount = packages.Count });
+					this.FlowMasterDataContext.SubmitChanges();
+					File.WriteAllText(Path.Combine(saveOrderExportPath, "done.txt"), "");
+				}
 
 				foreach (OrderPackage package in packages.Where(p => p.LabOrderID == null))
 				{
