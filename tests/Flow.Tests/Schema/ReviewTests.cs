@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Flow.Controller;
 using Flow.Schema.LinqModel.DataContext;
@@ -93,6 +94,33 @@ namespace Flow.Tests.Schema
 			UploadJob job = queue.PendingJobs().Single(j => j.LabOrderId == ordered.LabOrderID.ToString());
 			Assert.True(job.IsLabOrder);
 			Assert.True(queue.IsReady(job));
+		}
+
+		/// <summary>
+		/// Image match export with the group photo column ("Pose"): the group photo the rows name
+		/// is among the files the export copies, as is the primary image.
+		/// </summary>
+		[Fact]
+		public void ImageMatchExportCopiesTheGroupPhotoItNames()
+		{
+			FlowProject project = SchemaBed.NewProject("Group Photo Export");
+			Subject smith = SchemaBed.AddSubject(project, "Smith", "Anna", "100");
+			smith.AssignImage("DSC_0100.JPG", "tester");
+			Group group = new Group { GroupDesc = "Ruiz", GroupGuid = Guid.NewGuid(), FlowProjectDataContext = project.FlowProjectDataContext };
+			project.FlowProjectDataContext.Groups.InsertOnSubmit(group);
+			GroupImage photo = new GroupImage(project.FlowProjectDataContext) { FlowProjectGuid = project.FlowProjectGuid, ImageFileName = "GroupPhoto_00001.JPG", ImageOriginalFileName = "IMG_9.JPG", DateAssigned = DateTime.Now };
+			project.FlowProjectDataContext.GroupImages.InsertOnSubmit(photo);
+			project.FlowProjectDataContext.SubmitChanges();
+			group.AssignSubject(smith);
+			group.AssignGroupImage(photo);
+
+			IEnumerable<string> files;
+			List<string> backgrounds;
+			System.Data.DataTable table = project.GetExportData(null, true, out files, out backgrounds, false, null);
+
+			string named = (string)table.Rows.Cast<System.Data.DataRow>().Single()["Group Photo"];
+			Assert.NotEqual("", named);
+			Assert.Equal(new[] { named, smith.ImageList.Single(i => i.IsPrimary).ImageFileName }.OrderBy(n => n), files.OrderBy(n => n));
 		}
 
 		/// <summary>

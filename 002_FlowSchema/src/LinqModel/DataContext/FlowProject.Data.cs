@@ -48,7 +48,8 @@ namespace Flow.Schema.LinqModel.DataContext
 		/// <summary>
 		/// One row per exported image with its subject's field values, for image matching. Without
 		/// useAllImages a subject gives the images of the chosen image type (its primary image when
-		/// no type is chosen). With groupPhoto each row also names the subject's group photo.
+		/// no type is chosen). With groupPhoto each row also names the subject's group photo, and
+		/// imageFileNames (the files the export copies) takes it too.
 		/// </summary>
 		public DataTable GetExportData(ProjectImageType imageType, bool groupPhoto, out IEnumerable<string> imageFileNames, out List<string> greenScreenBgs, bool useAllImages, List<Subject> subjects)
 		{
@@ -98,6 +99,10 @@ namespace Flow.Schema.LinqModel.DataContext
 				}
 
 				SubjectImage groupImage = subject.SubjectImages.FirstOrDefault(i => i.IsGroupImage);
+				if (groupPhoto && images.Count > 0 && groupImage != null && !names.Contains(groupImage.ImageFileName))
+				{
+					names.Add(groupImage.ImageFileName); // the group photo the rows name is exported with them
+				}
 
 				foreach (SubjectImage image in images)
 				{
