@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Flow.Controller;
+using Flow.Schema;
 using Flow.Schema.LinqModel.DataContext;
 using Flow.Schema.Reports;
 using Flow.Tests.Catalog;
@@ -121,6 +122,30 @@ namespace Flow.Tests.Schema
 			string named = (string)table.Rows.Cast<System.Data.DataRow>().Single()["Group Photo"];
 			Assert.NotEqual("", named);
 			Assert.Equal(new[] { named, smith.ImageList.Single(i => i.IsPrimary).ImageFileName }.OrderBy(n => n), files.OrderBy(n => n));
+		}
+
+		/// <summary>
+		/// Data import that brings a new field, then the data file export (job 14) in the same
+		/// session: the new field is among the project's fields and exported.
+		/// </summary>
+		[Fact]
+		public void FieldAddedByImportIsExportedWithoutReload()
+		{
+			FlowProject project = SchemaBed.NewProject("Bus Routes");
+			Assert.DoesNotContain(project.ProjectSubjectFieldList, f => f.ProjectSubjectFieldDisplayName == "Bus Route");
+			System.Data.DataTable table = new System.Data.DataTable();
+			foreach (string column in new[] { "Last Name", "First Name", "Student ID", "Bus Route" })
+			{
+				table.Columns.Add(column, typeof(string));
+			}
+			table.Rows.Add("Jones", "Ben", "200", "B2");
+			ImportColumnPairCollection<ProjectSubjectField> mappings = new ImportColumnPairCollection<ProjectSubjectField>(
+				table, project.FlowProjectDataContext.ProjectSubjectFields.ToList(), ImportColumnStrategies.AutoAssignOrClone);
+
+			Assert.Empty(project.ImportData(mappings, table, null, null, null, null, false, null, null, null));
+
+			System.Data.DataTable export = project.GetBasicDataExport(null);
+			Assert.Equal("B2", export.Rows.Cast<System.Data.DataRow>().Single()["Bus Route"]);
 		}
 
 		/// <summary>

@@ -561,7 +561,7 @@ namespace Flow.Schema.LinqModel.DataContext
 					continue;
 				}
 				this.FlowProjectDataContext.AddSubjectTableColumn(field);
-				this.FlowProjectDataContext.ProjectSubjectFields.InsertOnSubmit(field);
+				this.ProjectSubjectFieldList.Add(field); // inserts it too; the loaded field list shows it
 				added = true;
 			}
 
