@@ -1,0 +1,71 @@
+using System.Linq;
+using Flow.Schema.LinqModel.DataContext;
+using Flow.Tests.Catalog;
+using Xunit;
+
+namespace Flow.Tests.Schema
+{
+	/// <summary>
+	/// The project data context's working lists as the program's jobs read them after changes
+	/// made in the same session.
+	/// </summary>
+	[Collection("Schema")]
+	public class ReviewContextTests
+	{
+		public ReviewContextTests()
+		{
+			WpfStandIns.Register();
+		}
+
+		/// <summary>
+		/// Job 40 (flag images): the capture panel's toggle sets the flag and rebuilds the hold list
+		/// without saving; the "Is Hold Image" filter reads that list and "Clear Hold Images" clears
+		/// every held image.
+		/// </summary>
+		[Fact]
+		public void HoldListFollowsUnsavedFlags()
+		{
+			FlowProject project = SchemaBed.NewProject("Hold Day");
+			Subject smith = SchemaBed.AddSubject(project, "Smith", "Anna", "1");
+			smith.AssignImage("a.jpg", "tester");
+			smith.AssignImage("b.jpg", "tester");
+			SubjectImage a = smith.ImageList.First(i => i.ImageOriginalFileName == "a.jpg");
+			SubjectImage b = smith.ImageList.First(i => i.ImageOriginalFileName == "b.jpg");
+			FlowProjectDataContext context = project.FlowProjectDataContext;
+
+			a.ImageFlagged = true;
+			context.UpdateHoldImageList();
+			Assert.Equal(new[] { a }, context.HoldImageList);
+
+			b.ImageFlagged = true;
+			context.ClearHoldImageList();
+			Assert.Empty(context.HoldImageList);
+			Assert.False(b.ImageFlagged == true);
+		}
+
+		/// <summary>
+		/// Capture then order entry: an image assigned after the project's image list was first
+		/// read is the one its order package names, and ordering the same package on it again
+		/// raises the quantity.
+		/// </summary>
+		[Fact]
+		public void OrderPackageFindsImageAssignedAfterLoad()
+		{
+			FlowMasterDataContext fmdc = SchemaBed.Master;
+			FlowCatalog catalog = CatalogBed.NewCatalog(fmdc, "Review Catalog", 0m, CatalogBed.LabCatalog(fmdc, "8x10"));
+			ProductPackage sitting = CatalogBed.NewPackage(catalog, "Sitting", "S", 5m, false);
+			FlowProject project = SchemaBed.NewProject("Order Day");
+			project.FlowCatalog = catalog;
+			Subject smith = SchemaBed.AddSubject(project, "Smith", "Anna", "1");
+			Assert.Empty(project.ImageList);
+
+			smith.AssignImage("a.jpg", "tester");
+			SubjectImage image = smith.ImageList.Single();
+			OrderPackage package = smith.AddOrderPackage(sitting, image, false);
+
+			Assert.Same(image, package.SubjectImage);
+			Assert.Same(package, smith.AddOrderPackage(sitting, image, false));
+			Assert.Equal(2, package.Qty);
+		}
+	}
+}
