@@ -67,5 +67,25 @@ namespace Flow.Tests.Schema
 			Assert.Same(package, smith.AddOrderPackage(sitting, image, false));
 			Assert.Equal(2, package.Qty);
 		}
+
+		/// <summary>
+		/// Order entry's remove button, then an order report or a lab order: they take the project's
+		/// order packages from FilteredOrderPackages, which must no longer hold the removed one.
+		/// </summary>
+		[Fact]
+		public void RemovedPackageLeavesTheOrderList()
+		{
+			FlowMasterDataContext fmdc = SchemaBed.Master;
+			FlowCatalog catalog = CatalogBed.NewCatalog(fmdc, "Removal Catalog", 0m, CatalogBed.LabCatalog(fmdc, "5x7"));
+			FlowProject project = SchemaBed.NewProject("Removal Day");
+			project.FlowCatalog = catalog;
+			Subject smith = SchemaBed.AddSubject(project, "Smith", "Anna", "1");
+			OrderPackage sitting = smith.AddOrderPackage(CatalogBed.NewPackage(catalog, "Sitting", "S", 5m, false), false);
+			OrderPackage retake = smith.AddOrderPackage(CatalogBed.NewPackage(catalog, "Retake", "R", 3m, false), false);
+
+			smith.RemoveOrderPackage(sitting);
+
+			Assert.Equal(new[] { retake }, project.FlowProjectDataContext.FilteredOrderPackages);
+		}
 	}
 }
