@@ -417,7 +417,8 @@ namespace Flow.Controller
         }
 
         /// <summary>
-        /// The file as the body of a PUT to its address, with the item's headers and credentials.
+        /// The file as the body of a PUT to its address, with the item's headers and credentials and,
+        /// as the direct upload sends it, the body's MD5 (x-iq-etag).
         /// </summary>
         private bool PutFile(ImageUploadItem item, string file)
         {
@@ -429,6 +430,8 @@ namespace Flow.Controller
             foreach (ImageUploadHeader header in item.HttpHeaders)
                 request.Headers.Add(header.header, header.value);
             byte[] body = File.ReadAllBytes(file);
+            using (MD5 hasher = MD5.Create())
+                request.Headers.Add("x-iq-etag", BitConverter.ToString(hasher.ComputeHash(body)).Replace("-", "").ToLower());
             request.ContentLength = body.Length;
             using (Stream rs = request.GetRequestStream())
             {

@@ -18,7 +18,7 @@ namespace Flow.Lib.Preferences
         {
             ProjectsDirectory = Path.Combine(FlowContext.FlowAppDataDirPath, "Projects");
             ProjectArchiveDirectory = Path.Combine(FlowContext.FlowAppDataDirPath, "Archive");
-            LabOrderQueueDirectory = Path.Combine(FlowContext.FlowAppDataDirPath, "LabOrderQueue");
+            LabOrderQueueDirectory = FlowContext.CombineDir(FlowContext.FlowAppDataDirPath, "LabOrderQueue");
 
             FlowEncryptPassword = "";
             IsNotFlowMaster = true;

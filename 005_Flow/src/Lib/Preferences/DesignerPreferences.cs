@@ -10,6 +10,7 @@ namespace Flow.Lib.Preferences
             PrintDestination = 1;
             ImageFormat = "jpg";
             ImageDPI = 300;
+            RenderQuality = 1;
             ImageOutputFolderPath = FlowContext.FlowOutputDirPath;
         }
 
