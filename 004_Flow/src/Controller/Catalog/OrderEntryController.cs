@@ -149,13 +149,14 @@ namespace Flow.Controller.Catalog
 		}
 
 		/// <summary>
-		/// Records the option picked for a product of a package: the option's label and its group
-		/// label go on the product option, which is saved with the project.
+		/// Records the option picked for a product of a package: its short resource URL (PUD and
+		/// SYDEVEX projects; the map ProjectController reconnects options by, NVarChar(16)) and its
+		/// group label go on the product option, which is saved with the project.
 		/// </summary>
 		public void AddImageOption(OrderProductOption productOption, string label, string groupLabel, string resourceURL)
 		{
 			logger.Info("Option '{0}' of group '{1}' picked ({2})", label, groupLabel, resourceURL ?? "");
-			productOption.Map = label;
+			productOption.Map = resourceURL != null && resourceURL.Length < 16 ? resourceURL : null;
 			if (!string.IsNullOrEmpty(groupLabel))
 				productOption.OptionGroupLabel = groupLabel;
 			CurrentFlowProject.FlowProjectDataContext.SubmitChanges();
