@@ -12,9 +12,9 @@ namespace Flow.Tests.Schema
 	/// made in the same session.
 	/// </summary>
 	[Collection("Schema")]
-	public class ReviewContextTests
+	public class ContextListTests
 	{
-		public ReviewContextTests()
+		public ContextListTests()
 		{
 			WpfStandIns.Register();
 		}

@@ -11,9 +11,9 @@ namespace Flow.Tests.LabOrders
     /// An option picked for a package's product in order entry (OrderEntryPanel's option box).
     /// </summary>
     [Collection("Schema")]
-    public class ReviewOrderEntryTests
+    public class OrderOptionTests
     {
-        public ReviewOrderEntryTests()
+        public OrderOptionTests()
         {
             WpfStandIns.Register();
         }

@@ -14,9 +14,9 @@ namespace Flow.Tests.Schema
 	/// FlowProject's lists read again after the changes their callers make between two reads.
 	/// </summary>
 	[Collection("Schema")]
-	public class ReviewTests
+	public class ProjectListTests
 	{
-		public ReviewTests()
+		public ProjectListTests()
 		{
 			WpfStandIns.Register();
 		}

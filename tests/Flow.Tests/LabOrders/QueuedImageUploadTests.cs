@@ -19,9 +19,9 @@ namespace Flow.Tests.LabOrders
     /// the direct upload sends it: the service checks the body against its x-iq-etag.
     /// </summary>
     [Collection("Schema")]
-    public class ReviewQueueTests
+    public class QueuedImageUploadTests
     {
-        public ReviewQueueTests()
+        public QueuedImageUploadTests()
         {
             WpfStandIns.Register();
         }
