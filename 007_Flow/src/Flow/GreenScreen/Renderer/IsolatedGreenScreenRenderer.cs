@@ -47,7 +47,8 @@ namespace Flow.GreenScreen.Renderer
                 return new Bitmap(originalImage);
 
             string cachedPath = GreenScreenCache.GetDropoutPath(foregroundPath);
-            if (cachedPath != null && File.Exists(cachedPath))
+            // The drop-out serves only the settings it was keyed with (kept beside it in .gskey).
+            if (cachedPath != null && File.Exists(cachedPath) && File.Exists(cachedPath + ".gskey") && File.ReadAllText(cachedPath + ".gskey") == configXml)
             {
                 using (Bitmap cached = new Bitmap(cachedPath))
                 {
@@ -58,7 +59,10 @@ namespace Flow.GreenScreen.Renderer
 
             Bitmap dropout = GreenScreenAlgorithm.RenderDropOutToBitmap(originalImage, configXml, progress);
             if (cachedPath != null)
+            {
                 dropout.Save(cachedPath, ImageFormat.Png);
+                File.WriteAllText(cachedPath + ".gskey", configXml);
+            }
             return dropout;
         }
 
