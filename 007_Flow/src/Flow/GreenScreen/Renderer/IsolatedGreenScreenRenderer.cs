@@ -47,8 +47,9 @@ namespace Flow.GreenScreen.Renderer
                 return new Bitmap(originalImage);
 
             string cachedPath = GreenScreenCache.GetDropoutPath(foregroundPath);
-            // The drop-out serves only the settings it was keyed with (kept beside it in .gskey).
-            if (cachedPath != null && File.Exists(cachedPath) && File.Exists(cachedPath + ".gskey") && File.ReadAllText(cachedPath + ".gskey") == configXml)
+            // The drop-out serves only the settings and foreground it was keyed from (kept beside it in .gskey).
+            string key = cachedPath == null ? null : configXml + File.GetLastWriteTimeUtc(foregroundPath).Ticks;
+            if (cachedPath != null && File.Exists(cachedPath) && File.Exists(cachedPath + ".gskey") && File.ReadAllText(cachedPath + ".gskey") == key)
             {
                 using (Bitmap cached = new Bitmap(cachedPath))
                 {
@@ -61,7 +62,7 @@ namespace Flow.GreenScreen.Renderer
             if (cachedPath != null)
             {
                 dropout.Save(cachedPath, ImageFormat.Png);
-                File.WriteAllText(cachedPath + ".gskey", configXml);
+                File.WriteAllText(cachedPath + ".gskey", key);
             }
             return dropout;
         }
