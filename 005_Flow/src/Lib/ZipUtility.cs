@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using ICSharpCode.SharpZipLib.Zip;
 
@@ -18,14 +19,25 @@ namespace Flow.Lib
 
         /// <summary>
         /// Unpacks the archive into the folder. fileFilter (a SharpZipLib name filter, null for
-        /// all) picks the entries; password is that of an encrypted archive, or null.
+        /// all) picks the entries; password is that of an encrypted archive, or null, or several
+        /// separated by ",," (as FlowEncryptPassword holds them), tried in turn.
         /// </summary>
         public static void ExtractArchive(string zipFilePath, string targetDirPath, FastZip.Overwrite overwrite, string fileFilter, string password)
         {
             FastZip fastZip = new FastZip();
-            if (!string.IsNullOrEmpty(password))
-                fastZip.Password = password;
-            fastZip.ExtractZip(zipFilePath, targetDirPath, overwrite, null, fileFilter, null, true);
+            string[] passwords = (password ?? "").Split(new[] { ",," }, StringSplitOptions.None);
+            for (int i = 0; ; i++)
+            {
+                fastZip.Password = passwords[i];
+                try
+                {
+                    fastZip.ExtractZip(zipFilePath, targetDirPath, overwrite, null, fileFilter, null, true);
+                    return;
+                }
+                catch (Exception) when (i < passwords.Length - 1)
+                {
+                }
+            }
         }
 
         /// <summary>
