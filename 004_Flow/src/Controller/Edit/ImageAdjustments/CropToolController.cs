@@ -179,7 +179,7 @@ namespace Flow.Controller.Edit.ImageAdjustments
             double width = _iPanel.Image.ActualWidth;
             double height = _iPanel.Image.ActualHeight;
             // A click without a drag leaves the crop as it was.
-            if (_cropRect.IsEmpty || _cropRect.Width < 2 || _cropRect.Height < 2)
+            if (_cropRect.IsEmpty || _cropRect.Width < 2 || _cropRect.Height < 2 || _cropRect == _rectAtDragStart)
             {
                 SetVisibleCanvasProperties();
                 return;
