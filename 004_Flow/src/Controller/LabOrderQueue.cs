@@ -370,7 +370,10 @@ namespace Flow.Controller
         private AmazonS3Client S3Client()
         {
             var app = FlowMasterDataContext.PreferenceManager.Application;
-            RegionEndpoint region = String.IsNullOrEmpty(app.S3Region) ? RegionEndpoint.USEast1 : RegionEndpoint.GetBySystemName(app.S3Region.ToLower());
+            // The region preference is written "USEast2" where the export panel reads it and "us-east-1" where
+            // the SYDEVEX dialog does; both name the same regions, and others fall back to USEast1 as there.
+            RegionEndpoint region = new[] { RegionEndpoint.USEast2, RegionEndpoint.USWest1, RegionEndpoint.USWest2 }
+                .FirstOrDefault(r => r.SystemName.Replace("-", "") == (app.S3Region ?? "").ToLower().Replace("-", "")) ?? RegionEndpoint.USEast1;
             return new AmazonS3Client(app.S3AccessKey, app.S3SecretKey, region);
         }
 
