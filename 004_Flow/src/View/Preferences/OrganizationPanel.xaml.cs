@@ -36,7 +36,7 @@ namespace Flow.View.Preferences
         /// </summary>
         protected static readonly DependencyProperty EditFieldPanelEnabledProperty = DependencyProperty.Register("EditFieldPanelEnabled", typeof(Boolean), typeof(OrganizationPanel));
 
-        protected Boolean EditFieldPanelEnabled
+        public Boolean EditFieldPanelEnabled
         {
             get { return (Boolean)GetValue(EditFieldPanelEnabledProperty); }
             set { SetValue(EditFieldPanelEnabledProperty, value); }

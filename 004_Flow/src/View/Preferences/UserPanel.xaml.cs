@@ -47,7 +47,7 @@ namespace Flow.View.Preferences
         /// an edit state turns it on.
         /// </summary>
         protected static readonly DependencyProperty EditFieldPanelEnabledProperty = DependencyProperty.Register("EditFieldPanelEnabled", typeof(bool), typeof(UserPanel));
-        protected bool EditFieldPanelEnabled
+        public bool EditFieldPanelEnabled
         {
             get { return (bool)GetValue(EditFieldPanelEnabledProperty); }
             set { SetValue(EditFieldPanelEnabledProperty, value); }

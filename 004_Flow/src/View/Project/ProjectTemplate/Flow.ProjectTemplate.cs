@@ -22,7 +22,7 @@ namespace Flow.View.Project.ProjectTemplate
     public partial class SubjectFieldPanel : ProjectTemplatePanelBase
     {
         #region Properties
-        protected SubjectField CurrentSubjectField { get { return (SubjectField)GetValue(CurrentSubjectFieldProperty); } set { SetValue(CurrentSubjectFieldProperty, value); } }
+        public SubjectField CurrentSubjectField { get { return (SubjectField)GetValue(CurrentSubjectFieldProperty); } set { SetValue(CurrentSubjectFieldProperty, value); } }
         protected DependencyProperty CurrentSubjectFieldProperty = DependencyProperty.Register("CurrentSubjectField", typeof(SubjectField), typeof(SubjectFieldPanel));
         Dictionary<ProjectTemplateSubjectField, Button> _assignedFieldSourceButtonMap;
         Dictionary<ProjectTemplateSubjectField, Button> AssignedFieldSourceButtonMap
