@@ -17,10 +17,8 @@ namespace Flow.Schema.LinqModel.DataContext
 		private FlowObservableCollection<Group> _groupList;
 		private FlowObservableCollection<ProjectImageType> _projectImageTypeList;
 		private FlowObservableCollection<ProjectEventTrigger> _projectEventTriggerList;
-		private List<Subject> _subjectsNoGroup;
 		private List<string> _selectedGroupImageFlags;
 		private bool? _hasMissingImages;
-		private bool? _hasIncompleteProducts;
 
 		/// <summary>
 		/// Drops the lists built from the previous project context.
@@ -30,9 +28,7 @@ namespace Flow.Schema.LinqModel.DataContext
 			_groupList = null;
 			_projectImageTypeList = null;
 			_projectEventTriggerList = null;
-			_subjectsNoGroup = null;
 			_hasMissingImages = null;
-			_hasIncompleteProducts = null;
 			_reportViews = null;
 		}
 
@@ -224,19 +220,16 @@ namespace Flow.Schema.LinqModel.DataContext
 		{
 			get
 			{
-				if (this.FlowProjectDataContext != null)
-				{
-					HashSet<Guid?> grouped = new HashSet<Guid?>(this.FlowProjectDataContext.GroupSubjects.Select(gs => (Guid?)gs.SubjectGuid));
-					IEnumerable<Subject> subjects = (IEnumerable<Subject>)this.SubjectList ?? this.FlowProjectDataContext.Subjects;
-					_subjectsNoGroup = subjects.Where(s => !grouped.Contains(s.SubjectGuid)).ToList();
-				}
-				return _subjectsNoGroup;
+				if (this.FlowProjectDataContext == null)
+					return null;
+				HashSet<Guid?> grouped = new HashSet<Guid?>(this.FlowProjectDataContext.GroupSubjects.Select(gs => (Guid?)gs.SubjectGuid));
+				IEnumerable<Subject> subjects = (IEnumerable<Subject>)this.SubjectList ?? this.FlowProjectDataContext.Subjects;
+				return subjects.Where(s => !grouped.Contains(s.SubjectGuid)).ToList();
 			}
 		}
 
 		public void UpdateSubjectsNoGroup()
 		{
-			_subjectsNoGroup = null;
 			SendPropertyChanged("SubjectsNoGroup");
 		}
 
@@ -347,20 +340,16 @@ namespace Flow.Schema.LinqModel.DataContext
 		{
 			get
 			{
-				{
-					_hasIncompleteProducts = this.FlowProjectDataContext != null
-						&& this.FlowProjectDataContext.OrderProductNodes.ToList().Any(n => n.NordaTiaProductNodeType == (int)NordaTiaProductNodeType.Image
-							&& n.SubjectImageID == null
-							&& n.OrderProduct != null && n.OrderProduct.OrderPackage != null
-							&& n.OrderProduct.OrderPackage.LabOrderID == null);
-				}
-				return _hasIncompleteProducts.Value;
+				return this.FlowProjectDataContext != null
+					&& this.FlowProjectDataContext.OrderProductNodes.ToList().Any(n => n.NordaTiaProductNodeType == (int)NordaTiaProductNodeType.Image
+						&& n.SubjectImageID == null
+						&& n.OrderProduct != null && n.OrderProduct.OrderPackage != null
+						&& n.OrderProduct.OrderPackage.LabOrderID == null);
 			}
 		}
 
 		public void RefreshHasIncompleteProducts()
 		{
-			_hasIncompleteProducts = null;
 			SendPropertyChanged("HasIncompleteProducts");
 		}
 
