@@ -592,9 +592,18 @@ namespace Flow.Controller
             ApplicationPanel.chkAutoLT.SetBinding(CheckBox.IsCheckedProperty, new System.Windows.Data.Binding("AutoLTIsOn") { Source = ProjectController, Mode = System.Windows.Data.BindingMode.TwoWay });
             ApplicationPanel.lblAutoLTStatus.SetBinding(Label.ContentProperty, new System.Windows.Data.Binding("AutoLTStatus") { Source = ProjectController });
 
-            // When activation fails or is cancelled, the application shuts down and the window
-            // closes before any controllers or background work start.
-            if (ActivationEnabled && !CheckActivation())
+            // When activation fails, is cancelled or its check throws, the application shuts down
+            // and the window closes before any controllers or background work start.
+            bool activated = false;
+            try
+            {
+                activated = !ActivationEnabled || CheckActivation();
+            }
+            catch (Exception ex)
+            {
+                logger.ErrorException("The activation check failed", ex);
+            }
+            if (!activated)
             {
                 Application.Current.Shutdown();
                 Window.GetWindow(pnl).Close();

@@ -98,6 +98,33 @@ namespace Flow.Tests.Preferences
 			}
 		}
 
+		/// <summary>
+		/// An activation file that is not XML makes the check throw; the start ends as a refused
+		/// one does.
+		/// </summary>
+		[Fact]
+		public void StartWithACorruptActivationFileShutsTheProgramDown()
+		{
+			FlowController fc = ControllerBed.Start();
+			Application application = Application.Current ?? new Application();
+			new MainWindow(fc.ApplicationPanel);
+			int exits = 0;
+			ExitEventHandler exit = (s, e) => exits++;
+			application.Exit += exit;
+			File.WriteAllText(fc.ActivationKeyFile, "not xml");
+			try
+			{
+				Assert.False(fc.Main(fc.ApplicationPanel));
+				Assert.Equal(1, exits);
+				Assert.Null(fc.LabOrderUploader);
+			}
+			finally
+			{
+				application.Exit -= exit;
+				File.Delete(fc.ActivationKeyFile);
+			}
+		}
+
 		[Fact]
 		public void CustomSettingsAreWrittenWhenMissingAndSwitchPreferencesOn()
 		{

@@ -3,7 +3,6 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using Flow.Controller.Project;
-using Flow.Lib;
 using Flow.Schema.LinqModel.DataContext;
 using Flow.Tests.Lib;
 using Flow.Tests.Schema;
@@ -31,12 +30,12 @@ namespace Flow.Tests.Project
 			imageFile = Path.GetFileName(smith.AssignImage("DSC_0042.JPG", "tester"));
 			File.WriteAllText(Path.Combine(project.ImageDirPath, imageFile), "jpeg");
 			project.PrepareForExport();
-			project.LoadingProgressInfo = new NotificationProgressInfo("Loading Project", "Loading...") { IsComplete = true };
 			return project;
 		}
 
 		/// <summary>
-		/// The export worker packs the project folder into "name_machine.paf"; after the project
+		/// The export worker packs a project that is not the open one (no load runs for it) into
+		/// "name_machine.paf"; after the project
 		/// is deleted, the archive unpacked the way the importer unpacks it attaches as the same
 		/// project with its subject, image record and image file.
 		/// </summary>

@@ -95,6 +95,9 @@ namespace Flow.Tests.Schema
 			UploadJob job = queue.PendingJobs().Single(j => j.LabOrderId == ordered.LabOrderID.ToString());
 			Assert.True(job.IsLabOrder);
 			Assert.True(queue.IsReady(job));
+
+			// The panel's "All" takes the package already sent as well.
+			Assert.True(project.SubmitOrder(false, null, null, null, "All", null, null, null, null, null, false, false, ref message), message);
 		}
 
 		/// <summary>

@@ -395,13 +395,13 @@ namespace Flow.Schema.LinqModel.DataContext
 		}
 
 		/// <summary>
-		/// The packages an order filter names: "All Orders", the new (unsent) ones by default, the
+		/// The packages an order filter names: "All Orders" (the export panel's "All"), the new (unsent) ones by default, the
 		/// new online orders, or a sent lab order given as "id - date".
 		/// </summary>
 		private List<OrderPackage> SelectOrderPackages(string orderFilter)
 		{
 			List<OrderPackage> all = this.FlowProjectDataContext.FilteredOrderPackages.ToList();
-			if (orderFilter == "All Orders")
+			if (orderFilter == "All Orders" || orderFilter == "All")
 			{
 				return all;
 			}

@@ -3469,7 +3469,7 @@ namespace Flow.Controller.Project
                         CurrentFlowProject.PrepareForExport();
                     }));
                 }
-            }));
+            }), delegate { progressInfo.IsComplete = true; }); // the load has ended (an export waits for this)
             logger.Info("Done loading Project Main Thread");
         }
 

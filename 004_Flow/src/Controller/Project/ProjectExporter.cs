@@ -111,11 +111,11 @@ namespace Flow.Controller.Project
             _flowProject.ExportInProgress = true;
 
             // Check if project is still loading, if so, wait for it to complete before moving forward.
-            // Won't wait longer than 120 seconds.
+            // Won't wait longer than 120 seconds. A project no load runs for is not waited on.
             int loadWaitCounter = 0;
             // The counter is pre-incremented, so this loop sleeps at most 119 times, roughly two
             // minutes, and then goes on even if loading has not finished.
-            while (_flowProject.LoadingProgressInfo.IsComplete == false && ++loadWaitCounter < 120)
+            while (_flowProject.LoadingProgressInfo != null && _flowProject.LoadingProgressInfo.IsComplete == false && ++loadWaitCounter < 120)
             {
                 System.Threading.Thread.Sleep(1000);
             }
