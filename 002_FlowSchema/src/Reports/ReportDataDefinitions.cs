@@ -68,7 +68,7 @@ namespace Flow.Schema.Reports
             ApplicableSubjects = null;
             if (applicablePackages != null)
             {
-                ApplicableSubjects = applicablePackages.Select(ap => ap.SubjectOrder.Subject).ToList();
+                ApplicableSubjects = applicablePackages.Select(ap => ap.SubjectOrder.Subject).Distinct().ToList();
                 ApplicablePackages = applicablePackages;
             }
             GetReportData(reportView, fp);

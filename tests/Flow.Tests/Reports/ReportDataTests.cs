@@ -18,6 +18,7 @@ namespace Flow.Tests.Reports
 		public ReportDataTests()
 		{
 			WpfStandIns.Register();
+			ReportDataDefinitions.ApplicablePackages = null;
 		}
 
 		[Fact]
@@ -41,6 +42,28 @@ namespace Flow.Tests.Reports
 			Assert.Equal("Sum(Price)", data.Columns["Price"].ExtendedProperties["CalculationExpression"]);
 			Assert.Equal(new[] { "Adams, Cara|(1) Package C|8.00", "Jones, Ben|(1) Package B|12.50" },
 				data.DefaultView.Cast<DataRowView>().Select(r => r["SubjectName"] + "|" + r["Package"] + "|" + Convert.ToDecimal(r["Price"]).ToString("0.00")));
+		}
+
+		[Fact]
+		public void OrdersDetailedExportHasEachPackageOnce()
+		{
+			FlowMasterDataContext fmdc = SchemaBed.Master;
+			FlowCatalog catalog = CatalogBed.NewCatalog(fmdc, "Detailed Catalog", 0m, CatalogBed.LabCatalog(fmdc));
+			ProductPackage b = CatalogBed.NewPackage(catalog, "Package B", "B", 12.5m, false);
+			ProductPackage c = CatalogBed.NewPackage(catalog, "Package C", "C", 8m, false);
+			FlowProject project = SchemaBed.NewProject("Detailed Day");
+			project.FlowCatalog = catalog;
+			Subject jones = SchemaBed.AddSubject(project, "Jones", "Ben", "200");
+			jones.AddOrderPackage(b, false);
+			jones.AddOrderPackage(c, false);
+			SchemaBed.AddSubject(project, "Adams", "Cara", "300").AddOrderPackage(c, false);
+
+			// The export handlers pass the project's filtered order packages.
+			FlowReportView view = new FlowReportView("Subject Orders Detailed", project);
+			ReportDataDefinitions.GetReportData(view, project.FlowProjectDataContext.FilteredOrderPackages.ToList(), project);
+
+			Assert.Equal(new[] { "Adams, Cara|(1) Package C", "Jones, Ben|(1) Package B", "Jones, Ben|(1) Package C" },
+				view.DataSource.DefaultView.Cast<DataRowView>().Select(r => r["SubjectName"] + "|" + r["Package"]).OrderBy(r => r));
 		}
 	}
 }
