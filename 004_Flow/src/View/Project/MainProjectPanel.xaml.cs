@@ -366,7 +366,7 @@ namespace Flow.View.Project {
 
         #region Show Panels to Work NordaTia Product Catalogs
         internal void ShowImportNordaTiaCatalogs() {
-            FlowController.NordaTiaCatalog();
+            FlowController.Catalog().CatalogDockPanel.NordaTiaCatalogDocumentContent.SetAsActive();
         }
         #endregion Show Panels to Work NordaTia Product Catalogs
         #endregion Show Panels
