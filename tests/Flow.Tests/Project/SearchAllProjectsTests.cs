@@ -1,8 +1,10 @@
-using System.Collections.Generic;
-using System.Data.SqlServerCe;
 using System.Linq;
+using System.Reflection;
+using Flow.Controller;
 using Flow.Schema.LinqModel.DataContext;
+using Flow.Tests.Controllers;
 using Flow.Tests.Schema;
+using Flow.View.Project;
 using Xunit;
 
 namespace Flow.Tests.Project
@@ -20,34 +22,19 @@ namespace Flow.Tests.Project
 			WpfStandIns.Register();
 		}
 
-		// The panel's query (SearchAllProjectsPanel.SearchAllProjects), run as it runs it.
-		static List<string> Search(FlowMasterDataContext master, string term)
+		/// <summary>
+		/// The term typed into the panel's box and searched (the Search button or Return); returns
+		/// the result list the panel shows, of this test's projects (other tests' projects share
+		/// the master database).
+		/// </summary>
+		static string[] Search(FlowController fc, string term)
 		{
-			List<string> found = new List<string>();
-			foreach (FlowProject flowProject in master.FlowProjects)
-			{
-				flowProject.FlowMasterDataContext = master;
-				using (SqlCeConnection sqlConnection = new SqlCeConnection(flowProject.ConnectionString))
-				{
-					sqlConnection.Open();
-					SqlCeCommand cmd = new SqlCeCommand("select FirstName, LastName, TicketCode from Subject where (LOWER(FirstName) like @likeTerm or LOWER(LastName) like @likeTerm  or LOWER(TicketCode) = @term)", sqlConnection);
-					cmd.Parameters.AddWithValue("@likeTerm", "%" + term + "%");
-					cmd.Parameters.AddWithValue("@term", term);
-					try
-					{
-						SqlCeResultSet rs = cmd.ExecuteResultSet(ResultSetOptions.None);
-						while (rs.Read())
-						{
-							found.Add(flowProject.FlowProjectName + ":" + rs.GetString(1) + "," + rs.GetString(0) + "," + rs.GetString(2));
-						}
-					}
-					catch (System.Exception)
-					{
-					}
-				}
-			}
-			// Other tests' projects share the master database.
-			return found.Where(f => f.StartsWith("Search ")).ToList();
+			SearchAllProjectsPanel panel = new SearchAllProjectsPanel { FlowController = fc };
+			panel.txtSearchAllProjects.Text = term;
+			typeof(SearchAllProjectsPanel).GetMethod("SearchAllProjects", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(panel, null);
+			Assert.Same(fc.ProjectController.AllProjectsSearchResults, panel.lstSearchResults.ItemsSource);
+			return fc.ProjectController.AllProjectsSearchResults.Where(r => r.ProjectName.StartsWith("Search "))
+				.Select(r => r.ProjectName + ":" + r.LastName + "," + r.FirstName + "," + r.TicketCode).ToArray();
 		}
 
 		// A subject as a data import brings it in: names and its own ticket code.
@@ -70,10 +57,11 @@ namespace Flow.Tests.Project
 			AddSubject(north, "Jones", "Ben", "T200");
 			AddSubject(south, "Goldsmith", "Cara", "T300");
 			AddSubject(south, "Brown", "Dan", "T400");
+			FlowController fc = ControllerBed.Start();
 
-			Assert.Equal(new[] { "Search North:Smith,Anna,T100", "Search South:Goldsmith,Cara,T300" }, Search(SchemaBed.Master, "smith").OrderBy(s => s).ToArray());
-			Assert.Equal(new[] { "Search South:Brown,Dan,T400" }, Search(SchemaBed.Master, "t400").ToArray());
-			Assert.Empty(Search(SchemaBed.Master, "t40"));
+			Assert.Equal(new[] { "Search South:Goldsmith,Cara,T300", "Search North:Smith,Anna,T100" }, Search(fc, "SMITH"));
+			Assert.Equal(new[] { "Search South:Brown,Dan,T400" }, Search(fc, "T400"));
+			Assert.Empty(Search(fc, "t40"));
 		}
 	}
 }

@@ -30,7 +30,7 @@ namespace System.Windows.Media { public class ImageSource { } }
 namespace System.Windows.Media.Imaging { public class BitmapSource : System.Windows.Media.ImageSource { public int PixelWidth { get; set; } public int PixelHeight { get; set; } } }
 namespace System.Windows.Media.Imaging { public class BitmapImage : BitmapSource { public void BeginInit() {} public void EndInit() {} public System.Uri UriSource { get; set; } public System.IO.Stream StreamSource { get; set; } } }
 namespace System.Windows.Media { public abstract class Visual : System.Windows.DependencyObject { } }
-namespace System.Windows { public class UIElement : System.Windows.Media.Visual { public System.Windows.Media.Transform RenderTransform { get; set; } public bool IsVisible { get; set; } public System.Windows.Visibility Visibility { get; set; } } }
+namespace System.Windows { public class UIElement : System.Windows.Media.Visual { public System.Windows.Media.Transform RenderTransform { get; set; } public bool IsVisible { get; set; } public System.Windows.Visibility Visibility { get; set; } public bool Focus() { return true; } public void UpdateLayout() { } } }
 namespace System.Windows { public class RoutedEventArgs : System.EventArgs { } }
 namespace System.Windows { public delegate void RoutedEventHandler(object sender, RoutedEventArgs e); }
 namespace System.Windows.Media.Animation { public abstract class Animatable : System.Windows.Freezable { protected override System.Windows.Freezable CreateInstanceCore() { return (System.Windows.Freezable)System.Activator.CreateInstance(GetType()); } } }
@@ -145,17 +145,18 @@ namespace System.Windows.Controls { public class StackPanel : System.Windows.Con
 namespace System.Windows.Controls { public class Label : System.Windows.Controls.ContentControl { } }
 namespace System.Windows.Controls.Primitives { public class ToggleButton : System.Windows.Controls.Primitives.ButtonBase { public System.Nullable<bool> IsChecked { get; set; } public static readonly System.Windows.DependencyProperty IsCheckedProperty; } }
 namespace System.Windows.Controls { public class CheckBox : System.Windows.Controls.Primitives.ToggleButton { } }
-namespace System.Windows.Controls { public class ItemsControl : System.Windows.Controls.Control { } }
+namespace System.Windows.Controls { public class ItemsControl : System.Windows.Controls.Control { public System.Collections.IEnumerable ItemsSource { get; set; } } }
 namespace System.Windows.Controls.Primitives { public abstract class Selector : System.Windows.Controls.ItemsControl { } }
 namespace System.Windows.Controls { public class ComboBox : System.Windows.Controls.Primitives.Selector { } }
 namespace System.Windows.Markup { public interface IStyleConnector { void Connect(int connectionId, object target); } }
 namespace System.Windows.Controls { public class Grid : System.Windows.Controls.Panel { } }
 namespace System.Windows.Controls { public class RadioButton : System.Windows.Controls.Primitives.ToggleButton { } }
 namespace System.Windows.Controls.Primitives { public abstract class TextBoxBase : System.Windows.Controls.Control { } }
-namespace System.Windows.Controls { public class TextBox : System.Windows.Controls.Primitives.TextBoxBase { } }
+namespace System.Windows.Controls { public class TextBox : System.Windows.Controls.Primitives.TextBoxBase { public string Text { get; set; } } }
 namespace System.Windows.Controls { public class DatePicker : System.Windows.Controls.Control { } }
 namespace System.Windows.Controls { public class ListBox : System.Windows.Controls.Primitives.Selector { } }
 namespace System.Windows.Controls { public class ListView : System.Windows.Controls.ListBox { } }
+namespace System.Windows.Controls { public class GridViewColumnHeader : System.Windows.Controls.Primitives.ButtonBase { } }
 namespace System.Windows.Controls { public class HeaderedContentControl : System.Windows.Controls.ContentControl { } }
 namespace System.Windows.Controls { public class GroupBox : System.Windows.Controls.HeaderedContentControl { } }
 namespace System.Windows.Interop { public abstract class HwndHost : System.Windows.FrameworkElement { } }
