@@ -11,6 +11,16 @@ using Xunit;
 
 namespace Flow.Tests.Initialization
 {
+    /// <summary>
+    /// The installer's test points the application data folder elsewhere for its run, so it runs
+    /// when no other test does.
+    /// </summary>
+    [CollectionDefinition("Installer", DisableParallelization = true)]
+    public class InstallerCollection
+    {
+    }
+
+    [Collection("Installer")]
     public class InstallerTests
     {
         private static bool IsMono
@@ -19,37 +29,42 @@ namespace Flow.Tests.Initialization
         }
 
         /// <summary>
-        /// Installs and commits Flow.Initialization as InstallUtil does, then reads the
-        /// application data folder's access rules. Mono's AssemblyInstaller runs no installer of
-        /// the assembly (its Install and Commit do nothing) and Mono has no access control lists
-        /// (GetAccessControl throws PlatformNotSupportedException); there the test says so.
+        /// Installs and commits the installer class as InstallUtil does, on a machine without the
+        /// application data folder, then reads that folder's access rules. Commit makes the folder
+        /// before it reaches the access rules, which Mono does not have (GetAccessControl throws
+        /// PlatformNotSupportedException); there the test stops at them.
         /// </summary>
         [Fact]
         public void CommitGivesUsersModifyOnTheAppDataFolder()
         {
             TestFolders.Use();
-            string assembly = typeof(FlowInstallInititialization).Assembly.Location;
-            // The test project does not reference System.Configuration.Install; its
-            // AssemblyInstaller is reached through the installer's base class.
-            Type assemblyInstaller = typeof(FlowInstallInititialization).BaseType.Assembly.GetType("System.Configuration.Install.AssemblyInstaller");
-            dynamic installer = Activator.CreateInstance(assemblyInstaller, assembly, new string[0]);
-            installer.UseNewContext = false;
-            IDictionary state = new Hashtable();
-
-            installer.Install(state);
-            installer.Commit(state);
-
-            string appData = FlowContext.FlowAppDataDirPath;
-            if (IsMono)
+            string appDataRoot = FlowContext.AppDataRoot;
+            FlowContext.AppDataRoot = TestFolders.NewFolder();
+            try
             {
-                Assert.Throws<PlatformNotSupportedException>(() => Directory.GetAccessControl(appData));
-                return;
+                string appData = Path.Combine(FlowContext.AppDataRoot, "Flow");
+                FlowInstallInititialization installer = new FlowInstallInititialization();
+                IDictionary state = new Hashtable();
+
+                installer.Install(state);
+                if (IsMono)
+                {
+                    Assert.Throws<PlatformNotSupportedException>(() => installer.Commit(state));
+                    Assert.True(Directory.Exists(appData));
+                    return;
+                }
+                installer.Commit(state);
+
+                var rules = Directory.GetAccessControl(appData).GetAccessRules(true, false, typeof(NTAccount)).Cast<FileSystemAccessRule>();
+                Assert.Contains(rules, r => r.IdentityReference.Value == @"BUILTIN\Users"
+                    && r.AccessControlType == AccessControlType.Allow
+                    && (r.FileSystemRights & FileSystemRights.Modify) == FileSystemRights.Modify
+                    && r.InheritanceFlags == (InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit));
             }
-            var rules = Directory.GetAccessControl(appData).GetAccessRules(true, false, typeof(NTAccount)).Cast<FileSystemAccessRule>();
-            Assert.Contains(rules, r => r.IdentityReference.Value == @"BUILTIN\Users"
-                && r.AccessControlType == AccessControlType.Allow
-                && (r.FileSystemRights & FileSystemRights.Modify) == FileSystemRights.Modify
-                && r.InheritanceFlags == (InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit));
+            finally
+            {
+                FlowContext.AppDataRoot = appDataRoot;
+            }
         }
     }
 }
