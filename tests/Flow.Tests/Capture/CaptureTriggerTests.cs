@@ -12,8 +12,9 @@ namespace Flow.Tests.Capture
     public class CaptureTriggerTests
     {
         /// <summary>
-        /// Hot-folder auto-assignment and the ticket scan read project event triggers by id; each
-        /// id must be the master database's trigger of that meaning.
+        /// Hot-folder auto-assignment, the ticket scan and opening Capture (auto print) read
+        /// project event triggers by id; each id must be the master database's trigger of that
+        /// meaning.
         /// </summary>
         [Fact]
         public void CaptureTriggerIdsAreTheMasterDatabaseTriggersOfThatMeaning()
@@ -26,6 +27,7 @@ namespace Flow.Tests.Capture
                 { (int)EventTrigger.Tag.FileNamePatternDetected, "Assign hot folder images named by ticket" },
                 { FlowEventTriggers.TriggerType.OnScanSubjectId, "Assign hot folder images after a search" },
                 { FlowEventTriggers.TriggerType.OnScanSubjectIdShowOrderEntry, "Show order entry after a search" },
+                { AppActionTriggers.BeforeCaptureStart, "Turn on auto print" },
             };
 
             using (var connection = new SqlCeConnection("Data Source=" + path))

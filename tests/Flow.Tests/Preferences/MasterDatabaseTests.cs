@@ -53,6 +53,17 @@ namespace Flow.Tests.Preferences
                 fmdc.PreferenceManager.Application.S3BucketName = "lab-bucket";
                 fmdc.PreferenceManager.Permissions.CanDeleteImages = false;
                 fmdc.PreferenceManager.Application.FlowStartupPassword = "secret";
+                fmdc.PreferenceManager.Application.FlowEncryptPassword = "a,,b";
+                fmdc.PreferenceManager.Application.DefaultJpegCompression = 77;
+                fmdc.PreferenceManager.Application.IsFlowServer = true;
+                fmdc.PreferenceManager.Application.ImageTypeColors["Primary"] = "Green";
+                fmdc.PreferenceManager.Application.LTPhotographyCompleteDates.Add("guid-1", "1/2/2024");
+                fmdc.PreferenceManager.Application.OptionMappingList.Add(new OptionMapping("Yearbook", "Pose", "YB1"));
+                fmdc.PreferenceManager.Capture.MetaMatchSourceField = new ExifField("270", "ImageDescription", "A-12");
+                fmdc.PreferenceManager.Capture.WarnSecondScan = false;
+                fmdc.PreferenceManager.Edit.PremiumBackgroundPrice = "4.50";
+                fmdc.PreferenceManager.Layout.Designer.ImageDPI = 600;
+                fmdc.PreferenceManager.Upload.OnlineOrder.NordaTiaEventCounter = 12;
                 fmdc.SavePreferences();
             }
 
@@ -68,6 +79,17 @@ namespace Flow.Tests.Preferences
                 Assert.False(read.Permissions.CanDeleteImages);
                 Assert.True(read.Permissions.CanCreateNewProjects);
                 Assert.Equal("secret", read.Application.FlowStartupPassword);
+                Assert.Equal("a,,b", read.Application.FlowEncryptPassword);
+                Assert.Equal(77, read.Application.DefaultJpegCompression);
+                Assert.True(read.Application.IsFlowServer);
+                Assert.Equal("Green", read.Application.ImageTypeColors["Primary"]);
+                Assert.Equal("1/2/2024", read.Application.LTPhotographyCompleteDates["guid-1"]);
+                Assert.Equal("YB1", read.Application.OptionMappingList.Single().PackageMap);
+                Assert.Equal(new ExifField("270", null, null), read.Capture.MetaMatchSourceField);
+                Assert.False(read.Capture.WarnOnSecondScan);
+                Assert.Equal(4.50m, read.Edit.PremiumBackgroundPriceDecimal);
+                Assert.Equal(600, read.Layout.Designer.ImageDPI);
+                Assert.Equal(12, read.Upload.OnlineOrder.NordaTiaEventCounter);
             }
         }
 
@@ -101,6 +123,7 @@ namespace Flow.Tests.Preferences
             using (var fmdc = Open(path))
             {
                 Assert.Equal(1, fmdc.PreferenceManager.Application.UnsentErrors.Rows.Count);
+                Assert.Equal("Flow Bug Notification - ID ABCD2345", fmdc.PreferenceManager.Application.UnsentErrors.Rows[0]["subject"]);
                 fmdc.PreferenceManager.Application.UnsentErrorsClear();
                 fmdc.SavePreferences();
             }

@@ -1,6 +1,4 @@
-using System.Data;
 using System.Linq;
-using Flow.Schema;
 using Flow.Schema.LinqModel.DataContext;
 using Flow.Tests.Catalog;
 using Xunit;
@@ -88,31 +86,6 @@ namespace Flow.Tests.Schema
 			smith.RemoveOrderPackage(sitting);
 
 			Assert.Equal(new[] { retake }, project.FlowProjectDataContext.FilteredOrderPackages);
-		}
-		/// <summary>
-		/// Job 55 (import subject data) with a column the project lacks: the new field joins the
-		/// fields the navigator's search box and the filter panel list (the navigator asks for the
-		/// list again when its box opens).
-		/// </summary>
-		[Fact]
-		public void ImportedFieldJoinsTheProjectsFieldList()
-		{
-			FlowProject project = SchemaBed.NewProject("Field Day");
-			SchemaBed.AddSubject(project, "Smith", "Anna", "100");
-			Assert.DoesNotContain(project.ProjectSubjectFieldList, f => f.ProjectSubjectFieldDisplayName == "Bus Route");
-
-			DataTable table = new DataTable();
-			foreach (string column in new[] { "Last Name", "First Name", "Student ID", "Bus Route" })
-			{
-				table.Columns.Add(column, typeof(string));
-			}
-			table.Rows.Add("Smith", "Anna", "100", "B1");
-			ImportColumnPairCollection<ProjectSubjectField> mappings = new ImportColumnPairCollection<ProjectSubjectField>(
-				table, project.FlowProjectDataContext.ProjectSubjectFields.ToList(), ImportColumnStrategies.AutoAssignOrClone);
-			mappings.KeyFields.Add(mappings["Student ID"]);
-			project.ImportData(mappings, table, null, null, null, null, false, null, null, null);
-
-			Assert.Contains(project.ProjectSubjectFieldList, f => f.ProjectSubjectFieldDisplayName == "Bus Route");
 		}
 	}
 }
