@@ -14,8 +14,6 @@ namespace ThoughtWorks.QRCode.Codec
     {
         public enum ENCODE_MODE
         {
-            ALPHA_NUMERIC,
-            NUMERIC,
             BYTE
         }
 
