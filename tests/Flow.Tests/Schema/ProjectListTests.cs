@@ -128,13 +128,15 @@ namespace Flow.Tests.Schema
 		}
 
 		/// <summary>
-		/// Data import that brings a new field, then the data file export (job 14) in the same
-		/// session: the new field is among the project's fields and exported.
+		/// Data import that brings a new field to a subject matched on its key field, then the data
+		/// file export (job 14) in the same session: the new field is among the project's fields
+		/// and exported, on the one subject.
 		/// </summary>
 		[Fact]
 		public void FieldAddedByImportIsExportedWithoutReload()
 		{
 			FlowProject project = SchemaBed.NewProject("Bus Routes");
+			SchemaBed.AddSubject(project, "Jones", "Ben", "200");
 			Assert.DoesNotContain(project.ProjectSubjectFieldList, f => f.ProjectSubjectFieldDisplayName == "Bus Route");
 			System.Data.DataTable table = new System.Data.DataTable();
 			foreach (string column in new[] { "Last Name", "First Name", "Student ID", "Bus Route" })
@@ -144,6 +146,7 @@ namespace Flow.Tests.Schema
 			table.Rows.Add("Jones", "Ben", "200", "B2");
 			ImportColumnPairCollection<ProjectSubjectField> mappings = new ImportColumnPairCollection<ProjectSubjectField>(
 				table, project.FlowProjectDataContext.ProjectSubjectFields.ToList(), ImportColumnStrategies.AutoAssignOrClone);
+			mappings.KeyFields.Add(mappings["Student ID"]);
 
 			Assert.Empty(project.ImportData(mappings, table, null, null, null, null, false, null, null, null));
 
