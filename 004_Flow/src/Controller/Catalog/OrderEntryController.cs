@@ -45,6 +45,7 @@ namespace Flow.Controller.Catalog
 		{
 			OrderEntryPanel = pnl;
 			pnl.DataContext = ProjectController;
+			pnl.OrderEntryController = this;
 
 			pnl.AddOrderPackageInvoked += OrderEntryPanel_AddOrderPackageInvoked;
 			pnl.AddOrderPackageToAllInvoked += OrderEntryPanel_AddOrderPackageToAllInvoked;

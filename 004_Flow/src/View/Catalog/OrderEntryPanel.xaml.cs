@@ -45,12 +45,8 @@ namespace Flow.View.Catalog
 
         #endregion
 
-        public OrderEntryController OrderEntryController
-        {
-            // Throws if DataContext is not a ProjectController, so this property is only usable
-            // after the panel is bound to one.
-            get { return (DataContext as ProjectController).FlowController.CaptureController.OrderEntryController; }
-        }
+        // Set by OrderEntryController.Main, with the DataContext, on capture and edit alike.
+        public OrderEntryController OrderEntryController { get; set; }
 
         ProjectController ProjectController
         {
