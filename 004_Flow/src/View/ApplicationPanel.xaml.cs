@@ -79,8 +79,8 @@ namespace Flow.View
 
         private void SubPanelManager_PanelShown(object sender, EventArgs<UIElement> e)
         {
-            // The Capture, Edit and Reports buttons are only disabled here, never re-enabled, so
-            // enabling them again is left to other code.
+            // Without a saved project the Capture, Edit and Reports buttons are disabled; a
+            // project's load enables them again (ProjectController.Load).
             if (FlowController.ProjectController.CurrentFlowProject == null || FlowController.ProjectController.CurrentFlowProject.IsNew)
             {
                 uxCapture.IsEnabled = false;

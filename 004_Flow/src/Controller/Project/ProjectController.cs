@@ -3302,6 +3302,11 @@ namespace Flow.Controller.Project
                         }
 
                         this._flowController.ApplicationPanel.IsEnabled = true;
+                        // A loaded project enables the screens that work on it (the Project screen
+                        // disables them while no project is loaded, as removing the project does).
+                        this._flowController.ApplicationPanel.uxCapture.IsEnabled = true;
+                        this._flowController.ApplicationPanel.uxEdit.IsEnabled = true;
+                        this._flowController.ApplicationPanel.uxReports.IsEnabled = true;
 
                         // Short pause before the catalog repair.
                         Thread.Sleep(1000);

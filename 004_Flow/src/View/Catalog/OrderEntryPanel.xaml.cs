@@ -392,9 +392,10 @@ namespace Flow.View.Catalog
             if (chkDirectShip.IsChecked == true)
             {
                 // Only the subject list's current item is updated. The capture controller's
-                // subject is read just to log when the two differ.
+                // subject (none on the Edit screen before Capture opens) is read just to log when
+                // the two differ.
                 Subject subject1 = ProjectController.CurrentFlowProject.SubjectList.CurrentItem;
-                Subject subject2 = ProjectController.FlowController.CaptureController.SubjectRecordController.CurrentSubject;
+                Subject subject2 = ProjectController.FlowController.CaptureController?.SubjectRecordController.CurrentSubject;
                 if (subject1 != subject2)
                 {
                     logger.Info("test");
@@ -406,7 +407,7 @@ namespace Flow.View.Catalog
             else
             {
                 Subject subject1 = ProjectController.CurrentFlowProject.SubjectList.CurrentItem;
-                Subject subject2 = ProjectController.FlowController.CaptureController.SubjectRecordController.CurrentSubject;
+                Subject subject2 = ProjectController.FlowController.CaptureController?.SubjectRecordController.CurrentSubject;
                 if (subject1 != subject2)
                 {
                     logger.Info("test");
