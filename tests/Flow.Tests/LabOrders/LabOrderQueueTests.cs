@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 using System.Xml.Serialization;
 using Flow.Controller;
 using Flow.Schema.LinqModel.DataContext;
@@ -71,8 +69,8 @@ namespace Flow.Tests.LabOrders
                 File.WriteAllBytes(Path.Combine(dir, "a.jpg"), new byte[] { 10, 11, 12 });
                 File.WriteAllBytes(Path.Combine(dir, "b.jpg"), new byte[] { 20, 21 });
                 ImageUploadJob job = new ImageUploadJob();
-                job.images.Add(PutItem(service.Url + "image/a.jpg", "a.jpg", "pw"));
-                job.images.Add(PutItem(service.Url + "image/b.jpg", "b.jpg", "wrong"));
+                job.images.Add(PutItem(service.Root + "/image/a.jpg", "a.jpg", "pw"));
+                job.images.Add(PutItem(service.Root + "/image/b.jpg", "b.jpg", "wrong"));
                 using (StreamWriter sw = new StreamWriter(Path.Combine(dir, "JobInfo.xml")))
                     new XmlSerializer(typeof(ImageUploadJob)).Serialize(sw, job);
 
@@ -137,62 +135,37 @@ namespace Flow.Tests.LabOrders
         /// Stands in for an image service on 127.0.0.1: a PUT with the right basic credentials
         /// stores its body under its path; others are refused.
         /// </summary>
-        sealed class ImageService : IDisposable
+        sealed class ImageService : LoopbackHttpService
         {
-            readonly HttpListener listener = new HttpListener();
             readonly string user, password;
             public readonly Dictionary<string, byte[]> Stored = new Dictionary<string, byte[]>();
             public readonly Dictionary<string, string> IqUsers = new Dictionary<string, string>();
-            public readonly string Url;
 
             public ImageService(string user, string password)
             {
                 this.user = user;
                 this.password = password;
-                TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
-                Url = "http://127.0.0.1:" + port + "/";
-                listener.Prefixes.Add(Url);
-                listener.Start();
-                new Thread(Serve) { IsBackground = true }.Start();
             }
 
-            void Serve()
+            protected override void Handle(HttpListenerContext ctx)
             {
-                try
+                string auth = ctx.Request.Headers["Authorization"] ?? "";
+                string expected = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(user + ":" + password));
+                if (ctx.Request.HttpMethod == "PUT" && auth == expected)
                 {
-                    while (listener.IsListening)
+                    MemoryStream body = new MemoryStream();
+                    ctx.Request.InputStream.CopyTo(body);
+                    lock (Stored)
                     {
-                        HttpListenerContext ctx = listener.GetContext();
-                        string auth = ctx.Request.Headers["Authorization"] ?? "";
-                        string expected = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(user + ":" + password));
-                        if (ctx.Request.HttpMethod == "PUT" && auth == expected)
-                        {
-                            MemoryStream body = new MemoryStream();
-                            ctx.Request.InputStream.CopyTo(body);
-                            lock (Stored)
-                            {
-                                Stored[ctx.Request.Url.AbsolutePath] = body.ToArray();
-                                IqUsers[ctx.Request.Url.AbsolutePath] = ctx.Request.Headers["x-iq-user"];
-                            }
-                            ctx.Response.StatusCode = 201;
-                        }
-                        else
-                        {
-                            ctx.Response.StatusCode = 401;
-                        }
-                        ctx.Response.Close();
+                        Stored[ctx.Request.Url.AbsolutePath] = body.ToArray();
+                        IqUsers[ctx.Request.Url.AbsolutePath] = ctx.Request.Headers["x-iq-user"];
                     }
+                    ctx.Response.StatusCode = 201;
                 }
-                catch (HttpListenerException) { }
-                catch (ObjectDisposedException) { }
-            }
-
-            public void Dispose()
-            {
-                listener.Close();
+                else
+                {
+                    ctx.Response.StatusCode = 401;
+                }
             }
         }
     }

@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Security.Cryptography;
-using System.Threading;
 using System.Xml.Serialization;
 using Flow.Controller;
 using Flow.Schema.LinqModel.DataContext;
@@ -42,7 +40,7 @@ namespace Flow.Tests.LabOrders
                     string dir = Directory.CreateDirectory(Path.Combine(fmdc.PreferenceManager.Application.LabOrderQueueDirectory, "ImageUpload_" + row.OrderUploadHistoryID)).FullName;
                     File.WriteAllBytes(Path.Combine(dir, "a.jpg"), new byte[] { 1, 2, 3, 4 });
                     ImageUploadJob job = new ImageUploadJob();
-                    ImageUploadItem item = new ImageUploadItem { Url = service.Url + "img/a.jpg", ImageName = "a.jpg", Method = "PUT", Username = "studio", Password = "pw" };
+                    ImageUploadItem item = new ImageUploadItem { Url = service.Root + "/img/a.jpg", ImageName = "a.jpg", Method = "PUT", Username = "studio", Password = "pw" };
                     item.HttpHeaders.Add(new ImageUploadHeader("x-iq-etag-orig", "0123"));
                     job.images.Add(item);
                     using (StreamWriter sw = new StreamWriter(Path.Combine(dir, "JobInfo.xml")))
@@ -66,56 +64,27 @@ namespace Flow.Tests.LabOrders
         /// Stands in on 127.0.0.1 for the order image service: a PUT whose x-iq-etag is the MD5 of
         /// its body (lower-case hex) is stored under its path; others are refused.
         /// </summary>
-        sealed class EtagCheckingService : IDisposable
+        sealed class EtagCheckingService : LoopbackHttpService
         {
-            readonly HttpListener listener = new HttpListener();
             public readonly Dictionary<string, byte[]> Stored = new Dictionary<string, byte[]>();
-            public readonly string Url;
 
-            public EtagCheckingService()
+            protected override void Handle(HttpListenerContext ctx)
             {
-                TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
-                Url = "http://127.0.0.1:" + port + "/";
-                listener.Prefixes.Add(Url);
-                listener.Start();
-                new Thread(Serve) { IsBackground = true }.Start();
-            }
-
-            void Serve()
-            {
-                try
+                MemoryStream body = new MemoryStream();
+                ctx.Request.InputStream.CopyTo(body);
+                string etag;
+                using (MD5 md5 = MD5.Create())
+                    etag = BitConverter.ToString(md5.ComputeHash(body.ToArray())).Replace("-", "").ToLower();
+                if (ctx.Request.HttpMethod == "PUT" && ctx.Request.Headers["x-iq-etag"] == etag)
                 {
-                    while (listener.IsListening)
-                    {
-                        HttpListenerContext ctx = listener.GetContext();
-                        MemoryStream body = new MemoryStream();
-                        ctx.Request.InputStream.CopyTo(body);
-                        string etag;
-                        using (MD5 md5 = MD5.Create())
-                            etag = BitConverter.ToString(md5.ComputeHash(body.ToArray())).Replace("-", "").ToLower();
-                        if (ctx.Request.HttpMethod == "PUT" && ctx.Request.Headers["x-iq-etag"] == etag)
-                        {
-                            lock (Stored)
-                                Stored[ctx.Request.Url.AbsolutePath] = body.ToArray();
-                            ctx.Response.StatusCode = 201;
-                        }
-                        else
-                        {
-                            ctx.Response.StatusCode = 412;
-                        }
-                        ctx.Response.Close();
-                    }
+                    lock (Stored)
+                        Stored[ctx.Request.Url.AbsolutePath] = body.ToArray();
+                    ctx.Response.StatusCode = 201;
                 }
-                catch (HttpListenerException) { }
-                catch (ObjectDisposedException) { }
-            }
-
-            public void Dispose()
-            {
-                listener.Close();
+                else
+                {
+                    ctx.Response.StatusCode = 412;
+                }
             }
         }
     }

@@ -2,11 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 using Flow.Controller.Project;
 using Flow.Schema.LinqModel.DataContext;
+using Flow.Tests.Lib;
 using Flow.Tests.Schema;
 using NetServ.Net.Json;
 using Xunit;
@@ -59,65 +58,40 @@ namespace Flow.Tests.Online
 		/// Stands in for the gallery service on 127.0.0.1: lists a gallery's order ids to a GET
 		/// with the gallery header and the right basic credentials (asked for with a challenge).
 		/// </summary>
-		sealed class GalleryService : IDisposable
+		sealed class GalleryService : LoopbackHttpService
 		{
-			readonly HttpListener listener = new HttpListener();
 			readonly string user, password;
 			public readonly Dictionary<string, int[]> Orders = new Dictionary<string, int[]>();
 			public readonly List<string> IqUsers = new List<string>();
-			public readonly string Root;
 
 			public GalleryService(string user, string password)
 			{
 				this.user = user;
 				this.password = password;
-				TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-				probe.Start();
-				int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-				probe.Stop();
-				Root = "http://127.0.0.1:" + port;
-				listener.Prefixes.Add(Root + "/");
-				listener.Start();
-				new Thread(Serve) { IsBackground = true }.Start();
 			}
 
-			void Serve()
+			protected override void Handle(HttpListenerContext ctx)
 			{
-				try
+				HttpListenerRequest request = ctx.Request;
+				string expected = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(user + ":" + password));
+				string gallery = request.Headers["x-iq-galleryid"];
+				if (request.Headers["Authorization"] != expected)
 				{
-					while (listener.IsListening)
-					{
-						HttpListenerContext ctx = listener.GetContext();
-						HttpListenerRequest request = ctx.Request;
-						string expected = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(user + ":" + password));
-						string gallery = request.Headers["x-iq-galleryid"];
-						if (request.Headers["Authorization"] != expected)
-						{
-							ctx.Response.StatusCode = 401;
-							ctx.Response.AddHeader("WWW-Authenticate", "Basic realm=\"gallery\"");
-						}
-						else if (request.HttpMethod == "GET" && gallery != null && Orders.ContainsKey(gallery)
-							&& request.Url.AbsolutePath == "/customer/" + user + "/gallery/" + gallery + "/orders")
-						{
-							lock (IqUsers)
-								IqUsers.Add(request.Headers["x-iq-user"]);
-							byte[] body = Encoding.UTF8.GetBytes("[" + string.Join(",", Orders[gallery].Select(id => "{\"orderID\":" + id + "}")) + "]");
-							ctx.Response.OutputStream.Write(body, 0, body.Length);
-						}
-						else
-						{
-							ctx.Response.StatusCode = 404;
-						}
-						ctx.Response.Close();
-					}
+					ctx.Response.StatusCode = 401;
+					ctx.Response.AddHeader("WWW-Authenticate", "Basic realm=\"gallery\"");
 				}
-				catch (HttpListenerException) { }
-				catch (ObjectDisposedException) { }
-			}
-
-			public void Dispose()
-			{
-				listener.Close();
+				else if (request.HttpMethod == "GET" && gallery != null && Orders.ContainsKey(gallery)
+					&& request.Url.AbsolutePath == "/customer/" + user + "/gallery/" + gallery + "/orders")
+				{
+					lock (IqUsers)
+						IqUsers.Add(request.Headers["x-iq-user"]);
+					byte[] body = Encoding.UTF8.GetBytes("[" + string.Join(",", Orders[gallery].Select(id => "{\"orderID\":" + id + "}")) + "]");
+					ctx.Response.OutputStream.Write(body, 0, body.Length);
+				}
+				else
+				{
+					ctx.Response.StatusCode = 404;
+				}
 			}
 		}
 	}

@@ -3,10 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
-using System.Threading;
 using Flow.Controller.Project;
 using Flow.Schema.LinqModel.DataContext;
+using Flow.Tests.Lib;
 using Flow.Tests.Schema;
 using Xunit;
 
@@ -68,62 +67,37 @@ namespace Flow.Tests.Online
         /// Stands in for the SYDEVEX service on 127.0.0.1: subjects and subject-photo assignments
         /// that DELETE requests with the right bearer token remove (404 when there is no such one).
         /// </summary>
-        sealed class SydevexService : IDisposable
+        sealed class SydevexService : LoopbackHttpService
         {
-            readonly HttpListener listener = new HttpListener();
             readonly string token;
             public readonly HashSet<string> Subjects = new HashSet<string>();
             public readonly HashSet<string> Assignments = new HashSet<string>();
             public int Deletes;
-            public readonly string Root;
 
             public SydevexService(string token)
             {
                 this.token = token;
-                TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
-                Root = "http://127.0.0.1:" + port;
-                listener.Prefixes.Add(Root + "/");
-                listener.Start();
-                new Thread(Serve) { IsBackground = true }.Start();
             }
 
-            void Serve()
+            protected override void Handle(HttpListenerContext ctx)
             {
-                try
+                HttpListenerRequest request = ctx.Request;
+                int status = 404;
+                if (request.Headers["Authorization"] != "Bearer " + token)
+                    status = 401;
+                else if (request.HttpMethod == "DELETE")
                 {
-                    while (listener.IsListening)
+                    lock (Subjects)
                     {
-                        HttpListenerContext ctx = listener.GetContext();
-                        HttpListenerRequest request = ctx.Request;
-                        int status = 404;
-                        if (request.Headers["Authorization"] != "Bearer " + token)
-                            status = 401;
-                        else if (request.HttpMethod == "DELETE")
-                        {
-                            lock (Subjects)
-                            {
-                                Deletes++;
-                                string path = request.Url.AbsolutePath;
-                                if (path.StartsWith("/api/subjects/") && Subjects.Remove(path.Substring("/api/subjects/".Length)))
-                                    status = 204;
-                                else if (path == "/api/subject-photo-assignments" && Assignments.Remove(request.QueryString["subject_id"] + "/" + request.QueryString["photo_id"]))
-                                    status = 204;
-                            }
-                        }
-                        ctx.Response.StatusCode = status;
-                        ctx.Response.Close();
+                        Deletes++;
+                        string path = request.Url.AbsolutePath;
+                        if (path.StartsWith("/api/subjects/") && Subjects.Remove(path.Substring("/api/subjects/".Length)))
+                            status = 204;
+                        else if (path == "/api/subject-photo-assignments" && Assignments.Remove(request.QueryString["subject_id"] + "/" + request.QueryString["photo_id"]))
+                            status = 204;
                     }
                 }
-                catch (HttpListenerException) { }
-                catch (ObjectDisposedException) { }
-            }
-
-            public void Dispose()
-            {
-                listener.Close();
+                ctx.Response.StatusCode = status;
             }
         }
     }

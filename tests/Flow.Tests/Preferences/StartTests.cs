@@ -64,12 +64,14 @@ namespace Flow.Tests.Preferences
 		/// <summary>
 		/// Without an activation the start shows the activation dialog; closing it, or a key the
 		/// activation service does not confirm, shuts the program down before anything of it runs.
+		/// An activation file that is not XML makes the check throw; the start ends the same way.
 		/// </summary>
 		[Fact]
 		public void StartWithoutAConfirmedActivationShutsTheProgramDown()
 		{
-			foreach (bool enterKey in new[] { false, true })
+			foreach (string attempt in new[] { "closed", "key", "corrupt file" })
 			{
+				bool enterKey = attempt == "key";
 				FlowController fc = ControllerBed.Start();
 				Application application = Application.Current ?? new Application();
 				new MainWindow(fc.ApplicationPanel);
@@ -85,43 +87,19 @@ namespace Flow.Tests.Preferences
 					fc.ActivationKey = enterKey ? "ABCD-EFGH-IJKL" : null;
 					return enterKey ? true : (bool?)null;
 				});
+				if (attempt == "corrupt file")
+					File.WriteAllText(fc.ActivationKeyFile, "not xml");
 
 				bool started = fc.Main(fc.ApplicationPanel);
 				application.Exit -= exit;
+				File.Delete(fc.ActivationKeyFile);
 
 				Assert.False(started);
 				Assert.Equal(1, exits);
-				Assert.Contains("Flow Activation", shown);
+				Assert.Equal(attempt != "corrupt file", shown.Contains("Flow Activation"));
 				Assert.Equal(enterKey, shown.Contains("Internet Activation - Failed"));
 				Assert.Null(fc.LabOrderUploader);
 				Assert.Null(fc.FlowServer);
-			}
-		}
-
-		/// <summary>
-		/// An activation file that is not XML makes the check throw; the start ends as a refused
-		/// one does.
-		/// </summary>
-		[Fact]
-		public void StartWithACorruptActivationFileShutsTheProgramDown()
-		{
-			FlowController fc = ControllerBed.Start();
-			Application application = Application.Current ?? new Application();
-			new MainWindow(fc.ApplicationPanel);
-			int exits = 0;
-			ExitEventHandler exit = (s, e) => exits++;
-			application.Exit += exit;
-			File.WriteAllText(fc.ActivationKeyFile, "not xml");
-			try
-			{
-				Assert.False(fc.Main(fc.ApplicationPanel));
-				Assert.Equal(1, exits);
-				Assert.Null(fc.LabOrderUploader);
-			}
-			finally
-			{
-				application.Exit -= exit;
-				File.Delete(fc.ActivationKeyFile);
 			}
 		}
 

@@ -21,15 +21,22 @@ namespace Flow.Tests.Reports
 			ReportDataDefinitions.ApplicablePackages = null;
 		}
 
+		static FlowProject ProjectWithPackages(string name, out ProductPackage b, out ProductPackage c)
+		{
+			FlowMasterDataContext fmdc = SchemaBed.Master;
+			FlowCatalog catalog = CatalogBed.NewCatalog(fmdc, name + " Catalog", 0m, CatalogBed.LabCatalog(fmdc));
+			b = CatalogBed.NewPackage(catalog, "Package B", "B", 12.5m, false);
+			c = CatalogBed.NewPackage(catalog, "Package C", "C", 8m, false);
+			FlowProject project = SchemaBed.NewProject(name + " Day");
+			project.FlowCatalog = catalog;
+			return project;
+		}
+
 		[Fact]
 		public void OrdersSummaryHasALineAPackageSortedBySubject()
 		{
-			FlowMasterDataContext fmdc = SchemaBed.Master;
-			FlowCatalog catalog = CatalogBed.NewCatalog(fmdc, "Report Catalog", 0m, CatalogBed.LabCatalog(fmdc));
-			ProductPackage b = CatalogBed.NewPackage(catalog, "Package B", "B", 12.5m, false);
-			ProductPackage c = CatalogBed.NewPackage(catalog, "Package C", "C", 8m, false);
-			FlowProject project = SchemaBed.NewProject("Report Day");
-			project.FlowCatalog = catalog;
+			ProductPackage b, c;
+			FlowProject project = ProjectWithPackages("Report", out b, out c);
 			SchemaBed.AddSubject(project, "Jones", "Ben", "200").AddOrderPackage(b, false);
 			SchemaBed.AddSubject(project, "Adams", "Cara", "300").AddOrderPackage(c, false);
 			SchemaBed.AddSubject(project, "Clark", "Dan", "400");
@@ -47,12 +54,8 @@ namespace Flow.Tests.Reports
 		[Fact]
 		public void OrdersDetailedExportHasEachPackageOnce()
 		{
-			FlowMasterDataContext fmdc = SchemaBed.Master;
-			FlowCatalog catalog = CatalogBed.NewCatalog(fmdc, "Detailed Catalog", 0m, CatalogBed.LabCatalog(fmdc));
-			ProductPackage b = CatalogBed.NewPackage(catalog, "Package B", "B", 12.5m, false);
-			ProductPackage c = CatalogBed.NewPackage(catalog, "Package C", "C", 8m, false);
-			FlowProject project = SchemaBed.NewProject("Detailed Day");
-			project.FlowCatalog = catalog;
+			ProductPackage b, c;
+			FlowProject project = ProjectWithPackages("Detailed", out b, out c);
 			Subject jones = SchemaBed.AddSubject(project, "Jones", "Ben", "200");
 			jones.AddOrderPackage(b, false);
 			jones.AddOrderPackage(c, false);
