@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Windows;
 
 namespace Flow.Controls.Edit
@@ -21,9 +22,9 @@ namespace Flow.Controls.Edit
 
             // On leaving, "3.5" becomes "3.50" and text that does not parse, including a lone "-",
             // is cleared.
-            if (decimal.TryParse(Text, out result))
+            if (decimal.TryParse(Text, NumberStyles.Number, CultureInfo.InvariantCulture, out result))
             {
-                Text = result.ToString("0.00");
+                Text = result.ToString("0.00", CultureInfo.InvariantCulture);
             }
             else
             {
