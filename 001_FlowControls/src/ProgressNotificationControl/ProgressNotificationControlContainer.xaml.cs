@@ -195,6 +195,7 @@ namespace Flow.Controls.ProgressNotificationControl
                 child = (ProgressNotificationControlChild)gridMain.FindName(_childNamePrefix + pnInfo.Id.ToString("N"));
 
                 gridMain.Children.Remove(child);
+                gridMain.UnregisterName(_childNamePrefix + pnInfo.Id.ToString("N"));
 
                 // Heights reset to the 60-pixel minimum and regrow in the loop below, giving one
                 // card's height plus a card and gap for each extra card.
