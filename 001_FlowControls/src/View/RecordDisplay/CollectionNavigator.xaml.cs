@@ -608,11 +608,14 @@ namespace Flow.Controls.View.RecordDisplay
                     // Listeners add the temporary file as an image of the new subject before it is
                     // deleted below, so they must finish with the file during this call.
                     AddImageInvoked(this, new AddImageInvokedEventArgs(newSubject, filePath));
+                    foreach (var ni in newSubject.SubjectImages)
+                    {
+                        ni.SydevexSubjectImageID = null;
+                        ni.ReSydevex = false;
+                        ni.DateModified = DateTime.Now;
+                    }
                     if (p != null)
                         p.FlowProjectDataContext.SubmitChanges();
-                    si.SydevexSubjectImageID = null;
-                    si.ReSydevex = false;
-                    si.DateModified = DateTime.Now;
 
                     File.Delete(filePath);
                 }
