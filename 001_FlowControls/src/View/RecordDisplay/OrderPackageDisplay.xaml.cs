@@ -236,9 +236,12 @@ namespace Flow.Controls.View.RecordDisplay
                     }
                 }
                 // Runs after every node has been handled, so the package's first image reflects
-                // all the reassignments. If the button's DataContext is not an OrderPackage this
-                // line is reached with null.
-                currentPackage.UpdateFirstImage();
+                // all the reassignments. It is skipped when the button's DataContext is not an
+                // OrderPackage.
+                if (currentPackage != null)
+                {
+                    currentPackage.UpdateFirstImage();
+                }
             }
         }
 
@@ -266,7 +269,10 @@ namespace Flow.Controls.View.RecordDisplay
                 }
                 // Same order as the previous-image handler: handle all nodes first, then update
                 // the first image.
-                currentPackage.UpdateFirstImage();
+                if (currentPackage != null)
+                {
+                    currentPackage.UpdateFirstImage();
+                }
             }
         }
 
@@ -294,7 +300,10 @@ namespace Flow.Controls.View.RecordDisplay
                 }
                 // Same order as the previous-image handler: handle all nodes first, then update
                 // the first image.
-                currentPackage.UpdateFirstImage();
+                if (currentPackage != null)
+                {
+                    currentPackage.UpdateFirstImage();
+                }
             }
         }
 
