@@ -168,7 +168,11 @@ namespace Flow.Controls.View.RecordDisplay
             // "None" is stored as an empty layout rather than the literal text.
             if (cmbLayout.SelectedItem.ToString() == "None")
             {
-                cmbLayout.SelectedItem = "";
+                pncThis.Layout = "";
+                pncThis.UpdateDisplayLabel();
+                ppThis.FlowCatalog.FlowMasterDataContext.SubmitChanges();
+                pncThis.ExpandLayouts = false;
+                return;
             }
             // Divider rows only separate the list. The selection is cleared and the popup stays
             // open so the user can choose again, and nothing is saved.
