@@ -90,9 +90,11 @@ namespace Flow.Schema
 
 				if (missingVersions.Count > 0)
 				{
+					List<MasterDbVersion> failedVersions = new List<MasterDbVersion>();
 					// Order missingVersions by DbVersionDate
 					foreach (MasterDbVersion missingVersion in missingVersions.Where(v => !v.DbVersionInstallDate.HasValue).OrderBy(v => v.DbVersionDate))
 					{
+						int updateFailCount = 0;
 						if (missingVersion.ChangeSet != null)
 						{
 							try
@@ -101,16 +103,25 @@ namespace Flow.Schema
 								string[] updates = missingVersion.ChangeSet.Split(new[] { "--" }, StringSplitOptions.None);
 								foreach (string sql in updates)
 								{
+									if (string.IsNullOrEmpty(sql.Trim()))
+										continue;
 									try
 									{
 										localFlowMaster.ExecuteCommand(sql);
 									}
 									catch (Exception)
-									{ }
+									{ updateFailCount++; }
 								}
 							}
 							catch (Exception)
-							{ }
+							{ updateFailCount++; }
+						}
+
+						// if update fails, do not save this version so it is applied again next time.
+						if (updateFailCount > 0)
+						{
+							failedVersions.Add(missingVersion);
+							continue;
 						}
 
 						// Mark as installed.
@@ -118,7 +129,7 @@ namespace Flow.Schema
 					}
 
 					// ..and insert accordingly into localFlowMaster.DbVersions table.
-					localFlowMaster.MasterDbVersions.InsertAllOnSubmit(missingVersions);
+					localFlowMaster.MasterDbVersions.InsertAllOnSubmit(missingVersions.Except(failedVersions));
 					localFlowMaster.SubmitChanges();
 				}
 			}
