@@ -207,14 +207,14 @@ namespace Flow.Schema.Import
         }
 
         /// <summary>
-        /// The type is chosen only by the exact extension text, and the comparison is
-        /// case-sensitive, so ".XLS" falls through to delimited text.
+        /// The type is chosen only by the extension text, which is compared without regard
+        /// to case.
         /// </summary>
         public FlowImportDataSource(string sourceFilePath)
         {
             _sourceFileInfo = new FileInfo(sourceFilePath);
 
-            switch (_sourceFileInfo.Extension)
+            switch (_sourceFileInfo.Extension.ToLowerInvariant())
             {
                 case ".sdf":
                     SourceType = FlowImportDataSourceType.FlowProject;
@@ -360,9 +360,9 @@ namespace Flow.Schema.Import
                 // that stays text so the zero is kept, while "0" alone still counts as numeric.
                 Regex zeroPadCheck = new Regex("^[0].");
 
-                // The first kept row sets the column count. With no rows, allText[0] throws, and
-                // ragged rows throw inside the try, which leaves types shorter.
-                for (int i = 0; i < allText[0].Length; i++)
+                // The first kept row sets the column count. With no rows no column is added, and a
+                // ragged row that throws inside the try makes that column text.
+                for (int i = 0; allText.Count > 0 && i < allText[0].Length; i++)
                 {
                     try
                     {
@@ -399,6 +399,7 @@ namespace Flow.Schema.Import
                     catch (Exception ex)
                     {
                         Console.Write(ex);
+                        types.Add(typeof(string));
                     }
                 }
 
@@ -413,10 +414,12 @@ namespace Flow.Schema.Import
 
                         foreach (var field in allText)
                         {
-                            // Because types can be shorter than the field count after a caught
-                            // failure, later columns are never created and Rows.Add would receive
-                            // extra values.
-                            field[i] = field[i];
+                            // Rows shorter than the first kept row have no value at this index
+                            // and are passed over.
+                            if (i < field.Length)
+                            {
+                                field[i] = field[i];
+                            }
                         }
                     }
                     string columnName;
@@ -450,7 +453,7 @@ namespace Flow.Schema.Import
                 // Only the first sheet is read, whatever SourceTable names. The file stream is
                 // left open.
                 var firstSheet = (HSSFSheet)(new HSSFWorkbook(new FileStream(_sourceFileInfo.FullName, FileMode.Open)).GetSheetAt(0));
-                var rowCount = firstSheet.PhysicalNumberOfRows;
+                var rowCount = firstSheet.LastRowNum + 1;
 
                 var allText = new List<string[]>();
 
@@ -459,11 +462,20 @@ namespace Flow.Schema.Import
                 for (int i = 0; i < rowCount; ++i)
                 {
                     var columnData = new List<string>();
-                    // Only string and numeric cells are kept, and blank or other cells are
-                    // skipped, so later values shift left into the wrong columns.
-                    foreach (ICell iCell in firstSheet.GetRow(i).Cells)
+                    // Missing rows are skipped. Missing, blank or other cells add an empty value,
+                    // so later values stay in their own columns.
+                    var row = firstSheet.GetRow(i);
+                    if (row == null)
+                    {
+                        continue;
+                    }
+                    foreach (ICell iCell in row.Cells)
                     {
                         var cell = (HSSFCell)iCell;
+                        while (columnData.Count < cell.ColumnIndex)
+                        {
+                            columnData.Add(string.Empty);
+                        }
                         if (cell.CellType == CellType.String)
                         {
                             columnData.Add(cell.StringCellValue);
@@ -471,6 +483,14 @@ namespace Flow.Schema.Import
                         else if (cell.CellType == CellType.Numeric)
                         {
                             columnData.Add(cell.NumericCellValue.ToString());
+                        }
+                        else if (cell.CellType == CellType.Boolean)
+                        {
+                            columnData.Add(cell.BooleanCellValue.ToString());
+                        }
+                        else
+                        {
+                            columnData.Add(string.Empty);
                         }
                     }
                     var fields = columnData.ToArray();
@@ -528,6 +548,7 @@ namespace Flow.Schema.Import
                     catch (Exception ex)
                     {
                         Console.Write(ex);
+                        types.Add(typeof(string));
                     }
                 }
 
@@ -535,18 +556,21 @@ namespace Flow.Schema.Import
                 {
                     if (types[i] == typeof(string))
                     {
-                        if (HasColumnHeaders && headerFields[i].Contains(Delimiter)) // double check for replaced delmiters within column headers
+                        if (HasColumnHeaders && headerFields != null && headerFields[i].Contains(Delimiter)) // double check for replaced delmiters within column headers
                         {
                             headerFields[i] = "\"" + headerFields[i] + "\"";
                         }
 
                         foreach (var field in allText)
                         {
-                            field[i] = field[i];
+                            if (i < field.Length)
+                            {
+                                field[i] = field[i];
+                            }
                         }
                     }
                     string columnName;
-                    if (!HasColumnHeaders)
+                    if (!HasColumnHeaders || headerFields == null)
                     {
                         columnName = "F" + (i + 1);
                     }
