@@ -304,9 +304,9 @@ namespace Flow.Schema
 
 				if (dup)
 				{
-					// This compares the boxed cell values by reference, not by value, so equal
-					// names stored in separate objects still count as different here.
-					if (drv1[lastNameColumnName] != drv2[lastNameColumnName] || drv1[firstNameColumnName] != drv2[firstNameColumnName])
+					// This compares the boxed cell values by value, so equal names stored in
+					// separate objects count as the same here.
+					if (!object.Equals(drv1[lastNameColumnName], drv2[lastNameColumnName]) || !object.Equals(drv1[firstNameColumnName], drv2[firstNameColumnName]))
 					{
 						return true;
 					}
