@@ -633,15 +633,14 @@ namespace Flow.Schema.LinqModel.DataContext
             this.TaxRate = sourceCatalog.TaxRate;
             this.NordaTiaCatalogID = sourceNordaTiaCatalog.NordaTiaCatalogID;
 
-            // Although options and packages default to null, both are enumerated without any
-            // check, so callers must always pass both lists.
-            foreach (var sourcePackage in packages)
+            // Options and packages default to null, and a null list is treated as empty.
+            foreach (var sourcePackage in packages ?? new List<Control_ProductPackage>())
             {
                 var productPackage = new ProductPackage(sourcePackage, sourceNordaTiaCatalog, comps, LabelMap);
                 this.ProductPackages.Add(productPackage);
             }
 
-            foreach (var sourceCatalogOption in options)
+            foreach (var sourceCatalogOption in options ?? new List<Control_FlowCatalogOption>())
             {
                 var flowCatalogOption = new FlowCatalogOption(sourceCatalogOption, sourceNordaTiaCatalog, this);
                 if (flowCatalogOption.NordaTiaCatalogOptionID > 0)
