@@ -76,7 +76,7 @@ namespace Flow.Schema.LinqModel.DataContext.FlowMaster
             {
                 _showDoneLabel = value;
                 SendPropertyChanged("ShowDoneLabel");
-                SendPropertyChanged("ShowDoneLabel");
+                SendPropertyChanged("ShowBlankLabel");
             }
         }
 
