@@ -1411,10 +1411,9 @@ namespace Flow.Schema.LinqModel.DataContext
 						where h.ProjectName!=null && h.UploadDate!=null
 						orderby h.UploadDate
 						select h).AsEnumerable());
+					// Reverse runs once on load, so every read is newest-first.
+					_orderUploadHistoryList.Reverse();
 				}
-                // Reverse runs on every read, not only on load, so the order flips each call. The
-                // first read is newest-first, the second oldest-first.
-                _orderUploadHistoryList.Reverse();
 
 				return _orderUploadHistoryList;
 			}
@@ -2068,9 +2067,9 @@ namespace Flow.Schema.LinqModel.DataContext
 			        // Deleted listings are added to the deletes list once per PrimaryKey.
 			        if (listing.isDeleted)
 			        {
-						if (!RemoteNordaTiaCatalogList.Any(l => l.PrimaryKey == listing.PrimaryKey))
+						if (RemoteNordaTiaCatalogList.Any(l => l.PrimaryKey == listing.PrimaryKey))
 						{
-							RemoteNordaTiaCatalogList.Remove(listing);
+							RemoteNordaTiaCatalogList.Remove(RemoteNordaTiaCatalogList.First(l => l.PrimaryKey == listing.PrimaryKey));
 						}
 						if (!RemoteNordaTiaCatalogListDeletes.Any(l => l.PrimaryKey == listing.PrimaryKey))
 						{
@@ -2247,6 +2246,8 @@ namespace Flow.Schema.LinqModel.DataContext
  
 		private List<ProjectGallerySummary> _liveFlowProjectGalleries { get; set; }
 
+		private bool _galleryLoadRunning;
+
 		/// <summary>
 		/// Starts a background load when the cache is empty and returns at once. The one-second
 		/// sleep lets part of the list fill before the sort copy, and later rows arrive through
@@ -2311,8 +2312,16 @@ namespace Flow.Schema.LinqModel.DataContext
 		/// </summary>
 		public void GenerateFlowGalleryList()
 		{
+			if (_galleryLoadRunning)
+			{
+				return;
+			}
+			_galleryLoadRunning = true;
 			System.Windows.Threading.Dispatcher _dispatcher = System.Windows.Threading.Dispatcher.CurrentDispatcher;
 			bool inprogress = true;
+			// The project rows are read here on the calling thread, so the worker does not query
+			// this context.
+			List<FlowProject> projects = FlowProjects.ToList();
 			Thread t = new Thread(() =>
 			{
 				inprogress = true;
@@ -2320,15 +2329,15 @@ namespace Flow.Schema.LinqModel.DataContext
 				{
 					_liveFlowProjectGalleries = new List<ProjectGallerySummary>();
 				}));
-				string s = "Loading data for " + FlowProjects.Count().ToString() + " projects {0} of {1}";
-				NotificationProgressInfo reportProgress = new NotificationProgressInfo("Initializing Projects", 0, FlowProjects.Count(), 1, s);
+				string s = "Loading data for " + projects.Count.ToString() + " projects {0} of {1}";
+				NotificationProgressInfo reportProgress = new NotificationProgressInfo("Initializing Projects", 0, projects.Count, 1, s);
 				IShowsNotificationProgress notificationProgress = StructureMap.ObjectFactory.GetInstance(typeof(IShowsNotificationProgress)) as IShowsNotificationProgress;
 				reportProgress.NotificationProgress = notificationProgress;
 				notificationProgress.ShowNotification(reportProgress);
 
 
 				int i = 0;
-				foreach (FlowProject item in FlowProjects)
+				foreach (FlowProject item in projects)
 				{
 					i++;
 					try
@@ -2457,6 +2466,7 @@ namespace Flow.Schema.LinqModel.DataContext
 						SendPropertyChanged("LiveFlowProjectGalleries");
 					}
 					inprogress = false;
+					_galleryLoadRunning = false;
 				}));
 
 
