@@ -199,7 +199,7 @@ namespace Flow.Schema.LinqModel.DataContext
         {
             get
             {
-                return View.Filter != null;
+                return View.Filter != null || (_filteredCollectionView != null && _filteredCollectionView.Filter != null);
             }
         }
 
@@ -231,6 +231,7 @@ namespace Flow.Schema.LinqModel.DataContext
             // The parameterless constructor leaves _linqCollectionType null, so inserts and
             // removes take the EntitySet branch against this detached set.
             _linqCollection = new EntitySet<T>();
+            _comparer = new FlowObservableCollectionItemComparer<T>();
         }
 
         public FlowObservableCollection(IEnumerable<T> linqCollection) : base(linqCollection)
