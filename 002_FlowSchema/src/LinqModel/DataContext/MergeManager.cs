@@ -309,10 +309,9 @@ namespace Flow.Schema.LinqModel.DataContext
                 #region Merging Flow Catalog Stuff
                 try
                 {
-                    // BeginInvoke does not wait for this work to finish, and an exception thrown
-                    // inside it is raised on the UI thread, not in the catch block around this
-                    // call.
-                    RootProject.MainDispatcher.BeginInvoke(
+                    // Invoke blocks this worker until the catalog tables are applied, and an
+                    // exception thrown inside it reaches the catch block around this call.
+                    RootProject.MainDispatcher.Invoke(
                         System.Windows.Threading.DispatcherPriority.Normal,
                         new Action(() =>
                         {
@@ -427,55 +426,55 @@ namespace Flow.Schema.LinqModel.DataContext
                                        Organization root_org = this.FlowMasterDataContext.Organizations.FirstOrDefault(or => or.OrganizationGuid == merge_org.OrganizationGuid);
                                        if (root_org != null)
                                        {
-                                           if (string.IsNullOrEmpty(merge_org.OrganizationAddressLine1))
+                                           if (!string.IsNullOrEmpty(merge_org.OrganizationAddressLine1))
                                            {
                                                root_org.OrganizationAddressLine1 = merge_org.OrganizationAddressLine1;
                                            }
-                                           if (string.IsNullOrEmpty(merge_org.OrganizationAddressLine2))
+                                           if (!string.IsNullOrEmpty(merge_org.OrganizationAddressLine2))
                                            {
                                                root_org.OrganizationAddressLine2 = merge_org.OrganizationAddressLine2;
                                            }
-                                           if (string.IsNullOrEmpty(merge_org.OrganizationCity))
+                                           if (!string.IsNullOrEmpty(merge_org.OrganizationCity))
                                            {
                                                root_org.OrganizationCity = merge_org.OrganizationCity;
                                            }
-                                           if (string.IsNullOrEmpty(merge_org.OrganizationStateCode))
+                                           if (!string.IsNullOrEmpty(merge_org.OrganizationStateCode))
                                            {
                                                root_org.OrganizationStateCode = merge_org.OrganizationStateCode;
                                            }
-                                           if (string.IsNullOrEmpty(merge_org.OrganizationZipCode))
+                                           if (!string.IsNullOrEmpty(merge_org.OrganizationZipCode))
                                            {
                                                root_org.OrganizationZipCode = merge_org.OrganizationZipCode;
                                            }
-                                           if (string.IsNullOrEmpty(merge_org.OrganizationShippingAddressLine1))
+                                           if (!string.IsNullOrEmpty(merge_org.OrganizationShippingAddressLine1))
                                            {
                                                root_org.OrganizationShippingAddressLine1 = merge_org.OrganizationShippingAddressLine1;
                                            }
-                                           if (string.IsNullOrEmpty(merge_org.OrganizationShippingAddressLine2))
+                                           if (!string.IsNullOrEmpty(merge_org.OrganizationShippingAddressLine2))
                                            {
                                                root_org.OrganizationShippingAddressLine2 = merge_org.OrganizationShippingAddressLine2;
                                            }
-                                           if (string.IsNullOrEmpty(merge_org.OrganizationShippingCity))
+                                           if (!string.IsNullOrEmpty(merge_org.OrganizationShippingCity))
                                            {
                                                root_org.OrganizationShippingCity = merge_org.OrganizationShippingCity;
                                            }
-                                           if (string.IsNullOrEmpty(merge_org.OrganizationShippingStateCode))
+                                           if (!string.IsNullOrEmpty(merge_org.OrganizationShippingStateCode))
                                            {
                                                root_org.OrganizationShippingStateCode = merge_org.OrganizationShippingStateCode;
                                            }
-                                           if (string.IsNullOrEmpty(merge_org.OrganizationShippingZipCode))
+                                           if (!string.IsNullOrEmpty(merge_org.OrganizationShippingZipCode))
                                            {
                                                root_org.OrganizationShippingZipCode = merge_org.OrganizationShippingZipCode;
                                            }
-                                           if (string.IsNullOrEmpty(merge_org.OrganizationContactEmail))
+                                           if (!string.IsNullOrEmpty(merge_org.OrganizationContactEmail))
                                            {
                                                root_org.OrganizationContactEmail = merge_org.OrganizationContactEmail;
                                            }
-                                           if (string.IsNullOrEmpty(merge_org.OrganizationContactName))
+                                           if (!string.IsNullOrEmpty(merge_org.OrganizationContactName))
                                            {
                                                root_org.OrganizationContactName = merge_org.OrganizationContactName;
                                            }
-                                           if (string.IsNullOrEmpty(merge_org.OrganizationContactPhone))
+                                           if (!string.IsNullOrEmpty(merge_org.OrganizationContactPhone))
                                            {
                                                root_org.OrganizationContactPhone = merge_org.OrganizationContactPhone;
                                            }
@@ -1122,6 +1121,22 @@ namespace Flow.Schema.LinqModel.DataContext
         /// </summary>
         private void Merge_Complete(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+            {
+                logger.ErrorException("Merge failed", e.Error);
+                if (this.FlowMasterDataContext.PreferenceManager.Application.IsFlowServer)
+                {
+                    ProgressInfo.Complete("Merge failed.");
+                }
+                else
+                {
+                    ProgressInfo.Update("Merge failed.");
+                    ProgressInfo.ShowDoneButton();
+                }
+                // Raised still, so the caller enables its menus again and reloads the project.
+                MergeCompleted(this, new EventArgs());
+                return;
+            }
             if (this.FlowMasterDataContext.PreferenceManager.Application.IsFlowServer)
             {
                 ProgressInfo.Complete("Merge completed.");
