@@ -461,8 +461,8 @@ namespace Flow.Schema.LinqModel.DataContext
     /// <summary>
     /// Queues deletes for the catalog's dependent rows without submitting them; the caller must
     /// call SubmitChanges. Option commands, options and option groups of each product are queued
-    /// before their parents. Catalog options and catalog option groups are queued from the whole
-    /// context table, not only those of this catalog.
+    /// before their parents. Catalog options and catalog option groups are queued only for those
+    /// of this catalog.
     /// </summary>
     public void PrepareForDeletion(FlowMasterDataContext flowMasterDataContext)
     {
@@ -471,8 +471,8 @@ namespace Flow.Schema.LinqModel.DataContext
         this.FlowMasterDataContext = flowMasterDataContext;
       }
       //clear the option list
-      flowMasterDataContext.NordaTiaCatalogOptions.DeleteAllOnSubmit(flowMasterDataContext.NordaTiaCatalogOptions);
-      flowMasterDataContext.NordaTiaCatalogOptionGroups.DeleteAllOnSubmit(flowMasterDataContext.NordaTiaCatalogOptionGroups);
+      flowMasterDataContext.NordaTiaCatalogOptions.DeleteAllOnSubmit(NordaTiaCatalogOptionGroups.SelectMany(g => g.NordaTiaCatalogOptions).ToList());
+      flowMasterDataContext.NordaTiaCatalogOptionGroups.DeleteAllOnSubmit(NordaTiaCatalogOptionGroups.ToList());
       foreach (NordaTiaProduct product in ProductList)
       {
         foreach (NordaTiaOptionGroup optionGroup in product.OptionGroupList)
