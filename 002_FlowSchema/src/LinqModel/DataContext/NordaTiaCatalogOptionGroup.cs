@@ -374,8 +374,8 @@ namespace Flow.Schema.LinqModel.DataContext
                 // returned collection changes neither the table nor later reads.
                 _optionList = new FlowObservableCollection<NordaTiaCatalogOption>();
 
-                // Rows loaded from the database have Parent set to null, so this property can only
-                // be used on groups built from the catalog JSON.
+                // Rows loaded from the database have Parent set to null; for those the group's own
+                // option set is read instead.
                 if (Parent != null)
                 {
                     // search through catalog options for the ones that belong to this group
@@ -386,7 +386,7 @@ namespace Flow.Schema.LinqModel.DataContext
                 }
                 else
                 {
-                    foreach (var option in Parent.FlowMasterDataContext.NordaTiaCatalogOptions)
+                    foreach (var option in this.NordaTiaCatalogOptions)
                     {
                         _optionList.Add(option);
                     }
@@ -507,11 +507,10 @@ namespace Flow.Schema.LinqModel.DataContext
                                 }
                             }
 
-                            // Returning here ends the whole loop, not just this option: the rest
-                            // of the JSON options are skipped and this option's changes are left
-                            // unsaved by this call.
+                            // Continuing here skips the rest of this option only; the remaining
+                            // JSON options are still processed and changes are still saved.
                             if (!match)
-                                return;
+                                continue;
 
                             option.SKU = (string)str;
                         }
