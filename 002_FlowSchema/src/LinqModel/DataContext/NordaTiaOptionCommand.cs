@@ -323,9 +323,8 @@ namespace Flow.Schema.LinqModel.DataContext {
             this.PrimaryKey = (int)optionCommandDef.Attribute("pk");
             this.NodePrimaryKey = (int)optionCommandDef.Attribute("nodefk");
             string bounds = (string)optionCommandDef.Attribute("bounds");
-            // A missing bounds attribute yields null, not "", so it falls through to the split
-            // below rather than taking this early return.
-            if (bounds == "")
+            // A missing bounds attribute yields null and, like "", takes this early return.
+            if (string.IsNullOrEmpty(bounds))
             {
                 this.HasBounds = false;
                 return;
@@ -333,8 +332,8 @@ namespace Flow.Schema.LinqModel.DataContext {
 
             // Expects exactly "x,y,width,height", for example "0.1,0.2,0.5,0.5" giving X=0.1,
             // Y=0.2, Width=0.5, Height=0.5. Fewer than four parts throws IndexOutOfRange, and
-            // Convert.ToDecimal follows the current culture's decimal separator.
-            decimal[] valueArray = (from v in bounds.Split(',') select Convert.ToDecimal(v)).ToArray();
+            // values are read with the invariant culture's '.' decimal separator.
+            decimal[] valueArray = (from v in bounds.Split(',') select Convert.ToDecimal(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
             this.HasBounds = true;
             this.X = valueArray[0];
             this.Y = valueArray[1];
