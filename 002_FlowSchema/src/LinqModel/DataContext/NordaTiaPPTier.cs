@@ -107,9 +107,8 @@ namespace Flow.Schema.LinqModel.DataContext
             var writer = new XmlTextWriter(stream, utf8);
             serializer.Serialize(writer, pricingTiers);
 
-            // GetBuffer returns the whole underlying buffer, which can run past the written
-            // length.
-            return stream.GetBuffer().ToArray();
+            // ToArray copies only the bytes actually written to the stream.
+            return stream.ToArray();
 		}
 
         public static NordaTiaPricingTierList Deserialize(byte[] data)
