@@ -356,11 +356,11 @@ namespace Flow.Schema.LinqModel.DataContext
                 JsonObject productGroups = (JsonObject)productGroupDef["productGroups"];
                 JsonObject products = (JsonObject)productGroupDef["products"];
                 // Each value in productGroups is treated as a resource address, fetched from the
-                // server, and built with the same parent, not with this group.
+                // server, and built with this group as its parent.
                 foreach (JsonString productGroupresource in productGroups.Values)
                 {
                     var val = NordaTiaUtility.GetNordaTiaProductGroupsFromJsonServer(productGroupresource.ToString(), username, Password);
-                    new NordaTiaProductGroup(val, parent);
+                    new NordaTiaProductGroup(val, this);
                 }
             }
         }
@@ -495,11 +495,10 @@ namespace Flow.Schema.LinqModel.DataContext
                                 else
                                     prods.RetiredOn = DateTime.Now;
 
-                                // This skips price updates, SubmitChanges and node processing for
-                                // the product. Because the break at the end of the inner loop is
-                                // skipped too, the remaining products in the group are still
-                                // compared.
-                                continue;
+                                // This skips price updates and node processing for the product,
+                                // and stops any new product being created for it.
+                                isNew = true;
+                                break;
                             }
                             else
                                 prods.SKU = laborder;
@@ -540,9 +539,9 @@ namespace Flow.Schema.LinqModel.DataContext
                 // processNodes and processOptionGroups attach children to them.
                 this.NordaTiaCatalog.FlowMasterDataContext.SubmitChanges();
 
-                // A retired or rejected existing product never reaches this point (see the
-                // continue). A product with a null label gets no nodes or option groups.
-                if (newProd.Label != null)
+                // A rejected existing product leaves newProd null and gets no nodes. A product
+                // with a null label gets no nodes or option groups.
+                if (newProd != null && newProd.Label != null)
                 {
                     newProd.processNodes(resource, dispatcher);
                     newProd.processOptionGroups(resource, dispatcher, CustomerID);
