@@ -405,10 +405,10 @@ namespace Flow.Schema.LinqModel.DataContext
         }
 
         internal OrderImageOption Clone() {
-            // SubjectImage is set before SubjectImageID, so the ID assignment is equal and passes;
-            // reversing them would throw once the reference is assigned. The copy also joins the
+            // SubjectImageID is set first, and SubjectImage only when an image is present, so an
+            // unloaded reference does not clear the copied key. The copy also joins the
             // image's OrderImageOptions.
-            return new OrderImageOption() {
+            OrderImageOption clone = new OrderImageOption() {
                 DateAdded = DateAdded,
                 LabOrderID = LabOrderID,
                 LabOrderDate = LabOrderDate,
@@ -416,12 +416,16 @@ namespace Flow.Schema.LinqModel.DataContext
                 FlowCatalogOptionGuid = FlowCatalogOptionGuid,
                 OrderImageOptionID = OrderImageOptionID,
                 ResourceURL = ResourceURL,
-                SubjectImage = SubjectImage,
                 SubjectImageID = SubjectImageID,
                 _taxRate = TaxFactor,
                 WebOrderDate = WebOrderDate,
                 WebOrderID = WebOrderID
             };
+            if (SubjectImage != null)
+            {
+                clone.SubjectImage = SubjectImage;
+            }
+            return clone;
         }
     }
 }
