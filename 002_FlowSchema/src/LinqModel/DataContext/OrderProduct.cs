@@ -579,7 +579,7 @@ namespace Flow.Schema.LinqModel.DataContext
         internal bool RemoveChildren(FlowProjectDataContext flowProjectDataContext)
         {
             flowProjectDataContext.OrderProductNodes.DeleteAllOnSubmit(OrderProductNodes);
-            this.OrderProductImages.Clear();
+            this.OrderProductNodes.Clear();
             flowProjectDataContext.OrderProductOptions.DeleteAllOnSubmit(OrderProductOptions);
             this.OrderProductOptions.Clear();
             return true;
