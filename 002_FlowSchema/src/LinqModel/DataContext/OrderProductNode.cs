@@ -70,7 +70,7 @@ namespace Flow.Schema.LinqModel.DataContext
                     // A negative or NaN height is reset to 0 on the subject image itself, so the
                     // cropHeight sent is never negative or NaN and the stored image keeps the 0
                     // too.
-                    if ((this.SubjectImage.CropH < 0) || (double.IsNaN(this.SubjectImage.CropH)))
+                    if ((this.SubjectImage != null) && ((this.SubjectImage.CropH < 0) || (double.IsNaN(this.SubjectImage.CropH))))
                     {
                         this.SubjectImage.CropH = 0;
                     }
@@ -91,17 +91,20 @@ namespace Flow.Schema.LinqModel.DataContext
                     // Crop fractions become percentages rounded to five places; e.g. CropL 0.1 and
                     // CropW 0.5 give cL 10 and cW 50. The N5 format adds group separators, so
                     // parsing relies on the current culture reading its own output back.
-                    double cL = double.Parse((this.SubjectImage.CropL * 100).ToString("N5"));
-                    double cT = double.Parse((this.SubjectImage.CropT * 100).ToString("N5"));
-                    double cW = double.Parse((this.SubjectImage.CropW * 100).ToString("N5"));
-                    double cH = double.Parse((this.SubjectImage.CropH * 100).ToString("N5"));
+                    double cL = (this.SubjectImage == null) ? 0 : double.Parse((this.SubjectImage.CropL * 100).ToString("N5"));
+                    double cT = (this.SubjectImage == null) ? 0 : double.Parse((this.SubjectImage.CropT * 100).ToString("N5"));
+                    double cW = (this.SubjectImage == null) ? 0 : double.Parse((this.SubjectImage.CropW * 100).ToString("N5"));
+                    double cH = (this.SubjectImage == null) ? 0 : double.Parse((this.SubjectImage.CropH * 100).ToString("N5"));
 
                     // The lab takes the crop centre, not the corner: 10 + 50/2 gives cropX 35.
                     retVal.AddNewXAttribute("cropX", cL + (cW / 2));
                     retVal.AddNewXAttribute("cropY", cT + (cH / 2));
                     retVal.AddNewXAttribute("cropWidth", cW);
                     retVal.AddNewXAttribute("cropHeight", cH);
-                    retVal.AddNewXAttribute("orientation", this.SubjectImage.Orientation);
+                    if (this.SubjectImage != null)
+                        retVal.AddNewXAttribute("orientation", this.SubjectImage.Orientation);
+                    else
+                        retVal.AddNewXAttribute("orientation", "");
                     break;
 
                 case 2:
