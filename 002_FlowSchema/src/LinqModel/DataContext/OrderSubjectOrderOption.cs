@@ -52,8 +52,8 @@ namespace Flow.Schema.LinqModel.DataContext {
 					_taxRate = (1 + this.FlowCatalogOption.FlowCatalog.TaxRate / 100);
 				return _taxRate;
 			}
-			// The setter takes a percentage, not a factor: assigning 8 stores 1.08. Clone passes
-			// the getter's factor back through this setter, so a copy of 1.08 becomes 1.0108.
+			// The setter takes a percentage, not a factor: assigning 8 stores 1.08. Clone turns
+			// the getter's factor back into a percentage before passing it to this setter.
 			set { _taxRate = 1 + (value / 100); }
 		}
 		public decimal ExpandedPrice { get { return FlowCatalogOption == null? 0m: FlowCatalogOption.Price; } }
@@ -88,7 +88,7 @@ namespace Flow.Schema.LinqModel.DataContext {
 		{
 			// FlowCatalogOption and SubjectOrder are the same instances as on this record, not
 			// copies. Setting SubjectOrder here adds the clone to that order's collection as well.
-			return new OrderSubjectOrderOption() {LabOrderDate = LabOrderDate, LabOrderID = LabOrderID, FlowCatalogOption = this.FlowCatalogOption, FlowCatalogOptionGuid = FlowCatalogOptionGuid, OrderSubjectOrderOption1 = OrderSubjectOrderOption1, ResourceURL = ResourceURL, SubjectOrder = this.SubjectOrder, SubjectOrderID = SubjectOrderID, TaxFactor = this.TaxFactor, DateAdded = DateAdded};
+			return new OrderSubjectOrderOption() {LabOrderDate = LabOrderDate, LabOrderID = LabOrderID, FlowCatalogOption = this.FlowCatalogOption, FlowCatalogOptionGuid = FlowCatalogOptionGuid, OrderSubjectOrderOption1 = OrderSubjectOrderOption1, ResourceURL = ResourceURL, SubjectOrder = this.SubjectOrder, SubjectOrderID = SubjectOrderID, TaxFactor = (this.TaxFactor - 1) * 100, DateAdded = DateAdded};
 		}
 		
 		public event PropertyChangingEventHandler PropertyChanging;			
