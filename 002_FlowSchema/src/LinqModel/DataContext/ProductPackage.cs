@@ -632,7 +632,7 @@ namespace Flow.Schema.LinqModel.DataContext
             SortOrder = sourcePackage.SortOrder; //for legacy packages
             // Only compositions whose ProductPackageGuid equals the source package's are taken
             // from the list.
-            foreach (Control_ProductPackageComposition sourceComposition in comps.Where(c => c.ProductPackageGuid == sourcePackage.ProductPackageGuid))
+            foreach (Control_ProductPackageComposition sourceComposition in (comps ?? new List<Control_ProductPackageComposition>()).Where(c => c.ProductPackageGuid == sourcePackage.ProductPackageGuid))
             {
                 NordaTiaProduct nordaTiaProduct = sourceNordaTiaCatalog.NordaTiaProducts.FirstOrDefault(p => p.PrimaryKey == sourceComposition.NordaTiaProductPk);
 
