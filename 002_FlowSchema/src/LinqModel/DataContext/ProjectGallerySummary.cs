@@ -36,6 +36,7 @@ namespace Flow.Schema.LinqModel.DataContext
 				_newOnlineOrders = value;
 				// The dependent names are raised too, because ShowGetOrderButton is recomputed
 				// from this value on every read.
+				SendPropertyChanged("ShowBlankLabel");
 				SendPropertyChanged("ShowGetOrderButton");
 				SendPropertyChanged("NewOnlineOrders");
 				SendPropertyChanged("YearbookPoseCount");
@@ -55,6 +56,7 @@ namespace Flow.Schema.LinqModel.DataContext
 			set 
 			{ 
 				_yearbookPoseCount = value;
+				SendPropertyChanged("ShowBlankLabel");
 				SendPropertyChanged("ShowGetOrderButton");
 				SendPropertyChanged("NewOnlineOrders");
 				SendPropertyChanged("YearbookPoseCount");
@@ -95,6 +97,7 @@ namespace Flow.Schema.LinqModel.DataContext
             set 
 			{ 
 				_showDoneLabel = value;
+				SendPropertyChanged("ShowBlankLabel");
 				SendPropertyChanged("ShowDoneLabel");
 			}
         }
