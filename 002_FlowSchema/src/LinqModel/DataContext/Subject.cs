@@ -644,7 +644,7 @@ namespace Flow.Schema.LinqModel.DataContext
 
                         // Only a real change marks the subject for merge, and also for resend when
                         // it has a Sydevex ID.
-                        if (this.SubjectData["Package Summary"].Value != summary.Left(256))
+                        if (!Equals(this.SubjectData["Package Summary"].Value, summary.Left(256)))
                         {
                             this.SubjectData["Package Summary"].Value = summary.Left(256);
                             if (String.IsNullOrEmpty(this.SydevexSubjectID) == false)
@@ -1088,11 +1088,9 @@ namespace Flow.Schema.LinqModel.DataContext
 
         public void SaveNewFast()
         {
-            // Checks "LastName" and "FirstName" while the second assignment uses "First Name";
-            // field names must match the project's field list exactly.
             if (String.IsNullOrEmpty(SubjectData["LastName"].ToString()))
                 SubjectData["LastName"].Value = "No Data";
-            if (String.IsNullOrEmpty(SubjectData["FirstName"].ToString()))
+            if (String.IsNullOrEmpty(Convert.ToString(SubjectData["FirstName"].Value)))
                 SubjectData["First Name"].Value = "NoData";
             if (String.IsNullOrEmpty(TicketCode))
                 setTicketCode();
