@@ -2865,7 +2865,7 @@ namespace Flow.Schema.LinqModel.DataContext
 			int orientation = Orientation;
 			// Colour offsets are baked into another temp copy. Orientation is applied at load here
 			// only when no sharpen, density or contrast is set.
-			if (Red + Blue + Green != 0.0)
+			if (Red != 0.0 || Blue != 0.0 || Green != 0.0)
 			{
 				BitmapImage bitmapImage = new BitmapImage();
 				bitmapImage.BeginInit();
@@ -3151,12 +3151,14 @@ namespace Flow.Schema.LinqModel.DataContext
 							{
 								System.Drawing.Bitmap image = new System.Drawing.Bitmap(gsBackground);
 								graphics.DrawImage(image, new System.Drawing.Rectangle(0, 0, bitmap3.Width, bitmap3.Height));
+								image.Dispose();
 							}
 							graphics.DrawImage(bitmap3, 0, 0);
 							if (text11 != null && File.Exists(text11))
 							{
 								System.Drawing.Bitmap image2 = new System.Drawing.Bitmap(text11);
 								graphics.DrawImage(image2, new System.Drawing.Rectangle(0, 0, bitmap3.Width, bitmap3.Height));
+								image2.Dispose();
 							}
 							bitmap3.Dispose();
 							Aurigma.GraphicsMill.Bitmap bitmap7 = new Aurigma.GraphicsMill.Bitmap(bitmap6);
@@ -3165,6 +3167,7 @@ namespace Flow.Schema.LinqModel.DataContext
 							bitmap7.Save(path, jpegSettings);
 							bitmap7.Dispose();
 							graphics.Dispose();
+							bitmap6.Dispose();
 						}
 					}
 					else if (ApplyCrop || Sharpen + Density + Contrast != 0.0)
@@ -3230,7 +3233,7 @@ namespace Flow.Schema.LinqModel.DataContext
 				{
 					logger.Error(ex3.Message);
 					num++;
-					if (num > 5)
+					if (num >= 5)
 					{
 						throw ex3;
 					}
