@@ -150,9 +150,9 @@ namespace Flow.Schema.LinqModel.DataContext
         private object StoredValue { get; set; }
         private object StoredComparisonValue { get { return StoredValue == DBNull.Value ? null : StoredValue; } }
         /// <summary>
-        /// Reference comparison, with a stored DBNull read as null.
+        /// Reference comparison, with DBNull read as null on both sides.
         /// </summary>
-        internal bool IsDirty { get { return Value != StoredComparisonValue; } }
+        internal bool IsDirty { get { return ComparisonValue != StoredComparisonValue; } }
 
         #endregion
 
