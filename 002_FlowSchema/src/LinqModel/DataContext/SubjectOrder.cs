@@ -994,9 +994,9 @@ namespace Flow.Schema.LinqModel.DataContext
                                 orderProduct.UpdateResourceURL(iqProduct.First());
                             }
                         }
-                        // Products whose resource URL contains "not found" are left out of the
-                        // order.
-                        if (orderProduct.OrderProductResourceURL.Contains("not found") == false)
+                        // Products with no resource URL, or whose resource URL contains
+                        // "not found", are left out of the order.
+                        if (orderProduct.OrderProductResourceURL != null && orderProduct.OrderProductResourceURL.Contains("not found") == false)
                         {
                             var productElement = new System.Xml.Linq.XElement("Product");
                             productElement.Add(new System.Xml.Linq.XAttribute("productFK", orderProduct.NordaTiaProductPkPadded));
