@@ -216,9 +216,9 @@ namespace Flow.Designer.Controller
             FlowProject = fp;
             var projectPreview = LayoutSubjectsPreviewService as Flow.Designer.Lib.Service.LayoutSubjectsPreviewService;
             if (projectPreview != null) projectPreview.FlowProject = fp;
-            // Built outside the try below, so a failure here is not caught by the SEHException
-            // handler.
-            var imageTypes = ImageTypes.Build(FlowMasterDataContext, FlowProject);
+            // Built through GetImageTypes, which logs an SEHException and yields null on that
+            // failure.
+            var imageTypes = GetImageTypes();
             logger.Info("Loading Layout Designer Main 2");
             Surface.LayoutPreferences = FlowMasterDataContext.PreferenceManager.Layout;
             _model.GraphicsUnits = FromString(FlowMasterDataContext.PreferenceManager.Layout.GraphicsUnits);
@@ -511,7 +511,7 @@ namespace Flow.Designer.Controller
                     if (sendOrder && !ProgressInfo.IsCanceled)
                     {
                         ProgressInfo.Update("Sending Order");
-                        BatchOrder(tempDestination, useSubjectGuidFileName, saveOrderExportPath);
+                        BatchOrder(tempDestination ?? currentImageDestination, useSubjectGuidFileName, saveOrderExportPath);
                     }
                     
                     ProgressInfo.Complete("Rendering Layouts Complete");
