@@ -19,15 +19,15 @@ namespace Flow.Designer.Lib.Service
 
         /// <summary>
         /// The counter advances on every try, including the one that is finally returned, so the
-        /// next call never reuses this index. With a fixed fileNameText that already exists, the
-        /// loop never ends.
+        /// next call never reuses this index. A non-empty fileNameText is returned after one try,
+        /// even if that file already exists.
         /// </summary>
         public string GetNextOutputFilename(string currentImageDestination,string fileNameText) {
             string retVal = "";
             do {
                 retVal = BuildOutputFilename(currentImageDestination, fileNameText);
                 IncrementNextOutputFilename();
-            } while (File.Exists(retVal));
+            } while (fileNameText.Length < 1 && File.Exists(retVal));
 
             return retVal;
         }
