@@ -57,8 +57,9 @@ namespace Flow.Designer.Lib.Service
                 {
                     // Exceptions are handed to the starting thread's dispatcher. If that thread
                     // has no dispatcher, FromThread returns null and the Invoke call throws on the
-                    // worker thread.
-                    Dispatcher.FromThread(startThread).Invoke(new Action(delegate
+                    // worker thread. The handler is queued asynchronously so that a starting thread
+                    // blocked in Wait does not deadlock with this worker.
+                    Dispatcher.FromThread(startThread).BeginInvoke(new Action(delegate
                     {
                         StructureMap.ObjectFactory.GetInstance<IExceptionHandler>().HandleException(this, e);
                     }));
