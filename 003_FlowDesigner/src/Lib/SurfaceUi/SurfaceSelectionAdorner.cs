@@ -57,16 +57,18 @@ namespace Flow.Designer.Lib.SurfaceUi
 
 			if (_moveInProgress)
 			{
-				// Deltas are measured from the previous mouse position, and _startPoint moves each
-				// time, so every event adds only the latest step.
+				// Deltas are measured from _startPoint, which advances only by the step actually
+				// applied, so movement lost to snapping carries over to the next event.
 				var pos = e.GetPosition(Surface.uxLayoutCanvas);
 				var deltaX = pos.X - _startPoint.X;
 				var deltaY = pos.Y - _startPoint.Y;
 				var left = Canvas.GetLeft(_moveElement);
 				var top = Canvas.GetTop(_moveElement);
-				Canvas.SetLeft(_moveElement, MoveSnapToService.SnapX(left + deltaX));
-				Canvas.SetTop(_moveElement, MoveSnapToService.SnapY(top + deltaY));
-				_startPoint = pos;
+				var newLeft = MoveSnapToService.SnapX(left + deltaX);
+				var newTop = MoveSnapToService.SnapY(top + deltaY);
+				Canvas.SetLeft(_moveElement, newLeft);
+				Canvas.SetTop(_moveElement, newTop);
+				_startPoint = new Point(_startPoint.X + (newLeft - left), _startPoint.Y + (newTop - top));
 				return;
 			}
 
@@ -79,9 +81,11 @@ namespace Flow.Designer.Lib.SurfaceUi
 				var height = _sizeElement.Height;
 				// Width and height are held at 1 or more, so a resize can never make the element
 				// collapse or turn negative.
-				_sizeElement.Width = Math.Max(1, SizeSnapToService.SnapX(width + deltaX));
-				_sizeElement.Height = Math.Max(1, SizeSnapToService.SnapY(height + deltaY));
-				_startPoint = pos;
+				var newWidth = Math.Max(1, SizeSnapToService.SnapX(width + deltaX));
+				var newHeight = Math.Max(1, SizeSnapToService.SnapY(height + deltaY));
+				_sizeElement.Width = newWidth;
+				_sizeElement.Height = newHeight;
+				_startPoint = new Point(_startPoint.X + (newWidth - width), _startPoint.Y + (newHeight - height));
 			}
 		}
 
