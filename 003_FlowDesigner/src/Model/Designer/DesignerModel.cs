@@ -35,9 +35,10 @@ namespace Flow.Designer.Model.Designer
             set
             {
                 _selectableLayout = value;
-                // Only the new layout is subscribed and the old one is not unsubscribed, and this
-                // setter raises no "SelectableLayout" change itself.
+                // Only the new layout is subscribed and the old one is not unsubscribed; this
+                // setter then raises a "SelectableLayout" change itself.
                 _selectableLayout.PropertyChanged += _selectableLayout_PropertyChanged;
+                OnPropertyChanged("SelectableLayout");
             }
         }
 
