@@ -48,8 +48,8 @@ namespace Flow.Designer.Model
 		public Object[] LayoutItemsArray
 		{
 			get { return Children.ToArray(); }
-			// Each element must implement ILayoutItem, or the cast throws. Unlike the constructor,
-			// this setter does not assign Parent on the new children.
+			// Each element must implement ILayoutItem, or the cast throws. Like the constructor,
+			// this setter assigns Parent on the new children.
 			set
 			{
 				var newChildren = new ILayoutItem[value.Length];
@@ -58,6 +58,12 @@ namespace Flow.Designer.Model
 
 				// reset the children here
 				Children = new ObservableCollection<ILayoutItem>(new List<ILayoutItem>(newChildren));
+
+				//Set parent of each item
+				foreach (ILayoutItem item in this.Children)
+				{
+					item.Parent = this;
+				}
 			}
 		}
 
