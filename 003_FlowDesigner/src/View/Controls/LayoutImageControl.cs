@@ -54,6 +54,9 @@ namespace Flow.Designer.View.Controls
         
         private void FlowImage_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            var oldLi = e.OldValue as m.LayoutImage;
+            if (oldLi != null) oldLi.PropertyChanged -= li_PropertyChanged;
+
             // Any other data context is ignored, so the handlers below only ever see a
             // LayoutImage.
             if (!(DataContext is m.LayoutImage)) return;
@@ -329,6 +332,8 @@ namespace Flow.Designer.View.Controls
                 // first product of the first package is used instead; each of those lists must be
                 // non-empty.
                 if (si.Subject.SubjectOrder.OrderPackages.Count > 0 &&
+                    si.Subject.SubjectOrder.OrderPackages[0].OrderProducts.Any() &&
+                    si.Subject.SubjectOrder.OrderPackages[0].OrderProducts[0].OrderProductNodes.Any() &&
                     !si.Subject.SubjectOrder.OrderPackageList.Any(op => op.OrderProducts.Any(prod => prod.OrderProductNodes.Any(
                         opi => opi.SubjectImage.SubjectImageGuid == si.SubjectImageGuid))))
                 {
