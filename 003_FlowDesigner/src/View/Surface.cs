@@ -638,16 +638,17 @@ namespace Flow.Designer.View
         }
 
         /// <summary>
-        /// LoadedLayoutFile is set before deserializing, so if the read throws, the title and Save
-        /// target already name the new file.
+        /// LoadedLayoutFile is set only after deserializing, so if the read throws, the title and
+        /// Save target still name the previous file.
         /// </summary>
         public void LoadLayoutFromFile(FileInfo fi)
         {
 
             if (!VerifyExistingLayoutSaved())
                 return;
+            var loadedLayout = ObjectSerializer.FromXmlFile<Layout>(fi.FullName);
             LoadedLayoutFile = fi;
-            this.Layout = ObjectSerializer.FromXmlFile<Layout>(LoadedLayoutFile.FullName);
+            this.Layout = loadedLayout;
             this.SelectableLayout.SelectedItem = null;
             VerifySubmitOrderSettings();
 
@@ -1147,10 +1148,9 @@ namespace Flow.Designer.View
 
                 if (!string.IsNullOrWhiteSpace(sfd.SelectedPath))
                 {
-                    // File.Copy without overwrite throws if a zip of that name is already in the
-                    // chosen folder. The temp zip keeps the same name too, and CreateZip replaces
-                    // it each time.
-                    File.Copy(zipLocation, Path.Combine(sfd.SelectedPath, LoadedLayoutFile.Name.Replace(".lyt", ".zip")));
+                    // A zip of that name already in the chosen folder is replaced. The temp zip
+                    // keeps the same name too, and CreateZip replaces it each time.
+                    File.Copy(zipLocation, Path.Combine(sfd.SelectedPath, LoadedLayoutFile.Name.Replace(".lyt", ".zip")), true);
                 }
             }
         }
