@@ -176,9 +176,8 @@ namespace Flow.Controller
 
                                     #region Create SubOrganization (level 3)
 
-                                    // Matches the local organization by ID. If it is null, no
-                                    // sub-org is looked up and the create call below dereferences
-                                    // it.
+                                    // Matches the local organization by ID. If it is null, the
+                                    // user is told and sync is switched off.
                                     Flow.Schema.LinqModel.DataContext.Organization schoolOrg = this.FlowController.ProjectController.FlowMasterDataContext.Organizations.FirstOrDefault(oo => oo.OrganizationID == this.FlowController.ProjectController.CurrentFlowProject.OrganizationID);
 
                                     if (orgs != null && schoolOrg!=null)
@@ -190,6 +189,19 @@ namespace Flow.Controller
                                         {
                                             suborgID = o.id;
                                         }
+                                    }
+
+                                    if (schoolOrg == null)
+                                    {
+                                        this.FlowController.ProjectController.CurrentFlowProject.MainDispatcher.Invoke(DispatcherPriority.Normal,
+                                            new Action(delegate()
+                                            {
+                                                FlowMessageBox msgBox = new FlowMessageBox("Sync To SYDEVEX", "Sorry, this project's organization could not be found, so the project was not created in SYDEVEX.");
+                                                msgBox.CancelButtonVisible = false;
+                                                msgBox.ShowDialog();
+                                            }));
+                                        this.FlowController.ProjectController.AutoSYDEVEXIsOn = false;
+                                        continue;
                                     }
 
                                     if (suborgID == null)
@@ -208,18 +220,34 @@ namespace Flow.Controller
                                     }
                                     catch (System.Exception)
                                     {
+                                        string originalProjectName = this.FlowController.ProjectController.CurrentFlowProject.FlowProjectName;
                                         try
                                         {
                                             // If the first create throws, the local project is
                                             // renamed with " - " and a 4 character suffix, then
-                                            // created once more. If that also fails, projectSydevexId
-                                            // stays null and the project is left unsynced.
+                                            // created once more. If that also fails, the name is
+                                            // restored and the user is told.
                                             this.FlowController.ProjectController.CurrentFlowProject.FlowProjectName = this.FlowController.ProjectController.CurrentFlowProject.FlowProjectName + " - " + Flow.Lib.Helpers.TicketGenerator.GenerateTicketString(4);
                                             projectSydevexId = Project.SydevexController.CreateProject(this.FlowController.ProjectController.CurrentFlowProject, FlowController, suborgID, null);
                                         }
-                                        catch (System.Exception)
+                                        catch (System.Exception createEx)
                                         {
+                                            this.FlowController.ProjectController.CurrentFlowProject.FlowProjectName = originalProjectName;
+                                            AutoSYDEVEXSync.logger.Error("failed to create project in SYDEVEX: " + createEx.Message);
                                         }
+                                    }
+
+                                    if (string.IsNullOrEmpty(projectSydevexId))
+                                    {
+                                        this.FlowController.ProjectController.CurrentFlowProject.MainDispatcher.Invoke(DispatcherPriority.Normal,
+                                            new Action(delegate()
+                                            {
+                                                FlowMessageBox msgBox = new FlowMessageBox("Sync To SYDEVEX", "Sorry, the project could not be created in SYDEVEX.");
+                                                msgBox.CancelButtonVisible = false;
+                                                msgBox.ShowDialog();
+                                            }));
+                                        this.FlowController.ProjectController.AutoSYDEVEXIsOn = false;
+                                        continue;
                                     }
 
                                     // The new ID is written to both the master data context and
@@ -433,7 +461,16 @@ namespace Flow.Controller
                                                     break;
 
                                                 //setup params to tell it about the file we need to upload  photo[upload_content_type] and photo[upload_file_name] and photo[upload_file_size] and photo[width] and photo[height]
-                                                Image img = Image.FromFile(file);
+                                                Image img;
+                                                try
+                                                {
+                                                    img = Image.FromFile(file);
+                                                }
+                                                catch (Exception imgEx)
+                                                {
+                                                    logger.Error("could not read archive image: " + archiveFolderPath + " -- " + imgEx.Message);
+                                                    continue;
+                                                }
                                                 string contentType = "image/jpeg";
                                                 string postParams = "album_id=" + HttpUtility.UrlEncode(albumId);
                                                 // merge_duplicate=true is sent with the photo's
