@@ -444,25 +444,28 @@ namespace Flow.Controller.Catalog
 
 			FlowController.ProjectController.FlowMasterDataContext.SubmitChanges();
 
-			// CurrentItem is dereferenced without a null check here, unlike CatalogSync_Completed,
-			// so this assumes a lab catalog is selected when the import runs.
-			FlowController.ProjectController.FlowMasterDataContext.NordaTiaCatalogList.CurrentItem.RefreshProductList();
+			// CurrentItem is null when no lab catalog was loaded or selected before the import.
+			if (FlowController.ProjectController.FlowMasterDataContext.NordaTiaCatalogList.CurrentItem != null)
+				FlowController.ProjectController.FlowMasterDataContext.NordaTiaCatalogList.CurrentItem.RefreshProductList();
 
 			CatalogDockPanel.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Background
 			   , new Action(delegate
 			   {
 				   FlowController.ProjectController.FlowMasterDataContext.UpdateNordaTiaCatalogList();
-				   FlowController.ProjectController.FlowMasterDataContext.NordaTiaCatalogList.CurrentItem.RefreshProductList();
+				   if (FlowController.ProjectController.FlowMasterDataContext.NordaTiaCatalogList.CurrentItem != null)
+					   FlowController.ProjectController.FlowMasterDataContext.NordaTiaCatalogList.CurrentItem.RefreshProductList();
 
 				   // Clearing ItemsSource before rebinding forces the list to rebuild from the
 				   // refreshed product groups even when the collection instance is the same.
 				   NordaTiaCatalogPanel.CatalogProductGroupList.ItemsSource = null;
 				   NordaTiaCatalogPanel.CatalogProductGroupList.UpdateLayout();
 
-				   NordaTiaCatalogPanel.CatalogProductGroupList.ItemsSource = FlowController.ProjectController.FlowMasterDataContext.NordaTiaCatalogList.CurrentItem.NordaTiaProductGroups;
+				   if (FlowController.ProjectController.FlowMasterDataContext.NordaTiaCatalogList.CurrentItem != null)
+					   NordaTiaCatalogPanel.CatalogProductGroupList.ItemsSource = FlowController.ProjectController.FlowMasterDataContext.NordaTiaCatalogList.CurrentItem.NordaTiaProductGroups;
 				   NordaTiaCatalogPanel.CatalogProductGroupList.UpdateLayout();
 				   FlowController.ProjectController.FlowMasterDataContext.UpdateNordaTiaCatalogList();
-				   FlowController.ProjectController.FlowMasterDataContext.NordaTiaCatalogList.CurrentItem.RefreshProductList();
+				   if (FlowController.ProjectController.FlowMasterDataContext.NordaTiaCatalogList.CurrentItem != null)
+					   FlowController.ProjectController.FlowMasterDataContext.NordaTiaCatalogList.CurrentItem.RefreshProductList();
 				   NordaTiaCatalogPanel.CatalogProductGroupList.UpdateLayout();
 
 			   }));
@@ -483,6 +486,14 @@ namespace Flow.Controller.Catalog
 			   "DONE WITH CATALOG SYNC\n" +
 			   "-----------------\n-----------------\n"
 				 );
+			if (e.Error != null)
+				{
+				logger.ErrorException("Error importing lab catalogs", e.Error);
+				_notificationInfo.Complete("Error downloading catalog");
+				FlowMessageBox mb = new FlowMessageBox("Lab Catalogs", "There was an error importing the lab catalogs.");
+				mb.CancelButtonVisible = false;
+				mb.ShowDialog();
+				}
 			if (FlowController.ProjectController.FlowMasterDataContext.NordaTiaCatalogList.CurrentItem != null)
 				{
 				FlowController.ProjectController.FlowMasterDataContext.NordaTiaCatalogList.CurrentItem.RefreshProductList();
