@@ -101,7 +101,6 @@ namespace Flow.Controller.Catalog
             if (catalog == null)
             {
                 catalog = new NordaTiaCatalog();
-                catalog.ModifyDate = pudDate;
                 catalog.Label = pudName;
                 // PrimaryKey is derived from the label's string hash, not from the identity
                 // column.
@@ -131,7 +130,6 @@ namespace Flow.Controller.Catalog
             }
 
             catalog.FlowMasterDataContext = _flowCatalogController.FlowController.ProjectController.FlowMasterDataContext;
-            catalog.ModifyDate = pudDate;
 
             // The catalog list is moved to its first item. The completion handler reads
             // CurrentItem to rebind the product group list.
@@ -481,9 +479,8 @@ namespace Flow.Controller.Catalog
                 }
                 op.Label = label;
                 op.NordaTiaCatalogOptionGroupPk = opGroup.PrimaryKey;
-                // Convert.ToDecimal without a culture parses Cost using the current culture,
-                // unlike the invariant parsing of X and Y.
-                op.Price = Convert.ToDecimal(price);
+                // Cost is parsed with the invariant culture, like X and Y.
+                op.Price = Convert.ToDecimal(price, System.Globalization.CultureInfo.InvariantCulture);
 
                 // As with products, the first submit assigns the identity and the second stores it
                 // as PrimaryKey.
@@ -491,6 +488,9 @@ namespace Flow.Controller.Catalog
                 op.PrimaryKey = op.NordaTiaCatalogOptionID;
                 _flowCatalogController.FlowController.ProjectController.FlowMasterDataContext.SubmitChanges();
             }
+
+            catalog.ModifyDate = pudDate;
+            _flowCatalogController.FlowController.ProjectController.FlowMasterDataContext.SubmitChanges();
         }
         
         private DateTime GetLastModifiedDate()
@@ -508,12 +508,22 @@ namespace Flow.Controller.Catalog
 
         private void CatalogSync_Completed(object sender, RunWorkerCompletedEventArgs e){
 
-            // The completion handler refreshes the first catalog row, which is not necessarily the
-            // catalog that was just imported.
-            NordaTiaCatalog cat = _flowCatalogController.FlowController.ProjectController.FlowMasterDataContext.NordaTiaCatalogs.First();
+            if (e.Error != null)
+            {
+                _notificationInfo.Complete("Error processing catalog: " + e.Error.Message);
+                _flowCatalogController.FlowController.ApplicationPanel.IsEnabled = true;
+                return;
+            }
 
-            cat.RefreshProductList();
-            cat.RefreshCatalogOptionList();
+            // The completion handler refreshes the catalog whose label matches the imported file.
+            string pudName = _pudURL.Split('/').Last().Split('?').First();
+            NordaTiaCatalog cat = _flowCatalogController.FlowController.ProjectController.FlowMasterDataContext.NordaTiaCatalogs.FirstOrDefault(c => c.Label == pudName);
+
+            if (cat != null)
+            {
+                cat.RefreshProductList();
+                cat.RefreshCatalogOptionList();
+            }
 
             // This runs after both a finished import and an early skip, so the notification always
             // completes and the UI is re-enabled.
