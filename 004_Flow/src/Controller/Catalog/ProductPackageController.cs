@@ -171,6 +171,8 @@ namespace Flow.Controller.Catalog {
                     // refreshes the list so a deleted package disappears.
                     ProductPackageEditor.DeleteConfirmationPrompt.Visibility = Visibility.Collapsed;
                     this.FlowController.ProjectController.FlowMasterDataContext.FlowCatalogList.CurrentItem.RefreshPackageList();
+                    if (e.NewEditState == EditState.Cancelling)
+                        ProductPackageEditor.ProductPackageEditButtonStrip.EditState = EditState.SelectingItems;
                     break;
             }
         }
