@@ -534,14 +534,14 @@ namespace Flow.Controller.Catalog
                         }
                     }
                 }
+            }
 
-
-                // This cleanup runs once per image-option group, not once overall. Any option
-                // whose tempKeepFlag is false at that moment is removed, across all catalogs.
+                // This cleanup runs once, after all image-option groups. Any option of this
+                // catalog whose tempKeepFlag is false at that moment is removed.
                 List<NordaTiaCatalogOption> iqco = new List<NordaTiaCatalogOption>();
                 foreach (NordaTiaCatalogOption o in _flowCatalogController.FlowController.ProjectController.FlowMasterDataContext.NordaTiaCatalogOptions.ToList())
                 {
-                    if (o.tempKeepFlag == false)
+                    if (o.tempKeepFlag == false && o.NordaTiaCatalogOptionGroup.NordaTiaCatalogID == flowLabCatalog.NordaTiaCatalogID)
                     {
                         iqco.Add(o);
                     }
@@ -560,7 +560,6 @@ namespace Flow.Controller.Catalog
                 _flowCatalogController.FlowController.ProjectController.FlowMasterDataContext.NordaTiaCatalogOptions.DeleteAllOnSubmit(iqco);
 
                 _flowCatalogController.FlowController.ProjectController.FlowMasterDataContext.SubmitChanges();
-            }
 
             logger.Info("filters");
             foreach (var f in catalog.Filters)
@@ -625,8 +624,10 @@ namespace Flow.Controller.Catalog
                         else
                         {
                             thispg.Label = f.Name + " - " + subFilter.Name;
-                            thispg.PrimaryKey = Int32.Parse(f.ID);
-                            thispg.ResourceURL = f.ID;
+                            int ppkk = 0;
+                            if (Int32.TryParse(subFilter.ID, out ppkk))
+                                thispg.PrimaryKey = ppkk;
+                            thispg.ResourceURL = subFilter.ID;
                             _flowCatalogController.FlowController.ProjectController.FlowMasterDataContext.SubmitChanges();
                         }
                     }
