@@ -565,6 +565,7 @@ namespace Flow.Controller.Edit
         void SubjectImageList_DeleteImageInvoked(object sender, Lib.Helpers.EventArgs<SubjectImage> e)
         {
             if (e.Data.OrderProductNodes.Count > 0 &&
+                ProjectController.CurrentFlowProject.SubjectList.CurrentItem.SubjectOrder != null &&
                 ProjectController.CurrentFlowProject.SubjectList.CurrentItem.SubjectOrder.IsMarkedForDeletion == false)
             {
                 if (ProjectController.CurrentFlowProject.SubjectList.CurrentItem.SubjectOrder.OrderPackages.Count > 0)
@@ -578,9 +579,8 @@ namespace Flow.Controller.Edit
                 }
             }
 
-            // The check reads the current image in the subject's list, not the image passed in the
-            // event.
-            if (ProjectController.CurrentFlowProject.SubjectList.CurrentItem.ImageList.CurrentItem.OrderImageOptions.Count > 0)
+            // The check reads the image passed in the event.
+            if (e.Data.OrderImageOptions.Count > 0)
             {
                 FlowMessageBox mb = new Flow.View.Dialogs.FlowMessageBox(
                                         "Remove Image",
