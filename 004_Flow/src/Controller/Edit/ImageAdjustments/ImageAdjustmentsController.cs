@@ -432,7 +432,8 @@ namespace Flow.Controller.Edit.ImageAdjustments
             bool isPortrait = false;
             int sameRotationCount = 0;
             
-            var tmpBI = CurrentImage.GetProcessingImage();
+            SubjectImage sourceImage = CurrentImage;
+            var tmpBI = sourceImage.GetProcessingImage();
 
             if (tmpBI.Width > tmpBI.Height) { isLandscape = true; }
             else { isPortrait = true; }
@@ -528,30 +529,30 @@ namespace Flow.Controller.Edit.ImageAdjustments
                     }
 
                     //skip the original
-                    if (CurrentImage != image)
+                    if (sourceImage != image)
                     {
                         if (docrops)
                         {
                             // The source crop height is normalised the same way as in
                             // ToolController, so a NaN is never copied to other images.
-                            if (CurrentImage.CropH < 0 || double.IsNaN(CurrentImage.CropH))
+                            if (sourceImage.CropH < 0 || double.IsNaN(sourceImage.CropH))
                             {
-                                CurrentImage.CropH = 0;
+                                sourceImage.CropH = 0;
                             }
-                            image.CropL = CurrentImage.CropL;
-                            image.CropT = CurrentImage.CropT;
-                            image.CropH = CurrentImage.CropH;
-                            image.CropW = CurrentImage.CropW;
+                            image.CropL = sourceImage.CropL;
+                            image.CropT = sourceImage.CropT;
+                            image.CropH = sourceImage.CropH;
+                            image.CropW = sourceImage.CropW;
                         }
 
                         if (docolors)
                         {
-                            image.Green = CurrentImage.Green;
-                            image.Red = CurrentImage.Red;
-                            image.Blue = CurrentImage.Blue;
-                            image.Contrast = CurrentImage.Contrast;
-                            image.Density = CurrentImage.Density;
-                            image.Sharpen = CurrentImage.Sharpen;
+                            image.Green = sourceImage.Green;
+                            image.Red = sourceImage.Red;
+                            image.Blue = sourceImage.Blue;
+                            image.Contrast = sourceImage.Contrast;
+                            image.Density = sourceImage.Density;
+                            image.Sharpen = sourceImage.Sharpen;
                         }
                     }
 
