@@ -49,9 +49,9 @@ namespace Flow.Controller.Edit.ImageAdjustments
 
                 // The preview follows slider movement, while the image itself is refreshed only on
                 // mouse release or lost focus to avoid refreshing on every small step.
-                ColorToolPanel.sliderR.MouseUp += MouseLeftButtonUp;
-                ColorToolPanel.sliderG.MouseUp += MouseLeftButtonUp;
-                ColorToolPanel.sliderB.MouseUp += MouseLeftButtonUp;
+                ColorToolPanel.sliderR.AddHandler( UIElement.MouseUpEvent, new MouseButtonEventHandler( MouseLeftButtonUp ), true );
+                ColorToolPanel.sliderG.AddHandler( UIElement.MouseUpEvent, new MouseButtonEventHandler( MouseLeftButtonUp ), true );
+                ColorToolPanel.sliderB.AddHandler( UIElement.MouseUpEvent, new MouseButtonEventHandler( MouseLeftButtonUp ), true );
                 ColorToolPanel.LostFocus += ColorToolPanel_LostFocus;
 
                 ColorToolPanel.imgRed.MouseDown += ImgRed_MouseDown;
@@ -106,9 +106,9 @@ namespace Flow.Controller.Edit.ImageAdjustments
                 // This DataContext is replaced by the current image as soon as Update runs.
                 ExposureToolPanel.DataContext = this;
 
-                ExposureToolPanel.sliderC.MouseUp += MouseLeftButtonUp;
-                ExposureToolPanel.sliderD.MouseUp += MouseLeftButtonUp;
-                ExposureToolPanel.sliderS.MouseUp += MouseLeftButtonUp;
+                ExposureToolPanel.sliderC.AddHandler( UIElement.MouseUpEvent, new MouseButtonEventHandler( MouseLeftButtonUp ), true );
+                ExposureToolPanel.sliderD.AddHandler( UIElement.MouseUpEvent, new MouseButtonEventHandler( MouseLeftButtonUp ), true );
+                ExposureToolPanel.sliderS.AddHandler( UIElement.MouseUpEvent, new MouseButtonEventHandler( MouseLeftButtonUp ), true );
                 ExposureToolPanel.LostFocus += ColorToolPanel_LostFocus;
 
                 ExposureToolPanel.imgContrast.MouseDown += ImgContrast_MouseDown;
