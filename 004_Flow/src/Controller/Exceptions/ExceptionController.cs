@@ -315,7 +315,11 @@ namespace Flow.Controller.Exceptions
         /// <param name="e"></param>
         void UnhandledExceptionHandler(object sender, System.UnhandledExceptionEventArgs e)
         {
-            HandleException(sender, e.ExceptionObject as Exception);
+            var app = System.Windows.Application.Current;
+            if (app != null && !app.Dispatcher.CheckAccess())
+                app.Dispatcher.Invoke(new Action(() => HandleException(sender, e.ExceptionObject as Exception)));
+            else
+                HandleException(sender, e.ExceptionObject as Exception);
 
 
         }
