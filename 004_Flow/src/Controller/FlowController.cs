@@ -292,7 +292,7 @@ namespace Flow.Controller
                 logger.Error("Error: " + e.Message);
             }
             logger.Info("Open Capture");
-            ProjectController.OpenCaptureInvoked += ProjectController_OpenCaptureInvoked;
+            if (ProjectController != null) ProjectController.OpenCaptureInvoked += ProjectController_OpenCaptureInvoked;
             logger.Info("Open Capture B");
             if (ProjectController != null)
             {
@@ -368,7 +368,7 @@ namespace Flow.Controller
                 {
                     foreach (ProductPackageComposition packageComp in package.ProductPackageCompositions)
                     {
-                        if (packageComp.NordaTiaProduct.IsRetired == true)
+                        if (packageComp.NordaTiaProduct != null && packageComp.NordaTiaProduct.IsRetired == true)
                         {
                             returnInfo.Add(flowCat.FlowCatalogDesc + " || " + package.ProductPackageDesc + " || " + packageComp.DisplayLabel);
                         }
@@ -407,9 +407,10 @@ namespace Flow.Controller
                     ProjectController.FlowMasterDataContext.SubmitChanges();
                     prdGroup = nPrdGroup;
                 }
-                // Any retired product in the group is un-retired on every run. This runs before
+                // Any retired product in the group other than "Missing Product" is un-retired on
+                // every run. This runs before
                 // the "Missing Product" insert below, so the new one stays retired.
-                foreach (var prd in prdGroup.NordaTiaProducts.Where(prd => prd.RetiredOn != null))
+                foreach (var prd in prdGroup.NordaTiaProducts.Where(prd => prd.RetiredOn != null && prd.Label != "Missing Product"))
                 {
                     prd.RetiredOn = null;
                 }
