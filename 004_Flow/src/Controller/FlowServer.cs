@@ -156,8 +156,14 @@ namespace Flow.Controller
                             continue;
                         }
 
-                        if (!File.Exists(pFile.FilePath))
+                        if (!File.Exists(pFile.FilePath) && !Directory.Exists(pFile.FilePath))
                         {
+                            dispatcher.Invoke(DispatcherPriority.Normal, new Action(
+                                delegate
+                                {
+                                    FlowController.ProjectController.IncomingClientProjects.Remove(pFile);
+                                }
+                            ));
                             continue;
                         }
 
@@ -187,6 +193,23 @@ namespace Flow.Controller
                             // An .sdf is always merged into an existing project found by GUID,
                             // never imported as a new one.
                             FlowProject fp = FlowController.ProjectController.FlowMasterDataContext.FlowProjectList.Where(p => p.FlowProjectGuid == pFile.ProjectGuid).FirstOrDefault();
+                            if (fp == null)
+                            {
+                                logger.Error("No matching project found for incoming file, so QC the file: " + pFile.FilePath);
+                                string noMatchQcFolder = Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(pFile.FilePath)), "qc");
+                                string noMatchQcFile = Path.Combine(noMatchQcFolder, Path.GetFileName(pFile.FilePath));
+                                if (!Directory.Exists(noMatchQcFolder))
+                                {
+                                    Directory.CreateDirectory(noMatchQcFolder);
+                                }
+                                if (File.Exists(noMatchQcFile))
+                                {
+                                    File.Delete(noMatchQcFile);
+                                }
+                                File.Move(pFile.FilePath, noMatchQcFile);
+                                FlowController.FlowServerCrawler.Begin();
+                                continue;
+                            }
                             fp.MergeDatabasePath = null;
 
                             // The project's live database is copied to the temp folder and set as
@@ -280,7 +303,7 @@ namespace Flow.Controller
                                             // The inProgress.txt marker is created only if
                                             // MergeProject returns without throwing. The swap-back
                                             // and backup steps below run only when it exists.
-                                            File.Create(inProgressFile);
+                                            File.Create(inProgressFile).Dispose();
                                             File.Delete(pFile.FilePath);
                                             FlowController.ProjectController.IncomingClientProjects.Remove(pFile);
 
@@ -385,8 +408,8 @@ namespace Flow.Controller
 
                                     Thread.Sleep(2000);
                                     // The marker delete is retried up to 12 times, 2 seconds
-                                    // apart, because the handle opened by File.Create may still be
-                                    // held. Setting x to 101 ends the loop on success. The failure
+                                    // apart, because the file may still be held briefly.
+                                    // Setting x to 101 ends the loop on success. The failure
                                     // is rethrown only after more than 10 attempts, and the outer
                                     // catch logs it.
                                     for (int x = 0; x++ < 12;)
