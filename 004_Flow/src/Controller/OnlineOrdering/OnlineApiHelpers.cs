@@ -56,7 +56,7 @@ namespace Flow.Controller.OnlineOrdering
 				{
 					HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(uri);
 					httpWebRequest.Headers.Add("JCart-Api-Key", apikey);
-					httpWebRequest.ContentType = "application/json";
+					httpWebRequest.ContentType = contentType;
 
 					// Length is counted in characters and the body is written as ASCII, so both
 					// agree only for ASCII text; other characters are written as '?'.
@@ -238,7 +238,7 @@ namespace Flow.Controller.OnlineOrdering
 
             int destWidth = (int)(sourceWidth * nPercent);
             int destHeight = (int)(sourceHeight * nPercent);
-            Bitmap b = new Bitmap(destWidth, destHeight, imgToResize.PixelFormat);
+            Bitmap b = new Bitmap(destWidth, destHeight, (imgToResize.PixelFormat & PixelFormat.Indexed) != 0 ? PixelFormat.Format32bppArgb : imgToResize.PixelFormat);
             Graphics g = Graphics.FromImage((Image)b);
             g.InterpolationMode = InterpolationMode.HighQualityBicubic;
             g.DrawImage(imgToResize, 0, 0, destWidth, destHeight);
