@@ -184,7 +184,7 @@ namespace Flow.Controller.OnlineOrdering
                     // StoreImage call.
                     if (bgJobj == null || !bgJobj.ContainsKey("results") || (JsonBoolean)bgJobj["results"] != true)
                     {
-                        bgJobj = OnlineApiHelpers.GetJson(Path.Combine(apiurl, "StoreImage"), "{ \"GalleryGuid\": \"" + onlineGallery.GalleryCode + "\", \"OriginalImageFilename\": \"" + bg.FullPath + "\", \"ThumbnailMd5\": \"" + bgMd5 + "\", \"ThumbnailBase64\": \"" + System.Convert.ToBase64String(fileBytes) + "\"  }"); 
+                        bgJobj = OnlineApiHelpers.GetJson(Path.Combine(apiurl, "StoreImage"), "{ \"GalleryGuid\": \"" + onlineGallery.GalleryCode + "\", \"OriginalImageFilename\": \"" + bg.FullPath.Replace("\\", "\\\\") + "\", \"ThumbnailMd5\": \"" + bgMd5 + "\", \"ThumbnailBase64\": \"" + System.Convert.ToBase64String(fileBytes) + "\"  }"); 
                     }
 
                     // The stored list is comma-joined. Earlier entries are kept and new paths are
@@ -673,7 +673,7 @@ namespace Flow.Controller.OnlineOrdering
                     package.AppendChild(doc.CreateElement("Price")).InnerText = pp.Price.ToString();
                     package.AppendChild(doc.CreateElement("Map")).InnerText = pp.Map + mapIdOrderSuffix;
 
-                    if (!String.IsNullOrEmpty(pp.DigitalDownload))
+                    if (!String.IsNullOrEmpty(pp.DigitalDownload) && pp.DigitalDownload != "None")
                     {
                         package.AppendChild(doc.CreateElement("IncludeDigitalDownload")).InnerText = "true";
                     }
