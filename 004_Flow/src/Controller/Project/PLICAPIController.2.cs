@@ -322,31 +322,32 @@ namespace Flow.Controller.Project
             CreateImageResults result = null;
 
             // Resending an image the service already has updates only its crop, with no file
-            // upload. A 404 error means the photo is gone, so a new photo record is created
-            // instead, but no file upload is queued for it.
+            // upload. A 404 error means the photo is gone, so the image is sent below as a new
+            // photo with its file upload.
+            bool photoGone = false;
             if (si.ReSydevex && String.IsNullOrEmpty(si.SydevexSubjectImageID) == false)
             {
               try
               {
                 result = SydevexController.UpdateImageData(AccessToken, si.SydevexSubjectImageID, fp.SydevexAlbumID, ApiRoot, payload2);
                 result.photo.id = si.SydevexSubjectImageID;
+                si.ReSydevex = false;
               }
               catch (Exception e)
               {
                 logger.Error("ERROR: Had an error updating existing Image: " + e.Message);
                 if (e.Message.Contains("404") == true)
                 {
-                  result = SydevexController.CreateImage(AccessToken, albumIdStr, fp.SydevexAlbumID, ApiRoot);
+                  photoGone = true;
                 }
               }
-              si.ReSydevex = false;
               fp.MainDispatcher.Invoke(() =>
               {
                 fp.FlowProjectDataContext.SubmitChanges();
               });
               // If the update produced no usable ID, the assignment falls back to the stored
               // SydevexSubjectImageID.
-              if (si.IsPrimary)
+              if (si.IsPrimary && photoGone == false)
               {
                 if (result == null || (result.photo == null ) || (result.photo.id == null) )
                 {
@@ -357,7 +358,8 @@ namespace Flow.Controller.Project
                   MakePhotoAssignment(si.Subject.SydevexSubjectID, result.photo.id, si.IsPrimary);
                 }
               }
-              continue;
+              if (photoGone == false)
+                continue;
             }
 
             result = SydevexController.CreateImage(AccessToken, albumIdStr, fp.SydevexAlbumID, ApiRoot);
@@ -434,6 +436,7 @@ namespace Flow.Controller.Project
             catch (Exception e)
             {
               logger.Error("crap, failed");
+              throw;
             }
           }
         }
@@ -673,6 +676,7 @@ namespace Flow.Controller.Project
         // Deduplicates by Ticket Code; this throws KeyNotFoundException if the template has no
         // "Ticket Code" field.
         payload += "&merge_duplicate=true&merge_strict=false&merge_field_ids[]=" + dataFields["Ticket Code"];
+        bool updateFailed = false;
 
         if (String.IsNullOrEmpty(s.SydevexSubjectID))
         {
@@ -695,13 +699,15 @@ namespace Flow.Controller.Project
               s.FlagForMerge = true;
               s.ReSydevex = false;
             }
+            else
+              updateFailed = true;
           }
           catch (Exception ex)
           {
             logger.Error("ERROR: Had an error updating existing subject: " + ex.Message);
             // A 404 error means the stored subject ID no longer exists on the service, so the
-            // subject is posted again and takes the new ID. Other errors leave the subject as it
-            // was.
+            // subject is posted again and takes the new ID. Other errors leave the subject marked
+            // for resending.
             if (ex.Message.Contains("404") == true)
             {
               String id = SydevexController.PostSubjectData(AccessToken, payload, flowProject.SydevexProjectID, ApiRoot);
@@ -710,13 +716,15 @@ namespace Flow.Controller.Project
               s.FlagForMerge = true;
               s.ReSydevex = false;
             }
+            else
+              updateFailed = true;
           }
           //try and update the subject data
 
           //if that fails, then try and upload a new one
         }
 
-        s.ReSydevex = false;
+        s.ReSydevex = updateFailed;
       
     }
     
@@ -1092,7 +1100,7 @@ namespace Flow.Controller.Project
                       {
                         // Non-boolean values are compared as strings, and the service value is
                         // stored as a string.
-                        if (ps.properties.ContainsKey(fields[sd.Field]) && sd.Value.ToString() != ps.properties[fields[sd.Field]])
+                        if (ps.properties.ContainsKey(fields[sd.Field]) && Convert.ToString(sd.Value) != ps.properties[fields[sd.Field]])
                         {
                           sd.Value = ps.properties[fields[sd.Field]];
                           doSubSave = true;
@@ -1111,13 +1119,13 @@ namespace Flow.Controller.Project
                   {
                     string gName = null;
                     string gGuid = null;
-                    // The property is looked up by label here but read by field ID.
+                    // The property is looked up and read by field ID.
                     if (fields.ContainsKey("Group Name"))
-                      if (ps.properties.ContainsKey("Group Name"))
+                      if (ps.properties.ContainsKey(fields["Group Name"]))
                         gName =
                           ps.properties[fields["Group Name"]];
                     if (fields.ContainsKey("Group Guid"))
-                      if (ps.properties.ContainsKey("Group Guid"))
+                      if (ps.properties.ContainsKey(fields["Group Guid"]))
                         gGuid =
                           ps.properties[fields["Group Guid"]];
 
@@ -1141,10 +1149,14 @@ namespace Flow.Controller.Project
                         {
 
                           // The subject is reassigned only when it already has a local group whose
-                          // GUID or name differs from the service's.
+                          // GUID or name differs from the service's; it moves to the local group
+                          // matching the service's GUID or name.
                           if (foundGroup.GroupGuid.ToString() != gGuid || foundGroup.GroupDesc != gName)
                           {
-                            foundGroup.AssignSubject(subj);
+                            Group serviceGroup = FlowController.ProjectController.CurrentFlowProject.GroupList.FirstOrDefault(sg =>
+                              (gGuid != null && sg.GroupGuid.ToString() == gGuid) || (gName != null && sg.GroupDesc == gName));
+                            if (serviceGroup != null && serviceGroup != foundGroup)
+                              serviceGroup.AssignSubject(subj);
                           }
                         }
                       }
@@ -1235,7 +1247,7 @@ namespace Flow.Controller.Project
                       {
                         ss.TicketCode = ps.access_code.code;
                       }
-                      else
+                      else if (ss.SubjectData["Access Code"].Value != null)
                       {
                         ss.TicketCode = ss.SubjectData["Access Code"].Value.ToString();
                       }
@@ -1270,21 +1282,20 @@ namespace Flow.Controller.Project
                     string gName = null;
                     string gGuid = null;
                     if (fields.ContainsKey("Group Name"))
-                      if (ps.properties.ContainsKey("Group Name"))
+                      if (ps.properties.ContainsKey(fields["Group Name"]))
                         gName =
                           ps.properties[fields["Group Name"]];
                     if (fields.ContainsKey("Group Guid"))
-                      if (ps.properties.ContainsKey("Group Guid"))
+                      if (ps.properties.ContainsKey(fields["Group Guid"]))
                         gGuid =
                           ps.properties[fields["Group Guid"]];
 
                     Group foundGroup = null;
-                    // This block looks up subj, the matched subject variable, which is null on
-                    // this branch, so g.Subjects.Contains is checked against null rather than the
-                    // new subject.
+                    // This block finds the local group matching the service's GUID or name and
+                    // assigns the new subject to it.
                     foreach (Group g in FlowController.ProjectController.CurrentFlowProject.FlowProjectDataContext.Groups)
                     {
-                      if (g.Subjects.Contains(subj))
+                      if ((gGuid != null && g.GroupGuid.ToString() == gGuid) || (gName != null && g.GroupDesc == gName))
                       {
                         foundGroup = g;
                         break;
@@ -1294,9 +1305,9 @@ namespace Flow.Controller.Project
                     if (foundGroup != null)
                     {
 
-                      if (foundGroup.GroupGuid.ToString() != gGuid || foundGroup.GroupDesc != gName)
+                      if (foundGroup.Subjects.Contains(ss) == false)
                       {
-                        foundGroup.AssignSubject(subj);
+                        foundGroup.AssignSubject(ss);
                       }
                     }
                   }
