@@ -241,7 +241,7 @@ namespace Flow.Controller.Project
                     }
                 }
 
-                if (ResizeImages)
+                if (ResizeImages && Directory.Exists(Path.Combine(projExportTempDir, "Image")))
                 {
                     // A ResizeSize that cannot be parsed falls back to 400. The same value bounds
                     // both width and height.
@@ -400,6 +400,10 @@ namespace Flow.Controller.Project
                     throw;
                 }
             }
+            finally
+            {
+                _flowProject.ExportInProgress = false;
+            }
 
             if (ProgressInfo != null)
             {
@@ -435,6 +439,10 @@ namespace Flow.Controller.Project
 
         private void ExportProject_Completed(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+            {
+                HadErrors = true;
+            }
             if (this.ExportComplete != null)
             {
                 // The project may be removed afterwards (abortDelete false) only when no error was
@@ -451,9 +459,9 @@ namespace Flow.Controller.Project
 
                 if (!BatchMode && _flowMasterDataContext.PreferenceManager.Application.EnableExportValidation)
                 {
-                    // When validation runs, its result replaces the check above, so a passing
-                    // validation can clear abortDelete even after HadErrors was set.
-                    abortDelete = !ValidateExport(LastExportedPath);
+                    // When validation runs, a failing validation also blocks removal; a passing
+                    // one does not clear a failure found above.
+                    abortDelete = !ValidateExport(LastExportedPath) || abortDelete;
                 }
 
                 ExportComplete(_flowProject, "Project has been archived successfully. Would you like to remove this project from Flow?", !BatchMode, abortDelete);
@@ -581,10 +589,11 @@ namespace Flow.Controller.Project
                 logger.Info("Validating Exported Paf: " + lastExportedPath);
 
                 zipFileExists = true;
-                ZipFile zfs = new ZipFile(lastExportedPath);
+                ZipFile zfs = null;
 
                 try
                 {
+                    zfs = new ZipFile(lastExportedPath);
                     string password = _flowMasterDataContext.PreferenceManager.Application.FlowEncryptPassword;
                     // The empty password is tried first here, the reverse of the database order.
                     // The first password that lets the entries be listed is kept on zfs for the
@@ -730,7 +739,10 @@ namespace Flow.Controller.Project
                     logger.Error("ERROR, Corrupt zip file: " + lastExportedPath);
                 }
 
-                zfs.Close();
+                if (zfs != null)
+                {
+                    zfs.Close();
+                }
                 zfs = null;
 
 
