@@ -228,11 +228,18 @@ namespace Flow.Controller.Project
             }
 
             SourceDatabaseFiles = Directory.GetFiles(TempPath, "*.sdf");
-            // An extracted folder with no .sdf database file returns without raising
-            // ImportCompelete.
+            // An extracted folder with no .sdf database file still raises ImportCompelete
+            // before returning.
             if (SourceDatabaseFiles.Length == 0)
             {
                 logger.Error("Invalid archive file; no database file found.");
+                _flowController.ApplicationPanel.Dispatcher.BeginInvoke((Action)(() =>
+                {
+                    if (ImportCompelete != null)
+                    {
+                        ImportCompelete(this);
+                    }
+                }));
                 return;
             }
 
