@@ -177,9 +177,9 @@ namespace Flow.Controller.Project
                 if (gallerySummary.YBPoseList1 != null && gallerySummary.YBPoseList1.Count > 0)
                 {
                     logger.Info("Handling yearbook poses (pose 1)");
-                    // The contains test also matches "Yearbook Pose 2", while the lookup below
-                    // requires the exact name "yearbook pose".
-                    if (!flowProject.FlowProjectDataContext.ProjectImageTypes.Any(t => t.ProjectImageTypeDesc.ToLower().Contains("yearbook pose")))
+                    // The existence test and the lookup below both require the exact name
+                    // "yearbook pose".
+                    if (!flowProject.FlowProjectDataContext.ProjectImageTypes.Any(t => t.ProjectImageTypeDesc.ToLower() == "yearbook pose"))
                     {
                         var PIT = new ProjectImageType();
                         PIT.ProjectImageTypeDesc = "Yearbook Pose";
@@ -457,7 +457,10 @@ namespace Flow.Controller.Project
                                                                     testing = (JsonNumber)node["backgrounID"];
                                                                 }
                                                                 //read in background
-                                                                JsonParser bgp = new JsonParser(new StringReader(GetJson(bgUri + testing.Value, un, pw, "", "")), true);
+                                                                var bgJson = GetJson(bgUri + testing.Value, un, pw, "", "");
+                                                                if (bgJson == null) continue;
+                                                                JsonParser bgp = new JsonParser(new StringReader(bgJson), true);
+                                                                bgp.NextToken();
                                                                 JsonObject background = bgp.ParseObject();
                                                                 //load in the background
                                                                 JsonObject foundBackground = (JsonObject)background["background"];
