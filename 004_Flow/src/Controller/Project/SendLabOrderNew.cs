@@ -279,7 +279,7 @@ namespace Flow.Controller.Project
                         int i = 0;
                         foreach (OrderProductNode node in prod.OrderProductNodes)
                         {
-                            if (!_flowProject.FlowProjectDataContext.OrderFilterFilteredSubjects || !node.SubjectImage.IsSuppressed)
+                            if (!_flowProject.FlowProjectDataContext.OrderFilterFilteredSubjects || node.SubjectImage == null || !node.SubjectImage.IsSuppressed)
                             {
                                 i++;
                                 if (node.SubjectImage != null && node.NordaTiaProductNodeType == 1)
@@ -1770,7 +1770,11 @@ namespace Flow.Controller.Project
                 {
                     if (item.Value == null)
                     {
-                        item.Value = null;
+                        JsonObject recordFieldsn = new JsonObject();
+                        recordFieldsn.Add("field", item.FieldDesc.ToLower());
+                        recordFieldsn.Add("value", "");
+                        recordFields2A.Add(recordFieldsn);
+                        continue;
                     }
                     if (item.Value.GetType() == typeof(DateTime))
                     {
@@ -2035,7 +2039,8 @@ namespace Flow.Controller.Project
                 {
                     if (item.Value == null)
                     {
-                        item.Value = null;
+                        recordFields.Add(item.FieldDesc.ToLower(), "");
+                        continue;
                     }
                     if (item.Value.GetType() == typeof(DateTime))
                     {
@@ -2348,11 +2353,11 @@ namespace Flow.Controller.Project
                                 {
                                     if (isSydevex)
                                     {
-                                        iqProd = this._flowProject.FlowMasterDataContext.NordaTiaProducts.First(iqp => iqp.ResourceURL == prod.ResourceURL && iqp.RetiredOn == null);
+                                        iqProd = this._flowProject.FlowMasterDataContext.NordaTiaProducts.FirstOrDefault(iqp => iqp.ResourceURL == prod.ResourceURL && iqp.RetiredOn == null);
                                     }
                                     else
                                     {
-                                        iqProd = this._flowProject.FlowMasterDataContext.NordaTiaProducts.First(iqp => iqp.PrimaryKey == prod.NordaTiaProductPk && iqp.RetiredOn == null);
+                                        iqProd = this._flowProject.FlowMasterDataContext.NordaTiaProducts.FirstOrDefault(iqp => iqp.PrimaryKey == prod.NordaTiaProductPk && iqp.RetiredOn == null);
                                     }
                                     if (iqProd == null)
                                     {
