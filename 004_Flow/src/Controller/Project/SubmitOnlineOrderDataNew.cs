@@ -407,6 +407,17 @@ namespace Flow.Controller.Project
             }
             
             JsonObject gallerypricesheet = GenerateGalleryPriceSheetJson(_projectGallery.PricesheetID, eventCatId, isGreenScreen, backgroundsets, psProdUriBase);
+            if (gallerypricesheet == null)
+            {
+                if (existingPSJson == null || _projectGallery.DoNotUpdateExistingPricesheet != true)
+                {
+                    NotificationInfo.Update("FAILED TO BUILD PRICE SHEET");
+                    NotificationInfo.ShowDoneButton();
+                    return false;
+                }
+                // The server's price sheet is reused below, so nothing built here is posted.
+                gallerypricesheet = existingPSJson;
+            }
 
             var wtf = new JsonWriter();
             gallerypricesheet.Write(wtf);
@@ -1586,7 +1597,7 @@ namespace Flow.Controller.Project
 
                         package.Add("name", productPackage.ProductPackageDesc);
                         // OneImagePerPackage must have a value. Reading Value on a null throws,
-                        // and the surrounding catch then returns the sheet without packages.
+                        // and the surrounding catch then returns null, which stops the publish.
                         if (_projectGallery.OneImagePerPackage.Value == true)
                         {
                             package.Add("allowAdditionalImages", false);
@@ -1764,6 +1775,7 @@ namespace Flow.Controller.Project
             {
                 var ser = ex.Message;
                 logger.Error("Pricesheet - ERROR - " + ser);
+                return null;
             }
 
             return totalPriceSheet;
