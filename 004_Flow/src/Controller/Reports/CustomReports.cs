@@ -58,15 +58,20 @@ namespace Flow.Controller.Reports
                 totalPrice += qty * expandedPrice;
 
                 // "C2" formats with the current culture's currency symbol and two decimals.
-                strRet.Add(package.ProductPackageDesc + "," + expandedCost.ToString("C2") + "," + expandedPrice.ToString("C2") + "," + qty.ToString() + "," + (qty * expandedCost).ToString("C2") + "," + (qty * expandedPrice).ToString("C2"));
+                strRet.Add(CsvField(package.ProductPackageDesc) + "," + CsvField(expandedCost.ToString("C2")) + "," + CsvField(expandedPrice.ToString("C2")) + "," + qty.ToString() + "," + CsvField((qty * expandedCost).ToString("C2")) + "," + CsvField((qty * expandedPrice).ToString("C2")));
 
             }
 
             // The leading and trailing newlines set the total apart. The four empty fields place
             // the sums under the Total Cost and Total Price columns.
-            strRet.Add("\nTOTAL:, , , ," + totalCost.ToString("C2") + "," + totalPrice.ToString("C2") + "\n");
+            strRet.Add("\nTOTAL:, , , ," + CsvField(totalCost.ToString("C2")) + "," + CsvField(totalPrice.ToString("C2")) + "\n");
 
             return strRet;
+        }
+
+        private static string CsvField(string value)
+        {
+            return "\"" + (value ?? "").Replace("\"", "\"\"") + "\"";
         }
 
 
@@ -156,7 +161,7 @@ namespace Flow.Controller.Reports
 
                 // Teacher and coach share one column, and grade and team share the next. A subject
                 // normally has only one of each pair filled.
-                strRet.Add(lastName + "," + firstName + "," + ticketCode + "," + teacher + coach + "," + grade + team + "," + sortValue1 + "," + sortValue2 + "," + orderType + "," + packageName + "," + qty + "," + price.ToString("C2") + "," + total.ToString("C2"));
+                strRet.Add(firstName + "," + lastName + "," + ticketCode + "," + teacher + coach + "," + grade + team + "," + sortValue1 + "," + sortValue2 + "," + orderType + "," + CsvField(packageName) + "," + qty + "," + CsvField(price.ToString("C2")) + "," + CsvField(total.ToString("C2")));
 
             }
 
@@ -584,7 +589,7 @@ namespace Flow.Controller.Reports
             string labOrderID = "all";
 
             // These checks run in order, and the first match wins. Any ID containing "new orders"
-            // maps to null, the same as "new online orders". An ID shaped like "123 - text" keeps
+            // maps to "new orders", and "new online orders" maps to null. An ID shaped like "123 - text" keeps
             // only the part before " - ".
             if (orderID.ToLower() == "new online orders")
             {
@@ -593,7 +598,7 @@ namespace Flow.Controller.Reports
 
             else if (orderID.ToLower().Contains("new orders"))
             {
-                labOrderID = null;
+                labOrderID = "new orders";
             }
             else if (orderID.ToLower().Contains(" - "))
             {
