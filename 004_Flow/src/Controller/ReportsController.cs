@@ -112,14 +112,14 @@ namespace Flow.Controller
         }
 
         /// <summary>
-        /// On a project switch the old preview is cleared and the panel is rebound. thisDoc is not
-        /// cleared, so print and CSV still act on the previous project's document until a new
-        /// preview is made.
+        /// On a project switch the old preview is cleared and the panel is rebound. thisDoc is
+        /// cleared as well, so print and CSV need a new preview first.
         /// </summary>
         private void ProjectController_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             if (e.PropertyName == "CurrentFlowProject")
             {
+                thisDoc = null;
                 ReportsDockPanel.ReportDocumentViewer.Document = null;
                 ReportsDockPanel.DataContext = FlowController.ProjectController.CurrentFlowProject;
                 ReportsDockPanel.ReportViewComboBox.SelectedIndex = 0;
@@ -274,9 +274,8 @@ namespace Flow.Controller
             // update the report name for proper data handling...
            ReportsDockPanel.SelectedReportView.ReportName = CurrentFlowProject.SelectedReportName;
 
-            // Up to five attempts. Exceptions are swallowed, and cnt = 100 ends the loop on
-            // success. If all five fail, the viewer keeps its old document and the wait cursor
-            // stays set.
+            // Up to five attempts. Exceptions are logged, and cnt = 100 ends the loop on
+            // success. If all five fail, the wait cursor is reset and the user is told.
             var cnt = 0;
             while(cnt++ < 5)
             {
@@ -295,6 +294,16 @@ namespace Flow.Controller
                 }
                 catch (Exception ex)
                 {
+                    logger.Error("Error occured while generating report preview: {0}", ex.Message);
+                    if (cnt >= 5)
+                    {
+                        ReportsDockPanel.ReportDocumentViewer.Cursor = System.Windows.Input.Cursors.Arrow;
+                        var w = new FlowMessageBox("Report View", "The report could not be generated.")
+                        {
+                            CancelButtonVisible = false,
+                        };
+                        w.ShowDialog();
+                    }
                 }
             }
         }
@@ -439,8 +448,17 @@ namespace Flow.Controller
                     ReportDataDefinitions.ExportReport(ReportsDockPanel.SelectedReportView.ReportTitle + " - " + thisProj.FlowProjectName, thisReport.C1Document, format);
                     cnt = 100;
                 }
-                catch
+                catch (Exception ex)
                 {
+                    logger.Error("Error occured while exporting report as PDF: {0}", ex.Message);
+                    if (cnt >= 5)
+                    {
+                        var w = new FlowMessageBox("PDF", "The report could not be exported as PDF.")
+                        {
+                            CancelButtonVisible = false,
+                        };
+                        w.ShowDialog();
+                    }
                 }
             }
         }
@@ -525,6 +543,15 @@ namespace Flow.Controller
                 }
                 catch (Exception ex)
                 {
+                    logger.Error("Error occured while exporting report as csv: {0}", ex.Message);
+                    if (cnt >= 5)
+                    {
+                        var w = new FlowMessageBox("CSV", "The report could not be exported as csv.")
+                        {
+                            CancelButtonVisible = false,
+                        };
+                        w.ShowDialog();
+                    }
                 }
             }
 
