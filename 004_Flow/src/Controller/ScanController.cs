@@ -108,6 +108,8 @@ namespace Flow.Controller
                 // empty.
                 if (barPrefix.EndsWith(".bar.") || barPrefix.EndsWith(".pkg.")) {
                     barcodeAddPackage();
+                    barPrefix = "";
+                    barContentRaw = "";
                     FlowController.ProjectController.specialBarCodeHandled = true; // we did handle the barcode scan, so we need to say that to the view (for example tell selling portal not to submit form)
                 } 
                 else if (barPrefix.EndsWith(".sub.")) {
@@ -229,7 +231,8 @@ namespace Flow.Controller
         private void subjectTicketScanned() {
 
             // hide search results panel if we were searching for subject names
-            FlowController.CaptureController.CaptureDockPanel.SubjectRecordPanel.SearchResultsPanel.Visibility = Visibility.Collapsed;
+            if (FlowController.CaptureController != null)
+                FlowController.CaptureController.CaptureDockPanel.SubjectRecordPanel.SearchResultsPanel.Visibility = Visibility.Collapsed;
 
             // The filter is cleared first so the ticket lookup below covers every subject, not
             // only the ones currently shown.
@@ -273,7 +276,7 @@ namespace Flow.Controller
                 FlowController.CaptureController.HotFolderAutoAssignRequest();
             }
 
-            if (FlowController.CaptureController.CaptureDockPanel.chkAutoClearHotfolder.IsChecked == true) {
+            if (FlowController.CaptureController != null && FlowController.CaptureController.CaptureDockPanel.chkAutoClearHotfolder.IsChecked == true) {
                 // we do this after the auto assign request incase something goes wrong with auto assignment
                 FlowController.CaptureController.ArchiveHotFolder();
             }
@@ -354,9 +357,9 @@ namespace Flow.Controller
                     }
                 }
 
-                if (FlowController.ProjectController.FlowMasterDataContext.PreferenceManager.Capture.NewTicketScanAction == "Show Order Entry") {
+                if (FlowController.CaptureController != null && FlowController.ProjectController.FlowMasterDataContext.PreferenceManager.Capture.NewTicketScanAction == "Show Order Entry") {
                     FlowController.CaptureController.DisplayOrderEntry();
-                } else if (FlowController.ProjectController.FlowMasterDataContext.PreferenceManager.Capture.NewTicketScanAction == "Show Selected Image") {
+                } else if (FlowController.CaptureController != null && FlowController.ProjectController.FlowMasterDataContext.PreferenceManager.Capture.NewTicketScanAction == "Show Selected Image") {
                     FlowController.CaptureController.DisplaySelectedImage();
                 }
             }
@@ -374,8 +377,10 @@ namespace Flow.Controller
         /// Search Subject by SubjectId (Based on Barcode)
         /// </summary>
         private void barcodeSearchSubject() {
-            // Convert.ToInt16 throws when the content is not a number or is outside -32768..32767.
-            barcodeSearchSubject(Convert.ToInt16(barContent));
+            // Content that is not a whole number is looked up as 0, which matches no subject.
+            int subjectId;
+            Int32.TryParse(barContent, out subjectId);
+            barcodeSearchSubject(subjectId);
         }
         private void barcodeSearchSubject(int subjectId) {
             if (FlowController.CaptureController != null) {
@@ -390,8 +395,14 @@ namespace Flow.Controller
                 var query = from s in FlowController.ProjectController.CurrentFlowProject.SubjectList
                             where s.SubjectID == subjectId
                             select s;
-                // First throws when no subject in the list has this ID.
-                FlowController.ProjectController.CurrentFlowProject.SubjectList.CurrentItem = query.First<Subject>();
+                // FirstOrDefault gives null when no subject in the list has this ID.
+                Subject found = query.FirstOrDefault<Subject>();
+                if (found != null) {
+                    FlowController.ProjectController.CurrentFlowProject.SubjectList.CurrentItem = found;
+                }
+                else {
+                    new FlowMessageBox("Subject Not Found", "No subject with the scanned ID was found in this project.") { CancelButtonVisible = false }.ShowDialog();
+                }
             }
             barPrefix = "";
             barContentRaw = "";
