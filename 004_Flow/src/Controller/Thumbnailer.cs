@@ -164,13 +164,16 @@ namespace Flow.Controller
         private bool ResizeImage(FileInfo file, int maximumEdgeSize, long quality)
         {
             FileStream filestream = null;
+            Image image = null;
+            Image resizedImage = null;
+            Graphics graphics = null;
             try
             {
                 int newWidth, newHeight;
                 Stack<PropertyItem> PropertyItems = new Stack<PropertyItem>();
 
                 filestream = file.OpenRead();
-                Image image = Image.FromStream(filestream);
+                image = Image.FromStream(filestream);
 
                 // save all of the original metadata
                 if (image.PropertyItems != null)
@@ -180,11 +183,6 @@ namespace Flow.Controller
                         PropertyItems.Push(propItem);
                     }
                 }
-
-                // The read stream is closed before the file is deleted. GDI+ may still need the
-                // stream while drawing, which relies on the image data already being loaded.
-                filestream.Close();
-                filestream.Dispose();
 
                 double aspectratio = (double)image.Width / (double)image.Height;
 
@@ -206,14 +204,19 @@ namespace Flow.Controller
                     return false;
                 }
 
-                Image resizedImage = new Bitmap(newWidth, newHeight);
+                resizedImage = new Bitmap(newWidth, newHeight);
 
-                Graphics graphics = Graphics.FromImage(resizedImage);
+                graphics = Graphics.FromImage(resizedImage);
                 graphics.InterpolationMode = InterpolationMode.HighQualityBicubic;
                 graphics.SmoothingMode = SmoothingMode.HighQuality;
                 graphics.PixelOffsetMode = PixelOffsetMode.HighQuality;
                 graphics.CompositingQuality = CompositingQuality.HighQuality;
                 graphics.DrawImage(image, 0, 0, newWidth, newHeight);
+
+                // The read stream is closed after drawing and before the file is deleted, since
+                // GDI+ may still need the stream while drawing.
+                filestream.Close();
+                filestream.Dispose();
 
                 ImageCodecInfo[] info = ImageCodecInfo.GetImageEncoders();
                 EncoderParameters encoderParameters;
@@ -249,6 +252,18 @@ namespace Flow.Controller
             }
             finally
             {
+                if (graphics != null)
+                {
+                    graphics.Dispose();
+                }
+                if (resizedImage != null)
+                {
+                    resizedImage.Dispose();
+                }
+                if (image != null)
+                {
+                    image.Dispose();
+                }
                 if (filestream != null)
                 {
                     filestream.Close();
