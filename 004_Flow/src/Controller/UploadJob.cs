@@ -15,7 +15,7 @@ namespace Flow.Controller
         /// <value>
         /// The order upload history identifier.
         /// </value>
-        public int OrderUploadHistoryID { get; set; }
+        [DataMember] public int OrderUploadHistoryID { get; set; }
 
         /// <summary>
         /// Gets or sets the lab order identifier.
@@ -23,119 +23,119 @@ namespace Flow.Controller
         /// <value>
         /// The lab order identifier.
         /// </value>
-        public string LabOrderId { get; set; }
+        [DataMember] public string LabOrderId { get; set; }
         /// <summary>
         /// Gets or sets the iq order identifier.
         /// </summary>
         /// <value>
         /// The iq order identifier.
         /// </value>
-        public string IQOrderId { get; set; }
+        [DataMember] public string IQOrderId { get; set; }
         /// <summary>
         /// Gets or sets the name of the project.
         /// </summary>
         /// <value>
         /// The name of the project.
         /// </value>
-        public string ProjectName { get; set; }
+        [DataMember] public string ProjectName { get; set; }
         /// <summary>
         /// Gets or sets the project unique identifier.
         /// </summary>
         /// <value>
         /// The project unique identifier.
         /// </value>
-        public string ProjectGuid { get; set; }
+        [DataMember] public string ProjectGuid { get; set; }
         /// <summary>
         /// Gets or sets the name of the computer.
         /// </summary>
         /// <value>
         /// The name of the computer.
         /// </value>
-        public string ComputerName { get; set; }
+        [DataMember] public string ComputerName { get; set; }
         /// <summary>
         /// Gets or sets the flow version.
         /// </summary>
         /// <value>
         /// The flow version.
         /// </value>
-        public string FlowVersion { get; set; }
+        [DataMember] public string FlowVersion { get; set; }
         /// <summary>
         /// Gets or sets a value indicating whether this instance is image match export.
         /// </summary>
         /// <value>
         ///   <c>true</c> if this instance is image match export; otherwise, <c>false</c>.
         /// </value>
-        public bool? IsImageMatchExport { get; set; }
+        [DataMember] public bool? IsImageMatchExport { get; set; }
         /// <summary>
         /// Gets or sets the subject count.
         /// </summary>
         /// <value>
         /// The subject count.
         /// </value>
-        public int SubjectCount { get; set; }
+        [DataMember] public int SubjectCount { get; set; }
         /// <summary>
         /// Gets or sets the image count.
         /// </summary>
         /// <value>
         /// The image count.
         /// </value>
-        public int ImageCount { get; set; }
+        [DataMember] public int ImageCount { get; set; }
         /// <summary>
         /// Gets or sets the package count.
         /// </summary>
         /// <value>
         /// The package count.
         /// </value>
-        public int PackageCount { get; set; }
+        [DataMember] public int PackageCount { get; set; }
         /// <summary>
         /// Gets or sets the create date.
         /// </summary>
         /// <value>
         /// The create date.
         /// </value>
-        public DateTime? CreateDate { get; set; }
+        [DataMember] public DateTime? CreateDate { get; set; }
         /// <summary>
         /// Gets or sets the upload date.
         /// </summary>
         /// <value>
         /// The upload date.
         /// </value>
-        public DateTime? UploadDate { get; set; }
+        [DataMember] public DateTime? UploadDate { get; set; }
         /// <summary>
         /// Gets or sets a value indicating whether this instance is remote image service upload.
         /// </summary>
         /// <value>
         ///   <c>true</c> if this instance is remote image service upload; otherwise, <c>false</c>.
         /// </value>
-        public bool? IsRemoteImageServiceUpload { get; set; }
+        [DataMember] public bool? IsRemoteImageServiceUpload { get; set; }
         /// <summary>
         /// Gets or sets a value indicating whether this instance is image upload.
         /// </summary>
         /// <value>
         ///   <c>true</c> if this instance is image upload; otherwise, <c>false</c>.
         /// </value>
-        public bool? IsImageUpload { get; set; }
+        [DataMember] public bool? IsImageUpload { get; set; }
         /// <summary>
         /// Gets or sets a value indicating whether this instance is redo.
         /// </summary>
         /// <value>
         ///   <c>true</c> if this instance is redo; otherwise, <c>false</c>.
         /// </value>
-        public bool IsRedo { get; set; }
+        [DataMember] public bool IsRedo { get; set; }
         /// <summary>
         /// Gets or sets the comments.
         /// </summary>
         /// <value>
         /// The comments.
         /// </value>
-        public string Comments { get; set; }
+        [DataMember] public string Comments { get; set; }
         /// <summary>
         /// Gets or sets the type of the upload.
         /// </summary>
         /// <value>
         /// The type of the upload.
         /// </value>
-        public string UploadType { get; set; }
+        [DataMember] public string UploadType { get; set; }
 
         /// <summary>
         /// Gets a value indicating whether this instance is project export.
