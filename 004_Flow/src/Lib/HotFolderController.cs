@@ -532,6 +532,7 @@ namespace Flow.Lib
                     // The online lookup runs on a background STA thread so the UI thread isn't
                     // blocked by the request. The confirmation dialog is marshalled back to the
                     // project's main dispatcher.
+                    DispatcherFrame frame = new DispatcherFrame();
                     Thread s = new Thread(() =>
                     {
                         Flow.Controller.Project.SYDEVEXSubject ps = FlowController.PLICAPIController.GetSYDEVEXSubject(FlowController.ProjectController.CurrentFlowProject.SubjectList.CurrentItem.SydevexSubjectID);
@@ -548,18 +549,19 @@ namespace Flow.Lib
 
                                 if (msg.ShowDialog() != true)
                                 {
-                                    // bail is written from the background thread after this method
-                                    // may already have reached the check below. The assignment
-                                    // itself does not wait for the user's answer.
+                                    // bail is written on the main dispatcher before the frame
+                                    // below ends, so the check after it sees the user's answer.
                                     bail = true;
                                     return;
                                 }
                             }));
                         }
+                        frame.Continue = false;
                     });
                     s.SetApartmentState(System.Threading.ApartmentState.STA);
                     s.IsBackground = true;
                     s.Start();
+                    Dispatcher.PushFrame(frame);
                 }
             }
 
@@ -754,7 +756,7 @@ namespace Flow.Lib
 			}
 			if (metaValue.ToLower().StartsWith(".s."))
 			{
-				metaValue = metaValue.Replace(".s.", "").Replace(".s.", "");
+				metaValue = metaValue.Replace(".s.", "").Replace(".S.", "");
 			}
 			metaValue = metaValue.Replace("\\0", "");
 			metaValue = metaValue.Replace("\0", "");
