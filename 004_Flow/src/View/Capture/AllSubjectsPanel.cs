@@ -732,6 +732,7 @@ namespace Flow.View.Capture
                 FlowController.ProjectController.CurrentFlowProject.MainDispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
                 {
                     recognizer.SpeechRecognized -= recognizer_SpeechRecognized;
+                    recognizer.Dispose();
                     recognizer = null;
                 }));
             }
@@ -760,6 +761,7 @@ namespace Flow.View.Capture
                 FlowController.ProjectController.CurrentFlowProject.MainDispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
                 {
                     recognizer.SpeechRecognized -= recognizer_SpeechRecognized;
+                    recognizer.Dispose();
                     recognizer = null;
                 }));
             }
