@@ -266,8 +266,9 @@ namespace Flow.View.Capture
                 // since Rectangle cannot take a negative Width or Height.
                 if (width < 0)  //if width is less than zero, then user is dragging in the left direction, so set x to that where he currently is
                 {
-                    dragX = position.X;
-                    width = -width;
+                    dragX = Math.Max(position.X, 0);
+                    width = _startPoint.X - dragX;
+                    maxSelectWid = width;
                 }
 
                 if (width > maxSelectWid)
@@ -275,8 +276,9 @@ namespace Flow.View.Capture
 
                 if (height < 0)
                 {
-                    dragY = position.Y;
-                    height = -height;
+                    dragY = Math.Max(position.Y, 0);
+                    height = _startPoint.Y - dragY;
+                    maxSelectHit = height;
                 }
 
                 if (height > maxSelectHit)
