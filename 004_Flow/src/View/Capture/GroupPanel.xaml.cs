@@ -188,9 +188,8 @@ namespace Flow.View.Capture
                 lstSubjects.DataContext = cmbGroups.SelectedValue;
                 grdGroupData.DataContext = cmbGroups.SelectedValue;
 
-                // The project's current group is set only when it has none, so picking another
-                // group in the combo box leaves CurrentGroup unchanged.
-                if (captureVM.CaptureController.FlowController.ProjectController.CurrentFlowProject.CurrentGroup == null)
+                // The project's current group follows the group picked in the combo box.
+                if (captureVM.CaptureController.FlowController.ProjectController.CurrentFlowProject.CurrentGroup != g)
                 {
                     captureVM.CaptureController.FlowController.ProjectController.CurrentFlowProject.CurrentGroup = g;
                 }
