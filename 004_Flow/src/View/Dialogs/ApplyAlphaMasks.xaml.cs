@@ -94,6 +94,11 @@ namespace Flow.View.Dialogs
                             string newImageName = Path.Combine(Path.GetDirectoryName(si.ImagePathFullRes), Path.GetFileNameWithoutExtension(si.ImagePathFullRes) + ".png");
 
                             newImage.Save(newImageName, ImageFormat.Png);
+                            newImage.Dispose();
+                            ImgBitmap.Dispose();
+                            MaskBitmap.Dispose();
+                            ImgStream.Dispose();
+                            MaskStream.Dispose();
 
                             ProjectController.CurrentFlowProject.MainDispatcher.Invoke(new Action(() =>
                             {
@@ -105,6 +110,17 @@ namespace Flow.View.Dialogs
                 }
             };
             bw.RunWorkerCompleted += (object o, RunWorkerCompletedEventArgs args) => {
+                if (args.Error != null)
+                {
+                    logger.Error("Applying alpha masks failed: " + args.Error.ToString());
+                    prog.Complete("Creating png files failed");
+                    try
+                    {
+                        DialogResult = false;
+                    }
+                    catch { }
+                    return;
+                }
                 prog.Complete("Done Creating Looks");
                 try
                 {
@@ -173,6 +189,7 @@ namespace Flow.View.Dialogs
 
                 bmp1.UnlockBits(bmpData);
                 bmp2.UnlockBits(bmpData2);
+                bmp2.Dispose();
 
                 bmpA = bmp1;
                 bmp1 = null;
