@@ -134,7 +134,7 @@ namespace Flow.View.Dialogs
 
             if (CropH > GridDisplay.ActualHeight) CropH = GridDisplay.ActualHeight;
 
-            if (CropH == 0)
+            if (CropH <= 0)
                 CropH = GridDisplay.ActualHeight - GridDisplay.ActualHeight / 5;
             CropW = CropH * 0.8;
 
