@@ -190,6 +190,8 @@ namespace Flow.View.Dialogs
                                         FlowContext.ClearTempDirectory();
                                         using(var ms = this.RenderLayoutPreviewToMs(subj, null, dL, gsBg))
                                         {
+                                            if (ms == null)
+                                                return;
                                             using (var bm = new Bitmap(ms))
                                             {
                                                 if (dopng == false)
@@ -211,11 +213,13 @@ namespace Flow.View.Dialogs
                                 new Action(
                                     delegate
                                     {
+                                        if (!File.Exists(newImagePath))
+                                            return;
                                         var devImage =  ProjectController.AssignImage(subj, newImagePath);
-                                        imgSample.Source = devImage.Thumbnail;
                                         ProjectController.CurrentFlowProject.FlowProjectDataContext.SubmitChanges();
                                         if (devImage != null)
                                         {
+                                            imgSample.Source = devImage.Thumbnail;
                                             devImage.GreenScreenSettings = null;
                                         }
                                         File.Delete(newImagePath);
@@ -244,12 +248,20 @@ namespace Flow.View.Dialogs
             };
             bw.RunWorkerCompleted += (o, args) =>
             {
-                prog.Complete("Done Creating Looks");
+                if (args.Error != null)
+                {
+                    logger.ErrorException("Exception occurred", args.Error);
+                    prog.Complete("Error Creating Looks");
+                }
+                else
+                {
+                    prog.Complete("Done Creating Looks");
+                }
                 // Setting DialogResult throws if the window is no longer open as a dialog, as
                 // after Cancel closed it mid-run.
                 try
                 {
-                    DialogResult = true;
+                    DialogResult = args.Error == null;
                 }
                 catch { }
             };
