@@ -46,6 +46,12 @@ namespace Flow.View.Dialogs
                 msgBoX2.ShowDialog();
                 return;
             }
+            if (!ProjectController.CurrentFlowProject.ImageList.Any())
+            {
+                FlowMessageBox msgBoX3 = new FlowMessageBox("Not Ready", "You can't finalize a project that has no images");
+                msgBoX3.ShowDialog();
+                return;
+            }
 
             bool isCvent = true;
 
@@ -61,6 +67,12 @@ namespace Flow.View.Dialogs
                     eventData = (LTEvent)serializer.Deserialize(reader);
                 }
             }
+            if (eventData == null)
+            {
+                FlowMessageBox msgBoX4 = new FlowMessageBox("Not Ready", "The event data for this project could not be found");
+                msgBoX4.ShowDialog();
+                return;
+            }
 
             string mediaIdentifier = ProjectController.CurrentFlowProject.FlowProjectGuid.ToString();
             DateTime jobDate = DateTime.Now;
@@ -72,9 +84,8 @@ namespace Flow.View.Dialogs
                 photographerShortStr = System.Environment.MachineName.Substring(System.Environment.MachineName.Length - 4);
             }
 
-            // First() throws on a project with no images, and the cast of DateAssigned below
-            // throws if the earliest image has none; the emptiness check above passes on an empty
-            // list.
+            // The project has at least one image here; the cast of DateAssigned below throws if
+            // the earliest image has none.
             SubjectImage firstImage = ProjectController.CurrentFlowProject.ImageList.OrderBy(d => d.DateAssigned).First();
             // Camera serial and model come from this one image's metadata and are stamped on every
             // capture and on the job; either may be null, which writes an empty element.
@@ -83,9 +94,7 @@ namespace Flow.View.Dialogs
 
 
             string uploadFolderPath = Path.Combine(Flow.Lib.FlowContext.FlowTempDirPath, TicketGenerator.GenerateTicketString(6));
-            // The file name's first five characters of the project GUID plus the job number;
-            // eventData is dereferenced here, so a missing EventData.xml throws before any file is
-            // written.
+            // The file name's first five characters of the project GUID plus the job number.
             string pdsZip = Path.Combine(Flow.Lib.FlowContext.FlowTempDirPath, ExtensionUtility.Left(mediaIdentifier, 5) + "_" + eventData.JobNumber + ".zip");
             // isCvent is fixed to true, so the package is built inside the project folder and the
             // zip lands next to it, not in the temp directory.
@@ -212,8 +221,8 @@ namespace Flow.View.Dialogs
             //
             List<string> subjectData = new List<string>();
             subjectData.Add("<NOCDATA>");
-            subjectData.Add("  <ApoId>" + eventData.ApoId + "</ApoId>");
-            subjectData.Add("  <AccountName>" + eventData.AccountName + "</AccountName>");
+            subjectData.Add("  <ApoId>" + System.Security.SecurityElement.Escape(Convert.ToString(eventData.ApoId)) + "</ApoId>");
+            subjectData.Add("  <AccountName>" + System.Security.SecurityElement.Escape(Convert.ToString(eventData.AccountName)) + "</AccountName>");
             subjectData.Add("  <JobNumber>" + eventData.JobNumber + "</JobNumber>");
             subjectData.Add("     <Subjects>");
             foreach (var item in ProjectController.CurrentFlowProject.SubjectList)
@@ -240,7 +249,7 @@ namespace Flow.View.Dialogs
                 foreach (var d in item.SubjectData)
                 {
                     if (ignoreThese.Contains(d.FieldDesc)) continue;
-                    subjectData.Add("             <" + d.FieldDesc + ">" + ((object)d.Value)?.ToString() + "</" + d.FieldDesc + ">");
+                    subjectData.Add("             <" + d.FieldDesc + ">" + System.Security.SecurityElement.Escape(((object)d.Value)?.ToString()) + "</" + d.FieldDesc + ">");
                 }
 
                 subjectData.Add("             <MagicRetakeNumber>" + thisSubject.MagicRetakeNumber + "</MagicRetakeNumber>");
@@ -279,7 +288,7 @@ namespace Flow.View.Dialogs
                     groupXML.Add("        <PDSSubjectGroupId>" + item.GroupGuid.ToString() + "</PDSSubjectGroupId>");
                     groupXML.Add("        <GroupKey></GroupKey>");
                     groupXML.Add("        <GroupType>CLASSROOM</GroupType>");
-                    groupXML.Add("        <GroupName>" + item.GroupDesc + "</GroupName>");
+                    groupXML.Add("        <GroupName>" + System.Security.SecurityElement.Escape(item.GroupDesc) + "</GroupName>");
                     groupXML.Add("        <Active>1</Active>");
                     groupXML.Add("        <DataEntryStart/>");
                     groupXML.Add("        <DataEntryEnd/>");
@@ -287,7 +296,7 @@ namespace Flow.View.Dialogs
                     groupXML.Add("        <GroupAliasList>");
                     groupXML.Add("            <GroupAlias>");
                     groupXML.Add("                <Type>GROUP_VALUE</Type>");
-                    groupXML.Add("                <Value>" + item.GroupDesc + "</Value>");
+                    groupXML.Add("                <Value>" + System.Security.SecurityElement.Escape(item.GroupDesc) + "</Value>");
                     groupXML.Add("            </GroupAlias>");
                     groupXML.Add("        </GroupAliasList>");
                     groupXML.Add("        <GroupAdditionalValueList/>");
@@ -331,7 +340,7 @@ namespace Flow.View.Dialogs
             jobXML.Add("  <JobNumber>" + eventData.JobNumber + "</JobNumber>");
             // Job date and last calibration both use the earliest-assigned image's timestamp.
             jobXML.Add("  <Jobdate>" + ((DateTime)firstImage.DateAssigned).ToString("yyyy-MM-ddTHH:mm:ss") + "</Jobdate>");
-            jobXML.Add("  <APOId>" + eventData.ApoId + "</APOId>");
+            jobXML.Add("  <APOId>" + System.Security.SecurityElement.Escape(Convert.ToString(eventData.ApoId)) + "</APOId>");
             jobXML.Add("  <MediaIdentifier>" + mediaIdentifier + "</MediaIdentifier>");
             jobXML.Add("  <Paystatus>3</Paystatus>");
             jobXML.Add("  <PhotographerId>" + photographerId + "</PhotographerId>");
@@ -359,7 +368,7 @@ namespace Flow.View.Dialogs
             dvdXML.Add("<Dvd>");
             dvdXML.Add("  <Disc>1 of 1</Disc>");
             dvdXML.Add("  <JobNumber>" + eventData.JobNumber + "</JobNumber>");
-            dvdXML.Add("  <AccountName>" + eventData.AccountName + "</AccountName>");
+            dvdXML.Add("  <AccountName>" + System.Security.SecurityElement.Escape(Convert.ToString(eventData.AccountName)) + "</AccountName>");
             dvdXML.Add("  <Territory>" + eventData.Territory + "</Territory>");
             dvdXML.Add("  <PrismEnabled>" + eventData.PrismEnabled.ToString() + "</PrismEnabled>");
             dvdXML.Add("  <Identifier>" + mediaIdentifier + "</Identifier>");
