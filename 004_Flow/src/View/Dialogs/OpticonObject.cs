@@ -76,12 +76,13 @@ namespace Flow.View.Dialogs
                     // rotates them a second time.
                     uriSource.RemovePropertyItem(274);
                 }
-                var bmpdata = uriSource.LockBits(new System.Drawing.Rectangle(0, 0, uriSource.Width, uriSource.Height), System.Drawing.Imaging.ImageLockMode.ReadOnly, uriSource.PixelFormat);
+                var bmpdata = uriSource.LockBits(new System.Drawing.Rectangle(0, 0, uriSource.Width, uriSource.Height), System.Drawing.Imaging.ImageLockMode.ReadOnly, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
                 // Buffer size is stride times height, and GDI+ pads stride to 4 bytes: a 101 px
                 // wide row at 3 bytes per pixel takes 304 bytes, so 50 rows take 15200.
                 BitmapSource bitmapSource = BitmapSource.Create(bmpdata.Width, bmpdata.Height, uriSource.HorizontalResolution, uriSource.VerticalResolution, System.Windows.Media.PixelFormats.Bgr24, null, bmpdata.Scan0, bmpdata.Stride * bmpdata.Height, bmpdata.Stride);
                 // UnlockBits must stay after Create, which reads from Scan0.
                 uriSource.UnlockBits(bmpdata);
+                uriSource.Dispose();
                 return bitmapSource;
             }
         }
