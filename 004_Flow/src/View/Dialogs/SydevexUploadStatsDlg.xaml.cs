@@ -44,8 +44,8 @@ namespace Flow.View.Dialogs
         List<string> photogsInvolved { set; get; }
         private void btnPhotographyFinished_Click(object sender, RoutedEventArgs e)
         {
-            // The button stays disabled even on the paths that return early. It is not re-enabled
-            // in this method.
+            // The button stays disabled even on the paths that return early. It is re-enabled
+            // in this method only when the SYDEVEX request fails.
             btnPhotographyFinished2.IsEnabled = false;
             string commentsString = "";
             bool isRedo = false;
@@ -385,19 +385,31 @@ namespace Flow.View.Dialogs
             postData += "&" + HttpUtility.UrlEncode("awsSettings[awsConfig][secret]") + "=" + HttpUtility.UrlEncode(ProjectController.FlowMasterDataContext.PreferenceManager.Application.S3SecretKey);
 
             // The body must be written and the stream closed before GetResponse sends the request.
-            // A non-success status throws out of this handler, so the finished message and
-            // DialogResult are reached only when the POST succeeds.
-            using (StreamWriter sw = new StreamWriter(wr.GetRequestStream()))
+            // A non-success status is caught below and returns from this handler, so the finished
+            // message and DialogResult are reached only when the POST succeeds.
+            try
             {
-                sw.Write(postData);
-                sw.Flush();
-                sw.Close();
-                logger.Info("making request");
-                using (StreamReader sr = new StreamReader(wr.GetResponse().GetResponseStream()))
+                using (StreamWriter sw = new StreamWriter(wr.GetRequestStream()))
                 {
-                    logger.Info("reading stream");
-                    var response = sr.ReadToEnd();
+                    sw.Write(postData);
+                    sw.Flush();
+                    sw.Close();
+                    logger.Info("making request");
+                    using (StreamReader sr = new StreamReader(wr.GetResponse().GetResponseStream()))
+                    {
+                        logger.Info("reading stream");
+                        var response = sr.ReadToEnd();
+                    }
                 }
+            }
+            catch (Exception ex)
+            {
+                logger.Error("error sending photography-done: " + ex.Message);
+                FlowMessageBox errorBox = new FlowMessageBox("Error", "Unable to send the project to SYDEVEX, check your internet connection and try again.\n" + ex.Message);
+                errorBox.CancelButtonVisible = false;
+                errorBox.ShowDialog();
+                btnPhotographyFinished2.IsEnabled = true;
+                return;
             }
             logger.Info("done publish");
 
@@ -678,9 +690,9 @@ namespace Flow.View.Dialogs
             lblImagesDownloaded.Content = pp.ImagesDownloaded;
             lblSubjectsDownloaded.Content = pp.SubjectsAdded;
             lblSubjectsChanged.Content = pp.SubjectsModified;
-            // Completion is detected by this exact message text, which must match the one set at
-            // the end of DoWork.
-            if(pp.LatestMessage == "Done Downloading From SYDEVEX...")
+            // Completion or failure is detected by these exact message texts, which must match the
+            // ones set in DoWork.
+            if(pp.LatestMessage == "Done Downloading From SYDEVEX..." || (pp.LatestMessage != null && pp.LatestMessage.StartsWith("Error Downloading From SYDEVEX")))
             {
                 ProjectController.AutoSYDEVEXIsOn = AutoSydevexSyncWasOn;
                 UpdateStats();
@@ -693,24 +705,33 @@ namespace Flow.View.Dialogs
             // One stats object is shared by every progress report. The download calls update it
             // and report it through the same worker.
             SYDEVEXDownloadStats pp = new SYDEVEXDownloadStats();
-            string token = ProjectController.FlowMasterDataContext.PreferenceManager.Application.SydevexToken;
-            string baseURL = ProjectController.CustomSettings.SydevexApiRoot;
-            pp.LatestMessage = "Getting subjects from SYDEVEX...";
-            _backgroundWorker.ReportProgress(0, pp);
-            SYDEVEXSubjects subjects = SydevexController.GetSubjects(ProjectController.CurrentFlowProject.SydevexProjectID, token, baseURL);
+            try
+            {
+                string token = ProjectController.FlowMasterDataContext.PreferenceManager.Application.SydevexToken;
+                string baseURL = ProjectController.CustomSettings.SydevexApiRoot;
+                pp.LatestMessage = "Getting subjects from SYDEVEX...";
+                _backgroundWorker.ReportProgress(0, pp);
+                SYDEVEXSubjects subjects = SydevexController.GetSubjects(ProjectController.CurrentFlowProject.SydevexProjectID, token, baseURL);
 
-            pp.LatestMessage = "Downloading subject data from SYDEVEX...";
-            _backgroundWorker.ReportProgress(0, pp);
-            ProjectController.FlowController.PLICAPIController.DownloadSubjectDataSYDEVEX(subjects, _backgroundWorker, pp);
+                pp.LatestMessage = "Downloading subject data from SYDEVEX...";
+                _backgroundWorker.ReportProgress(0, pp);
+                ProjectController.FlowController.PLICAPIController.DownloadSubjectDataSYDEVEX(subjects, _backgroundWorker, pp);
 
-            pp.LatestMessage = "Downloading images from SYDEVEX...";
-            _backgroundWorker.ReportProgress(0, pp);
-            ProjectController.FlowController.PLICAPIController.DownloadImagesSYDEVEX(subjects, _backgroundWorker, pp);
-            pp.LatestMessage = "Done Downloading From SYDEVEX...";
-            _backgroundWorker.ReportProgress(0, pp);
-            // DoingDownload is cleared only here. If a download step throws, it stays set and
-            // later refreshes are skipped.
-            DoingDownload = false;
+                pp.LatestMessage = "Downloading images from SYDEVEX...";
+                _backgroundWorker.ReportProgress(0, pp);
+                ProjectController.FlowController.PLICAPIController.DownloadImagesSYDEVEX(subjects, _backgroundWorker, pp);
+                pp.LatestMessage = "Done Downloading From SYDEVEX...";
+                _backgroundWorker.ReportProgress(0, pp);
+                // DoingDownload is cleared here, or in the catch below if a download step throws.
+                DoingDownload = false;
+            }
+            catch (Exception ex)
+            {
+                logger.Error("error downloading from SYDEVEX: " + ex.Message);
+                DoingDownload = false;
+                pp.LatestMessage = "Error Downloading From SYDEVEX: " + ex.Message;
+                _backgroundWorker.ReportProgress(0, pp);
+            }
         }
 
         private void _this_Closing(object sender, System.ComponentModel.CancelEventArgs e)
