@@ -87,13 +87,13 @@ namespace Flow.View.Edit
             if ( ColumnHeader != null && !ColumnHeader.IsBeingDragged ) {
                 ColumnBase sortRequestColumn = ((Cell)ColumnHeader).ParentColumn;
                 SortDescriptionCollection sortImageList = new SortDescriptionCollection();
-                // Columns are ordered by descending SortIndex, so the added descriptions follow
-                // that order rather than the grid's existing sort order.
+                // Columns are ordered by ascending SortIndex, so the added descriptions follow the
+                // grid's existing sort order; a column not yet sorted is added last.
                 foreach ( Column column in SubjectListDataGrid.Columns.Cast<Column>()
                     .Where( c => System.Windows.Input.Keyboard.Modifiers == System.Windows.Input.ModifierKeys.Shift &&
                                 c.SortDirection != SortDirection.None ||
                                 c.FieldName == sortRequestColumn.FieldName )
-                    .OrderByDescending(c => c.SortIndex ) ) {
+                    .OrderBy(c => c.SortIndex < 0 ? int.MaxValue : c.SortIndex ) ) {
 
                     ListSortDirection curSortDir = System.ComponentModel.ListSortDirection.Ascending;
                     // On the clicked column the direction cycles: none becomes ascending,
