@@ -131,13 +131,16 @@ namespace Flow.View.Preferences
         }
 
         /// <summary>
-        /// This reloads through the current project's data context, unlike the pickers, which use
-        /// the master context directly.
+        /// This reloads through the current project's data context when a project is open, unlike
+        /// the pickers, which use the master context directly.
         /// </summary>
         private void btnRefreshBgs_Click(object sender, RoutedEventArgs e)
         {
             // just re-init the backgrounds
-            FlowController.ProjectController.CurrentFlowProject.FlowMasterDataContext.initGreenScreenBackgroundList();
+            if (FlowController.ProjectController.CurrentFlowProject != null)
+                FlowController.ProjectController.CurrentFlowProject.FlowMasterDataContext.initGreenScreenBackgroundList();
+            else
+                FlowController.ProjectController.FlowMasterDataContext.initGreenScreenBackgroundList();
         }
 
         #endregion
