@@ -66,6 +66,8 @@ namespace Flow.View.Preferences
         public void InitButtonStrip() {
             OrgList = ((FlowMasterDataContext)this.DataContext).OrgList;
             OrganizationOptionsEditButtonStrip.SetSourceCollection(OrgList);
+            OrganizationOptionsEditButtonStrip.EditStateChanged -=
+                CollectionEditButtonStrip_EditStateChanged;
             OrganizationOptionsEditButtonStrip.EditStateChanged +=
                 CollectionEditButtonStrip_EditStateChanged;
             OrganizationOptionsEditButtonStrip.EditState = EditState.Ready;
