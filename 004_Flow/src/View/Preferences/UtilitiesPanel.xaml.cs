@@ -533,7 +533,7 @@ namespace Flow.View.Preferences
                         {
                             // For each SubjectGuid with more than one row, the row with the
                             // highest SubjectId is the one kept. Every delete below removes rows
-                            // whose ID is greater than an ID taken from that kept subject.
+                            // belonging to the other subjects that share its SubjectGuid.
                             SqlCeCommand cmdSubGuid = new SqlCeCommand("SELECT Top 1 SubjectId FROM Subject where SubjectGuid = @subjectGuid order by SubjectId desc", conn);
                             cmdSubGuid.Parameters.AddWithValue("@subjectGuid", dataReader[0]);
                             SqlCeDataReader dataReaderSubGuid = cmdSubGuid.ExecuteReader();
@@ -550,26 +550,27 @@ namespace Flow.View.Preferences
                                 {
                                     // Image types are deleted before images, and orders before
                                     // subjects, so that child rows go before the rows they point
-                                    // to. This comparison is "greater than", not "equal to", so it
-                                    // deletes every row above the ID, not only rows belonging to
-                                    // the duplicate subjects. For example, with a kept
-                                    // SubjectImageId of 120, all types and images with IDs of 121
-                                    // and up are removed.
-                                    SqlCeCommand cmdSubImageTypeDelete = new SqlCeCommand("delete from SubjectImageType where SubjectImageID > @subjectImageId", conn);
-                                    cmdSubImageTypeDelete.Parameters.AddWithValue("@subjectImageId", dataReaderSubImageGuid[0]);
+                                    // to. Only rows belonging to the duplicate subjects (same
+                                    // SubjectGuid, different SubjectId) are removed.
+                                    SqlCeCommand cmdSubImageTypeDelete = new SqlCeCommand("delete from SubjectImageType where SubjectImageID IN (select si.SubjectImageID from SubjectImage si inner join Subject s on si.SubjectID = s.SubjectID where s.SubjectGuid = @subjectGuid AND s.SubjectID <> @subjectId)", conn);
+                                    cmdSubImageTypeDelete.Parameters.AddWithValue("@subjectGuid", dataReader[0]);
+                                    cmdSubImageTypeDelete.Parameters.AddWithValue("@subjectId", dataReaderSubGuid[0]);
                                     cmdSubImageTypeDelete.ExecuteNonQuery();
-                                    SqlCeCommand cmdSubImageDelete = new SqlCeCommand("delete from SubjectImage where SubjectImageID > @subjectImageId", conn);
-                                    cmdSubImageDelete.Parameters.AddWithValue("@subjectImageId", dataReaderSubImageGuid[0]);
+                                    SqlCeCommand cmdSubImageDelete = new SqlCeCommand("delete from SubjectImage where SubjectID IN (select SubjectID from Subject where SubjectGuid = @subjectGuid AND SubjectID <> @subjectId)", conn);
+                                    cmdSubImageDelete.Parameters.AddWithValue("@subjectGuid", dataReader[0]);
+                                    cmdSubImageDelete.Parameters.AddWithValue("@subjectId", dataReaderSubGuid[0]);
                                     cmdSubImageDelete.ExecuteNonQuery();
                                 }
 
-                                // Like the image deletes, this removes every order and subject
-                                // whose ID is greater than the kept one, across the whole table.
-                                SqlCeCommand cmdSubOrderDelete = new SqlCeCommand("delete from SubjectOrder where SubjectID > @subjectId", conn);
+                                // Like the image deletes, this removes the orders and subjects
+                                // of the duplicates, keeping the chosen subject.
+                                SqlCeCommand cmdSubOrderDelete = new SqlCeCommand("delete from SubjectOrder where SubjectID IN (select SubjectID from Subject where SubjectGuid = @subjectGuid AND SubjectID <> @subjectId)", conn);
+                                cmdSubOrderDelete.Parameters.AddWithValue("@subjectGuid", dataReader[0]);
                                 cmdSubOrderDelete.Parameters.AddWithValue("@subjectId", dataReaderSubGuid[0]);
                                 cmdSubOrderDelete.ExecuteNonQuery();
 
-                                SqlCeCommand cmdSubjectDelete = new SqlCeCommand("delete from Subject where SubjectID > @subjectId", conn);
+                                SqlCeCommand cmdSubjectDelete = new SqlCeCommand("delete from Subject where SubjectGuid = @subjectGuid AND SubjectID <> @subjectId", conn);
+                                cmdSubjectDelete.Parameters.AddWithValue("@subjectGuid", dataReader[0]);
                                 cmdSubjectDelete.Parameters.AddWithValue("@subjectId", dataReaderSubGuid[0]);
                                 cmdSubjectDelete.ExecuteNonQuery();
 
