@@ -185,20 +185,19 @@ namespace Flow.View.Project
                                 foreach (var dataItem in actualData)
                                 {
 
-                                    // ToString() is called on every matching value, so a null
-                                    // property value throws here and stops the import of the
-                                    // remaining subjects.
-                                    if (dataItem.Key == "Ticket Code" && !string.IsNullOrEmpty(dataItem.Value.ToString()))
+                                    // ToString() is called only on matching values that are not
+                                    // null; null property values are skipped.
+                                    if (dataItem.Key == "Ticket Code" && dataItem.Value != null && !string.IsNullOrEmpty(dataItem.Value.ToString()))
                                     {
                                         newSubject.TicketCode = dataItem.Value.ToString();
                                     }
 
-                                    if (sfDef.Field == dataItem.Key || sfDef.FieldDesc == dataItem.Key)
+                                    if (dataItem.Value != null && (sfDef.Field == dataItem.Key || sfDef.FieldDesc == dataItem.Key))
                                     {
                                         sfDef.Value = dataItem.Value.ToString();
                                     }
 
-                                    if (dataItem.Key == "Key")
+                                    if (dataItem.Key == "Key" && dataItem.Value != null)
                                     {
                                         // Set the SYDEVEX Subject ID
                                         newSubject.SydevexSubjectID = dataItem.Value.ToString();
