@@ -91,16 +91,25 @@ namespace Flow.View.Project
         {
             // This guard rejects a second import of the same lab project. Add is enabled only
             // after a selection, but SelectedItem can become null again if a new search replaces
-            // the items, and then reading id throws.
+            // the items, and then nothing is imported.
+            var selectedProject = cmbProjectList.SelectedItem as SYDEVEXProject;
+            if (selectedProject == null)
+                return;
             if (FlowController.ProjectController.FlowMasterDataContext.FlowProjects
-               .Any(ppp => ppp.SydevexProjectID == (cmbProjectList.SelectedItem as SYDEVEXProject).id))
+               .Any(ppp => ppp.SydevexProjectID == selectedProject.id))
             {
                 var msg = new Dialogs.FlowMessageBox("Already Exists", "You are trying to import a project that already exists");
                 msg.ShowDialog();
                 return;
             }
 
-            var jobInfo = FlowController.PLICAPIController.GetProject((cmbProjectList.SelectedItem as SYDEVEXProject).id);
+            var jobInfo = FlowController.PLICAPIController.GetProject(selectedProject.id);
+            if (jobInfo.project_template_id == null)
+            {
+                var msg = new Dialogs.FlowMessageBox("No Template", "The selected project has no template and cannot be imported");
+                msg.ShowDialog();
+                return;
+            }
             Flow.Schema.LinqModel.DataContext.ProjectTemplate projTemplate = null;
 
             if (jobInfo.project_template_id != null)
