@@ -203,12 +203,16 @@ namespace Flow.View.Project
                 ProjectController.Load(newFlowProject);
                 if (ProjectController.CurrentFlowProject != null)
                 {
-                    // A new handler is added on each open and never removed.
-                    ProjectController.CurrentFlowProject.FlowProjectDataContext.SubjectDataLoaded += (a, b) =>
+                    // The handler removes itself on the first SubjectDataLoaded of that context.
+                    FlowProjectDataContext dataContext = ProjectController.CurrentFlowProject.FlowProjectDataContext;
+                    EventHandler openTicket = null;
+                    openTicket = (a, b) =>
                     {
+                        dataContext.SubjectDataLoaded -= openTicket;
                         ProjectController.OpenCapture();
                         ProjectController.GotoTicketID(newTicketCode);
                     };
+                    dataContext.SubjectDataLoaded += openTicket;
                 }
             }
         }
@@ -277,15 +281,14 @@ namespace Flow.View.Project
                         var _shipCountry = row["Ship Country"].ToString();
                         var _subjectCode = row["Subject Online Code"].ToString();
                         var _packageString = row["Ref IDS"].ToString();
-                        // The count before the search tells whether this row matched; if it did,
-                        // the shipping data goes on the newest entry only.
+                        // The count before the search marks where this row's matches begin; the
+                        // shipping data goes on every entry the search added.
                         var cnt = ProjectController.AllProjectsSearchResults.Count();
-                        // When the code matches in several projects, only the last entry added
+                        // When the code matches in several projects, each entry added
                         // gets this row's package and shipping data.
                         GetSubjectProject(_subjectCode.Trim());
-                        if (ProjectController.AllProjectsSearchResults.Count() > cnt)
+                        foreach (var lastItem in ProjectController.AllProjectsSearchResults.Skip(cnt).ToList())
                         {
-                            var lastItem = ProjectController.AllProjectsSearchResults.LastOrDefault();
                             lastItem.PackageString = _packageString;
                             lastItem.ShippingAddressLine1 = _shipAddress;
                             lastItem.ShippingAddressLine2 = _shipAddress2;
@@ -317,9 +320,9 @@ namespace Flow.View.Project
             foreach (Match match in csvSplit.Matches(input))
             {
                 curr = match.Value;
-                // An empty match adds an extra empty entry before the normal add below, so that
-                // field gives two entries. For example, "a,,b" can give more entries than its
-                // three fields.
+                // An empty match comes only from an empty first field, and the next match then
+                // starts at the comma after the second field, so the extra empty entry stands in
+                // for that skipped second field and keeps later fields in their columns.
                 if (0 == curr.Length)
                 {
                     list.Add("");
@@ -352,9 +355,8 @@ namespace Flow.View.Project
                     {
                         var sourcePath = Path.Combine(item.FlowProject.ImageDirPath, item.ImagePath);
                         var targetPath = Path.Combine(destination, item.ImagePath);
-                        // File.Copy without overwrite throws when the target exists, so a second
-                        // export into the same folder stops at the first image already there.
-                        System.IO.File.Copy(sourcePath, targetPath);
+                        // An image already in the destination folder is overwritten.
+                        System.IO.File.Copy(sourcePath, targetPath, true);
                     }
                     // Commas are removed rather than quoted so each value stays one column. Every
                     // field must be non-null, since Replace is called on each.
