@@ -46,10 +46,9 @@ namespace Flow.View.Project
         {
             // Writes the filename format fields back to the project before it is saved.
             uxProjectImageOptionsPanel.SetProjectFilenameFormatFields();
-            // An empty or null selection leaves the stored GroupImageFlags as they were, so
-            // clearing every flag does not clear the saved value.
-            if (ProjectController.CurrentFlowProject.SelectedGroupImageFlags != null
-                && ProjectController.CurrentFlowProject.SelectedGroupImageFlags.Count > 0)
+            // A null selection leaves the stored GroupImageFlags as they were; an empty
+            // selection clears the saved value.
+            if (ProjectController.CurrentFlowProject.SelectedGroupImageFlags != null)
             {
                 // Flags are stored as one semicolon-separated string, e.g. "A", "B" becomes "A;B".
                 ProjectController.CurrentFlowProject.GroupImageFlags
