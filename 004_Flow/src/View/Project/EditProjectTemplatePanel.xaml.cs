@@ -28,8 +28,7 @@ namespace Flow.View.Project
             uxImageOptionsPanel.ProjectController = FlowController.ProjectController;
             uxEventTriggersPanel.ProjectController = FlowController.ProjectController;
             uxBarcodeSettingsPanel.ProjectController = FlowController.ProjectController;
-            // The data context is taken once here and does not follow later changes to the current
-            // template.
+            // The data context is set here and refreshed whenever the current template changes.
             uxEventTriggersPanel.DataContext = FlowController.ProjectController.CurrentProjectTemplate;
         }
 
@@ -92,6 +91,7 @@ namespace Flow.View.Project
             {
                 // Returns to the first tab whenever the current template changes.
                 tabEditProjectTemplate.SelectedIndex = 0;
+                uxEventTriggersPanel.DataContext = FlowController.ProjectController.CurrentProjectTemplate;
             }
         }
     }
