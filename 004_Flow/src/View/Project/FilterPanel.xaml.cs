@@ -38,6 +38,8 @@ namespace Flow.View.Project
         {
             // Only these two exact types set FlowController; a subclass or any other DataContext
             // leaves it unchanged.
+            if (DataContext == null)
+                return;
             if (DataContext.GetType() == typeof(ProjectController))
             {
                 this.FlowController = (DataContext as ProjectController).FlowController;
