@@ -68,6 +68,7 @@ namespace Flow.View.Project
 				if (!initied)
 				{
 					InitWebviewAsync();
+					return;
 				}
 
 				string defaultSource = Flow.Properties.Settings.Default.ChangeLogUrl;
