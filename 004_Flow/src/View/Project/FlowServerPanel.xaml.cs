@@ -179,6 +179,10 @@ namespace Flow.View.Project
             }
 
             IncomingProjectFile droppedData = e.Data.GetData(typeof(IncomingProjectFile)) as IncomingProjectFile;
+            if (droppedData == null)
+            {
+                return;
+            }
             int removedIdx = IncomingList.Items.IndexOf(droppedData);
             ObservableCollection<IncomingProjectFile> list = (DataContext as FlowController).ProjectController.IncomingClientProjects;
             ObservableCollection<IncomingProjectFile> listold = (DataContext as FlowController).ProjectController.IncomingClientProjects;
@@ -304,6 +308,10 @@ namespace Flow.View.Project
             }
 
             IncomingProjectFile droppedData = e.Data.GetData(typeof(IncomingProjectFile)) as IncomingProjectFile;
+            if (droppedData == null)
+            {
+                return;
+            }
             int removedIdx = QCList.Items.IndexOf(droppedData);
             ObservableCollection<IncomingProjectFile> list = (DataContext as FlowController).ProjectController.IncomingClientProjectsQC;
             ObservableCollection<IncomingProjectFile> listold = (DataContext as FlowController).ProjectController.IncomingClientProjectsQC;
