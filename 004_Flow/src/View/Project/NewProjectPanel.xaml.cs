@@ -91,7 +91,7 @@ namespace Flow.View.Project
         Flow.Controller.Project.SubOrgs subOrgs = SydevexController.GetAllSubOrgs(FlowController, null);
 
         // Get the ID for a SYDEVEX Suborganization, by matching with the name of the Organization/School.
-        Organization schoolOrg = FlowController.ProjectController.FlowMasterDataContext.Organizations.Where(oo => oo.OrganizationID == ((Organization)cmbOrganization.SelectedItem).OrganizationID).FirstOrDefault();
+        Organization schoolOrg = cmbOrganization.SelectedItem == null ? null : FlowController.ProjectController.FlowMasterDataContext.Organizations.Where(oo => oo.OrganizationID == ((Organization)cmbOrganization.SelectedItem).OrganizationID).FirstOrDefault();
         if (subOrgs != null && schoolOrg != null)
         {
           // SYDEVEX sub-organizations are matched to the local organization by exact name, so
@@ -396,7 +396,7 @@ namespace Flow.View.Project
               {
                 int progNumber = 0;
                 //Make sure the field is a number
-                if (sub.SubjectData[MasterSchema.Field].FieldType == typeof(int) && !int.TryParse(property.Value.ToString(), out progNumber))
+                if (sub.SubjectData[MasterSchema.Field].FieldType == typeof(int) && (property.Value == null || !int.TryParse(property.Value.ToString(), out progNumber)))
                 {
                   continue;
                 }
@@ -432,7 +432,11 @@ namespace Flow.View.Project
             }));
 
           Thread.Sleep(1000);
-          FlowController.ProjectController.CurrentFlowProject.FlowProjectDataContext.SubmitChanges();
+          FlowController.ProjectController.CurrentFlowProject.MainDispatcher.Invoke(DispatcherPriority.Normal,
+            (Action)(() =>
+            {
+              FlowController.ProjectController.CurrentFlowProject.FlowProjectDataContext.SubmitChanges();
+            }));
           NotificationInfo.Complete("Done Initializing Projects");
           Thread.Sleep(1000);
           FlowController.ProjectController.CurrentFlowProject.MainDispatcher.Invoke(DispatcherPriority.Normal,
@@ -755,9 +759,7 @@ namespace Flow.View.Project
       if (jobInfo.ProgramType == "PrePay")
         jobInfo.ProgramType = "School Digital Proof";
 
-      // This throws if LIDNumber is empty or not numeric. The LID is also used as the organization
-      // name below.
-      FlowController.ProjectController.NewFlowProject.OrganizationID = Convert.ToInt32(jobInfo.LIDNumber);
+      // The organization found or created below by LID name sets the organization key.
       FlowController.ProjectController.NewFlowProject.FlowProjectName = jobInfo.JobNumber;
       FlowController.ProjectController.NewFlowProject.FlowProjectDesc = jobInfo.CenterName;
       FlowController.ProjectController.NewFlowProject.SalesTax = jobInfo.SalesTaxInfo;
@@ -783,6 +785,7 @@ namespace Flow.View.Project
       if (currentOrg != null) 
       {
         this.cmbOrganization.SelectedValue = currentOrg.OrganizationID;
+        FlowController.ProjectController.NewFlowProject.OrganizationID = currentOrg.OrganizationID;
       }
       else
       {
@@ -799,6 +802,7 @@ namespace Flow.View.Project
         FlowMasterDataContext.RefreshOrgList();
         cmbOrganization.UpdateLayout();
         cmbOrganization.SelectedValue = newOrg.OrganizationID;
+        FlowController.ProjectController.NewFlowProject.OrganizationID = newOrg.OrganizationID;
       }
       if (LatestsubJson != null && LatestsubJson.Count > 0)
       {
