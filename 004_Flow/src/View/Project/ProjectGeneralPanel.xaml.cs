@@ -150,7 +150,7 @@ namespace Flow.View.Project
 
             // Select new user in User Combo
             cmbPhotographer.ItemsSource =
-                FlowMasterDataContext.Users.OrderBy(u => u.UserLastName).Select(u => new { PhotographerName = u.FormalFullName, PhotographerID = u.UserID });
+                FlowMasterDataContext.Users.OrderBy(u => u.UserLastName).AsEnumerable().Where(u => u.IsPhotographer).Select(u => new { PhotographerName = u.FormalFullName, PhotographerID = u.UserID });
             // The layout pass lets the combo build its items from the new source before
             // SelectedValue is set.
             cmbPhotographer.UpdateLayout();
