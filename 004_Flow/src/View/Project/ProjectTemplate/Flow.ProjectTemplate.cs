@@ -23,7 +23,7 @@ namespace Flow.View.Project.ProjectTemplate
     {
         #region Properties
         public SubjectField CurrentSubjectField { get { return (SubjectField)GetValue(CurrentSubjectFieldProperty); } set { SetValue(CurrentSubjectFieldProperty, value); } }
-        protected DependencyProperty CurrentSubjectFieldProperty = DependencyProperty.Register("CurrentSubjectField", typeof(SubjectField), typeof(SubjectFieldPanel));
+        protected static readonly DependencyProperty CurrentSubjectFieldProperty = DependencyProperty.Register("CurrentSubjectField", typeof(SubjectField), typeof(SubjectFieldPanel));
         Dictionary<ProjectTemplateSubjectField, Button> _assignedFieldSourceButtonMap;
         Dictionary<ProjectTemplateSubjectField, Button> AssignedFieldSourceButtonMap
         {
@@ -104,8 +104,8 @@ namespace Flow.View.Project.ProjectTemplate
                 new View.Dialogs.FlowMessageBox("Subject Field Name Check", "LastName is a reserved column name and cannot be used") { CancelButtonVisible = false }.ShowDialog();
                 return;
             }
-            // Throws if no field type is selected, because the as-cast yields null before
-            // FieldDataTypeID is read.
+            // Nothing is saved if no field type is selected, and the form stays open.
+            if ((cmbFieldType.SelectedValue as FieldDataType) == null) { return; }
             CurrentSubjectField.FieldDataTypeID = (cmbFieldType.SelectedValue as FieldDataType).FieldDataTypeID;
 
             // Only brand-new fields (ID 0) whose description is not already listed are added.
@@ -271,10 +271,11 @@ namespace Flow.View.Project.ProjectTemplate
                 if (projectTemplateSubjectField != null)
                 {
                     CurrentProjectTemplate.ProjectTemplateSubjectFieldList.Remove(projectTemplateSubjectField);
-                    // Assumes every attached field in the list has a map entry; a field attached
-                    // before the last load whose source row had no generated container has none,
-                    // and the indexer throws KeyNotFoundException.
-                    AssignedFieldSourceButtonMap[projectTemplateSubjectField].Visibility = Visibility.Visible;
+                    // A field attached before the last load whose source row had no generated
+                    // container has no map entry, so there is no button to show again.
+                    Button sourceButton;
+                    if (AssignedFieldSourceButtonMap.TryGetValue(projectTemplateSubjectField, out sourceButton))
+                        sourceButton.Visibility = Visibility.Visible;
                     AssignedFieldSourceButtonMap.Remove(projectTemplateSubjectField);
                 }
             }
@@ -291,10 +292,9 @@ namespace Flow.View.Project.ProjectTemplate
                 {
                     foreach (ProjectTemplateSubjectField subjectField in CurrentProjectTemplate.ProjectTemplateSubjectFieldList)
                     {
-                        // Scan key is exclusive, compared by ProjectTemplateSubjectFieldID. Fields
-                        // not yet saved may all share the same ID, and then none of them is
-                        // cleared by this check.
-                        if (projectTemplateSubjectField.ProjectTemplateSubjectFieldID != subjectField.ProjectTemplateSubjectFieldID)
+                        // Scan key is exclusive: every other attached field, compared by
+                        // reference, is cleared, including fields not yet saved.
+                        if (projectTemplateSubjectField != subjectField)
                         { subjectField.IsScanKeyField = false; }
                     }
                 }
