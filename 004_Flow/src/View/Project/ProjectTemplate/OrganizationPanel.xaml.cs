@@ -91,6 +91,10 @@ namespace Flow.View.Project.ProjectTemplate
 		private void btnSaveOrganizationalUnitType_Click(object sender, RoutedEventArgs e)
 		{
 			// Needs an organization type to be selected, or the cast of SelectedValue fails.
+			if (_currentOrganizationalUnitType == null)
+			{
+				_currentOrganizationalUnitType = new OrganizationalUnitType();
+			}
 			_currentOrganizationalUnitType.OrganizationalUnitTypeDesc = txtOrganizationalUnitTypeDesc.Text;
 			_currentOrganizationalUnitType.OrganizationTypeID = (int)cmbOrganizationType.SelectedValue;
 			// An ID of zero marks an object not yet stored, so existing types are edited in place
@@ -287,7 +291,7 @@ namespace Flow.View.Project.ProjectTemplate
 				if (parentItem != null)
 				{
 					// Subject types are leaves, so dropping onto one adds nothing.
-					if (parentItem.Tag.GetType() == typeof(SubjectType)) {
+					if (parentItem.Tag is SubjectType || parentItem.Tag is ProjectTemplateSubjectType) {
 						return; //can not add child items to subject type
 					}
 					TreeViewItem childItem = new TreeViewItem();
