@@ -46,6 +46,8 @@ namespace Flow.View.Project.ProjectTemplate
 
 		private void btnSaveSubjectField_Click(object sender, RoutedEventArgs e)
 		{
+			if (_currentSubjectField == null)
+				return;
 			_currentSubjectField.SubjectFieldDisplayName = txtFieldName.Text;
 			_currentSubjectField.FieldDataTypeID = (int)cmbFieldType.SelectedValue;
 			// Type ID 1 is given size 256 and type ID 2 size 4; other types keep whatever size
