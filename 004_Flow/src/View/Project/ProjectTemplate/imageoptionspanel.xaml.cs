@@ -25,9 +25,9 @@ namespace Flow.View.Project.ProjectTemplate
         /// Content, and the code compares it against "Custom" and uses it in the preview.
         /// </summary>
         private readonly DependencyPropertyDescriptor dpd = DependencyPropertyDescriptor.FromProperty(ComboBox.TextProperty, typeof(ComboBox));
-        protected DependencyProperty ImageTypeEditingEnabledProperty = DependencyProperty.Register(
+        protected static readonly DependencyProperty ImageTypeEditingEnabledProperty = DependencyProperty.Register(
                     "ImageTypeEditingEnabled", typeof(bool), typeof(ImageOptionsPanel), new PropertyMetadata(false));
-        protected DependencyProperty ConfirmCancelPanelVisibilityProperty = DependencyProperty.Register(
+        protected static readonly DependencyProperty ConfirmCancelPanelVisibilityProperty = DependencyProperty.Register(
             "ConfirmCancelPanelVisibility", typeof(Visibility), typeof(ImageOptionsPanel), new PropertyMetadata(Visibility.Collapsed));
 
         public bool ImageTypeEditingEnabled
@@ -457,7 +457,11 @@ namespace Flow.View.Project.ProjectTemplate
         {
             // Fields are cleared first, so a field left unchecked is stored as null. Loading the
             // template later reads null as unchecked.
+            // This is read in every mode, before anything is changed. Int32.Parse throws a
+            // FormatException on empty or non-numeric text.
+            int maxImagesWithNoType = Int32.Parse(txtNoFlagMax.Text);
             CurrentProjectTemplate.ClearFilenameFormatFields();
+            CurrentProjectTemplate.MaxImagesWithNoType = maxImagesWithNoType;
             CurrentProjectTemplate.ImageFormatSeparatorChar = cmbFieldSeparator.GetTagString();
             if (rdoFilenameOriginal.IsChecked.Value)
             {
@@ -474,9 +478,6 @@ namespace Flow.View.Project.ProjectTemplate
                 // Tag, and that prefix is how loading tells the two apart.
                 CurrentProjectTemplate.ImageFormatField1 = cmbFilenameField1.Text == "Custom" ? txtFilenameCustom1.Text :
                     cmbFilenameField1.GetTagString();
-                // This is read only in the prefix and replace modes. Int32.Parse throws a
-                // FormatException on empty or non-numeric text.
-                CurrentProjectTemplate.MaxImagesWithNoType = Int32.Parse(txtNoFlagMax.Text);
                 if (chkFilenameField2.IsChecked.Value)
                 {
                     CurrentProjectTemplate.ImageFormatField2 = cmbFilenameField2.Text == "Custom" ? txtFilenameCustom2.Text :
