@@ -197,13 +197,17 @@ namespace Flow.View.Project
 				if (ProjectController.CurrentFlowProject != null)
 				{
 					// Load may finish later; the handler waits for subject data so the ticket
-					// lookup has rows to find. It is never removed, so it runs on each later
-					// SubjectDataLoaded of that context.
-					ProjectController.CurrentFlowProject.FlowProjectDataContext.SubjectDataLoaded += (a, b) =>
+					// lookup has rows to find. It removes itself on the first SubjectDataLoaded of
+					// that context.
+					FlowProjectDataContext dataContext = ProjectController.CurrentFlowProject.FlowProjectDataContext;
+					EventHandler openTicket = null;
+					openTicket = (a, b) =>
 					{
+						dataContext.SubjectDataLoaded -= openTicket;
 						ProjectController.OpenCapture();
 						ProjectController.GotoTicketID(newTicketCode);
 					};
+					dataContext.SubjectDataLoaded += openTicket;
 				}
 			}
 		}
