@@ -46,6 +46,8 @@ namespace Flow.View.Project
         void SearchPanel_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             // Exact type checks: a subclass of either controller leaves FlowController as it was.
+            if (this.DataContext == null)
+                return;
             if (this.DataContext.GetType() == typeof(ProjectController))
                 FlowController = ((ProjectController)(this.DataContext)).FlowController;
             else if (this.DataContext.GetType() == typeof(FlowController))
@@ -283,12 +285,12 @@ namespace Flow.View.Project
                 if (newText.Contains("[" + sd.Field + "]"))
                 {
                     newText = newText.Replace("[" + sd.Field + "]",
-                        sd.Value.ToString());
+                        Convert.ToString(sd.Value));
                 }
                 if (newText.Contains("[" + sd.FieldDesc + "]"))
                 {
                     newText = newText.Replace("[" + sd.FieldDesc + "]",
-                        sd.Value.ToString());
+                        Convert.ToString(sd.Value));
                 }
             }
             if (newText.Contains("[TicketCode]"))
@@ -308,8 +310,8 @@ namespace Flow.View.Project
             {
                 // Regex.Escape makes characters such as "." or "(" in the criterion match
                 // literally.
-                s.SubjectData[destField].Value = Regex.Replace(s.SubjectData[destField].Value.ToString(),
-                    Regex.Escape(oldText), newText, RegexOptions.IgnoreCase);
+                s.SubjectData[destField].Value = Regex.Replace(Convert.ToString(s.SubjectData[destField].Value),
+                    Regex.Escape(oldText), newText.Replace("$", "$$"), RegexOptions.IgnoreCase);
                 s.FlagForMerge = true;
             }
             else if (rdoReplaceEntireFieldValue.IsChecked == true)
@@ -438,10 +440,11 @@ namespace Flow.View.Project
             {
                 foreach (Subject s in qr3)
                 {
-                    // Adds only subjects not already found by rows 1 or 2, which keeps the list
-                    // free of duplicates.
-                    if ((!qr.Contains(s)) && (!qr2.Contains(s)))
+                    // Adds only subjects not already in the list, which keeps the list free of
+                    // duplicates. Row-3 matches are also kept from removal by earlier AND rows.
+                    if (!includeTheseToo.Contains(s))
                         includeTheseToo.Add(s);
+                    removeThese.RemoveAll(r => r == s);
                 }
             }
 
