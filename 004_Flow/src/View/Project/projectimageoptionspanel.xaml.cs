@@ -425,7 +425,9 @@ namespace Flow.View.Project
           CurrentFlowProject.ImageFormatField1 = cmbFilenameField1.Text == "Custom" ? txtFilenameCustom1.Text : cmbFilenameField1.GetTagString();
 
         // Hack for this one setting.
-        CurrentFlowProject.MaxImagesWithNoType = Int32.Parse(this.txtNoFlagMax.Text);
+        int maxImagesWithNoType;
+        if (Int32.TryParse(this.txtNoFlagMax.Text, out maxImagesWithNoType))
+          CurrentFlowProject.MaxImagesWithNoType = maxImagesWithNoType;
 
         // Field 3 is saved only when field 2 is checked. When field 2 is cleared,
         // ImageFormatField3 keeps its old value.
