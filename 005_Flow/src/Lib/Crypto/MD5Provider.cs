@@ -23,7 +23,7 @@ namespace Flow.Lib.Crypto
         /// </summary>
         public byte[] HashFile(string file)
         {
-            FileStream _fs = new FileStream (file, FileMode.Open);
+            FileStream _fs = new FileStream (file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
 
             byte[] _hash = this.m_md5Provider.ComputeHash(_fs);
 
