@@ -109,7 +109,7 @@ namespace Flow.Lib.Database.SqlCe
         /// <summary>
         /// The UPDATE command is built once from the first row's table and reused afterwards, so
         /// all later rows must come from a table with the same mappings. Execution errors are
-        /// swallowed here.
+        /// rethrown to the caller.
         /// </summary>
         public void Update(DataRow dataRow)
         {
@@ -141,7 +141,8 @@ namespace Flow.Lib.Database.SqlCe
             {
                 //eventually redo security error messages to be more meaningful.
                 //for now we are concerned about development environment
-                //so we cant propogate the exception
+                //so we propogate the exception
+                throw;
             }
             finally
             {
