@@ -71,17 +71,15 @@ namespace Flow.Lib.FlowError
                 string path = "Errors/" + dir1 + "/" + dir2;
                 string objKey = errorID + "." + extension.ToLower();
 
-                string path2 = bucketName + "/" + path;
-
                 TransferUtilityConfig config = new TransferUtilityConfig();
                 var endpoint = RegionEndpoint.USEast1;
                 TransferUtility transferUtil = new TransferUtility(new AmazonS3Client(accessKey, secretAccessKey, new AmazonS3Config { RegionEndpoint = endpoint, Timeout = TimeSpan.FromMinutes(300.0) }), config);
 
                 TransferUtilityUploadRequest request = new TransferUtilityUploadRequest();
                 request.FilePath = filePath;
-                // The key prefix is folded into the bucket name, so the computed objKey is not
-                // used and the object is stored under the file's own name.
-                request.BucketName = path2;
+                // The object is stored under the error ID key inside the Errors prefix.
+                request.BucketName = bucketName;
+                request.Key = path + "/" + objKey;
                 transferUtil.Upload(request);
             }
             catch (Exception err)
