@@ -320,7 +320,7 @@ namespace Flow.Lib
 
     public BitmapImage AdjustLevels(BitmapImage tmpImage, double red, double green, double blue, double density, double contrast, double sharpen, string fileExt)
     {
-      return ImageLoader.AdjustLevels(tmpImage, Red, Green, Blue, Density, Contrast, Sharpen, fileExt);
+      return ImageLoader.AdjustLevels(tmpImage, red, green, blue, density, contrast, sharpen, fileExt);
     }
 
 
