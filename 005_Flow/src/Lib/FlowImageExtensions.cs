@@ -42,7 +42,9 @@ namespace Flow.Lib
 			{
         using (var stream = ImageLoader.ReadImageToStream(image.ImageFilename))
         {
-          var bitmap = new Bitmap(stream);
+          Bitmap bitmap;
+          using (var source = new Bitmap(stream))
+            bitmap = new Bitmap(source);
           // Only 90, 180 and 270 are handled; any other rotation leaves the bitmap as read. Any
           // error returns null.
           switch (image.ProcessingImage.Rotation)
