@@ -108,14 +108,16 @@ namespace Flow.Lib.Helpers.NordaTia
             JsonParser p = new JsonParser(new StringReader(text), true);
             sr.Close();
             JsonArray groups = null;
-            if (p.NextToken() == JsonParser.TokenType.ArrayBegin)
+            JsonParser.TokenType firstToken = p.NextToken();
+            if (firstToken == JsonParser.TokenType.ArrayBegin)
             {
                 groups = p.ParseArray();
 
             }
-            else if (p.NextToken() == JsonParser.TokenType.ObjectBegin)
+            else if (firstToken == JsonParser.TokenType.ObjectBegin)
             {
                 p = new JsonParser(new StringReader(text), true);
+                p.NextToken();
                 JsonObject json = p.ParseObject();
                 try
                 {
