@@ -489,10 +489,13 @@ namespace Flow.Lib.ImageUtils
                 // The rotated copy is written to a temp JPEG and decoded from there, so the angle
                 // is applied at full resolution before any DecodePixelHeight reduction; the file
                 // is not removed here.
-                var img = rotateImageAngel(new Bitmap(imagePath), (float)RotationAngle);
-                var outU = FlowContext.FlowTempDirPath + "/" + TicketGenerator.GenerateNumericTicketString(8).Trim() + ".jpg";
-                img.Save(outU);
-                sourcePath = outU;
+                using (var src = new Bitmap(imagePath))
+                using (var img = rotateImageAngel(src, (float)RotationAngle))
+                {
+                    var outU = FlowContext.FlowTempDirPath + "/" + TicketGenerator.GenerateNumericTicketString(8).Trim() + ".jpg";
+                    img.Save(outU);
+                    sourcePath = outU;
+                }
             }
 
             var bi = new System.Windows.Media.Imaging.BitmapImage();
@@ -711,6 +714,11 @@ namespace Flow.Lib.ImageUtils
             if (rotation == 270)
             {
                 return new Int32Rect((int)height - yd - yh, xd, yh, xw);
+            }
+            // For 180 both x and y count from the far edges.
+            if (rotation == 180)
+            {
+                return new Int32Rect((int)width - xd - xw, (int)height - yd - yh, xw, yh);
             }
 
             return new Int32Rect(xd, yd, xw, yh);
