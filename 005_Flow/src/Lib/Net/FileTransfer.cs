@@ -72,13 +72,12 @@ namespace Flow.Lib.Net
             {
                 try
                 {
-                    // Runs before the connection check, so sftpClient must already exist for small
-                    // files.
-                    if (fileSize < 10 && sftpClient.FileExists(remoteFile)) { 
-                        sftpClient.DeleteFile(remoteFile);
-                    }
                     if (sftpClient == null || (sftpClient.State != SftpState.Connected && sftpClient.State != SftpState.Ready)) { 
                         this.Connect();
+                    }
+                    // Runs after the connection check, so sftpClient exists for small files.
+                    if (fileSize < 10 && sftpClient.FileExists(remoteFile)) { 
+                        sftpClient.DeleteFile(remoteFile);
                     }
                     // Strips "/name" to get the parent path; this assumes '/' separators and that
                     // the name does not also appear earlier in the path.
@@ -175,7 +174,7 @@ namespace Flow.Lib.Net
                                 }
                                 sftpClient.AbortTransfer();
                                 _abortTransfer = false;
-                                break;
+                                return false;
                             }
                         }
                     } while (sftpClient.State == SftpState.Disconnected || (sftpClient.State != SftpState.Connected && sftpClient.State != SftpState.Ready)); 
@@ -200,11 +199,11 @@ namespace Flow.Lib.Net
 
                 try
                 {
-                    if (fileSize < 10 && ftpClient.FileExists(remoteFile)) {
-                        ftpClient.DeleteFile(remoteFile);
-                    }
                     if (ftpClient == null || (ftpClient.State == FtpState.Disconnected && ftpClient.State != FtpState.Connected)) {
                         this.Connect();
+                    }
+                    if (fileSize < 10 && ftpClient.FileExists(remoteFile)) {
+                        ftpClient.DeleteFile(remoteFile);
                     }
                     // Passive mode is set on every attempt, before the directory calls.
                     ftpClient.Passive = true;
@@ -291,7 +290,7 @@ namespace Flow.Lib.Net
                                 }
                                 ftpClient.Abort();
                                 _abortTransfer = false;
-                                break;
+                                return false;
                             }
                             // In the FTP loop, an error that is not a cancel ends the loop and
                             // escapes SendFile, including the rethrown original after the retries
