@@ -33,7 +33,7 @@ namespace Flow.Initialization
             FileSystemAccessRule rule =
                 new FileSystemAccessRule
                     (
-                        "BUILTIN\\Users",
+                        new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null),
                         FileSystemRights.Modify,
                         InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit,
                         PropagationFlags.None,
