@@ -85,7 +85,7 @@ namespace Flow.GreenScreen.Panels
                 sliderBrushSize.ValueChanged += sliderBrushSize_ValueChanged;
 
                 // UpdateCursorBrush reads CursorEllipse, which is null until a cursor ellipse is
-                // assigned; that exception also lands in the catch below.
+                // assigned; the size is then left unapplied to the cursor.
                 UpdateCursorBrush(value);
             }
             catch
@@ -101,8 +101,11 @@ namespace Flow.GreenScreen.Panels
 
         private void UpdateCursorBrush(int size)
         {
-            CursorEllipse.Width = size;
-            CursorEllipse.Height = size;
+            var ellipse = CursorEllipse;
+            if (ellipse == null)
+                return;
+            ellipse.Width = size;
+            ellipse.Height = size;
         }
 
         private void sliderBrushSize_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
