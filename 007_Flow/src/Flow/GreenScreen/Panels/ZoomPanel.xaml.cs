@@ -188,7 +188,7 @@ namespace Flow.GreenScreen.Panels
             get { return this._zoomDimension; }
             set
             {
-                if (this._zoomDimension != value)
+                if (this._zoomDimension != value * 2)
                 {
                     // The crop is twice the given value and the offset equals it, so the cursor
                     // sits in the middle. For example, 15 gives a 30 x 30 crop with offset 15.
