@@ -119,6 +119,7 @@ namespace Flow.GreenScreen.Panels
 
             Window = new Window();
             Window.WindowStartupLocation = WindowStartupLocation.CenterScreen;
+            Window.Loaded += Window_Loaded;
 
             StackPanel stackPanel = new StackPanel();
             stackPanel.Children.Add(this);
