@@ -122,7 +122,7 @@ namespace Flow.GreenScreen.Renderer
                 int riSumaDiv2 = -radius * width;
                 for (Int32 uch = -radius; uch <= radius; uch++)
                 {
-                    aj = Math.Max(0, riSumaDiv2) + x;
+                    aj = Math.Min(heightMinus1 * width, Math.Max(0, riSumaDiv2)) + x;
                     aiSum += bitmap[aj];
 
                     riSumaDiv2 += width;
