@@ -53,6 +53,7 @@ namespace RenteLin.ImageCore
           }
           image = new BitmapImage();
           image.BeginInit();
+          image.CacheOption = BitmapCacheOption.OnLoad;
           image.StreamSource = imageStreamSource;
           image.EndInit();
           // Freezing lets the bitmap be handed to the UI thread from this background thread.
