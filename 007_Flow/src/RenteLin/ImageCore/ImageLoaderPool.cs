@@ -17,6 +17,8 @@ namespace RenteLin.ImageCore
 
     protected ImageLoader _currentImageLoader;
 
+    private readonly object _loaderLock = new object();
+
 
     public bool CancelOnNewLoad { get; set; }
 
@@ -36,13 +38,17 @@ namespace RenteLin.ImageCore
     /// </summary>
     public void LoadImage(string imagePath, bool renderWhenFinished)
     {
-      if (_currentImageLoader != null)
+      ImageLoader loader = new ImageLoader();
+      loader.ImageLoaded += loader_ImageLoaded;
+      lock (_loaderLock)
       {
-        _currentImageLoader.ImageLoaded -= loader_ImageLoaded;
+        if (_currentImageLoader != null)
+        {
+          _currentImageLoader.ImageLoaded -= loader_ImageLoaded;
+        }
+        _currentImageLoader = loader;
       }
-      _currentImageLoader = new ImageLoader();
-      _currentImageLoader.ImageLoaded += loader_ImageLoaded;
-      _currentImageLoader.LoadImage(imagePath, _loadingMutex, renderWhenFinished);
+      loader.LoadImage(imagePath, _loadingMutex, renderWhenFinished);
 
     }
 
