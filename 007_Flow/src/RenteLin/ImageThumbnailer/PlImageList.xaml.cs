@@ -64,7 +64,10 @@ namespace RenteLin.ImageThumbnailer
         {
           return;
         }
-        _selectedItem = value;
+        if (value == null)
+        {
+          _selectedItem = null;
+        }
 
 
         if (value != null)
@@ -104,7 +107,7 @@ namespace RenteLin.ImageThumbnailer
     }
 
     /// <summary>
-    /// Keeps a single selection across all inner ListBoxes: clears the ListBox last recorded,
+    /// Keeps a single selection across all inner ListBoxes: clears the ListBox last recorded when it is not the sender,
     /// records the new one and raises SelectionChanged with the old and new items.
     /// </summary>
     private void ListBox_PlSelectionChanged(object sender, PlSelectionChangedEventArgs e)
@@ -122,7 +125,10 @@ namespace RenteLin.ImageThumbnailer
       if (SelectedListBox != null)
       {
         removedItems.Add(SelectedItem);
-        SelectedListBox.SelectedItem = null;
+        if (SelectedListBox != sender)
+        {
+          SelectedListBox.SelectedItem = null;
+        }
       }
       if (sender is ListBox)
       {
