@@ -1,7 +1,10 @@
 using System;
 using System.IO;
+using System.Threading.Tasks;
 using Flow.Designer.Lib.Service;
 using Flow.Designer.Model.Project;
+using Flow.Tests.Lib;
+using Flow.Tests.Schema;
 using Xunit;
 
 namespace Flow.Tests.Designer
@@ -10,8 +13,14 @@ namespace Flow.Tests.Designer
     /// Printing a layout to an image file names the file from the settings' prefix and running
     /// number; an image item set to a subject image picks it by its image type label.
     /// </summary>
+    [Collection("Schema")]
     public class OutputNamingTests
     {
+        public OutputNamingTests()
+        {
+            WpfStandIns.Register();
+        }
+
         [Fact]
         public void ImageFilesArePrefixAndZeroPaddedNumber()
         {
@@ -19,6 +28,14 @@ namespace Flow.Tests.Designer
 
             Assert.Equal(Path.Combine("out", "Layout0007.jpg"), service.BuildOutputFilename("out", "Layout", 7, 4, ".jpg"));
             Assert.Equal(Path.Combine("out", "Layout12345.jpg"), service.BuildOutputFilename("out", "Layout", 12345, 4, ".jpg"));
+
+            // A file named after the subject that is already in the folder is written over.
+            service.FlowMasterDataContext = SchemaBed.Master;
+            string named = Path.Combine(TestFolders.NewFolder(), "Ann Lee.jpg");
+            File.WriteAllText(named, "");
+            Task<string> next = Task.Run(() => service.GetNextOutputFilename(Path.GetDirectoryName(named), "Ann Lee.jpg"));
+            Assert.True(next.Wait(10000));
+            Assert.Equal(named, next.Result);
         }
 
         [Fact]

@@ -162,6 +162,7 @@ namespace System.Windows.Controls { public class GroupBox : System.Windows.Contr
 namespace System.Windows.Interop { public abstract class HwndHost : System.Windows.FrameworkElement { } }
 namespace System.Windows.Controls.Primitives { public abstract class MenuBase : System.Windows.Controls.ItemsControl { } }
 namespace System.Windows.Controls { public class ContextMenu : System.Windows.Controls.Primitives.MenuBase { } }
+namespace System.Windows.Controls { public class PrintDialog { } }
 namespace System.Windows { public class Style : System.Windows.Threading.DispatcherObject { } }
 namespace System.Windows { public sealed class MessageBox { public static System.Windows.MessageBoxResult Show(string messageBoxText) { return default(System.Windows.MessageBoxResult); } } }
 namespace System.Windows { public enum MessageBoxResult { None=0, OK=1, Cancel=2, Yes=6, No=7 } }
