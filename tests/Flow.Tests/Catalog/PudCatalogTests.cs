@@ -1,5 +1,6 @@
 using System;
 using System.Data.SqlServerCe;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -40,8 +41,10 @@ namespace Flow.Tests.Catalog
 			WpfStandIns.Register();
 		}
 
-		[Fact]
-		public void ARefreshTakesUnitsAndOptionsFromThePudAndItsDate()
+		[Theory]
+		[InlineData("")]
+		[InlineData("de-DE")]
+		public void ARefreshTakesUnitsAndOptionsFromThePudAndItsDate(string culture)
 		{
 			FlowController fc = ControllerBed.Start();
 			FlowMasterDataContext fmdc = fc.ProjectController.FlowMasterDataContext;
@@ -68,7 +71,16 @@ namespace Flow.Tests.Catalog
 			using (FileServer server = new FileServer(folder))
 			{
 				PUDCatalogController pud = new PUDCatalogController(server.Root + name + "?v=2", new FlowCatalogController { FlowController = fc }) { forceUpdate = true };
-				typeof(PUDCatalogController).GetMethod("CatalogSync", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(pud, new object[] { null, null });
+				CultureInfo before = Thread.CurrentThread.CurrentCulture;
+				Thread.CurrentThread.CurrentCulture = new CultureInfo(culture);
+				try
+				{
+					typeof(PUDCatalogController).GetMethod("CatalogSync", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(pud, new object[] { null, null });
+				}
+				finally
+				{
+					Thread.CurrentThread.CurrentCulture = before;
+				}
 			}
 
 			NordaTiaCatalog saved = new FlowMasterDataContext(new SqlCeConnection("Data Source=" + SchemaBed.MasterPath), false).NordaTiaCatalogs.Single(c => c.Label == name);
