@@ -105,6 +105,7 @@ namespace Flow.Tests.Catalog
 			Assert.Single(lab.NordaTiaProductGroups, g => g.Label == "Digital Products (not fulfilled by lab)");
 			Assert.Equal(3, digital.NordaTiaProducts.Count);
 			Assert.Null(download.RetiredOn);
+			Assert.True(digital.NordaTiaProducts.Single(p => p.Label == "Missing Product").IsRetired);
 			Assert.Equal(new[] { "Pose 1" }, download.NordaTiaProductNodes.Select(n => n.ResourceURL));
 		}
 
