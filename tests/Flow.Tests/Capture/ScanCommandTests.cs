@@ -52,6 +52,12 @@ namespace Flow.Tests.Capture
 			Assert.Equal(new[] { false, false, false }, Scan(fc.ScanController, "abc"));
 			Assert.Equal(new[] { false, false, false, false, false }, Scan(fc.ScanController, ".xy.z"));
 			Assert.Same(jones, project.SubjectList.CurrentItem);
+
+			// An ID no subject has (and past Int16) is reported; a package scan outside capture ends.
+			Scan(fc.ScanController, ".sub.40000\r");
+			Assert.Same(jones, project.SubjectList.CurrentItem);
+			Scan(fc.ScanController, ".pkg.abc\r");
+			Assert.Equal(new[] { false, false, false }, Scan(fc.ScanController, "abc"));
 		}
 	}
 }
