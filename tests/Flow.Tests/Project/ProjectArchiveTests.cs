@@ -59,6 +59,11 @@ namespace Flow.Tests.Project
 			Assert.Equal(paf, exporter.LastExportedPath);
 			Assert.False(project.ExportInProgress);
 
+			// Resizing asked for while images stay out: there is no image folder to resize.
+			ProjectExporter dataOnly = new ProjectExporter(project, TestFolders.NewFolder(), master) { IncludeImages = false, ResizeImages = true };
+			dataOnly.ExportProjectWorker(null, null);
+			Assert.True(File.Exists(dataOnly.FinalPafFilePath));
+
 			// Delete: detached from the master database and its folder removed.
 			string projectDir = project.DirPath;
 			project.Disconnect();
