@@ -92,6 +92,11 @@ namespace Flow.Tests.Preferences
 			Assert.Matches("^No Data\\|[A-Z0-9]{8}$", jones);
 			Assert.Equal(smith, Rows(file, "SELECT FirstName, TicketCode FROM Subject WHERE LastName = 'SMITH'"));
 			Assert.Equal(new[] { "Database does not need to be repaired." }, Repair(file));
+
+			// A subject stored twice is kept once; BROWN, added after both, stays.
+			file = Database("UPDATE Subject SET SubjectGuid = (SELECT SubjectGuid FROM Subject WHERE LastName = 'SMITH') WHERE LastName = 'JONES'");
+			Assert.Equal(new[] { "Removed multiple duplicated subjects" }, Repair(file));
+			Assert.Equal(new[] { "BROWN", "JONES" }, Rows(file, "SELECT LastName FROM Subject ORDER BY LastName"));
 		}
 	}
 }
