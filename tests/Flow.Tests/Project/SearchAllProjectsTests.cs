@@ -1,8 +1,10 @@
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using Flow.Controller;
 using Flow.Schema.LinqModel.DataContext;
 using Flow.Tests.Controllers;
+using Flow.Tests.Lib;
 using Flow.Tests.Schema;
 using Flow.View.Project;
 using Xunit;
@@ -62,6 +64,26 @@ namespace Flow.Tests.Project
 			Assert.Equal(new[] { "Search South:Goldsmith,Cara,T300", "Search North:Smith,Anna,T100" }, Search(fc, "SMITH"));
 			Assert.Equal(new[] { "Search South:Brown,Dan,T400" }, Search(fc, "T400"));
 			Assert.Empty(Search(fc, "t40"));
+		}
+
+		// The blueprint manager's import: a row's subject code found in two projects gives both
+		// entries the row's package and shipping data, which the export then writes.
+		[Fact]
+		public void ImportedRowFillsEveryProjectTheCodeMatches()
+		{
+			AddSubject(SchemaBed.NewProject("Orders East"), "Lee", "Eva", "T500");
+			AddSubject(SchemaBed.NewProject("Orders West"), "Lee", "Eva", "T500");
+			FlowController fc = ControllerBed.Start();
+			string file = Path.Combine(TestFolders.NewFolder(), "orders.csv");
+			File.WriteAllLines(file, new[] {
+				"Order ID,Order Date,Customer Name,Ship First Name,Ship Last Name,Ship Address,Ship Address 2,Ship City,Ship State,Ship Zip,Ship Country,Subject Online Code,Ref IDS",
+				"7,1/2/2024,Eva Lee,Eva,Lee,1 Main St,,Springfield,IL,62701,US,T500,P1" });
+
+			BluePrintManagerPanel panel = new BluePrintManagerPanel { FlowController = fc };
+			panel.SelectedImportFilePath = file;
+			typeof(BluePrintManagerPanel).GetMethod("btnImportIQ_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(panel, new object[] { null, null });
+			Assert.Equal(new[] { "P1:Springfield", "P1:Springfield" }, fc.ProjectController.AllProjectsSearchResults
+				.Where(r => r.ProjectName.StartsWith("Orders ")).Select(r => r.PackageString + ":" + r.ShippingCity));
 		}
 	}
 }
