@@ -93,6 +93,11 @@ namespace Flow.Tests.GreenScreen
             {
                 Assert.InRange(softened.GetPixel(3, 4).A, 1, 254);
             }
+            // an image no taller than the radius
+            using (Bitmap strip = new DefocusCommand(2, 0).Apply(Row(Color.Red, Color.Red, Color.Red)))
+            {
+                Assert.Equal(255, strip.GetPixel(1, 0).A);
+            }
         }
 
         [Fact]
