@@ -23,10 +23,11 @@ namespace Flow.Tests.Schema
 		{
 			string path = Path.Combine(TestFolders.NewFolder(), "FlowMaster.sdf");
 			DbVersionManager.CopyNewInstallFlowMaster(path);
-			Guid version = Guid.NewGuid();
+			Guid version = Guid.NewGuid(), failing = Guid.NewGuid();
 			using (FlowMasterDataContext install = new FlowMasterDataContext(new SqlCeConnection("Data Source=" + FlowContext.FlowMasterInstallFilePath), false))
 			{
 				install.MasterDbVersions.InsertOnSubmit(new MasterDbVersion { DbVersionGuid = version, DbVersionNumber = "9.9", DbVersionDate = DateTime.Now, ChangeSet = "CREATE TABLE SyncProbe (ProbeID Int)--INSERT INTO SyncProbe (ProbeID) VALUES (1)" });
+				install.MasterDbVersions.InsertOnSubmit(new MasterDbVersion { DbVersionGuid = failing, DbVersionNumber = "9.9", DbVersionDate = DateTime.Now, ChangeSet = "INSERT INTO NoSuchTable (ProbeID) VALUES (1)" });
 				install.SubmitChanges();
 			}
 
@@ -37,6 +38,8 @@ namespace Flow.Tests.Schema
 
 				Assert.NotNull(local.MasterDbVersions.Single(v => v.DbVersionGuid == version).DbVersionInstallDate);
 				Assert.Equal(1, local.ExecuteQuery<int>("SELECT COUNT(*) FROM SyncProbe").Single());
+				// A version whose change fails is not recorded, so it is tried again.
+				Assert.Empty(local.MasterDbVersions.Where(v => v.DbVersionGuid == failing));
 			}
 		}
 
