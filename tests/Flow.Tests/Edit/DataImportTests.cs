@@ -47,13 +47,14 @@ namespace Flow.Tests.Edit
 				"Last Name,First Name,Student ID,Grade\r\n" +
 				"\"Smith, Jr.\",Anna,007,5\r\n" +
 				"Jones,Ben,012,3\r\n" +
-				",,,\r\n");
+				",,,\r\n" +
+				"Brown,Cara,020\r\n");
 
 			Dictionary<string, Subject> subjects = ImportFile("Csv Import", file);
 
-			// Quoted commas stay in the value, a blank line is no subject, and zero-padded ids
-			// keep their zeros.
-			Assert.Equal(new[] { "007", "012" }, subjects.Keys.OrderBy(k => k).ToArray());
+			// Quoted commas stay in the value, a blank line is no subject, zero-padded ids keep
+			// their zeros, and a row short of a field still loads.
+			Assert.Equal(new[] { "007", "012", "020" }, subjects.Keys.OrderBy(k => k).ToArray());
 			Assert.Equal("Smith, Jr.", subjects["007"].SubjectData["Last Name"].Value.ToString());
 			Assert.Equal("3", subjects["012"].SubjectData["Grade"].Value.ToString());
 		}
@@ -69,12 +70,18 @@ namespace Flow.Tests.Edit
 				new object[] { "Last Name", "First Name", "Student ID", "Grade" },
 				new object[] { "Smith", "Anna", 1001d, 5d },
 				new object[] { "Jones", "Ben", 1002d, 3d },
+				null,
+				new object[] { "Brown", null, 1003d, 4d },
 			};
 			for (int r = 0; r < rows.Length; r++)
 			{
+				if (rows[r] == null)
+					continue;
 				IRow row = sheet.CreateRow(r);
 				for (int c = 0; c < rows[r].Length; c++)
 				{
+					if (rows[r][c] == null)
+						continue;
 					if (rows[r][c] is string)
 						row.CreateCell(c).SetCellValue((string)rows[r][c]);
 					else
@@ -89,9 +96,13 @@ namespace Flow.Tests.Edit
 
 			Dictionary<string, Subject> subjects = ImportFile("Xls Import", file);
 
-			Assert.Equal(new[] { "1001", "1002" }, subjects.Keys.OrderBy(k => k).ToArray());
+			// An empty row and a missing cell shift no value into another column, and the empty
+			// first name is saved as the default.
+			Assert.Equal(new[] { "1001", "1002", "1003" }, subjects.Keys.OrderBy(k => k).ToArray());
 			Assert.Equal("Anna", subjects["1001"].SubjectData["First Name"].Value.ToString());
 			Assert.Equal("3", subjects["1002"].SubjectData["Grade"].Value.ToString());
+			Assert.Equal("4", subjects["1003"].SubjectData["Grade"].Value.ToString());
+			Assert.Equal("NoData", subjects["1003"].SubjectData["First Name"].Value.ToString());
 		}
 	}
 }
