@@ -552,7 +552,7 @@ namespace Flow.Controller.Catalog
                 List<FlowCatalogOption> fco = new List<FlowCatalogOption>();
                 foreach (var fo in _flowCatalogController.FlowController.ProjectController.FlowMasterDataContext.FlowCatalogOptions)
                 {
-                    if (iqco.Any(oooo => oooo.NordaTiaCatalogOptionID == fo.NordaTiaCatalogOptionID))
+                    if (iqco.Any(option => option.NordaTiaCatalogOptionID == fo.NordaTiaCatalogOptionID))
                         fco.Add(fo);
                 }
                 _flowCatalogController.FlowController.ProjectController.FlowMasterDataContext.FlowCatalogOptions.DeleteAllOnSubmit(fco);
@@ -608,10 +608,10 @@ namespace Flow.Controller.Catalog
                         {
                             thispg = new NordaTiaProductGroup();
                             thispg.Label = f.Name + " - " + subFilter.Name;
-                            int ppkk = 0;
+                            int primaryKey = 0;
                             // A non-numeric sub-filter ID leaves PrimaryKey at its default.
-                            if (Int32.TryParse(subFilter.ID, out ppkk))
-                                thispg.PrimaryKey = ppkk;
+                            if (Int32.TryParse(subFilter.ID, out primaryKey))
+                                thispg.PrimaryKey = primaryKey;
                             thispg.ResourceURL = subFilter.ID;
                             thispg.NordaTiaCatalog = flowLabCatalog;
                             thispg.NordaTiaCatalogID = flowLabCatalog.NordaTiaCatalogID;
@@ -624,9 +624,9 @@ namespace Flow.Controller.Catalog
                         else
                         {
                             thispg.Label = f.Name + " - " + subFilter.Name;
-                            int ppkk = 0;
-                            if (Int32.TryParse(subFilter.ID, out ppkk))
-                                thispg.PrimaryKey = ppkk;
+                            int primaryKey = 0;
+                            if (Int32.TryParse(subFilter.ID, out primaryKey))
+                                thispg.PrimaryKey = primaryKey;
                             thispg.ResourceURL = subFilter.ID;
                             _flowCatalogController.FlowController.ProjectController.FlowMasterDataContext.SubmitChanges();
                         }

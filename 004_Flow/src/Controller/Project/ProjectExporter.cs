@@ -644,14 +644,14 @@ namespace Flow.Controller.Project
                             {
                                 sdfFileExist = true;
                                 string sdfFilePath = Path.Combine(tempImageCheckPath, entry.Name);
-                                string bob = entry.Name;
+                                string entryName = entry.Name;
                                 byte[] buffer = new byte[4096];
                                 // Entries are read through zfs, which carries the password found
                                 // above, while zf is used only to list them.
                                 System.IO.Stream zipStream = zfs.GetInputStream(entry);
 
                                 // Manually establish the path for the directory entries
-                                string dirName = Path.Combine(tempImageCheckPath, bob);
+                                string dirName = Path.Combine(tempImageCheckPath, entryName);
                                 string fileName;
                                 fileName = Path.GetDirectoryName(dirName);
                                 if (fileName.Length > 0)

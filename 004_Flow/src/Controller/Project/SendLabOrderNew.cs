@@ -137,17 +137,17 @@ namespace Flow.Controller.Project
 
             //Sorting Functionality for lab order process
 
-            var co1 = OrderSubjects.OrderBy(s => true);
+            var orderedSubjects = OrderSubjects.OrderBy(s => true);
             if (!String.IsNullOrEmpty(SortField1) && SortField1 != "[None]")
             {
-                co1 = co1.ThenBy(s => s.SubjectData[SortField1].ComparisonValue);
+                orderedSubjects = orderedSubjects.ThenBy(s => s.SubjectData[SortField1].ComparisonValue);
                 if (!String.IsNullOrEmpty(SortField2) && SortField2 != "[None]")
                 {
-                    co1 = co1.ThenBy(s => s.SubjectData[SortField2].ComparisonValue);
+                    orderedSubjects = orderedSubjects.ThenBy(s => s.SubjectData[SortField2].ComparisonValue);
                 }
             }
-            co1 = co1.ThenBy(s => s.SubjectData["Last Name"].ComparisonValue).ThenBy(s => s.SubjectData["First Name"].ComparisonValue);
-            OrderSubjects = co1.ToList();
+            orderedSubjects = orderedSubjects.ThenBy(s => s.SubjectData["Last Name"].ComparisonValue).ThenBy(s => s.SubjectData["First Name"].ComparisonValue);
+            OrderSubjects = orderedSubjects.ToList();
 
             logger.Info("Get list of images for this order");
             int totalSteps = CurrentOrderPackages.Count;
@@ -180,11 +180,11 @@ namespace Flow.Controller.Project
                 {
                     if (op.Units != null && op.Units.Length > 1)
                     {
-                        foreach (string xxon in op.Units.Split(';'))
+                        foreach (string unit in op.Units.Split(';'))
                         {
-                            string map = xxon.Split(new string[] { ",-," }, StringSplitOptions.None)[0].Trim();
-                            string q = (xxon.Split(new string[] { ",-," }, StringSplitOptions.None)[1]);
-                            string img1 = xxon.Split(new string[] { ",-," }, StringSplitOptions.None)[2];
+                            string map = unit.Split(new string[] { ",-," }, StringSplitOptions.None)[0].Trim();
+                            string q = (unit.Split(new string[] { ",-," }, StringSplitOptions.None)[1]);
+                            string img1 = unit.Split(new string[] { ",-," }, StringSplitOptions.None)[2];
                             SubjectImage SubjectImage = op.SubjectImage;
 
                             if (img1.Length > 0 && SubjectImage.ImageFileName != img1 && op.SubjectImage.Subject.SubjectImages.Any(sim => sim.ImageFileName == img1))
@@ -550,15 +550,15 @@ namespace Flow.Controller.Project
                     {
                         foreach (OrderOptionSelected I in OrderOptionList)
                         {
-                            JsonObject tempjo = new JsonObject();
+                            JsonObject optionSelectionJson = new JsonObject();
 
                             XmlElement OrderOptionSelection_element = xmlx.CreateElement("OrderOptionSelection");
                             OrderOptionSelections.AppendChild(OrderOptionSelection_element);
 
                             if (isSydevex)
                             {
-                                tempjo.Add("optionGroupID", I.OptionGroupLabel);
-                                tempjo.Add("optionID", I.OptionLabel);
+                                optionSelectionJson.Add("optionGroupID", I.OptionGroupLabel);
+                                optionSelectionJson.Add("optionID", I.OptionLabel);
 
                                 XmlElement OptionGroupRef_element = xmlx.CreateElement("optionGroupID");
                                 OptionGroupRef_element.InnerText = I.OptionGroupLabel;
@@ -570,7 +570,7 @@ namespace Flow.Controller.Project
                             }
 
 
-                            ja.Add(tempjo);
+                            ja.Add(optionSelectionJson);
                         }
                     }
                     rootOrder.Add("orderOptionSelections", ja);
@@ -2213,11 +2213,11 @@ namespace Flow.Controller.Project
                 {
                     if (op.Units != null && op.Units.Length > 1)
                     {
-                        foreach (string xxon in op.Units.Split(';'))
+                        foreach (string unit in op.Units.Split(';'))
                         {
-                            string map = xxon.Split(new string[] { ",-," }, StringSplitOptions.None)[0].Trim();
-                            string q = (xxon.Split(new string[] { ",-," }, StringSplitOptions.None)[1]);
-                            string img1 = xxon.Split(new string[] { ",-," }, StringSplitOptions.None)[2];
+                            string map = unit.Split(new string[] { ",-," }, StringSplitOptions.None)[0].Trim();
+                            string q = (unit.Split(new string[] { ",-," }, StringSplitOptions.None)[1]);
+                            string img1 = unit.Split(new string[] { ",-," }, StringSplitOptions.None)[2];
 
                             SubjectImage SubjectImage = op.SubjectImage;
 

@@ -222,9 +222,9 @@ namespace Flow.Controller.Project
                                 int.TryParse(((JsonObject)((JsonArray)existingps["categories"])[0])["id"].ToString(), out eventCatId);
                             }
 
-                            var asdf = new JsonWriter();
-                            existingPSJson.Write(asdf);                           
-                            var psJsonStringLog = asdf.ToString().Replace("\\/", "/");
+                            var existingPSJsonWriter = new JsonWriter();
+                            existingPSJson.Write(existingPSJsonWriter);                           
+                            var psJsonStringLog = existingPSJsonWriter.ToString().Replace("\\/", "/");
 
                             // The fetched price sheet is dumped to the temp directory purely as a
                             // record. "\/" is unescaped so URLs stay readable.
@@ -256,9 +256,9 @@ namespace Flow.Controller.Project
                     if (tempMarketingCampaignNumber != null)
                         myExistingGalleryMarketingCampaignID = tempMarketingCampaignNumber;
 
-                    var asdf = new JsonWriter();
-                    existingGalleryJson.Write(asdf);
-                    var pstrLog = asdf.ToString().Replace("\\/", "/");
+                    var existingGalleryJsonWriter = new JsonWriter();
+                    existingGalleryJson.Write(existingGalleryJsonWriter);
+                    var pstrLog = existingGalleryJsonWriter.ToString().Replace("\\/", "/");
 
                     File.WriteAllText(Path.Combine(Flow.Lib.FlowContext.FlowTempDirPath, _projectGallery.EventID + "_existingGallery.txt"),pstrLog);
                     
@@ -419,9 +419,9 @@ namespace Flow.Controller.Project
                 gallerypricesheet = existingPSJson;
             }
 
-            var wtf = new JsonWriter();
-            gallerypricesheet.Write(wtf);
-            var psJsonString = wtf.ToString().Replace("\\/", "/");
+            var psJsonWriter = new JsonWriter();
+            gallerypricesheet.Write(psJsonWriter);
+            var psJsonString = psJsonWriter.ToString().Replace("\\/", "/");
             File.WriteAllText(
                 Path.Combine(Flow.Lib.FlowContext.FlowTempDirPath,
                     _projectGallery.EventID + "_galleryPricesheetPost.txt"), psJsonString);
@@ -576,9 +576,9 @@ namespace Flow.Controller.Project
                 existingGalleryJson
             );
 
-            var wtf1 = new JsonWriter();
-            gallery.Write(wtf1);
-            var galJsonString = wtf1.ToString().Replace("\\/", "/");
+            var galleryJsonWriter = new JsonWriter();
+            gallery.Write(galleryJsonWriter);
+            var galJsonString = galleryJsonWriter.ToString().Replace("\\/", "/");
             File.WriteAllText(
                 Path.Combine(Flow.Lib.FlowContext.FlowTempDirPath, _projectGallery.EventID + "_GalleryPost.txt"),
                 galJsonString);
@@ -918,15 +918,15 @@ namespace Flow.Controller.Project
                                                         File.Delete(newlyCreatedImage);
 
                                                 logger.Info("adding instructions for this upload");
-                                                var iqaci = new ImageUploadItem();
-                                                iqaci.ImageName = nFrom;
-                                                iqaci.Url = uploadUrl;
-                                                iqaci.Username = NordaTiaUser;
-                                                iqaci.Password = NordaTiaPass;
-                                                iqaci.Method = "PUT";
-                                                iqaci.HttpHeaders.Add(new ImageUploadHeader("x-iq-etag-orig", originalMd5Hash));
-                                                iqaci.HttpHeaders.Add(new ImageUploadHeader("x-iq-user", NordaTiaUser));
-                                                uploadFileDef.images.Add(iqaci);
+                                                var uploadItem = new ImageUploadItem();
+                                                uploadItem.ImageName = nFrom;
+                                                uploadItem.Url = uploadUrl;
+                                                uploadItem.Username = NordaTiaUser;
+                                                uploadItem.Password = NordaTiaPass;
+                                                uploadItem.Method = "PUT";
+                                                uploadItem.HttpHeaders.Add(new ImageUploadHeader("x-iq-etag-orig", originalMd5Hash));
+                                                uploadItem.HttpHeaders.Add(new ImageUploadHeader("x-iq-user", NordaTiaUser));
+                                                uploadFileDef.images.Add(uploadItem);
 
                                                 logger.Info("writting temp upload file to disk");
                                                 uploadJob.ImageCount = uploadFileDef.images.Count();
@@ -1374,9 +1374,9 @@ namespace Flow.Controller.Project
             logger.Info("image upload response text: " + responseText);
             sr.Close();
             imageFromPath.Dispose();
-            var wtf = response.StatusCode;
+            var statusCode = response.StatusCode;
             response.Close();
-            return wtf;
+            return statusCode;
 
 
         }
@@ -1463,10 +1463,10 @@ namespace Flow.Controller.Project
                 StreamReader sr = new StreamReader(response.GetResponseStream());
                 sr.ReadToEnd();
                 sr.Close();
-                var wtf = response.StatusCode;
+                var statusCode = response.StatusCode;
                 response.Close();
                 imageFromPath.Dispose();
-                return wtf;
+                return statusCode;
             }
         }
 
@@ -2158,9 +2158,9 @@ namespace Flow.Controller.Project
 
                 return HttpStatusCode.Unauthorized;
             }
-            var wtf = response.StatusCode;
+            var statusCode = response.StatusCode;
             response.Close();
-            return wtf;
+            return statusCode;
         }
 
         /// <summary>
@@ -2192,9 +2192,9 @@ namespace Flow.Controller.Project
 
                 return HttpStatusCode.Unauthorized;
             }
-            var wtf = response.StatusCode;
+            var statusCode = response.StatusCode;
             response.Close();
-            return wtf;
+            return statusCode;
         }
 
         /// <summary>

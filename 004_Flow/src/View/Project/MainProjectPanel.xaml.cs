@@ -451,8 +451,8 @@ namespace Flow.View.Project {
             // here; the catch leaves no URL to ping, and the general check alone decides.
             try {
                 url = FlowController.ProjectController.FlowMasterDataContext.PreferenceManager.Application.PingTestURL;
-            } catch (Exception xxx) {
-                logger.Error($"Cant get pingTestURL: {xxx.StackTrace}");
+            } catch (Exception ex) {
+                logger.Error($"Cant get pingTestURL: {ex.StackTrace}");
             }
 
             // The version is recorded only when the machine is online, either by the general
