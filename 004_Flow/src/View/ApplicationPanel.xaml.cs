@@ -232,71 +232,52 @@ namespace Flow.View
 
         public CaptureDockPanel ShowCaptureDockPanel()
         {
-            CaptureDockPanel DockPanel = SubPanelManager.ShowPanel<CaptureDockPanel>(uxCapture);
-
-            return DockPanel;
+            return SubPanelManager.ShowPanel<CaptureDockPanel>(uxCapture);
         }
 
         public EditDockPanel ShowEditDockPanel()
         {
-            EditDockPanel DockPanel = (EditDockPanel)SubPanelManager.ShowPanel<EditDockPanel>(uxEdit);
-
-            return DockPanel;
+            return SubPanelManager.ShowPanel<EditDockPanel>(uxEdit);
         }
 
         public DataImportPanel ShowDataImportPanel()
         {
-            DataImportPanel p = (DataImportPanel)SubPanelManager.ShowPanel<DataImportPanel>(uxEdit);
-
-            return p;
+            return SubPanelManager.ShowPanel<DataImportPanel>(uxEdit);
         }
 
         public ImageAdjustmentsPanel ShowImageAdjustmentsPanel()
         {
-            ImageAdjustmentsPanel DockPanel = (ImageAdjustmentsPanel)SubPanelManager.ShowPanel<ImageAdjustmentsPanel>(uxEdit);
-
-            return DockPanel;
+            return SubPanelManager.ShowPanel<ImageAdjustmentsPanel>(uxEdit);
         }
 
         public LayoutPanel ShowLayoutPanel()
         {
-            LayoutPanel DockPanel = (LayoutPanel)SubPanelManager.ShowPanel<LayoutPanel>(uxLayout);
-
-            return DockPanel;
+            return SubPanelManager.ShowPanel<LayoutPanel>(uxLayout);
         }
 
         public CatalogDockPanel ShowFlowCatalogEditor()
         {
-            CatalogDockPanel CatalogDockPanel = (CatalogDockPanel)SubPanelManager.ShowPanel<CatalogDockPanel>(uxCatalog);
-
-            return CatalogDockPanel;
+            return SubPanelManager.ShowPanel<CatalogDockPanel>(uxCatalog);
         }
 
         public ReportsDockPanel ShowReports()
         {
-            ReportsDockPanel CatalogDockPanel = (ReportsDockPanel)SubPanelManager.ShowPanel<ReportsDockPanel>(uxReports);
-
-            return CatalogDockPanel;
+            return SubPanelManager.ShowPanel<ReportsDockPanel>(uxReports);
         }
         
         public NordaTiaCatalogPanel ShowNordaTiaCatalogPanel()
         {
-            NordaTiaCatalogPanel p = (NordaTiaCatalogPanel)SubPanelManager.ShowPanel<NordaTiaCatalogPanel>(uxCatalog);
-
-            return p;
+            return SubPanelManager.ShowPanel<NordaTiaCatalogPanel>(uxCatalog);
         }
 
         public ProductPackageEditor ShowProductPackageEditor()
         {
-            ProductPackageEditor editor = (ProductPackageEditor)SubPanelManager.ShowPanel<ProductPackageEditor>(uxCatalog);
-
-            return editor;
+            return SubPanelManager.ShowPanel<ProductPackageEditor>(uxCatalog);
         }
 
         public PreferenceSectionsPanel ShowPreferencesPanel()
         {
-            PreferenceSectionsPanel preferencePanel = (PreferenceSectionsPanel)SubPanelManager.ShowPanel<PreferenceSectionsPanel>(uxPreferences);
-            return preferencePanel;
+            return SubPanelManager.ShowPanel<PreferenceSectionsPanel>(uxPreferences);
         }
 
         public void ShowNotification(NotificationProgressInfo info)
