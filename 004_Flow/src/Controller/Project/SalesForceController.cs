@@ -10,16 +10,6 @@ namespace Flow.Controller.Project
 {
     class SalesForceController : object
     {
-        [Flags]
-        public enum SecurityProtocolType2
-        {
-            /// <summary>
-            /// Same numeric value as SecurityProtocolType.Tls12, so the cast in Login gives the
-            /// real TLS 1.2 flag.
-            /// </summary>
-            Tls12 = 0xc00,
-            Tls11 = 0x300
-        }
         public SalesForceController()
         {
 
@@ -143,10 +133,8 @@ namespace Flow.Controller.Project
         public clsSalesforceLoginResponse Login(string URL, string Key, string secret, string userName, string password, string accessToken)
         {
             // Sets the process-wide protocol list, so it affects every later HttpWebRequest,
-            // including the GetJobInfo calls made after login. The values are cast from
-            // SecurityProtocolType2 because the SecurityProtocolType enum on this framework target
-            // may not name TLS 1.1 or 1.2.
-            ServicePointManager.SecurityProtocol = (SecurityProtocolType)SecurityProtocolType2.Tls11 | (SecurityProtocolType)SecurityProtocolType2.Tls12;
+            // including the GetJobInfo calls made after login.
+            ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
             // Build the login request data
             StringBuilder sb = new StringBuilder();
             sb.AppendFormat("grant_type=password&client_id={0}&client_secret={1}&username={2}&password={3}",
