@@ -465,7 +465,7 @@ namespace Flow.Schema.LinqModel.DataContext
 			this.FieldDataTypeID = subjectField.FieldDataTypeID;
 			this.FieldDataSize = subjectField.FieldDataSize;
 			// Data type ID 1 always gets a size of 256, whatever the source field says.
-			if (this.FieldDataTypeID == 1)
+			if (this.FieldDataTypeID == FieldDataType.FIELD_DATA_TYPE_STRING)
 			{
 				this.FieldDataSize = 256;
 			}

@@ -1679,7 +1679,7 @@ namespace Flow.Controller.Project
                 logger.Info("getMetaDataSYDEVEX - C - " + psf.ProjectSubjectFieldDesc);
                 JsonObject fieldx = new JsonObject();
                 fieldx.Add("field", psf.ProjectSubjectFieldDesc.ToLower().Replace(" ", ""));
-                if (psf.FieldDataTypeID == 1 && psf.FieldDataSize > 0)
+                if (psf.FieldDataTypeID == FieldDataType.FIELD_DATA_TYPE_STRING && psf.FieldDataSize > 0)
                 {
 
                     if (psf.FieldDataSize < 4000)
@@ -1958,7 +1958,7 @@ namespace Flow.Controller.Project
             {
                 JsonObject fieldx = new JsonObject();
                 fieldx.Add("field", psf.ProjectSubjectFieldDesc.ToLower().Replace(" ", ""));
-                if (psf.FieldDataTypeID == 1 && psf.FieldDataSize > 0)
+                if (psf.FieldDataTypeID == FieldDataType.FIELD_DATA_TYPE_STRING && psf.FieldDataSize > 0)
                 {
 
                     if (psf.FieldDataSize < 4000)

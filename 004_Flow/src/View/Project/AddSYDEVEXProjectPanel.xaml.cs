@@ -151,7 +151,7 @@ namespace Flow.View.Project
                     // them, so "First Name" becomes "FirstName".
                     nsubField.SubjectFieldDesc = item.Key.Replace(" ", "");
                     nsubField.SubjectFieldDisplayName = item.Key;
-                    nsubField.FieldDataTypeID = 1;
+                    nsubField.FieldDataTypeID = FieldDataType.FIELD_DATA_TYPE_STRING;
                     nsubField.FieldDataSize = 512;
                     nsubField.IsProminentField = true;
                     nsubField.IsSearchableField = true;

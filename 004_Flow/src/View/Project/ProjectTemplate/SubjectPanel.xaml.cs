@@ -52,10 +52,10 @@ namespace Flow.View.Project.ProjectTemplate
 			_currentSubjectField.FieldDataTypeID = (int)cmbFieldType.SelectedValue;
 			// Type ID 1 is given size 256 and type ID 2 size 4; other types keep whatever size
 			// they had.
-			if(_currentSubjectField.FieldDataTypeID == 1){
+			if(_currentSubjectField.FieldDataTypeID == FieldDataType.FIELD_DATA_TYPE_STRING){
 				_currentSubjectField.FieldDataSize = 256;
 			}
-			if (_currentSubjectField.FieldDataTypeID == 2)
+			if (_currentSubjectField.FieldDataTypeID == FieldDataType.FIELD_DATA_TYPE_INTEGER)
 			{
 				_currentSubjectField.FieldDataSize = 4;
 			}
