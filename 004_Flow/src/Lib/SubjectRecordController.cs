@@ -7,6 +7,7 @@ using Flow.Controls.View.RecordDisplay;
 using Flow.Schema.LinqModel.DataContext;
 using System.Windows.Forms.VisualStyles;
 using System.Windows;
+using Flow.Controller;
 using Flow.Controller.Project;
 using Flow.View.Capture;
 using Flow.View.Dialogs;
@@ -676,13 +677,13 @@ namespace Flow.Lib
                 return;
             }
 
-            if (CurrentFlowProject.GetEventTriggerSetting(6))
+            if (CurrentFlowProject.GetEventTriggerSetting(FlowEventTriggers.TriggerType.OnScanSubjectId))
             {
                 HotfolderAutoAssignRequested(this, new Flow.Lib.Helpers.EventArgs<Subject>(null));
             }
 
 
-            if (CurrentFlowProject.GetEventTriggerSetting(7)
+            if (CurrentFlowProject.GetEventTriggerSetting(FlowEventTriggers.TriggerType.OnSearchSubjectId)
                 && ProjectController.FlowController.CaptureController != null)
             {
                 ProjectController.FlowController.CaptureController.DisplayOrderEntry();
