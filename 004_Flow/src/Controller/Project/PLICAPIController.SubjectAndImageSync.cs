@@ -1012,9 +1012,7 @@ namespace Flow.Controller.Project
 
       JavaScriptSerializer js = new JavaScriptSerializer();
       js.MaxJsonLength = Int32.MaxValue;
-      var returnResult = js.Deserialize<GetProjectResults>(text);
-
-      return returnResult;
+      return js.Deserialize<GetProjectResults>(text);
     }
 
     /// <summary>

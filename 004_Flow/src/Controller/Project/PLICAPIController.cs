@@ -81,9 +81,7 @@ namespace Flow.Controller.Project
       JavaScriptSerializer js = new JavaScriptSerializer();
       // Raised to Int32.MaxValue because the default serializer limit rejects large project lists.
       js.MaxJsonLength = Int32.MaxValue;
-      var returnResult = js.Deserialize<SYDEVEXProjects>(text);
-
-      return returnResult;
+      return js.Deserialize<SYDEVEXProjects>(text);
     }
 
     public void Login()
@@ -132,9 +130,7 @@ namespace Flow.Controller.Project
 
       JavaScriptSerializer js = new JavaScriptSerializer();
       js.MaxJsonLength = Int32.MaxValue;
-      var returnResult = js.Deserialize<SubOrgs>(text);
-
-      return returnResult;
+      return js.Deserialize<SubOrgs>(text);
     }
   }
 }

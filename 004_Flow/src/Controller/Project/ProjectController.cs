@@ -98,8 +98,7 @@ namespace Flow.Controller.Project
         {
             get
             {
-                List<string> temp = new List<string>() { "pickup", "school", "home" };
-                return temp;
+                return new List<string>() { "pickup", "school", "home" };
             }
         }
         
