@@ -334,12 +334,12 @@ namespace Flow.Schema.LinqModel.DataContext
                        )
                      );
                 }
-                catch (Exception dfge)
+                catch (Exception ex)
                 {
-                    logger.ErrorException("Error in Merge Flow Catalog", dfge);
+                    logger.ErrorException("Error in Merge Flow Catalog", ex);
                     if (!this.DataOnlyMerge)
                     {
-                        throw dfge;
+                        throw ex;
                     }
                 }
                 #endregion
@@ -550,12 +550,12 @@ namespace Flow.Schema.LinqModel.DataContext
                           )
                         );
                 }
-                catch (Exception dfg)
+                catch (Exception ex)
                 {
-                    logger.ErrorException("Error in Merge Galleries", dfg);
+                    logger.ErrorException("Error in Merge Galleries", ex);
                     if (!this.DataOnlyMerge)
                     {
-                        throw dfg;
+                        throw ex;
                     }
                 }
                 // The first pass drops orders the copy deleted before any subject data is merged
@@ -593,10 +593,10 @@ namespace Flow.Schema.LinqModel.DataContext
                         }
                     }
                 }
-                catch (Exception sdf)
+                catch (Exception ex)
                 {
-                    logger.ErrorException("Error in Renaming files", sdf);
-                    throw sdf;
+                    logger.ErrorException("Error in Renaming files", ex);
+                    throw ex;
                 }
 
 
@@ -613,10 +613,10 @@ namespace Flow.Schema.LinqModel.DataContext
                     }
 
                 }
-                catch (Exception ss)
+                catch (Exception ex)
                 {
-                    logger.ErrorException("Error in Merge Group Images", ss);
-                    throw ss;
+                    logger.ErrorException("Error in Merge Group Images", ex);
+                    throw ex;
                 }
 
                 #region Group Images
@@ -629,10 +629,10 @@ namespace Flow.Schema.LinqModel.DataContext
                     }
 
                 }
-                catch (Exception ss)
+                catch (Exception ex)
                 {
-                    logger.ErrorException("Error in Merge Group Images", ss);
-                    throw ss;
+                    logger.ErrorException("Error in Merge Group Images", ex);
+                    throw ex;
                 }
                 #endregion
 
@@ -666,10 +666,10 @@ namespace Flow.Schema.LinqModel.DataContext
                     }
                     RootProject.FlowProjectDataContext.SubmitChanges();
                 }
-                catch (Exception ss)
+                catch (Exception ex)
                 {
-                    logger.ErrorException("Error in Merge Dig Delivs", ss);
-                    throw ss;
+                    logger.ErrorException("Error in Merge Dig Delivs", ex);
+                    throw ex;
                 }
                 #endregion
 
@@ -685,10 +685,10 @@ namespace Flow.Schema.LinqModel.DataContext
                         RootProject.FlowProjectDataContext.InitSubjectList();
                         logger.Debug("Merging Subjects - Done with Init Subject List");
                     }
-                    catch (Exception fff)
+                    catch (Exception ex)
                     {
-                        logger.Error("Merge in init subject list\n" + fff.Message);
-                        throw fff;
+                        logger.Error("Merge in init subject list\n" + ex.Message);
+                        throw ex;
                     }
                     foreach (Subject subject in MergeProject.SubjectListMerge)
                     {
@@ -747,25 +747,25 @@ namespace Flow.Schema.LinqModel.DataContext
                                 ProgressInfo++;
                                 bb = false;
                             }
-                            catch (Exception rf)
+                            catch (Exception ex)
                             {
-                                logger.Info("IGNORING ERROR, TRYING AGAIN: " + rf.Message);
+                                logger.Info("IGNORING ERROR, TRYING AGAIN: " + ex.Message);
                                 System.Threading.Thread.Sleep(500);
                                 tryTimes++;
                                 if (tryTimes > 5)
                                 {
                                     logger.Error("BAD ERROR, Could not merge subject");
-                                    throw rf;
+                                    throw ex;
                                 }
                             }
                         }
                     }
                     RootProject.FlowProjectDataContext.SubmitChanges();
                 }
-                catch (Exception sdfggdh)
+                catch (Exception ex)
                 {
-                    logger.ErrorException("Error in Merge Subjects", sdfggdh);
-                    throw sdfggdh;
+                    logger.ErrorException("Error in Merge Subjects", ex);
+                    throw ex;
                 }
                 #region Group Stuff
                 if (MergeProject.FlowProjectDataContext.Groups.Any())
@@ -912,10 +912,10 @@ namespace Flow.Schema.LinqModel.DataContext
                         }
                     }
                 }
-                catch (Exception vxskl)
+                catch (Exception ex)
                 {
-                    logger.ErrorException("Error in Merge Sync Deleted Images", vxskl);
-                    throw vxskl;
+                    logger.ErrorException("Error in Merge Sync Deleted Images", ex);
+                    throw ex;
                 }
 
                 //Deleted Subject
@@ -971,20 +971,20 @@ namespace Flow.Schema.LinqModel.DataContext
                         }
                     }
                 }
-                catch (Exception sdfg)
+                catch (Exception ex)
                 {
-                    logger.ErrorException("Error in Merge Sync Deleted Sbuject", sdfg);
-                    throw sdfg;
+                    logger.ErrorException("Error in Merge Sync Deleted Sbuject", ex);
+                    throw ex;
                 }
                 #endregion
 
 
 
             }
-            catch (Exception sfsdf)
+            catch (Exception ex)
             {
-                logger.Error("Error in Merge for {0} \n {1}", RootProject.FlowProjectName, sfsdf.Message);
-                throw sfsdf;
+                logger.Error("Error in Merge for {0} \n {1}", RootProject.FlowProjectName, ex.Message);
+                throw ex;
             }
             logger.Info("Begin Merge for {0}", RootProject.FlowProjectName);
         }
@@ -1023,10 +1023,10 @@ namespace Flow.Schema.LinqModel.DataContext
                     }
                 }
             }
-            catch (Exception vxskl)
+            catch (Exception ex)
             {
-                logger.ErrorException("Error in Merge Sync Deleted Pacakges", vxskl);
-                throw vxskl;
+                logger.ErrorException("Error in Merge Sync Deleted Pacakges", ex);
+                throw ex;
             }
 
 
@@ -1087,10 +1087,10 @@ namespace Flow.Schema.LinqModel.DataContext
 
                 }
             }
-            catch (Exception vxskl)
+            catch (Exception ex)
             {
-                logger.ErrorException("Error in Merge Sync Deleted Order Options", vxskl);
-                throw vxskl;
+                logger.ErrorException("Error in Merge Sync Deleted Order Options", ex);
+                throw ex;
             }
         }
 
