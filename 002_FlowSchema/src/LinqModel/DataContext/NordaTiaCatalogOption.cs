@@ -417,7 +417,7 @@ namespace Flow.Schema.LinqModel.DataContext
                         if (m.Groups[1].Value == CustomerID)
                         {
                             match = true;
-                            str = ((string)str.Split('[')[0]);
+                            str = str.Split('[')[0];
                         }
                     }
                 }
