@@ -1345,8 +1345,7 @@ namespace Flow.Designer.Model
 
                     if (UseOrderedImage && OrderedSubjectImage != null)
                     {
-                        var crop = OrderedSubjectImage.GetCrop();
-                        return crop;
+                        return OrderedSubjectImage.GetCrop();
                     }
 
                     var si = SubjectImage;

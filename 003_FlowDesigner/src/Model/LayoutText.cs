@@ -392,8 +392,7 @@ namespace Flow.Designer.Model
         public override ILayoutItem Copy()
         {
             var xmlstring = ObjectSerializer.ToXmlString(this);
-            var layoutText = ObjectSerializer.FromXmlString<LayoutText>(xmlstring);
-            return layoutText;
+            return ObjectSerializer.FromXmlString<LayoutText>(xmlstring);
         }
     }
 }

@@ -19,8 +19,7 @@ namespace Flow.Lib
 		#region Factories
 		public static FlowImageCollection<T> GetFlowImageCollectionFromList(IEnumerable<string> imageFileNameList)
 		{
-			var tmpItem = new FlowImageCollection<T>(imageFileNameList);
-			return tmpItem;
+			return new FlowImageCollection<T>(imageFileNameList);
 		}
 		#endregion
 

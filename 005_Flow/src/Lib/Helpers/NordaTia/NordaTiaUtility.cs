@@ -213,9 +213,7 @@ namespace Flow.Lib.Helpers.NordaTia
             response.Close();
             JsonParser resouceparser = new JsonParser(new StringReader(text), true);
             resouceparser.NextToken();
-            JsonObject resourceObject = (JsonObject)resouceparser.ParseObject();
-           
-            return resourceObject;
+            return resouceparser.ParseObject();
         }
 
 
