@@ -25,7 +25,7 @@ namespace Flow.View.Capture
         private ImageSource barNoneSource;
         private ImageSource barDisabledSource;
         private Designer.Lib.SurfaceUi.SurfaceSelectionAdorner SelectionAdorner { get; set; }
-        private SurfaceSelectionBand2 SelectionBand { get; set; }
+        private AreaSelectionBand SelectionBand { get; set; }
         public GrayCardPanel()
         {
             this.InitializeComponent();
@@ -51,7 +51,7 @@ namespace Flow.View.Capture
 
             // Init throws if SelectionControl or BoundsControl is null, so both must be set in
             // this initializer before Init is called.
-            this.SelectionBand = new SurfaceSelectionBand2()
+            this.SelectionBand = new AreaSelectionBand()
             {
                 DragRectangle = this.selRectangle,
                 BoundsControl = this.imgGrid,
@@ -143,7 +143,7 @@ namespace Flow.View.Capture
     /// moves over BoundsControl size the marquee, and button up raises AreaSelected with the final
     /// rectangle.
     /// </summary>
-    public class SurfaceSelectionBand2
+    public class AreaSelectionBand
     {
         /// <summary>
         /// We will be raising a custom event when an area selection is made.
@@ -188,14 +188,14 @@ namespace Flow.View.Capture
 
         #region Init
 
-        public SurfaceSelectionBand2() {           
+        public AreaSelectionBand() {           
         }
 
         /// <summary>
         /// Do all initializations.
         /// </summary>
         /// <returns></returns>
-        public SurfaceSelectionBand2 Init()
+        public AreaSelectionBand Init()
         {
             // Both controls are dereferenced unconditionally when handlers are wired below.
             if (this.SelectionControl == null)

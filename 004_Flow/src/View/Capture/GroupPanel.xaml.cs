@@ -27,7 +27,7 @@ namespace Flow.View.Capture
     public partial class GroupPanel : UserControl
     {
         private SurfaceSelectionAdorner SelectionAdorner { get; set; }
-        private SurfaceSelectionBand2 SelectionBand { get; set; }
+        private AreaSelectionBand SelectionBand { get; set; }
 
         public GroupPanel()
         {
