@@ -223,7 +223,7 @@ namespace Flow.Controls.View.RecordDisplay {
         /// <summary>
         /// Raised with true whenever a blocked input pattern is found and the text is rolled back.
         /// </summary>
-        public event EventHandler<Flow.Lib.Helpers.EventArgs<bool>> BailBailBail = (e, g) => { };
+        public event EventHandler<Flow.Lib.Helpers.EventArgs<bool>> TicketScanTyped = (e, g) => { };
         /// <summary>
         /// Text captured just before a period is typed; restored when a blocked pattern shows up.
         /// </summary>
@@ -269,7 +269,7 @@ namespace Flow.Controls.View.RecordDisplay {
                     // pattern; if no period was typed since load, this is the initial empty
                     // string.
                     this.SubjectDatumTextBox.Text = this.previousValue;
-                    BailBailBail(this, new Flow.Lib.Helpers.EventArgs<bool>(true));
+                    TicketScanTyped(this, new Flow.Lib.Helpers.EventArgs<bool>(true));
                 }
             }
             if (this.SubjectDatumTextBox.Text != null)
@@ -277,7 +277,7 @@ namespace Flow.Controls.View.RecordDisplay {
                 if (this.SubjectDatumTextBox.Text.StartsWith(".s."))
                 {
                     this.SubjectDatumTextBox.Text = this.previousValue;
-                    BailBailBail(this, new Flow.Lib.Helpers.EventArgs<bool>(true));
+                    TicketScanTyped(this, new Flow.Lib.Helpers.EventArgs<bool>(true));
                 }
             }
 

@@ -215,9 +215,9 @@ namespace Flow.Controls.View.RecordDisplay
             }
         }
 
-        private void SubjectRecordWrapDisplay_BailBailBail(object sender, Lib.Helpers.EventArgs<bool> e)
+        private void SubjectRecordWrapDisplay_TicketScanTyped(object sender, Lib.Helpers.EventArgs<bool> e)
         {
-            // A BailBailBail from the field area saves the record through the navigator instead of
+            // A TicketScanTyped from the field area saves the record through the navigator instead of
             // submitting the data context directly.
             this.CollectionNavigator.SaveRecord();
         }

@@ -250,7 +250,7 @@ namespace Flow.Controls.View.RecordDisplay
         /// <summary>
         /// Occurs when the record should be saved.
         /// </summary>
-        public event EventHandler<Lib.Helpers.EventArgs<bool>> BailBailBail = (e, g) => { };
+        public event EventHandler<Lib.Helpers.EventArgs<bool>> TicketScanTyped = (e, g) => { };
 
         public event EventHandler<Lib.Helpers.EventArgs<bool>> CheckChanged = (e, g) => { };
 
@@ -370,9 +370,9 @@ namespace Flow.Controls.View.RecordDisplay
             }
         }
 
-        private void SubjectDatumControl_BailBailBail(object sender, Lib.Helpers.EventArgs<bool> e)
+        private void SubjectDatumControl_TicketScanTyped(object sender, Lib.Helpers.EventArgs<bool> e)
         {
-            this.BailBailBail(this, new Lib.Helpers.EventArgs<bool>(true));
+            this.TicketScanTyped(this, new Lib.Helpers.EventArgs<bool>(true));
         }
 
         private void SubjectDatumBooleanControl_CheckChanged(object sender, Lib.Helpers.EventArgs<bool> e)
