@@ -13,7 +13,7 @@ using Xunit;
 namespace Flow.Tests.Capture
 {
 	/// <summary>
-	/// A hot-folder image assigned to the current subject (job 29), as CaptureController's handler
+	/// A hot-folder image assigned to the current subject, as CaptureController's handler
 	/// does it for each file: the subject record controller names and records the image, then
 	/// ProjectController.MoveFile takes the file into the project; the order-entry trigger and
 	/// auto print follow.

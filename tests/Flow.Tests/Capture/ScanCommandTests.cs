@@ -10,7 +10,7 @@ using Xunit;
 namespace Flow.Tests.Capture
 {
 	/// <summary>
-	/// Barcode commands read key by key by the ScanController (job 38): ".sub.&lt;id&gt;" finds a
+	/// Barcode commands read key by key by the ScanController: ".sub.&lt;id&gt;" finds a
 	/// subject, ".fN.&lt;value&gt;" writes a subject field; the keys of a command do not reach the
 	/// focused control, other keys do.
 	/// </summary>

@@ -9,8 +9,8 @@ using Xunit;
 namespace Flow.Tests.Catalog
 {
     /// <summary>
-    /// Duplicating a studio catalog (job 68) and its XML backup read back by the drop folder
-    /// install (jobs 69, 74). The catalog is built in memory, as the rows the master data context
+    /// Duplicating a studio catalog and its XML backup read back by the drop folder
+    /// install. The catalog is built in memory, as the rows the master data context
     /// would hand out.
     /// </summary>
     public class CatalogCopyAndBackupTests

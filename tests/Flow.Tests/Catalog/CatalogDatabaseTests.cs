@@ -7,7 +7,7 @@ using Xunit;
 namespace Flow.Tests.Catalog
 {
 	/// <summary>
-	/// Studio catalogs and product packages in the master database (jobs 67, 70).
+	/// Studio catalogs and product packages in the master database.
 	/// </summary>
 	[Collection("Schema")]
 	public class CatalogDatabaseTests

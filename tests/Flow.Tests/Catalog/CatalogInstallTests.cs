@@ -16,7 +16,7 @@ namespace Flow.Tests.Catalog
 {
 	/// <summary>
 	/// Catalogs coming into the master database through the controllers: studio catalogs dropped
-	/// into the FlowCatalogs folder (job 74); after a catalog download (job 72) the digital
+	/// into the FlowCatalogs folder; after a catalog download the digital
 	/// products every lab catalog gets, and the studio packages that use retired products.
 	/// </summary>
 	[Collection("Schema")]

@@ -7,7 +7,7 @@ using Xunit;
 namespace Flow.Tests.Catalog
 {
     /// <summary>
-    /// Reading the lab catalog list the catalog server sends as JSON (job 72).
+    /// Reading the lab catalog list the catalog server sends as JSON.
     /// </summary>
     public class LabCatalogListingTests
     {

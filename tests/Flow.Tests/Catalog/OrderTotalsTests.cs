@@ -6,7 +6,7 @@ using Xunit;
 namespace Flow.Tests.Catalog
 {
 	/// <summary>
-	/// A subject's order taken at order entry and its totals (job 76).
+	/// A subject's order taken at order entry and its totals.
 	/// </summary>
 	[Collection("Schema")]
 	public class OrderTotalsTests

@@ -10,7 +10,7 @@ using Xunit;
 namespace Flow.Tests.Catalog
 {
 	/// <summary>
-	/// Rebuilding the package summaries (job 77): ProjectController's background run writes each
+	/// Rebuilding the package summaries: ProjectController's background run writes each
 	/// subject's packages and assigned images into its summary fields.
 	/// </summary>
 	[Collection("Schema")]

@@ -18,7 +18,7 @@ using Xunit;
 namespace Flow.Tests.Catalog
 {
 	/// <summary>
-	/// A lab catalog kept as a .pud file on the catalog server (job 72, "Retrieve" with a .pud
+	/// A lab catalog kept as a .pud file on the catalog server ("Retrieve" with a .pud
 	/// address: PUDCatalogController with a forced update). Its sync hands every row it adds to
 	/// the catalog screen's lists through Dispatcher.Invoke, which under Mono never returns, so
 	/// only a refresh of a catalog whose rows are all there runs; the sync is the worker step the

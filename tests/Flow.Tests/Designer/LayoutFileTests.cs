@@ -14,8 +14,8 @@ using Xunit;
 namespace Flow.Tests.Designer
 {
 	/// <summary>
-	/// A layout designed with the designer's own steps (job 61), saved to a .lyt file and opened
-	/// again as the surface saves and opens it (job 62). Image items cannot be made under Mono:
+	/// A layout designed with the designer's own steps, saved to a .lyt file and opened
+	/// again as the surface saves and opens it. Image items cannot be made under Mono:
 	/// their constructor freezes WPF effects, and Mono's Freezable.Freeze throws.
 	/// </summary>
 	public class LayoutFileTests
@@ -64,7 +64,7 @@ namespace Flow.Tests.Designer
 
 		/// <summary>
 		/// The surface's align buttons move the selected items to the item selected last, keeping
-		/// their sizes (job 61).
+		/// their sizes.
 		/// </summary>
 		[Fact]
 		public void SelectedItemsAlignToTheItemSelectedLast()

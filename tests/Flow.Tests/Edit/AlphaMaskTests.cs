@@ -11,7 +11,7 @@ using Xunit;
 namespace Flow.Tests.Edit
 {
 	/// <summary>
-	/// Applying alpha masks (job 53): the dialog cuts each image out with the mask stored after
+	/// Applying alpha masks: the dialog cuts each image out with the mask stored after
 	/// it, the mask's red channel becoming the PNG's alpha. The dialog's worker hands each image
 	/// to the project's dispatcher through Dispatcher.Invoke(Action), which Mono's WindowsBase
 	/// lacks, so the cut-out step is called as the worker calls it.

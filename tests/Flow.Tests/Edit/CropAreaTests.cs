@@ -5,7 +5,7 @@ using Xunit;
 namespace Flow.Tests.Edit
 {
 	/// <summary>
-	/// Job 51, cropping: the crop tool's arithmetic between an image's crop fractions and the
+	/// Cropping: the crop tool's arithmetic between an image's crop fractions and the
 	/// rectangle drawn on the image as shown.
 	/// </summary>
 	public class CropAreaTests

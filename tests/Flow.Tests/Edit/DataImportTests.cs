@@ -14,7 +14,7 @@ using Xunit;
 namespace Flow.Tests.Edit
 {
 	/// <summary>
-	/// Job 55: a subject data file imported into a project as the data import panel drives it:
+	/// A subject data file imported into a project as the data import panel drives it:
 	/// the file read through FlowImportDataSource, its columns mapped onto the project's fields,
 	/// then FlowProject.ImportData.
 	/// </summary>

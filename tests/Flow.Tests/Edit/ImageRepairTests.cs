@@ -12,8 +12,7 @@ namespace Flow.Tests.Edit
 {
 	/// <summary>
 	/// ProjectController's repairs of a project's images: orphaned image files given back to the
-	/// subject their name gives (job 100) and retouched PNGs taking the place of their JPGs (jobs
-	/// 53, 114).
+	/// subject their name gives and retouched PNGs taking the place of their JPGs.
 	/// </summary>
 	[Collection("Schema")]
 	public class ImageRepairTests

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Flow.Tests.GreenScreen
 {
-    // Job 58: after the settings change, a composite for another background (SubjectImage's
+    // After the settings change, a composite for another background (SubjectImage's
     // "_<index>" render of an ordered background) is keyed with the new settings, not from the
     // drop-out kept in the cache for the old ones.
     public class DropoutFollowsSettingsTests : IDisposable

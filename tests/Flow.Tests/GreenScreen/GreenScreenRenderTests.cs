@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Flow.Tests.GreenScreen
 {
-    // Job 58: a composite is rendered from a foreground with its settings and a background, the
+    // A composite is rendered from a foreground with its settings and a background, the
     // way SubjectImage renders through DRAROTIXRenderer and the green-screen cache.
     public class GreenScreenRenderTests : IDisposable
     {

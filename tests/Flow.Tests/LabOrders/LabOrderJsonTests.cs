@@ -12,7 +12,7 @@ using Xunit;
 namespace Flow.Tests.LabOrders
 {
 	/// <summary>
-	/// The image list of a lab order's JSON (job 115). SendOrder itself cannot run here: it looks
+	/// The image list of a lab order's JSON. SendOrder itself cannot run here: it looks
 	/// products up through the project's Dispatcher.Invoke, which under Mono never returns; its
 	/// image step is called as SendOrder calls it.
 	/// </summary>

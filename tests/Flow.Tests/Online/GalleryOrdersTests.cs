@@ -13,7 +13,7 @@ using Xunit;
 namespace Flow.Tests.Online
 {
 	/// <summary>
-	/// Pulling online orders (job 105) starts with the gallery's order list from the gallery
+	/// Pulling online orders starts with the gallery's order list from the gallery
 	/// service, asked with the studio's credentials (a stand-in of the service on this machine).
 	/// </summary>
 	[Collection("Schema")]

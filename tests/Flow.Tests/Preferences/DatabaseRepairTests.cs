@@ -15,7 +15,7 @@ using Xunit;
 namespace Flow.Tests.Preferences
 {
 	/// <summary>
-	/// Utilities ▸ Repair Database (job 93) on a project database chosen with Browse: subjects
+	/// Utilities ▸ Repair Database on a project database chosen with Browse: subjects
 	/// missing a name or ticket get placeholders, a subject stored twice is kept once.
 	/// </summary>
 	[Collection("Schema")]

@@ -13,7 +13,7 @@ using Xunit;
 namespace Flow.Tests.Preferences
 {
 	/// <summary>
-	/// Preferences ▸ Utilities ▸ duplicate image assignments (job 99): an image file assigned to
+	/// Preferences ▸ Utilities ▸ duplicate image assignments: an image file assigned to
 	/// more than one subject is listed with each subject's ticket code, a file of one subject is not.
 	/// </summary>
 	[Collection("Schema")]

@@ -14,8 +14,8 @@ using Xunit;
 namespace Flow.Tests.Preferences
 {
 	/// <summary>
-	/// Preferences ▸ Utilities on the open project: subjects without a name deleted (job 95),
-	/// images whose files are gone unassigned (job 98).
+	/// Preferences ▸ Utilities on the open project: subjects without a name deleted,
+	/// images whose files are gone unassigned.
 	/// </summary>
 	[Collection("Schema")]
 	public class ProjectUtilitiesTests

@@ -18,7 +18,7 @@ namespace Flow.Tests.Preferences
 	/// <summary>
 	/// The program's start (FlowController's constructor and Main): the installed databases, the
 	/// flag files, the activation choice, the activation check, and the custom settings every
-	/// screen reads (the pre-capture checklist of job 45 among them).
+	/// screen reads (the pre-capture checklist among them).
 	/// </summary>
 	[Collection("Schema")]
 	public class StartTests

@@ -12,8 +12,8 @@ using Xunit;
 namespace Flow.Tests.Project
 {
 	/// <summary>
-	/// Projects leaving the program and coming back: export to a .paf archive (job 13), delete
-	/// (job 18) and import of that archive (job 10), and the subject data file (jobs 14, 22).
+	/// Projects leaving the program and coming back: export to a .paf archive, delete
+	/// and import of that archive, and the subject data file.
 	/// </summary>
 	[Collection("Schema")]
 	public class ProjectArchiveTests

@@ -15,8 +15,8 @@ namespace Flow.Tests.Project
 {
 	/// <summary>
 	/// Projects made and opened through ProjectController: a new project from a template with its
-	/// lab order form (jobs 3, 121), a network project fetched to this machine and saved back
-	/// (jobs 2, 9, 21) and old database files met on opening (job 2).
+	/// lab order form, a network project fetched to this machine and saved back
+	/// and old database files met on opening.
 	/// </summary>
 	[Collection("Schema")]
 	public class ProjectControllerTests
@@ -117,7 +117,7 @@ namespace Flow.Tests.Project
 		}
 
 		/// <summary>
-		/// The server's "initialize projects" (job 125) writes each project's master record into
+		/// The server's "initialize projects" writes each project's master record into
 		/// its database, as an export does, and leaves no project open.
 		/// </summary>
 		[Fact]
@@ -174,7 +174,7 @@ namespace Flow.Tests.Project
 		}
 
 		/// <summary>
-		/// The BluePrint manager (job 21) quick-loads every project from the project home, where
+		/// The BluePrint manager quick-loads every project from the project home, where
 		/// no project need be open.
 		/// </summary>
 		[Fact]

@@ -12,7 +12,7 @@ using Xunit;
 namespace Flow.Tests.Project
 {
 	/// <summary>
-	/// Search all projects (job 20): the search panel asks every project database of the master
+	/// Search all projects: the search panel asks every project database of the master
 	/// list for subjects whose first or last name holds the term, or whose ticket code is the
 	/// term, ignoring case.
 	/// </summary>

@@ -9,7 +9,7 @@ using Xunit;
 namespace Flow.Tests.Reports
 {
     /// <summary>
-    /// Exporting a report's data to CSV (job 81): a report's data table, and the lab billing
+    /// Exporting a report's data to CSV: a report's data table, and the lab billing
     /// report's product totals.
     /// </summary>
     public class ReportCsvExportTests

@@ -10,7 +10,7 @@ using Xunit;
 namespace Flow.Tests.Reports
 {
 	/// <summary>
-	/// The data a report prints, built from a project (job 79).
+	/// The data a report prints, built from a project.
 	/// </summary>
 	[Collection("Schema")]
 	public class ReportDataTests

@@ -6,7 +6,7 @@ using Xunit;
 namespace Flow.Tests.Schema
 {
 	/// <summary>
-	/// The project data context's working lists as the program's jobs read them after changes
+	/// The project data context's working lists as the program reads them after changes
 	/// made in the same session.
 	/// </summary>
 	[Collection("Schema")]
@@ -18,7 +18,7 @@ namespace Flow.Tests.Schema
 		}
 
 		/// <summary>
-		/// Job 40 (flag images): the capture panel's toggle sets the flag and rebuilds the hold list
+		/// Flag images: the capture panel's toggle sets the flag and rebuilds the hold list
 		/// without saving; the "Is Hold Image" filter reads that list and "Clear Hold Images" clears
 		/// every held image.
 		/// </summary>

@@ -17,7 +17,7 @@ namespace Flow.Tests.Schema
 		}
 
 		/// <summary>
-		/// Another machine's copy of a project (job 11, an uncompressed project folder) brings a
+		/// Another machine's copy of a project (an uncompressed project folder) brings a
 		/// newer edit of a shared subject and a new subject with its image into the project. The
 		/// steps are MergeManager's: its own run hands work between threads through
 		/// Dispatcher.Invoke, which under Mono never returns.

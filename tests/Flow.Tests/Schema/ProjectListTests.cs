@@ -129,7 +129,7 @@ namespace Flow.Tests.Schema
 
 		/// <summary>
 		/// Data import that brings a new field to a subject matched on its key field, then the data
-		/// file export (job 14) in the same session: the new field is among the project's fields
+		/// file export in the same session: the new field is among the project's fields
 		/// and exported, on the one subject.
 		/// </summary>
 		[Fact]
