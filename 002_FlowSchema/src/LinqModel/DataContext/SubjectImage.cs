@@ -2848,10 +2848,13 @@ namespace Flow.Schema.LinqModel.DataContext
 			// that copy.
 			if (RotationAngle != 0)
 			{
-				System.Drawing.Bitmap bmp = rotateImageAngel(new System.Drawing.Bitmap(ImagePathFullRes), RotationAngle);
-				string text3 = FlowContext.FlowTempDirPath + "/" + TicketGenerator.GenerateNumericTicketString(8).Trim() + Path.GetExtension(ImagePathFullRes);
-				bmp.Save(text3);
-				text2 = text3;
+				using (System.Drawing.Bitmap src = new System.Drawing.Bitmap(ImagePathFullRes))
+				using (System.Drawing.Bitmap bmp = rotateImageAngel(src, RotationAngle))
+				{
+					string text3 = FlowContext.FlowTempDirPath + "/" + TicketGenerator.GenerateNumericTicketString(8).Trim() + Path.GetExtension(ImagePathFullRes);
+					bmp.Save(text3);
+					text2 = text3;
+				}
 			}
 			// Refreshing the EXIF orientation may fail on unreadable files. The stored Orientation
 			// is then used unchanged.
