@@ -1073,22 +1073,22 @@ namespace Flow.Controller.Project
                       // subject for saving.
                       if (sd.FieldType == typeof(bool))
                       {
-                        if (ps.properties.ContainsKey(fields[sd.Field]) && sd.Value.GetType() == typeof(bool) && (bool) sd.Value && ps.properties[fields[sd.Field]] == "No")
+                        if (ps.properties.ContainsKey(fields[sd.Field]) && sd.Value != null && sd.Value.GetType() == typeof(bool) && (bool) sd.Value && ps.properties[fields[sd.Field]] == "No")
                         {
                           sd.Value = false;
                           doSubSave = true;
                         }
-                        else if (ps.properties.ContainsKey(fields[sd.Field]) && sd.Value.GetType() == typeof(bool) && (bool) sd.Value == false && ps.properties[fields[sd.Field]] == "Yes")
+                        else if (ps.properties.ContainsKey(fields[sd.Field]) && sd.Value != null && sd.Value.GetType() == typeof(bool) && (bool) sd.Value == false && ps.properties[fields[sd.Field]] == "Yes")
                         {
                           sd.Value = true;
                           doSubSave = true;
                         }
-                        else if (ps.properties.ContainsKey(fields[sd.Field]) && sd.Value.GetType() == typeof(int) && (int) sd.Value == 0 && ps.properties[fields[sd.Field]] == "0")
+                        else if (ps.properties.ContainsKey(fields[sd.Field]) && sd.Value != null && sd.Value.GetType() == typeof(int) && (int) sd.Value == 0 && ps.properties[fields[sd.Field]] == "0")
                         {
                           sd.Value = 0;
                           doSubSave = true;
                         }
-                        else if (ps.properties.ContainsKey(fields[sd.Field]) && sd.Value.GetType() == typeof(int) && (int) sd.Value == 1 && ps.properties[fields[sd.Field]] == "1")
+                        else if (ps.properties.ContainsKey(fields[sd.Field]) && sd.Value != null && sd.Value.GetType() == typeof(int) && (int) sd.Value == 1 && ps.properties[fields[sd.Field]] == "1")
                         {
                           sd.Value = 1;
                           doSubSave = true;
