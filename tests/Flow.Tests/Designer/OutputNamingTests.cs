@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Threading.Tasks;
 using Flow.Designer.Lib.Service;
+using Flow.Designer.Model.Settings;
 using Flow.Designer.Model.Project;
 using Flow.Tests.Lib;
 using Flow.Tests.Schema;
@@ -36,6 +37,24 @@ namespace Flow.Tests.Designer
             Task<string> next = Task.Run(() => service.GetNextOutputFilename(Path.GetDirectoryName(named), "Ann Lee.jpg"));
             Assert.True(next.Wait(10000));
             Assert.Equal(named, next.Result);
+        }
+
+        [Fact]
+        public void SavedPrintSettingsAreLoadedBack()
+        {
+            var repository = new PrintSettingsRepository();
+            var before = repository.Load(SchemaBed.Master);
+            var settings = new PrintSettings { PrintDestination = PrintSettings.PrintDestiations.Printer, ImageFormat = "png", ImageOutputFolderPath = TestFolders.NewFolder(), ImageDPI = 150, UseSubjectNameInFileName = true };
+
+            repository.Save(settings);
+            var read = repository.Load();
+
+            Assert.Equal(PrintSettings.PrintDestiations.Printer, read.PrintDestination);
+            Assert.Equal("png", read.ImageFormat);
+            Assert.Equal(settings.ImageOutputFolderPath, read.ImageOutputFolderPath);
+            Assert.Equal(150, read.ImageDPI);
+            Assert.True(read.UseSubjectNameInFileName);
+            repository.Save(before);
         }
 
         [Fact]

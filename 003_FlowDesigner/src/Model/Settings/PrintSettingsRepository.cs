@@ -32,16 +32,18 @@ namespace Flow.Designer.Model.Settings
         }
 
         /// <summary>
-        /// Save writes to user settings, while Load reads from database preferences, so a saved
-        /// value is not read back by Load. The two file-name flags are not saved.
+        /// Save writes to the database preferences of a new FlowMasterDataContext, which Load reads.
         /// </summary>
         public void Save(PrintSettings ps)
         {
-            DesignerSettings.OutputDestination = (int)ps.PrintDestination;
-            DesignerSettings.OutputImageFormat = ps.ImageFormat;
-            DesignerSettings.OutputFolder = ps.ImageOutputFolderPath;
-            DesignerSettings.OutputImageDpi = ps.ImageDPI;
-            DesignerSettings.Save();
+            var fmdc = new FlowMasterDataContext();
+            fmdc.PreferenceManager.Layout.Designer.PrintDestination = (int)ps.PrintDestination;
+            fmdc.PreferenceManager.Layout.Designer.ImageFormat = ps.ImageFormat;
+            fmdc.PreferenceManager.Layout.Designer.ImageOutputFolderPath = ps.ImageOutputFolderPath;
+            fmdc.PreferenceManager.Layout.Designer.ImageDPI = ps.ImageDPI;
+            fmdc.PreferenceManager.Layout.Designer.UseSubjectImageNameInFileName = ps.UseSubjectImageNameInFileName;
+            fmdc.PreferenceManager.Layout.Designer.UseSubjectNameInFileName = ps.UseSubjectNameInFileName;
+            fmdc.SavePreferences();
         }
 
         /// <summary>
