@@ -90,8 +90,7 @@ namespace Flow.Controls.View.ImageDisplay
         public int SelectedIndex
         {
             get { return lstImageListBox.SelectedIndex; }
-            // Any value assigned is ignored; the setter always selects index 0.
-            set { this.lstImageListBox.SelectedIndex = 0; }
+            set { this.lstImageListBox.SelectedIndex = value; }
         }
 
         public event EventHandler ImageDoubleClick = delegate { };
