@@ -1439,7 +1439,15 @@ namespace Flow.View.Dialogs
             };
             bwImageImporter.RunWorkerCompleted += (o, args) =>
             {
-                prog.Complete("Done Importing Images");
+                if (args.Error != null)
+                {
+                    logger.ErrorException("Exception occurred", args.Error);
+                    prog.Complete("Error Importing Images");
+                }
+                else
+                {
+                    prog.Complete("Done Importing Images");
+                }
             };
             bwImageImporter.RunWorkerAsync();
           
