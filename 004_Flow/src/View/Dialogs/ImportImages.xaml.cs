@@ -950,9 +950,9 @@ namespace Flow.View.Dialogs
                                         dictSeqtoBarcode.Add(pkey, seg);
                                         var thisAlphaNum = seg;
                                         // Subjects are created from Capture.xml only when there is
-                                        // no roster CSV, using the barcode as name and Alpha_Num
-                                        // until real data arrives.
-                                        if (jobDataCsvFile == null)
+                                        // no roster CSV, once per barcode, using the barcode as
+                                        // name and Alpha_Num until real data arrives.
+                                        if (jobDataCsvFile == null && !dictbarcodetoSeq.ContainsKey(thisAlphaNum))
                                         {
                                             this.FlowController.ProjectController.CurrentFlowProject.MainDispatcher.Invoke(() =>
                                             {
@@ -980,7 +980,7 @@ namespace Flow.View.Dialogs
 
                                             // Every run gives each subject a fresh 8-character
                                             // ticket code, even an existing one. dictbarcodetoSeq
-                                            // keeps the first code issued per barcode, and image
+                                            // keeps the code issued per barcode, and image
                                             // assignment uses it to find the subject.
                                             sub.TicketCode = TicketGenerator.GenerateTicketString(8);
                                             if (!dictbarcodetoSeq.ContainsKey(thisAlphaNum))
