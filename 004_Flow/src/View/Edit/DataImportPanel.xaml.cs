@@ -340,7 +340,7 @@ Please close the other program and try to import it again.") { CancelButtonVisib
             }
 
             // FP-1045 Data Import - Option for Import New Rows only
-            ImportColumnMappings.ImportUnmatched = chkUpdateImportUnmatched.IsChecked.Value;
+            ImportColumnMappings.ImportUnmatched = !CurrentFlowProject.HasSubjects || chkUpdateImportUnmatched.IsChecked.Value;
 
             //FP-809 VC-186 VC-187 Allow user to specify up to 3 criteria for matching imported data to existing subjects
             foreach (var m in ImportColumnMappings)
