@@ -450,9 +450,10 @@ namespace Flow.Schema.Import
             }
             else if (SourceType == FlowImportDataSourceType.MsExcel)
             {
-                // Only the first sheet is read, whatever SourceTable names. The file stream is
-                // left open.
-                var firstSheet = (HSSFSheet)(new HSSFWorkbook(new FileStream(_sourceFileInfo.FullName, FileMode.Open)).GetSheetAt(0));
+                // The sheet SourceTable names is read, the first one when none is named. The file
+                // stream is left open.
+                var workbook = new HSSFWorkbook(new FileStream(_sourceFileInfo.FullName, FileMode.Open));
+                var firstSheet = (HSSFSheet)(_sourceTable == null ? workbook.GetSheetAt(0) : workbook.GetSheet(_sourceTable.Trim('[', ']')));
                 var rowCount = firstSheet.LastRowNum + 1;
 
                 var allText = new List<string[]>();

@@ -26,10 +26,13 @@ namespace Flow.Tests.Edit
 			WpfStandIns.Register();
 		}
 
-		static Dictionary<string, Subject> ImportFile(string projectName, string file)
+		static Dictionary<string, Subject> ImportFile(string projectName, string file, string sheet = null)
 		{
 			FlowProject project = SchemaBed.NewProject(projectName);
-			DataTable table = new FlowImportDataSource(file) { HasColumnHeaders = true }.Fill(new DataTable());
+			FlowImportDataSource source = new FlowImportDataSource(file) { HasColumnHeaders = true };
+			if (sheet != null)
+				source.SourceTable = sheet;
+			DataTable table = source.Fill(new DataTable());
 			ImportColumnPairCollection<ProjectSubjectField> mappings = new ImportColumnPairCollection<ProjectSubjectField>(
 				table, project.FlowProjectDataContext.ProjectSubjectFields.ToList(), ImportColumnStrategies.AutomapAll);
 
@@ -103,6 +106,34 @@ namespace Flow.Tests.Edit
 			Assert.Equal("3", subjects["1002"].SubjectData["Grade"].Value.ToString());
 			Assert.Equal("4", subjects["1003"].SubjectData["Grade"].Value.ToString());
 			Assert.Equal("NoData", subjects["1003"].SubjectData["First Name"].Value.ToString());
+		}
+
+		[Fact]
+		public void XlsRowsOfTheChosenSheetBecomeSubjects()
+		{
+			string file = Path.Combine(TestFolders.NewFolder(), "roster.xls");
+			HSSFWorkbook workbook = new HSSFWorkbook();
+			foreach (string name in new[] { "Staff", "Students" })
+			{
+				ISheet sheet = workbook.CreateSheet(name);
+				IRow header = sheet.CreateRow(0);
+				IRow row = sheet.CreateRow(1);
+				string[] values = { "Last Name", "First Name", "Student ID", name, name.Substring(0, 1), name == "Staff" ? "1" : "2" };
+				for (int c = 0; c < 3; c++)
+				{
+					header.CreateCell(c).SetCellValue(values[c]);
+					row.CreateCell(c).SetCellValue(values[c + 3]);
+				}
+			}
+			using (FileStream stream = File.Create(file))
+			{
+				workbook.Write(stream);
+			}
+
+			Dictionary<string, Subject> subjects = ImportFile("Xls Sheet Import", file, "Students");
+
+			Assert.Equal(new[] { "2" }, subjects.Keys.ToArray());
+			Assert.Equal("Students", subjects["2"].SubjectData["Last Name"].Value.ToString());
 		}
 	}
 }

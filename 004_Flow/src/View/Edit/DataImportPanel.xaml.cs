@@ -189,8 +189,7 @@ Please close the other program and try to import it again.") { CancelButtonVisib
                     return;
 
                 // Each source type takes different options. Flat files take the header flag,
-                // Access takes the table and the header flag, and Excel takes only the header
-                // flag.
+                // Access and Excel take the table (sheet) and the header flag.
                 switch (_dataSource.SourceType)
                 {
                     case FlowImportDataSourceType.FlatFile:
@@ -201,6 +200,10 @@ Please close the other program and try to import it again.") { CancelButtonVisib
                         _dataSource.HasColumnHeaders = chkHasColumnHeaders.IsChecked.Value;
                         break;
                     case FlowImportDataSourceType.MsExcelFile:
+                        // With no sheet selected yet, as while the sheet list is refilled, the
+                        // first sheet is read.
+                        if (cmbSourceTables.SelectedValue != null)
+                            _dataSource.SourceTable = cmbSourceTables.SelectedValue as string;
                         _dataSource.HasColumnHeaders = chkHasColumnHeaders.IsChecked.Value;
                         break;
                 }
