@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data.SqlServerCe;
 using System.IO;
 using System.Linq;
@@ -6,6 +7,7 @@ using Flow.Controller;
 using Flow.Controller.Project;
 using Flow.Lib;
 using Flow.Schema.LinqModel.DataContext;
+using Flow.Tests.Catalog;
 using Flow.Tests.Controllers;
 using Flow.Tests.Lib;
 using Flow.Tests.Schema;
@@ -60,6 +62,27 @@ namespace Flow.Tests.Project
 			// Sorted by SortOrder; a pick list (type 3) starts with nothing picked.
 			Assert.Equal(new[] { "Contact=Office", "Ship To=" },
 				reloaded.FlowProjectDataContext.OrderFormFieldLocals.OrderBy(f => f.SortOrder).AsEnumerable().Select(f => f.FieldName + "=" + f.SelectedValue));
+		}
+
+		/// <summary>
+		/// The order form sends each package price in cents, its cents kept.
+		/// </summary>
+		[Fact]
+		public void OrderFormCarriesPackagePricesInCents()
+		{
+			FlowController fc = ControllerBed.Start();
+			FlowMasterDataContext fmdc = fc.ProjectController.FlowMasterDataContext;
+			FlowCatalog catalog = CatalogBed.NewCatalog(fmdc, "Order Form Catalog", 0m, CatalogBed.LabCatalog(fmdc));
+			CatalogBed.NewPackage(catalog, "Package B", "B", 12.99m, false);
+			FlowProject project = ControllerBed.Find(fc, SchemaBed.NewProject("Order Form Day"));
+			project.FlowCatalog = catalog;
+			ControllerBed.Open(fc, project);
+
+			List<Control_ProductPackage> packages;
+			string orderForm = fc.ProjectController.GetOrderFormData(out packages);
+
+			Assert.Equal(1299m, packages.Single().Price);
+			Assert.Contains("\"Price\":1299,", orderForm);
 		}
 
 		/// <summary>

@@ -572,9 +572,8 @@ namespace Flow.Controller.Project
                     }
 
                     Control_ProductPackage cpp = new Control_ProductPackage(productPackage, flowCatalog);
-                    // The cast binds before the multiply, so the fractional part is dropped first.
-                    // For example, 12.99 becomes 12, then 1200.
-                    cpp.Price = (int)cpp.Price * 100;
+                    // The price goes out in cents. For example, 12.99 becomes 1299.
+                    cpp.Price = (int)(cpp.Price * 100);
                     // SKU and Map fill each other when only one is set. When both are empty, both
                     // stay empty.
                     if (string.IsNullOrEmpty(cpp.SKU) && !string.IsNullOrEmpty(cpp.Map))
