@@ -3871,7 +3871,7 @@ namespace Flow.Controller.Project
             }
 
             // Removing the current project also disables capture, edit and reports.
-            if (flowProject == this.CurrentFlowProject)
+            if (confirmed && flowProject == this.CurrentFlowProject)
             {
                 this.CurrentFlowProject = null;
                 this._mainProjectPanel.FlowController.ApplicationPanel.uxCapture.IsEnabled = false;
