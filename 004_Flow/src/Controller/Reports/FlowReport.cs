@@ -143,7 +143,7 @@ namespace Flow.Controller.Reports
             double left = _groupIndent;
 
             //Buffer line and "Report Totals line
-            Field field = footer.Fields.Add("RptTotals", "Report Totals: ", 0, 120, Constants.TWIPS_PER_INCH * 3.0, 250);
+            Field field = footer.Fields.Add("RptTotals", "\"Report Totals: \"", 0, 120, Constants.TWIPS_PER_INCH * 3.0, 250);
             field.Calculated = true;
             field.Font.Bold = true;
             field.Align = FieldAlignEnum.LeftTop;
@@ -278,7 +278,7 @@ namespace Flow.Controller.Reports
             field.Align = FieldAlignEnum.LeftMiddle;
             field.Width = Constants.TWIPS_PER_INCH * 4;
 
-            field = footer.Fields.Add("FldFtrCenter", FlowReportView.FlowProject.FlowProjectName, 0 + leftPad, 0, this.Layout.Width, (bottomPad));
+            field = footer.Fields.Add("FldFtrCenter", "\"" + FlowReportView.FlowProject.FlowProjectName + "\"", 0 + leftPad, 0, this.Layout.Width, (bottomPad));
             field.Calculated = true;
             field.Align = FieldAlignEnum.CenterMiddle;
             // The field stretches from its left edge to the page width.
@@ -906,7 +906,7 @@ namespace Flow.Controller.Reports
                         {
                             IQdata = "Order Source: NordaTia - ";
                         }
-                        field = groupHeader.Fields.Add("GH2" + IQdata, IQdata, 0, 40, 2400, 10);
+                        field = groupHeader.Fields.Add("GH2" + IQdata, "\"" + IQdata + "\"", 0, 40, 2400, 10);
                         field.Calculated = true;
                         field.CanGrow = true;
                         field.Font.Bold = false;
@@ -1520,7 +1520,7 @@ namespace Flow.Controller.Reports
                             }
                             else
                             {
-                                groupField = sectionFooter.Fields.Add("GF" + field.ColumnName, "Total: ", level * 200, top, 4.0 * Constants.TWIPS_PER_INCH, 250);
+                                groupField = sectionFooter.Fields.Add("GF" + field.ColumnName, "\"Total: \"", level * 200, top, 4.0 * Constants.TWIPS_PER_INCH, 250);
                             }
                             groupField.Calculated = true;
                             groupField.Font.Bold = true;
