@@ -5,7 +5,7 @@ namespace Flow.Properties
     /// <summary>
     /// The program's own settings (Flow.exe.config). ExceptionContext "DEBUG" keeps unhandled
     /// errors out of the log while the error report is still offered; the others are the
-    /// addresses of outside services and pages.
+    /// addresses of outside services and pages, and the subjects service's login.
     /// </summary>
     public sealed class Settings : ApplicationSettingsBase
     {
@@ -56,6 +56,34 @@ namespace Flow.Properties
         public string LTSubjectsQaUrl
         {
             get { return (string)this["LTSubjectsQaUrl"]; }
+        }
+
+        [ApplicationScopedSetting]
+        [DefaultSettingValue("demo-app-user")]
+        public string LTSubjectsUser
+        {
+            get { return (string)this["LTSubjectsUser"]; }
+        }
+
+        [ApplicationScopedSetting]
+        [DefaultSettingValue("PASSWORD_PLACEHOLDER")]
+        public string LTSubjectsPassword
+        {
+            get { return (string)this["LTSubjectsPassword"]; }
+        }
+
+        [ApplicationScopedSetting]
+        [DefaultSettingValue("CLIENT_ID_PLACEHOLDER")]
+        public string LTSubjectsClientId
+        {
+            get { return (string)this["LTSubjectsClientId"]; }
+        }
+
+        [ApplicationScopedSetting]
+        [DefaultSettingValue("CLIENT_SECRET_PLACEHOLDER")]
+        public string LTSubjectsClientSecret
+        {
+            get { return (string)this["LTSubjectsClientSecret"]; }
         }
 
         [ApplicationScopedSetting]

@@ -37,13 +37,13 @@ namespace Flow.Controller.Project
                 // throws a WebException, and the catch below turns that into null.
                 webRequest.Timeout = 20000;
 
-                string username = "demo-app-user";
-                string password = "PASSWORD_PLACEHOLDER";
+                string username = Flow.Properties.Settings.Default.LTSubjectsUser;
+                string password = Flow.Properties.Settings.Default.LTSubjectsPassword;
 
                 webRequest.Credentials = new NetworkCredential(username, password);
 
-                webRequest.Headers.Add("client_id", "CLIENT_ID_PLACEHOLDER");
-                webRequest.Headers.Add("client_secret", "CLIENT_SECRET_PLACEHOLDER");
+                webRequest.Headers.Add("client_id", Flow.Properties.Settings.Default.LTSubjectsClientId);
+                webRequest.Headers.Add("client_secret", Flow.Properties.Settings.Default.LTSubjectsClientSecret);
                 // A null Token sends just "Bearer " with no token.
                 webRequest.Headers.Add("Authorization", "Bearer " +Token);
                 webRequest.ContentType = "text/xml";
