@@ -1501,8 +1501,8 @@ namespace Flow.View.Project
 
             if (ProjectController.SelectedLayouts.Count > 0)
             {
-                string layoutDir = Path.Combine(CurrentFlowProject.DirPath, "Layouts");
-                string gfxDir = Path.Combine(CurrentFlowProject.DirPath, "Graphics");
+                string layoutDir = Path.Combine(flowProject.DirPath, "Layouts");
+                string gfxDir = Path.Combine(flowProject.DirPath, "Graphics");
 
                 if (Directory.Exists(layoutDir))
                 {
