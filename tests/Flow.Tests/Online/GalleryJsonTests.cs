@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Xml;
+using Flow.Controller.OnlineOrdering;
 using Flow.Controller.Project;
 using Flow.Schema.LinqModel.DataContext;
 using Flow.Tests.Schema;
@@ -50,6 +52,21 @@ namespace Flow.Tests.Online
             Assert.Equal(jones.TicketCode, jonesJson["code"].ToString());
             Assert.IsType<JsonNull>(jonesJson["id"]);
             Assert.Empty((JsonArray)jonesJson["images"]);
+        }
+
+        [Fact]
+        public void PricesheetXmlSentAsJsonReadsBackWithItsQuotesAndBackslashes()
+        {
+            XmlDocument doc = new XmlDocument();
+            XmlElement program = (XmlElement)doc.AppendChild(doc.CreateElement("Program"));
+            program.AppendChild(doc.CreateElement("Description")).InnerText = "8\"x10\" prints \\ wallets";
+
+            string body = "{ \"galleryguid\": \"g\", \"packageProgramXml\": \"" + new OnlineApiHelpers(null).EscapeForJson(doc.OuterXml) + "\" }";
+            JsonObject json = new JsonParser(new StringReader(body), true).ParseObject();
+
+            XmlDocument sent = new XmlDocument();
+            sent.LoadXml(json["packageProgramXml"].ToString());
+            Assert.Equal("8\"x10\" prints \\ wallets", sent.DocumentElement["Description"].InnerText);
         }
     }
 }

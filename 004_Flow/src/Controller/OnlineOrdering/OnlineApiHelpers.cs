@@ -287,7 +287,8 @@ namespace Flow.Controller.OnlineOrdering
 
         public string EscapeForJson(string s)
         {
-            string encoded = s.Replace("<", "\\u003c");
+            string encoded = s.Replace("\\", "\\\\");
+            encoded = encoded.Replace("<", "\\u003c");
             encoded = encoded.Replace(">", "\\u003e");
             // Quotes are turned into an HTML entity, not a JSON escape, so the result reads as a
             // quote only where entities are decoded.
