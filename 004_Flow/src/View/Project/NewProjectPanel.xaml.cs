@@ -138,9 +138,8 @@ namespace Flow.View.Project
               {
                 // If it's empty then ask to delete it.
                 bool? result = new FlowMessageBox("Project Exists", "A project for this organization already exists in SYDEVEX.\nIf you continue, the existing (old) SYDEVEX project will be deleted.\n\nAre you sure you want to continue?") { buttonCancel = { Content = "NO" }, buttonOkay = { Content = "YES, Continue" } }.ShowDialog();
-                // A null result (dialog closed without a choice) is not treated as NO, so the
-                // existing project is deleted.
-                if (result == false)
+                // Only YES deletes the existing project; NO or no choice cancels the create.
+                if (result != true)
                 {
                   deleteProject = true;
                 }
@@ -296,7 +295,7 @@ namespace Flow.View.Project
                   buttonCancel = { Content = "NO" },
                   buttonOkay = { Content = "YES, Continue" }
                 }.ShowDialog();
-                if (result == false)
+                if (result != true)
                   bailSYDEVEXCreate = true;
               }));
 
