@@ -67,7 +67,8 @@ namespace Flow.Tests.Project
 		}
 
 		// The blueprint manager's import: a row's subject code found in two projects gives both
-		// entries the row's package and shipping data, which the export then writes.
+		// entries the row's package and shipping data, which the export then writes. The first
+		// column is empty, and the fields after it keep their columns.
 		[Fact]
 		public void ImportedRowFillsEveryProjectTheCodeMatches()
 		{
@@ -76,8 +77,8 @@ namespace Flow.Tests.Project
 			FlowController fc = ControllerBed.Start();
 			string file = Path.Combine(TestFolders.NewFolder(), "orders.csv");
 			File.WriteAllLines(file, new[] {
-				"Order ID,Order Date,Customer Name,Ship First Name,Ship Last Name,Ship Address,Ship Address 2,Ship City,Ship State,Ship Zip,Ship Country,Subject Online Code,Ref IDS",
-				"7,1/2/2024,Eva Lee,Eva,Lee,1 Main St,,Springfield,IL,62701,US,T500,P1" });
+				"Ship Address 2,Order ID,Order Date,Customer Name,Ship First Name,Ship Last Name,Ship Address,Ship City,Ship State,Ship Zip,Ship Country,Subject Online Code,Ref IDS",
+				",7,1/2/2024,Eva Lee,Eva,Lee,1 Main St,Springfield,IL,62701,US,T500,P1" });
 
 			BluePrintManagerPanel panel = new BluePrintManagerPanel { FlowController = fc };
 			panel.SelectedImportFilePath = file;

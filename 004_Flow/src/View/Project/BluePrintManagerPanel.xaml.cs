@@ -309,10 +309,10 @@ namespace Flow.View.Project
         }
 
         /// <summary>
-        /// Each match is a field with its leading comma: either a quoted field in which doubled
-        /// quotes stand for one quote, or a run of non-comma characters.
+        /// Each match is a field that begins the line or follows a comma: either a quoted field
+        /// in which doubled quotes stand for one quote, or a run of non-comma characters.
         /// </summary>
-        static Regex csvSplit = new Regex("(?:^|,)(\"(?:[^\"]+|\"\")*\"|[^,]*)", RegexOptions.Compiled);
+        static Regex csvSplit = new Regex("(?<=^|,)(\"(?:[^\"]+|\"\")*\"|[^,]*)", RegexOptions.Compiled);
         public static string[] SplitCSV(string input)
         {
             List<string> list = new List<string>();
@@ -320,15 +320,7 @@ namespace Flow.View.Project
             foreach (Match match in csvSplit.Matches(input))
             {
                 curr = match.Value;
-                // An empty match comes only from an empty first field, and the next match then
-                // starts at the comma after the second field, so the extra empty entry stands in
-                // for that skipped second field and keeps later fields in their columns.
-                if (0 == curr.Length)
-                {
-                    list.Add("");
-                }
-
-                // Strips the separating comma; the quotes are removed by the caller.
+                // The quotes are removed by the caller.
                 list.Add(curr.TrimStart(','));
             }
 

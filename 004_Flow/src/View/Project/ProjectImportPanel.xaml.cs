@@ -3534,21 +3534,16 @@ namespace Flow.View.Project
             foreach (Match match in csvSplit.Matches(input))
             {
                 curr = match.Value;
-                if (0 == curr.Length)
-                {
-                    list.Add("");
-                }
-
                 list.Add(curr.TrimStart(','));
             }
 
             return list.ToArray();
         }
         /// <summary>
-        /// Each match is an optional leading comma followed by either a quoted field (with "" as an
-        /// escaped quote) or a run of non-comma characters.
+        /// Each match is a field that begins the line or follows a comma: either a quoted field
+        /// (with "" as an escaped quote) or a run of non-comma characters.
         /// </summary>
-        private static Regex csvSplit = new Regex("(?:^|,)(\"(?:[^\"]+|\"\")*\"|[^,]*)",RegexOptions.Compiled);
+        private static Regex csvSplit = new Regex("(?<=^|,)(\"(?:[^\"]+|\"\")*\"|[^,]*)",RegexOptions.Compiled);
 
         private void btnAddOptionMap_Click(object sender, RoutedEventArgs e)
         {
