@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using Flow.Controller.Project;
 using Flow.Schema.LinqModel.DataContext;
+using Flow.Tests.Catalog;
 using Flow.Tests.Lib;
 using Flow.Tests.Schema;
 using ICSharpCode.SharpZipLib.Zip;
@@ -88,6 +89,26 @@ namespace Flow.Tests.Project
 			Assert.Equal("Smith", subject.SubjectData["Last Name"].Value.ToString());
 			Assert.Equal("DSC_0042.JPG", subject.ImageList.Single().ImageOriginalFileName);
 			Assert.True(File.Exists(Path.Combine(imported.ImageDirPath, imageFile)));
+		}
+
+		/// <summary>
+		/// Preparing the export copies the catalog's packages into the project with each product's
+		/// SKU and leaves the catalog's own packages as they were.
+		/// </summary>
+		[Fact]
+		public void ExportCopiesPackagesAndLeavesTheCatalogAsItWas()
+		{
+			FlowMasterDataContext master = SchemaBed.Master;
+			NordaTiaCatalog lab = CatalogBed.LabCatalog(master, "8x10");
+			FlowCatalog catalog = CatalogBed.NewCatalog(master, "Package Day Catalog", 0m, lab);
+			ProductPackage package = CatalogBed.NewPackage(catalog, "Package A", "A", 10m, false, lab.NordaTiaProducts.Single());
+			FlowProject project = SchemaBed.NewProject("Package Day");
+			project.FlowCatalog = catalog;
+
+			project.PrepareForExport();
+
+			Assert.Equal("SKU-8x10", project.FlowProjectDataContext.Control_ProductPackageCompositions.Single().SKU);
+			Assert.Equal("SKU-8x10", package.ProductPackageCompositionList.Single().SKU);
 		}
 
 		/// <summary>

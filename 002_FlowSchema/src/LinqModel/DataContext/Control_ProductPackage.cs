@@ -50,12 +50,8 @@ namespace Flow.Schema.LinqModel.DataContext
                 composition.NordaTiaProductPk = ppComp.NordaTiaProduct.PrimaryKey;
                 composition.Quantity = ppComp.Quantity;
                 composition.Layout = ppComp.Layout;
-                // This also overwrites the SKU on the source composition with the product's
-                // ResourceURL, so the catalog object changes too.
-                ppComp.SKU = ppComp.NordaTiaProduct.ResourceURL;
                 composition.SKU = ppComp.NordaTiaProduct.SKU;
-                // PLICID receives the same ResourceURL that the source composition's SKU gets
-                // above.
+                // PLICID receives the product's ResourceURL.
                 composition.PLICID = ppComp.NordaTiaProduct.ResourceURL;
                 composition.RipDest = ppComp.RipDest;
                 // Only the compositions are queued here; this package itself is not inserted by
