@@ -239,7 +239,7 @@ namespace Flow.Schema.Reports
         public static void ExportReportToPdf(object document, string reportFileName, bool showOptions)
         {
             // The loop keeps running while isComplete is true. It stops on a successful export or
-            // after the sixth failed attempt.
+            // rethrows the error of the sixth failed attempt.
             bool isComplete = true;
             int iAttempts = 0;
             while(isComplete)
@@ -252,13 +252,12 @@ namespace Flow.Schema.Reports
                 catch(Exception ex)
                 {
                     // Each failure is logged and followed by a one-second pause. After the last
-                    // attempt the error is not rethrown, so the caller cannot tell a failed PDF
-                    // from a finished one.
+                    // attempt the error is rethrown, so the caller learns the PDF was not made.
                     logger.Error("FAILED DURING REPORT PDF CREATION, Trying Again : " + iAttempts.ToString());
                     logger.Error(ex.Message);
                     System.Threading.Thread.Sleep(1000);
                     if (iAttempts > 5)
-                        isComplete = false;
+                        throw;
                 }
                 
             }
