@@ -318,9 +318,12 @@ namespace Flow.Schema.LinqModel.DataContext
 
 		private void OnSubjectFieldDisplayNameChanged()
 		{
-			// Throws NullReferenceException when the display name is set to null. Only spaces are
+			// A display name set to null leaves the description as it was. Only spaces are
 			// removed, not tabs: "First Name" becomes "FirstName".
-			this.SubjectFieldDesc = this.SubjectFieldDisplayName.Replace(" ", "");
+			if (this.SubjectFieldDisplayName != null)
+			{
+				this.SubjectFieldDesc = this.SubjectFieldDisplayName.Replace(" ", "");
+			}
 		}
 
 		/// <summary>
