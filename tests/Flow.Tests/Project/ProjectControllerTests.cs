@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data.SqlServerCe;
 using System.IO;
 using System.Linq;
+using System.Web.Script.Serialization;
 using Flow.Controller;
 using Flow.Controller.Project;
 using Flow.Lib;
@@ -83,6 +84,27 @@ namespace Flow.Tests.Project
 
 			Assert.Equal(1299m, packages.Single().Price);
 			Assert.Contains("\"Price\":1299,", orderForm);
+		}
+
+		/// <summary>
+		/// The order form names its catalog as JSON text, quotes and all; a project without a
+		/// catalog still gets a form, with no packages.
+		/// </summary>
+		[Fact]
+		public void OrderFormNamesItsCatalogAsJsonText()
+		{
+			FlowController fc = ControllerBed.Start();
+			FlowProject project = ControllerBed.Find(fc, SchemaBed.NewProject("Catalog Name Day"));
+			project.FlowCatalog = null;
+			ControllerBed.Open(fc, project);
+			List<Control_ProductPackage> packages;
+			var form = new JavaScriptSerializer().Deserialize<Dictionary<string, object>>(fc.ProjectController.GetOrderFormData(out packages));
+			Assert.Equal("", form["Name"]);
+			Assert.Empty(packages);
+
+			project.FlowCatalog = CatalogBed.NewCatalog(fc.ProjectController.FlowMasterDataContext, "8\" x 10\" Prints", 0m, CatalogBed.LabCatalog(fc.ProjectController.FlowMasterDataContext));
+			form = new JavaScriptSerializer().Deserialize<Dictionary<string, object>>(fc.ProjectController.GetOrderFormData(out packages));
+			Assert.Equal("8\" x 10\" Prints", form["Name"]);
 		}
 
 		/// <summary>

@@ -651,10 +651,9 @@ namespace Flow.Controller.Project
                 }
             }
 
-            // The name is joined in without JSON escaping. A quote in the catalog description
-            // therefore ends up in the output unchanged. Unlike the null check above, this line
-            // reads FlowCatalog directly.
-            string orderForm = "{ \"Name\": \"" + this.CurrentFlowProject.FlowCatalog.FlowCatalogDesc + "\", \"Packages\":" + new JavaScriptSerializer().Serialize(packages) + "}";
+            // The name goes in as a JSON string, so a quote in the catalog description stays
+            // text. A project without a catalog gets an empty name.
+            string orderForm = "{ \"Name\": " + new JavaScriptSerializer().Serialize(flowCatalog == null ? "" : flowCatalog.FlowCatalogDesc) + ", \"Packages\":" + new JavaScriptSerializer().Serialize(packages) + "}";
             // Renames the property text everywhere in the serialised string, including inside any
             // value that contains the same text.
             orderForm = orderForm.Replace("NordaTiaProductPk", "LabProductID");
