@@ -1179,8 +1179,9 @@ namespace Flow.View.Project
             List<string> headerStructure = new List<string>();
             headerStructure.Add("Image Name");
 
-            // The header comes from the first image's subject, so an empty image list throws.
-            // Every subject must have the same fields in the same order.
+            // The header comes from the first image's subject; with no images it names the image
+            // column alone. Every subject must have the same fields in the same order.
+            if (imgList1.Count > 0)
             foreach (SubjectDatum svc in imgList1[0].Subject.SubjectData)
             {
                 if (svc.FieldDesc != "PackageSummary")
