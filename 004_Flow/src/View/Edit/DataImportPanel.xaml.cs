@@ -296,7 +296,7 @@ Please close the other program and try to import it again.") { CancelButtonVisib
             // The checks run in this order and the first failure stops the import with its panel
             // shown. The not-null and bad-value checks look up mappings by field name, so they
             // rely on the required-mapped check passing first.
-            if (chkIgnoreDuplicates.IsChecked == false && ImportColumnMappings.TestForDuplicatesByKey(_sourceDataTable)){
+            if (chkIgnoreDuplicates.IsChecked == false && !ImportColumnMappings.ImportKeyedDuplicates && ImportColumnMappings.TestForDuplicatesByKey(_sourceDataTable)){
                 DuplicateKeyPanelVisibility = Visibility.Visible;
                 return;
             }
@@ -587,8 +587,10 @@ Please close the other program and try to import it again.") { CancelButtonVisib
             logger.Info("Clicked Confirm Duplicate Import button in Data Import");
             DuplicateKeyPanelVisibility = Visibility.Collapsed;
             ImportColumnMappings.ImportKeyedDuplicates = true;
-            // After confirmation, rows with duplicate keys are imported rather than rejected.
-            BeginDataImport();
+            // After confirmation, rows with duplicate keys are imported rather than rejected. The
+            // other checks still run, and the answer holds for this import alone.
+            btnImport_Click(sender, e);
+            ImportColumnMappings.ImportKeyedDuplicates = false;
         }
 
         private void CancelDuplicateImportButton_Click(object sender, RoutedEventArgs e)
