@@ -1707,7 +1707,7 @@ namespace Flow.View.Project
                 if (chkIMFilteredData.IsChecked == true)
                 {
                     //Only Filtered
-                    FilteredSubjectList = CurrentFlowProject.GetFilteredSubjectList();
+                    FilteredSubjectList = flowProject.GetFilteredSubjectList();
                 }
             }
             if(BluePrintColumnHeaders)
@@ -1715,7 +1715,7 @@ namespace Flow.View.Project
                 if (chkIMFilteredData2.IsChecked == true)
                 {
                     //Only Filtered
-                    FilteredSubjectList = CurrentFlowProject.GetFilteredSubjectList();
+                    FilteredSubjectList = flowProject.GetFilteredSubjectList();
                 }
             }
             bool useAllImages = rdoAllImages.IsChecked.Value;
@@ -1752,7 +1752,7 @@ namespace Flow.View.Project
                         groupPhoto = true;
                     }
                 }
-                foreach (Subject sub in CurrentFlowProject.SubjectList)
+                foreach (Subject sub in flowProject.SubjectList)
                 {
                     sub.UpdatePackageSummary();
                 }
@@ -1859,9 +1859,9 @@ namespace Flow.View.Project
                     if (shotOrder)
                     {
                         string separator = "_";
-                        if (FlowController.ProjectController.CurrentFlowProject.ImageFormatSeparatorChar != null)
+                        if (flowProject.ImageFormatSeparatorChar != null)
                         {
-                            separator = FlowController.ProjectController.CurrentFlowProject.ImageFormatSeparatorChar.Trim();
+                            separator = flowProject.ImageFormatSeparatorChar.Trim();
                         }
 
                         string name = drv[key].ToString();
@@ -1949,7 +1949,7 @@ namespace Flow.View.Project
                 }
 
                 // Crop data lines have six columns, while the header names eight.
-                foreach (SubjectImage si in CurrentFlowProject.FlowProjectDataContext.SubjectImages)
+                foreach (SubjectImage si in flowProject.FlowProjectDataContext.SubjectImages)
                 {
                     if (imageFileNames.Contains(si.ImageFileName))
                     {
@@ -1979,7 +1979,7 @@ namespace Flow.View.Project
                 }
 
 
-                string hotFolderArchiveDir = Path.Combine(FlowController.ProjectController.CurrentFlowProject.DirPath, "HotFolderArchive");
+                string hotFolderArchiveDir = Path.Combine(flowProject.DirPath, "HotFolderArchive");
                 if (Directory.Exists(hotFolderArchiveDir))
                 {
                     string hfaDirPath = Path.Combine(selectedImageMatchExportPath, "HotFolderArchive");
@@ -2012,7 +2012,7 @@ namespace Flow.View.Project
                             if ((primaryOnly == false) || (primaryOnly && ((image.IsPrimary == true) || (image.IsGroupImage == true))))
                             {
                                 string targetDir = Path.Combine(FlowContext.FlowTempDirPath, CurrentFlowProject.FileSafeProjectName);
-                                string greenScreenBgPath = CurrentFlowProject.DefaultGreenScreenBackground;
+                                string greenScreenBgPath = flowProject.DefaultGreenScreenBackground;
                                 // The ordered background replaces the project default only when
                                 // the image has one.
                                 if (!useDefaultBG)
@@ -2164,7 +2164,7 @@ namespace Flow.View.Project
 
                     order.ActivationKey = activationKey.ActivationKey;
 
-                    order.ProjectName = CurrentFlowProject.FlowProjectName;
+                    order.ProjectName = flowProject.FlowProjectName;
                     order.ComputerName = activationKey.ComputerName;
                     order.StudioName = orgname;
 
