@@ -1231,11 +1231,15 @@ namespace Flow.View.Project
                     {
                         if (svv.FieldDesc != "PackageSummary")
                         {
-                            // Null values are skipped rather than written empty, which shifts
-                            // later columns for that row.
+                            // A value never set (null) is written empty, so every column
+                            // stays under its header.
                             if (svv.Value != null)
                             {
                                 packageStructure.Add(svv.Value.ToString());
+                            }
+                            else
+                            {
+                                packageStructure.Add("");
                             }
                         }
                     }
