@@ -3020,14 +3020,14 @@ namespace Flow.View.Project
 
                         // Crop columns are optional. A missing column keeps the full-frame
                         // default. An empty cell leaves an empty string, which skips the parse and
-                        // keeps 0,0,1,1, giving a crop of -0.5,-0.5 after centring.
+                        // keeps the full-frame centre 0.5,0.5 and size 1,1.
                         if (dr.Table.Columns.Contains("Crop X") && dr["Crop X"]!=null) { _CropX = dr["Crop X"].ToString(); }
                         if (dr.Table.Columns.Contains("Crop Y") && dr["Crop Y"] != null) { _CropY = dr["Crop Y"].ToString(); }
                         if (dr.Table.Columns.Contains("Crop Width") && dr["Crop Width"] != null) { _CropW = dr["Crop Width"].ToString(); }
                         if (dr.Table.Columns.Contains("Crop Height") && dr["Crop Height"] != null) { _CropH = dr["Crop Height"].ToString(); }
 
-                        double CropX = 0;
-                        double CropY = 0;
+                        double CropX = 0.5;
+                        double CropY = 0.5;
                         double CropW = 1;
                         double CropH = 1;
 
