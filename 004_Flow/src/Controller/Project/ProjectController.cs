@@ -2090,7 +2090,7 @@ namespace Flow.Controller.Project
                         {
                             // Numbers in the project that the job does not list, also compared
                             // without regard to case.
-                            if (!job.photographer.Any(ph => { return ph.PhotographerNumber.ToLower() == p.ToLower(); }))
+                            if (!job.photographer.Any(ph => { return ph.PhotographerNumber != null && ph.PhotographerNumber.ToLower() == p.ToLower(); }))
                             {
                                 unrecognizedPhotographerNumbers += p + ", ";
                             }
