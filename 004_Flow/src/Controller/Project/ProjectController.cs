@@ -3532,18 +3532,20 @@ namespace Flow.Controller.Project
             
             // If the source cannot be opened, the target has already been deleted, so the old
             // local copy is gone.
-            FileStream sourcestream = new FileStream(source, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-            FileStream newstream = new FileStream(dest, FileMode.Create);
-
-            int value; 
-            while ((value = sourcestream.ReadByte()) != -1)  
-            {              
-              newstream.WriteByte((byte)value); 
+            // Both streams are closed even when a read or write fails.
+            using (FileStream sourcestream = new FileStream(source, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            using (FileStream newstream = new FileStream(dest, FileMode.Create))
+            {
+                int value; 
+                while ((value = sourcestream.ReadByte()) != -1)  
+                {              
+                  newstream.WriteByte((byte)value); 
+                }
+                sourcestream.Close();
+                sourcestream.Dispose();
+                newstream.Close();
+                newstream.Dispose();
             }
-            sourcestream.Close();
-            sourcestream.Dispose();
-            newstream.Close();
-            newstream.Dispose();
         }
 
         /// <summary>
