@@ -3541,10 +3541,6 @@ namespace Flow.Controller.Project
                 {              
                   newstream.WriteByte((byte)value); 
                 }
-                sourcestream.Close();
-                sourcestream.Dispose();
-                newstream.Close();
-                newstream.Dispose();
             }
         }
 
